@@ -1,0 +1,14 @@
+namespace One.Core.Data
+{
+	/// <summary>
+	/// Stored as a byte; the explicit values must stay stable once persisted.
+	/// </summary>
+	public enum SyncRecordStatus : byte
+	{
+		Unchanged = 0
+		, Inserted = 1
+		, Updated = 2
+		, Deleted = 3
+	}
+
+}

@@ -1,0 +1,12 @@
+namespace One.Core.Data
+{
+    public enum WhereClauseTypes
+    {
+        /// <summary>
+        /// Zero means no where clause is added.
+        /// </summary>
+        None = 0,
+        PrimaryKey,
+        Company
+    }
+}

@@ -1,0 +1,25 @@
+using One.Core;
+using One.Forms.Commands;
+using BriraRa.Constants;
+using BriraRa.Forms.ViewModels;
+using BriraRa.Services;
+using LorleTec = LorleTec.Reports;
+using Xamarin.Forms;
+
+namespace BriraRa.Forms.Commands
+{
+    /// <summary>
+    /// Promo details built from the article and its price list.
+    /// </summary>
+    class ShowPromoArticoloDetailsCommand : ShowPromoDetailsCommand
+    {
+        public ShowPromoArticoloDetailsCommand(INavigation navigation, DocumentViewModel documentViewModel = null) : base(navigation, documentViewModel)
+        {
+        }
+
+        protected override PromoPageViewModel CreatePageViewModel(ArticoloViewModel articoloViewModel)
+        {
+            return new PromoPageViewModel(articoloViewModel, articoloViewModel.Listino, DocumentViewModel);
+        }
+    }
+}

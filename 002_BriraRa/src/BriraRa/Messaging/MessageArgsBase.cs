@@ -1,0 +1,8 @@
+namespace BriraRa.Messaging
+{
+	public abstract class MessageArgsBase
+	{
+		protected MessageArgsBase()
+		{}
+	}
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Data.Common;
+using One.Core.Extensions;
+using One.Repositories;
+using BriraRa.Entities;
+using BriraRa.Forms;
+
+namespace BriraRa.Repositories
+{
+	internal class TbGMercRepository : OneRepository<TbGMerc, TbGMercKey>
+	{
+		public TbGMercRepository(OneStorage storage) : base(storage)
+		{ }
+
+
+		/// <summary>
+		/// Only merchandise groups that some item references through CodGMerc, ordered by
+		/// description.
+		/// </summary>
+		public IEnumerable<TbGMerc> GetUsedTbGMerc()
+		{
+			using (var cmd = storage.CreateCommand())
+			{
+				// The query has no company filter, so groups from any Az joined to items of the
+				// same Az are returned.
+				cmd.CommandText = " SELECT DISTINCT TbGMerc.* FROM TbGMerc INNER JOIN Articoli ON TbGMerc.Az = Articoli.Az AND TbGMerc.Cod = Articoli.CodGMerc order by TbGMerc.Des asc";
+
+				return GetAll(cmd);
+			}
+		}				
+	}
+}

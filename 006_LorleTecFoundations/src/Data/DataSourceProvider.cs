@@ -1,0 +1,11 @@
+namespace LorleTec.Foundations.Data
+{
+    public enum DataSourceProvider
+    {
+        MsSql,
+        MsAccess,
+        Odbc,
+        SQLite,
+        Unknown = 255
+    }
+}

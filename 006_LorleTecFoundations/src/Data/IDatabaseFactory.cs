@@ -1,0 +1,9 @@
+using System.Data.Common;
+
+namespace LorleTec.Foundations.Data
+{
+    public interface IDatabaseFactory
+    {
+        DbConnection CreateConnection(IDataSource data);
+    }
+}

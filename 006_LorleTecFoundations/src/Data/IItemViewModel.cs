@@ -1,0 +1,7 @@
+namespace LorleTec.Foundations.Data
+{
+    public interface IItemViewModel<TItem>
+    {
+        TItem Item { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.ComponentModel;
+
+namespace LorleTec.Foundations
+{
+    public interface IObservableObject : INotifyPropertyChanged
+    {
+        void NotifyPropertyChanged(PropertyChangedEventArgs e);
+    }
+}
