@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Collections.Generic;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Internal.Core.Data.OPath;
 using LorleTec.Core;
 
 namespace LorleTec.Sync.One

@@ -6,7 +6,6 @@ using System.Linq;
 using use = LorleTec.Internal.Core.Extensions.VirtualTableExtensions;
 
 using LorleTec.Sync.Common;
-using LorleTec.Sync.One.Utilities;
 using LorleTec.Internal.Core.Data.Virtual;
 
 

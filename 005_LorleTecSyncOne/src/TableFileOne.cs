@@ -8,7 +8,6 @@ using LorleTec.Internal.Core.Data;
 using LorleTec.Sync.Common;
 
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Internal.Core.Data.Virtual.Impl;
 using LorleTec.Internal.Core.Extensions;
 
 namespace LorleTec.Sync.One

@@ -1,7 +1,5 @@
 using System;
 using System.Xml.Linq;
-using LorleTec.Reports.Contracts;
-using LorleTec.Reports.Exceptions;
 
 namespace LorleTec.Reports
 {

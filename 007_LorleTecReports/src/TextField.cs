@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using LorleTec.Reports.Exceptions;
 
 namespace LorleTec.Reports
 {

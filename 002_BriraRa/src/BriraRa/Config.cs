@@ -1,10 +1,7 @@
-using One.Common.Abstractions;
 using One.Common.Entities;
 using One.Core.Data;
 using One.Forms;
-using One.Reporting;
 using BriraRa.Entities;
-using BriraRa.Helpers;
 using System.Collections.Generic;
 using System.IO;
 

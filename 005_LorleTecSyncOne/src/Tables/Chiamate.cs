@@ -1,8 +1,6 @@
-using LorleTec.Internal.Core.Data.Connection;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Internal.Core.Entities;
 using LorleTec.Sync.Common;
 using System;
 using System.Linq;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using System.Data.SqlClient;
-using LorleTec.Internal.Core.Data.Validation;
-using LorleTec.Internal.Core.Common;
 using LorleTec.Internal.Core.Data.Virtual;
 using LorleTec.Internal.Core.Extensions;
 using LorleTec.Sync.Common;

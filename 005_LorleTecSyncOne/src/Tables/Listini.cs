@@ -4,7 +4,6 @@ using LorleTec.Core;
 using LorleTec.Internal.Core;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Internal.Core.Reflection;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Extensions;
 using StorageType = LorleTec.Internal.Core.Data.DatabaseSchema.StorageType;

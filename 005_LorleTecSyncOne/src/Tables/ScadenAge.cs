@@ -1,21 +1,11 @@
 using System;
 using LorleTec.Core;
-using LorleTec.Core.Scripting;
 using LorleTec.Core.Data;
-using LorleTec.Core.Data.DatabaseSchema.SqlGenerator;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
-using LorleTec.Internal.Core.Data.DatabaseSchema.SqlGenerator;
-using LorleTec.Internal.Core.Data.Sql;
-using LorleTec.Internal.Core.Data.Sql.Statements;
 using LorleTec.Internal.Core.Data.Virtual;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Extensions;
-using LorleTec.Internal.Core.Extensions.Arguments;
-using LorleTec.Internal.Core.Extensions.Delegates;
-using LorleTec.Internal.Core.Extensions.Whcs;
-using LorleTec.Internal.Core.Extensions.Whcs.Sql;
-using LorleTec.Internal.Core.Extensions.Xlsx;
 using System.Linq;
 
 namespace LorleTec.Sync.One.Tables

@@ -2,7 +2,6 @@ using System;
 
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Win.Data;
 using LorleTec.Internal.Core;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Extensions;

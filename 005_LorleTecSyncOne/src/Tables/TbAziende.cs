@@ -1,7 +1,6 @@
 using LorleTec.Sync.Common;
 
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Win.Data;
 using LorleTec.Internal.Core;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Extensions;

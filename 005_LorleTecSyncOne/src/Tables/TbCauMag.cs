@@ -4,15 +4,8 @@ using System.Data.Common;
 using System.Data.SqlClient;
 
 using LorleTec.Sync.Common;
-using LorleTec.Sync.One.Data;
-using LorleTec.Internal.Core.Collections;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
-using LorleTec.Internal.Core.Data.DataAccess;
-using LorleTec.Internal.Core.Data.DataAccess.SqlServer;
-using LorleTec.Internal.Core.Data.DataProviders.Business;
-using LorleTec.Internal.Core.Data.DataProviders.Language;
-using LorleTec.Internal.Core.Data.Virtual.DataBinding;
 using LorleTec.Internal.Core.Extensions;
 #endregion
 

@@ -3,11 +3,6 @@ using System;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
-using LorleTec.Internal.Core.Data.DataAccess;
-using LorleTec.Internal.Core.Data.DataProviders.Business;
-using LorleTec.Internal.Core.Data.Virtual.DataBinding;
-using LorleTec.Internal.Core.Collections;
-using LorleTec.Sync.One.Data;
 using LorleTec.Internal.Core.Extensions;
 
 namespace LorleTec.Sync.One.Tables

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using LorleTec.Internal.Core;
-using LorleTec.Internal.Core.Logging;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Sync.Common;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using LorleTec.Internal.Core;
-using LorleTec.Internal.Core.Logging;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Extensions;

@@ -4,7 +4,6 @@ using LorleTec.Internal.Core.Data;
 using LorleTec.Internal.Core.Data.Virtual;
 using LorleTec.Internal.Core.Extensions;
 using LorleTec.Sync.Common;
-using LorleTec.Sync.One.Common;
 using StorageType = LorleTec.Internal.Core.Data.DatabaseSchema.StorageType;
 
 namespace LorleTec.Sync.One.Tables

@@ -3,6 +3,13 @@ using System.Threading.Tasks;
 
 namespace LorleTec.Foundations.Data
 {
+    /// <summary>
+    /// Marks a data service, whatever its entity type.
+    /// </summary>
+    public interface IDataService
+    {
+    }
+
     public interface IDataService<TEntity> : IReadOnlyDataService<TEntity>
     {
         /// <summary>

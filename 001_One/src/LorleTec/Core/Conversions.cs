@@ -841,7 +841,7 @@ namespace LorleTec.Core
 		/// <param name="value">Oggetto da formattare</param>
 		/// <param name="format">Stringa di formattazione</param>
 		/// <returns></returns>
-		public static string FormatEnum(Type enumType,object value,string format)
+		public static string FormatEnum(Type enumType,object value,string format = "G")
 		{
 			return Enum.Format(enumType, value, format);
 		}

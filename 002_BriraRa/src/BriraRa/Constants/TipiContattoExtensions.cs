@@ -1,4 +1,3 @@
-using One.Ogm;
 using System;
 
 namespace BriraRa.Constants

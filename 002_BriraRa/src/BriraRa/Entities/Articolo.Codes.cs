@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BriraRa.Modules.Core;
 using BriraRa.Repositories;
 using System.Linq;
 using One.Core.Data;

@@ -1,7 +1,6 @@
 using System;
 using BriraRa.Constants;
 using BriraRa.Repositories;
-using BriraRa.Modules.Core;
 using One.Core.Data;
 using One.Common.Entities;
 

@@ -1,7 +1,6 @@
 using One.Common.Entities;
 using One.Core;
 using One.Core.Data;
-using LorleTec.Core.Library;
 
 namespace BriraRa.Entities
 {

@@ -1,7 +1,6 @@
 using System;
 using One.Common.Entities;
 using One.Core.Data;
-using One.Repositories;
 using BriraRa.Repositories;
 
 namespace BriraRa.Entities

@@ -4,14 +4,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using One.Common.Entities;
-using One.Common.Services;
 using One.Core;
 using One.Core.Data;
 using One.Core.Services;
-using One.Core.Services.ModelSchema;
-using LorleTec.Core.Library;
-using LorleTec.Core.Logging.General;
-using One.Core.UI;
 using BriraRa.Constants;
 
 #endregion

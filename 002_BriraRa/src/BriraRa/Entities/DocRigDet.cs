@@ -1,8 +1,6 @@
 using One.Common.Entities;
 using One.Core.Data;
-using One.Core.Evaluations;
 using System;
-using One.Repositories;
 
 namespace BriraRa.Entities
 {

@@ -2,7 +2,6 @@ using System;
 using One.Core.Data;
 using One.Common.Entities;
 using System.ComponentModel;
-using LorleTec.Core.Constants;
 using LorleTec.Core.Data;
 
 using BriraRa.Entities;

@@ -8,13 +8,6 @@ using One.Core;
 using One.Core.Data;
 using BriraRa.Repositories;
 using LorleTec.Core.Data;
-using LorleTec.PCL.UI;
-using One.Core.Validation;
-using BriraRa.Validation;
-using BriraRa.FixMan;
-using BriraRa.Fiscal;
-using BriraRa.FE;
-using BriraRa.Models;
 using BriraRa.Exceptions;
 using System.Data.SqlTypes;
 

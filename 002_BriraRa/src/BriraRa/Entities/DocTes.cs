@@ -11,7 +11,6 @@ using One.Common.Constants;
 using One.Core;
 using LorleTec.Core.Data;
 using LorleTec.Foundations;
-using LorleTec.Foundations.Linq;
 
 namespace BriraRa.Entities
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using One.Common;
 using One.Common.Entities;
 using One.Core.Data;
-using One.Core.Tools;
-using One.Repositories;
 using BriraRa.Constants;
 
 namespace BriraRa.Entities

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using One.Common.Entities;
 using One.Core.Data;
-using One.Repositories;
 using BriraRa.Repositories;
 using System;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using BriraRa.Repositories;
 using One.Core.Data;
-using LorleTec.ReportEngine;
 using LorleTec.Core.Utils;
 
 namespace BriraRa.Entities

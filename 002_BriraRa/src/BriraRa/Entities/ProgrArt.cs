@@ -1,6 +1,5 @@
 using One.Common.Entities;
 using One.Core.Data;
-using One.Repositories;
 using BriraRa.Repositories;
 using System;
 

@@ -1,6 +1,5 @@
 using One.Common.Entities;
 using One.Core.Data;
-using One.Core.Db;
 
 namespace BriraRa.Entities
 {

@@ -1,7 +1,6 @@
 using One.Common;
 using One.Common.Entities;
 using One.Core.Data;
-using One.Repositories;
 using System;
 
 namespace BriraRa.Entities

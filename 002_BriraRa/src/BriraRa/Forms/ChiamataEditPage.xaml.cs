@@ -1,7 +1,5 @@
 using System;
-using One.Forms.Converters;
 using BriraRa.Core;
-using BriraRa.Forms.Controls.Signature;
 using BriraRa.Forms.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 using LorleTec.Reports;
 using LorleTec.Reports.Engine;
-using LorleTec.Reports.Forms;
 
 using One.Core;
 using One.Forms;

@@ -2,7 +2,6 @@ using System;
 using One.Forms;
 using BriraRa.Forms.ViewModels;
 using BriraRa.Messaging;
-using BriraRa.Persistance;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BriraRa.Forms.Helpers;
 
 namespace BriraRa.Forms
 {

@@ -1,4 +1,3 @@
-using One.Entities;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;

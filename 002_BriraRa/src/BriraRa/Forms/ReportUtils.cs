@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Data;
 using Xamarin.Forms;
 using BriraRa.Constants;
-using BriraRa.Interfaces;
 using System.Net.Http;
 using System.ComponentModel;
 using BriraRa.Services;

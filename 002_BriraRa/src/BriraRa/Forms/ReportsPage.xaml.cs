@@ -2,12 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using One.Forms;
-using One.Foundations;
 
-using BriraRa.Business;
-using BriraRa.Foundations;
-using BriraRa.Foundations.Data;
-using BriraRa.Foundations.DataServer;
 using BriraRa.Forms.ViewModels;
 using BriraRa.Forms.Views;
 

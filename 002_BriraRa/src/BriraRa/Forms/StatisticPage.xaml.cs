@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Syncfusion.SfChart.XForms;
-using One.Entities;
 using BriraRa.Entities;
 using BriraRa.Forms.Controls;
 using BriraRa.Forms.ViewModels;

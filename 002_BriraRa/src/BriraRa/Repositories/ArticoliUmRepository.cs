@@ -1,4 +1,3 @@
-using One.Core.Configuration;
 using One.Core.Data;
 using BriraRa.Data;
 using BriraRa.Entities;

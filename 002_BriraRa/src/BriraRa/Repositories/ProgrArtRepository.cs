@@ -1,7 +1,6 @@
 using System.Data.Common;
 using One.Repositories;
 using LorleTec.Core;
-using LorleTec.Entity;
 using BriraRa.Data;
 using BriraRa.Entities;
 

@@ -8,7 +8,6 @@ using One.Core.Extensions;
 using One.Repositories;
 using BriraRa.Entities;
 using BriraRa.Constants;
-using One.Core.Reflection;
 using System.Text;
 using System.Numerics;
 using System.Data.Common;

@@ -4,8 +4,6 @@ using System.Data.Common;
 using System.Linq;
 using One.Repositories;
 using LorleTec.Core;
-using LorleTec.Data;
-using LorleTec.Entity;
 using BriraRa.Core;
 using BriraRa.Data;
 using BriraRa.Entities;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LorleTec.Core;
 using LorleTec.Core.Archive;
-using LorleTec.Core.Net.SocketClient;
 using System.IO;
 using LorleTec.Core.Net;
 using LorleTec.Sync.Common;
@@ -10,16 +9,13 @@ using LorleTec.Core.Net.SocketServer;
 using LorleTec.Sync.SQLite.Subscriber;
 using One.Sync;
 using One.Common.SyncActions;
-using One.Common.Data.SQLite;
 using One.Common.Data;
 using One.Common.Constants;
-using One.Common.Data.MsSql;
 using One.Core;
 using System.Text;
 using System.Xml;
 using System.Diagnostics;
 using System.Linq;
-using One.Common.Data.SyncTables;
 
 namespace BriraRa.Sync {
 	/// <summary>

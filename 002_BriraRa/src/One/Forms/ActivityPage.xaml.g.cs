@@ -1,7 +1,6 @@
 using global::System;
 using global::Xamarin.Forms;
 using global::Xamarin.Forms.Xaml;
-using global::Xamarin.CommunityToolkit.UI.Views;
 
 namespace One.Forms {
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute (global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]

@@ -1,4 +1,3 @@
-using One.Forms.Net;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using One.ViewModels;
 using Xamarin.Forms;
 
 namespace One.Forms

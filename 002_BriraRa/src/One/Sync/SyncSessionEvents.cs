@@ -1,7 +1,6 @@
 using System;
 using LorleTec.Core.Net.SocketServer;
 using LorleTec.Sync.Common;
-using LorleTec.Sync.Common.Message;
 
 namespace One.Sync
 {

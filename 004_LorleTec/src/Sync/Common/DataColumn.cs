@@ -7,7 +7,6 @@ namespace LorleTec.Sync.Common
 	using System.Collections.Generic;
 
 	using VC = LorleTec.Core.Conversions;
-	using LorleTec.Core.Collections;
 	using LorleTec.Internal.Core.Data.DatabaseSchema;
 
 	/// <summary>

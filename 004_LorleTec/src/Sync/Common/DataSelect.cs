@@ -1,9 +1,6 @@
 using System;
 
 using LorleTec.Core;
-using LorleTec.Internal.Core.Data.Virtual.Bindings;
-using LorleTec.Internal.Core.Data.Virtual.Sql;
-using LorleTec.Internal.Core.Data.Virtual.Empty;
 
 namespace LorleTec.Sync.Common {
     /// <summary>

@@ -21,6 +21,7 @@ namespace LorleTec.Sync.Common
         /// Send is 0, so an uninitialized direction reads as Send.
         /// </summary>
         Send,
-        Receive
+        Receive,
+        To = Send
     }
 }

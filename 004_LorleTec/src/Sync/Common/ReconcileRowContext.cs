@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using LorleTec.Core.Data;
-using LorleTec.Core.Data.Sql;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Internal.Core.Data.Virtual.Sql;
 
 namespace LorleTec.Sync.Common {
 	/// <summary>

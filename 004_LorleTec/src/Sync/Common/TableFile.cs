@@ -4,9 +4,6 @@ using System.Linq;
 
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Internal.Core.Data.Virtual.Bindings;
-using LorleTec.Internal.Core.Data.Virtual.Empty;
-using LorleTec.Internal.Core.Data.Virtual.Sql;
 using System.Data.Common;
 using LorleTec.Sync.Common.Commands;
 using LorleTec.Core.Data;
@@ -37,7 +34,7 @@ namespace LorleTec.Sync.Common {
 		public enum ReceivePhase { BeforeLoadData, AfterReconcileData };
         public enum SendPhase { BeforeExtractData, AfterExtractData, BeforePublish };
 
-        public enum FilterPartitionDataResult { InBoth, InCurrent, InPrevious, None };
+        public enum FilterPartitionDataResult { InBoth, InCurrent, InPrevious, None, NotApplicable = InBoth, Synchronize = InBoth, Insert = InCurrent, Delete = InPrevious, Skip = None };
 
         protected string name;
         protected TableFilesGroup parentGroup;

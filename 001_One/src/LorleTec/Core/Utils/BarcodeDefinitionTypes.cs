@@ -6,6 +6,9 @@ namespace LorleTec.Core.Utils
         /// Zero makes FixedLength the default.
         /// </summary>
         FixedLength = 0,
-        VariableLength = 1
+        VariableLength = 1,
+        FixedLenghtFields = FixedLength,
+        Arc = FixedLength,
+        Cle = VariableLength
     }
 }

@@ -5,6 +5,8 @@ using System.Text;
 
 namespace LorleTec.Core.Utils
 {
+	using Math = System.Math;
+
 	/// <summary>
 	/// Holds the result of one barcode read. The instance is reused between scans, so
 	/// ParseBarcodeUnescaped calls Defaults before each attempt. ParseString appends to fields

@@ -77,6 +77,26 @@ namespace One.Core.Extensions
             return command;
         }
 
+        public static DbParameter AddParameter(this IDbCommand command, string parameterName, DbType parameterType)
+        {
+            return AddParameter((DbCommand)command, parameterName, parameterType);
+        }
+
+        public static DbParameter AddParameter(this IDbCommand command, string parameterName, object parameterValue, DbType parameterType = DbType.Object)
+        {
+            return AddParameter((DbCommand)command, parameterName, parameterValue, parameterType);
+        }
+
+        public static DbParameter AddParameter(this IDbCommand command, string parameterName, DbType parameterType, int size)
+        {
+            return AddParameter((DbCommand)command, parameterName, parameterType, size);
+        }
+
+        public static DbCommand SetParameterValue(this IDbCommand command, string parameterName, object value)
+        {
+            return SetParameterValue((DbCommand)command, parameterName, value);
+        }
+
         /// <summary>
         /// Both null and DBNull give default(T), so a missing row and a database NULL both give 0
         /// for an int. ChangeType may throw for values that cannot convert.

@@ -2,7 +2,6 @@ using One.Core;
 using One.Forms.Commands;
 using BriraRa.Constants;
 using BriraRa.Forms.ViewModels;
-using BriraRa.Services;
 using LorleTec = LorleTec.Reports;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using BriraRa.Entities;
 using BriraRa.Forms.Services;
-using BriraRa.Forms.Utils;
 using BriraRa.ViewModels;
 using System;
 using System.Windows.Input;

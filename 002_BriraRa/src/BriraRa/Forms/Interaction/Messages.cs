@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using One.Forms;
 using One.Forms.Interaction;
 using One;
-using BriraRa.Entities.EntityManagers;
 using NavigationExtensions = Xamarin.CommunityToolkit.Extensions.NavigationExtensions;
 
 namespace BriraRa.Forms.Interaction

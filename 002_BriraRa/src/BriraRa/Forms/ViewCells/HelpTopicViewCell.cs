@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using BriraRa.Common.Enums;
 using BriraRa.Common.HelpSystem;
 
 namespace BriraRa.Forms.ViewCells

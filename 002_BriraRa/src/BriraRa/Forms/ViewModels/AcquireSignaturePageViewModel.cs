@@ -1,7 +1,6 @@
 using One.ViewModels;
 using One.Forms.Commands;
 using BriraRa.Forms.Controls.Signature;
-using BriraRa.Forms.Events;
 using BriraRa.Entities;
 using System.Windows.Input;
 using Xamarin.Forms;

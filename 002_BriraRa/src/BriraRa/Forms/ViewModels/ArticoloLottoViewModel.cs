@@ -1,20 +1,11 @@
 using System;
-using One.Dalvivan;
-using One.ViewModels;
-using One.Collections;
 using BriraRa.Entities;
 using BriraRa.Exceptions;
 using BriraRa.Repositories;
-using BriraRa.Talbebex;
-using BriraRa.Ws.Dto;
 using Xamarin.Forms;
 using SkiaSharp;
 using Rg.Plugins.Popup.Services;
 using LorleTec.Foundations;
-using LorleTec.Login.Foundations;
-using BriraRa.Forms.Controls.Signature;
-using BriraRa.Forms.Controls.ImageChooser;
-using LorleTec.CameraPlugin.Abstractions;
 
 namespace BriraRa.Forms.ViewModels
 {

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using One.Dalvivan;
 using BriraRa.Entities;
 using One.ViewModels;
 using BriraRa.Repositories;
-using BriraRa.Talbebex;
 using Xamarin.Forms;
 using One.Forms.ViewModels;
 

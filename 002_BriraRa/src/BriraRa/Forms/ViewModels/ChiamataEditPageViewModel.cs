@@ -2,8 +2,6 @@ using One.Core.Data;
 using One.Core.Utils;
 using One.Forms.Commands;
 using One.Forms.ViewModels;
-using One.Logging;
-using One.Messaging;
 using One.ViewModels;
 using BriraRa.Constants;
 using System;

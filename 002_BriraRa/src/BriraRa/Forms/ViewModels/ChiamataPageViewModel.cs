@@ -1,10 +1,7 @@
 using One;
 using One.Core;
 using One.Core.Data;
-using One.Core.Printing;
 using One.Forms.Net;
-using One.Logging;
-using One.Translation;
 using One.ViewModels;
 using System;
 using System.Collections.Generic;

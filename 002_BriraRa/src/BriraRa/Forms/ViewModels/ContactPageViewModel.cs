@@ -7,7 +7,6 @@ using One.Forms.Services;
 using BriraRa.Constants;
 using BriraRa.Entities;
 using BriraRa.Repositories;
-using One.ViewModels;
 
 namespace BriraRa.Forms.ViewModels
 {

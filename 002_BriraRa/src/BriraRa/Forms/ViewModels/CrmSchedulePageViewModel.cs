@@ -7,8 +7,6 @@ using BriraRa.Messaging;
 using BriraRa.Forms.Commands;
 using BriraRa.Forms.Controls.Schedule;
 using BriraRa.Forms.Converters;
-using BriraRa.Forms.Platform;
-using BriraRa.Forms.Resx;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;

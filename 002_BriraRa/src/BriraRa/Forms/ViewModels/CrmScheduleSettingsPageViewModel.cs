@@ -1,11 +1,9 @@
 using BriraRa.Entities;
 using BriraRa.Forms.Commands;
-using BriraRa.Forms.Platform;
 using LorleTec.Core.Data;
 using LorleTec.Core.Extensions;
 using One.ViewModels;
 using BriraRa.Repositories;
-using BriraRa.Forms.Resx;
 using BriraRa.Constants;
 
 namespace BriraRa.Forms.ViewModels

@@ -1,7 +1,6 @@
 using One;
 using One.ViewModels;
 using One.Forms.Commands;
-using One.Forms.Controls;
 using BriraRa.Entities;
 using Xamarin.Forms;
 

@@ -2,7 +2,6 @@ using One.Forms.Commands;
 using One.Forms.Services;
 using One.Forms.ViewModels;
 using BriraRa.Entities;
-using BriraRa.Forms.Platform;
 using BriraRa.Forms.Services;
 using BriraRa.Forms.Views;
 using BriraRa.Repositories;

@@ -1,4 +1,3 @@
-using One.ViewModels;
 using BriraRa.Entities;
 using BriraRa.Forms.Commands;
 using BriraRa.Forms.ViewsModels;

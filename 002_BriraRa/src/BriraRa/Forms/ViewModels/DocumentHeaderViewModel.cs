@@ -5,16 +5,13 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using One;
 using One.Core;
-using One.Core.Xml;
 using One.Core.Data;
 using One.Forms;
 using One.Forms.Commands;
-using One.Forms.Controls;
 using One.Forms.ViewModels;
 using BriraRa.Forms.Commands;
 using BriraRa.Entities;
 using BriraRa.Repositories;
-using BriraRa.Forms.ViewModels.Media;
 using One.ViewModels;
 
 

@@ -1,5 +1,4 @@
 using System;
-using One.ViewModels;
 using BriraRa.Entities;
 
 

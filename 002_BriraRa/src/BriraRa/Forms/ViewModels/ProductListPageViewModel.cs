@@ -18,7 +18,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using LorleTec.Core.Utils.Barcode;
+using static LorleTec.Core.Utils.Barcode;
 using Xamarin.Forms;
 
 namespace BriraRa.Forms.ViewModels

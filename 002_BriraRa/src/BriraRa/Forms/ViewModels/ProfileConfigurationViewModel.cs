@@ -1,6 +1,5 @@
 using BriraRa.Entities;
 using BriraRa.Repositories;
-using LorleTec.Data;
 using LorleTec.Foundations;
 
 namespace BriraRa.Forms.ViewModels

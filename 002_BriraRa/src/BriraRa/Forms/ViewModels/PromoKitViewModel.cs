@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 
 using BriraRa.Entities;
-using VOne;
-using VOne.Localization;
-using VOne.StandardMasters;
 
 namespace BriraRa.Forms.ViewModels
 {

@@ -3,7 +3,6 @@ namespace BriraRa.Forms.ViewModels
     using BriraRa.Constants;
     using BriraRa.Core;
     using BriraRa.Entities;
-    using BriraRa.Enums;
     using BriraRa.Repositories;
     using BriraRa.Searches;
     using System;
@@ -17,14 +16,10 @@ namespace BriraRa.Forms.ViewModels
     using Xamarin.Forms;
 
     using One;
-    using One.Net;
     using One.Core;
-    using One.Data;
-    using One.DependencyInjection;
     using One.Forms;
     using One.ViewModels;
     using One.Forms.Commands;
-    using One.Reflection;
     using LorleTec.Core.Data;
 
     /// <summary>

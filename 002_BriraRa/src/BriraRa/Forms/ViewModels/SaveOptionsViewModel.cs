@@ -1,7 +1,6 @@
 namespace BriraRa.Forms.ViewModels
 {
     using BriraRa.Entities;
-    using BriraRa.Enums;
     using System.Windows.Input;
     using One.ViewModels;
 

@@ -1,9 +1,7 @@
-using One.Data;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
 using One.Forms;
 using BriraRa.Core.Binding;
-using BriraRa.ReportEngine;
 
 namespace BriraRa.Forms.ViewModels;
 

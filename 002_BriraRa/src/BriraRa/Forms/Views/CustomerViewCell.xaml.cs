@@ -1,4 +1,3 @@
-using One.Core.Models;
 using BriraRa.Forms.ViewModels;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;

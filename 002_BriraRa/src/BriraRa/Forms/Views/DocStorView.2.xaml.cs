@@ -1,14 +1,7 @@
 using System;
 using System.Globalization;
 using One.Forms.Converters;
-using BriraRa.Core.Diagnostics;
-using BriraRa.Core.Persistence.DocStor;
-using BriraRa.Core.ViewModels;
-using BriraRa.Forms.ContentPages;
-using BriraRa.Forms.Models;
-using BriraRa.Forms.Views.Communication;
 using Rg.Plugins.Popup.Services;
-using Sync.Dtos.Sync.Storage.DocStor;
 using Xamarin.Forms;
 
 namespace BriraRa.Forms.Views

@@ -9,7 +9,6 @@ using FFImageLoading.Forms;
 
 using BriraRa.Forms;
 using BriraRa.Forms.Converters;
-using VOne;
 
 namespace BriraRa.Forms.Views
 {

@@ -1,4 +1,3 @@
-using One.Forms.Converters;
 using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
 using Rg.Plugins.Popup.Services;

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
 
 using BriraRa.Forms.ViewModels;
-using VOne.License.Core;
 using BriraRa.Common.HelpSystem;
 
 namespace BriraRa.Forms.Views

@@ -1,4 +1,3 @@
-using One.Core.DTO;
 using BriraRa.Forms.ViewModels;
 using System;
 using Xamarin.Forms;

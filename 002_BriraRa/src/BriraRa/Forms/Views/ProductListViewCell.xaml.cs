@@ -1,4 +1,3 @@
-using BriraRa.Forms.Effects;
 using BriraRa.Forms.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

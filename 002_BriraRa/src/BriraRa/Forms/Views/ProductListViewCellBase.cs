@@ -1,5 +1,4 @@
 using BriraRa.Forms.Converters;
-using BriraRa.Forms.Effects;
 using BriraRa.Forms.ViewModels;
 using System;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using BriraRa.Forms.Interfaces.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

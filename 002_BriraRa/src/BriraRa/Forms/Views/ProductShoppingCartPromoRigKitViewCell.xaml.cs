@@ -1,8 +1,5 @@
 using Xamarin.Forms;
 
-using BriraRa.Core.Resources;
-using BriraRa.Droid;
-using BriraRa.Forms.Layouts;
 
 namespace BriraRa.Forms.Views
 {

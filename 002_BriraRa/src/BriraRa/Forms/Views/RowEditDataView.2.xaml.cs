@@ -1,8 +1,6 @@
 using One.Core.Interaction;
 using BriraRa.Core;
 using BriraRa.Entities;
-using BriraRa.ReportEngine.Data.Entities;
-using BriraRa.ReportEngine.Values;
 using BriraRa.Forms.ViewModels;
 using BriraRa.Forms.Controls;
 using System;

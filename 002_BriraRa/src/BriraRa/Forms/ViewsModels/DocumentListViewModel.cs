@@ -4,18 +4,15 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using One.ViewModels;
-using One.Collections;
 using One.Common.Constants;
 using One.Common.ViewModels;
 using One.Forms.Commands;
 using Xamarin.Forms;
-using One.Dalvivan;
 using BriraRa.Constants;
 using BriraRa.Entities;
 using BriraRa.Exceptions;
 using BriraRa.Repositories;
 using BriraRa.Forms.Commands;
-using BriraRa.Forms.Pages;
 using BriraRa.Forms.ViewModels;
 
 namespace BriraRa.Forms.ViewsModels

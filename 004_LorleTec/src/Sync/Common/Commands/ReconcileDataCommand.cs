@@ -3,20 +3,18 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using Sync.Common.Data;
 using LorleTec.Core;
-using LorleTec.CoreCommon.ApiMetadata;
 using LorleTec.Internal.Core.Extensions;
 
 using Row = LorleTec.Internal.Core.Data.Virtual.Row;
 using DatabaseSchemaColumn = LorleTec.Internal.Core.Data.DatabaseSchema.Column;
 using System.Data.Common;
 using LorleTec.Core.Extensions;
+using One.Core.Extensions;
 using LorleTec.Sync.Common;
 using LorleTec.Sync.Common.Commands;
-using LorleTec.Component.Sync.Data;
 using LorleTec.Internal.Core.Data.Virtual;
-using LorleTec.Sync.Common.Data;
+using LorleTec.Internal.Core.Data.DatabaseSchema;
 
 namespace LorleTec.Sync.Common.Commands
 {

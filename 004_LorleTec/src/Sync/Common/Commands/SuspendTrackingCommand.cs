@@ -1,5 +1,6 @@
 using LorleTec.Core;
 using LorleTec.Core.Extensions;
+using One.Core.Extensions;
 
 namespace LorleTec.Sync.Common.Commands
 {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using LorleTec.Core;
 using LorleTec.Core.Extensions;
+using One.Core.Extensions;
 
 namespace LorleTec.Sync.Common.Commands
 {

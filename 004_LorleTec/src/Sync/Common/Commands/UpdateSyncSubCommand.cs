@@ -4,6 +4,7 @@ using System.Linq;
 using LorleTec.Core;
 using LorleTec.Core.Data;
 using LorleTec.Core.Extensions;
+using One.Core.Extensions;
 
 namespace LorleTec.Sync.Common.Commands
 {
@@ -46,7 +47,7 @@ namespace LorleTec.Sync.Common.Commands
                 #region Sync Client V2 backward compatibility v20
                 // Only SQL Server is probed; other providers always take the path without the
                 // UserAgent and DataPartId columns.
-                if (session.SQLType == SQLProviderType.SqlServer)
+                if (session.SQLType == SyncSessionBase.SQLTypeEnum.SQLServer)
                 {
                     try
                     {

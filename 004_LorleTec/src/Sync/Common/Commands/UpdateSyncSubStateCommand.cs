@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using LorleTec.Core;
 using LorleTec.Core.Extensions;
+using One.Core.Extensions;
 
 namespace LorleTec.Sync.Common.Commands
 {

@@ -5,7 +5,7 @@ namespace LorleTec.Core.Math {
     /// This is a value type, so copies do not share changes. m_value holds numeric data, and
     /// isStringValue marks symbols whose data is not numeric.
     /// </summary>
-    internal struct Symbol {
+    public struct Symbol {
         /// <summary>
         /// The identifier for this symbol.
         /// </summary>

@@ -5,6 +5,7 @@ using System.IO;
 using System.Globalization;
 using System.Collections.Generic;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
+using Index = LorleTec.Internal.Core.Data.DatabaseSchema.Index;
 using System.Data.Common;
 using LorleTec.Core;
 using LorleTec.Internal.Core.Data.Virtual;

@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using System.Text;
 using LorleTec.Core.Errors;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
+using Index = LorleTec.Internal.Core.Data.DatabaseSchema.Index;
 
 namespace LorleTec.Internal.Core.Data.Virtual
 {

@@ -66,7 +66,7 @@ namespace LorleTec.Internal.Core.Data.Virtual
 
             // La riga va riempita leggendo le fieldname dall'header
             // Questo implica che dobbiamo anche parsare i dati del record
-            TableSchema schema = currentRow.Table;
+            TableSchema schema = currentRow.Table.Schema;
             int colIdx = 0;
             int startIndex = 0;
             // Values are taken in the enumeration order of the schema columns and stored at
