@@ -99,8 +99,8 @@ namespace LorleTec.Reports
       {
         // Page variables go back to their default on every reset; report variables only on the
         // first one, so their totals carry across later resets.
-        if ((v.InitializationType == ReportVariabile.InitializationTypes.Page) ||
-            (firstInitialization && v.InitializationType == ReportVariabile.InitializationTypes.Report))
+        if ((v.InitializationType == ReportVariabile.InitializationTypes.Always) ||
+            (firstInitialization && v.InitializationType == ReportVariabile.InitializationTypes.OnStartPrinting))
         {
           v.Value = v.DefaultValue;
         }
@@ -595,10 +595,14 @@ namespace LorleTec.Reports
       IStorage storage = null;
       if (dt != null)
       {
-        // The sub-table is added to a new DataSet named after the field; DataTable.Add throws if
-        // the table already belongs to another DataSet.
-        DataSet ds = new DataSet(fieldName);
-        ds.Tables.Add(dt);
+        // The sub-table is added to a new DataSet named after the field, unless it already
+        // belongs to one (for example from an earlier copy of the same row).
+        DataSet ds = dt.DataSet;
+        if (ds == null)
+        {
+          ds = new DataSet(fieldName);
+          ds.Tables.Add(dt);
+        }
         storage = new DataSetStorage(ds, dt.TableName);
       }
       return storage;

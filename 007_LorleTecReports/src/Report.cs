@@ -448,7 +448,13 @@ namespace LorleTec.Reports
             }
             else if (storage.IsLastPage)
             {
-                renderedFooters += this.RenderSectionsDownToTop(sections.Where(section => section.Type == SectionType.Report_Footer), engine, storage, ref footer_top, ref availableHeight);
+                var reportFooterSections = sections.Where(section => section.Type == SectionType.Report_Footer);
+                // A report footer that no longer fits (the details filled the page, or the last
+                // section asked for a new page) goes on a page of its own.
+                if (reportFooterSections.Any() && reportFooterSections.Sum(section => section.Height) > availableHeight)
+                    storage.IsLastPage = false;
+                else
+                    renderedFooters += this.RenderSectionsDownToTop(reportFooterSections, engine, storage, ref footer_top, ref availableHeight);
             }
             // When footers were printed, EndY moves down to the footer band, so a host resumes
             // below it.

@@ -26,6 +26,8 @@ using BriraRa.Constants;
 using ConnectionTypes = One.Common.Constants.ConnectionTypes;
 using One.Common.Entities;
 using System.IO;
+using Messages = One.Core.Interaction.Messages;
+using ProfileConfiguration = BriraRa.Entities.ProfileConfiguration;
 
 namespace BriraRa
 {

@@ -4,6 +4,7 @@ using One.Forms;
 using BriraRa.Entities;
 using System.Collections.Generic;
 using System.IO;
+using ProfileConfiguration = BriraRa.Entities.ProfileConfiguration;
 
 namespace BriraRa
 {

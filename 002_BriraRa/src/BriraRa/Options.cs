@@ -2,17 +2,12 @@
 using Android.Content;
 using One.Common;
 using One.Common.Constants;
-using One.DataLayer.Soap;
-using One.MobileAppForms.Templates;
-using One.MobileAppForms.Templates.Interfaces;
 using One.Repositories;
 using BriraRa.Constants;
 using System;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using XWALib.Extensions.Controls;
-using static One.MobileAppForms.Templates.Interfaces.ISyncGeneric;
 #endregion
 
 namespace BriraRa

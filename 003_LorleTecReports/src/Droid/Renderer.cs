@@ -5,11 +5,11 @@ using Android.Text;
 
 using LorleTec.Reports;
 
-using LorleTec.Reports.LorleTec.Core;
+using LorleTec.Core;
 
 using PointF = Android.Graphics.PointF;
 
-namespace LorleTec.Reports.Droid
+namespace LorleTec.Reports.Renders
 {
     /// <summary>
     /// Implements IRender on an Android canvas. Report coordinates are whole millimetres and are
@@ -81,7 +81,7 @@ namespace LorleTec.Reports.Droid
             // that paint. The returned X is the anchor that matches the alignment.
             int refX = ToNativeAlignment(textPaint, alignment, rect);
 
-            var textRect = new global::LorleTec.Reports.LorleTec.Core.TextRect(textPaint);
+            var textRect = new global::LorleTec.Core.TextRect(textPaint);
 
             // The box size goes through millimetersToPixels, while positions go through
             // millimetersToPoints and the axis scale. The two do not change together when the
@@ -191,7 +191,7 @@ namespace LorleTec.Reports.Droid
         {
             switch (alignment)
             {
-                case global::LorleTec.Reports.StringAlignment.Far:
+                case global::LorleTec.Reports.StringAlignment.Right:
                     txt.TextAlign = Android.Graphics.Paint.Align.Right;
                     return rect.X + rect.Width;
                 case global::LorleTec.Reports.StringAlignment.Center:

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Content;
-using Android.Runtime;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data.Virtual;
@@ -10,7 +8,6 @@ using LorleTec.Sync.One.Groups;
 using System.Web;
 using LorleTec.Internal.Core.Extensions;
 using System.Xml.Serialization;
-using static LorleTec.Internal.Core.Core.Constants;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 
 namespace LorleTec.Sync.One.Tables

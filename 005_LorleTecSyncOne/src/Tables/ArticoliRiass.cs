@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Android.Content;
-using Android.Runtime;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data.Virtual;
@@ -9,7 +7,6 @@ using LorleTec.Sync.One.Groups;
 using System.Web;
 using LorleTec.Internal.Core.Extensions;
 using System.Xml.Serialization;
-using static LorleTec.Internal.Core.Core.Constants;
 using LorleTec.Internal.Core.Data.DatabaseSchema;
 
 namespace LorleTec.Sync.One.Tables

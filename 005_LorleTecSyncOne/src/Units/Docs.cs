@@ -735,7 +735,7 @@ CONSTRAINT PK_DocRigDet PRIMARY KEY(
                             // there are no rows, nothing is added.
                             if (ordinals == null)
                             {
-                                ordinals = dataTable.GetOrdinals(reader);
+                                ordinals = dataTable.GetOrdinals(reader, false);
                             }
 
                             LorleTec.Internal.Core.Data.Virtual.Row dataRow = dataTable.LoadRow(reader, ordinals);

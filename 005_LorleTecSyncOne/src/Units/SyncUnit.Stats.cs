@@ -8,7 +8,7 @@ namespace LorleTec.Sync.One.Units
     using LorleTec.Internal.Core.Data.Virtual;
     using LorleTec.Internal.Core.Extensions;
     using LorleTec.Sync.Common;
-    using static LorleTec.Sync.One.Units.SyncUnit;
+    using DatabaseSchema = LorleTec.Internal.Core.Data.DatabaseSchema;
 
     /// <summary>
     /// Sync unit for sales statistics: the Stat headers, their StatViste views and their StatVal
@@ -351,7 +351,7 @@ CONSTRAINT PK_StatVal PRIMARY KEY(
             {
                 DataSelectOne dataSelectOne;
 
-                dataSelectOne = base.DataHolder.DataSelects[dataSelectName];
+                dataSelectOne = (DataSelectOne)base.DataHolder.DataSelects[dataSelectName];
 
                 string codAge;
 

@@ -21,6 +21,11 @@ public static class ConversionsExtensions
         return Conversions.EncodeData(data);
     }
 
+    public static T ChangeType<T>(this object value)
+    {
+        return Conversions.ChangeType<T>(value);
+    }
+
     public static bool ToBool(this string data)
     {
         return Conversions.ToBool(data);

@@ -3,7 +3,6 @@ using System.Data.Common;
 using One.Core.Extensions;
 using LorleTec.Core.Extensions;
 using One.Core.Data;
-using LorleTec.Core.Config;
 using LorleTec.Core;
 
 namespace BriraRa.Data {

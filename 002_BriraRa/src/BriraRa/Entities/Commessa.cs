@@ -142,6 +142,18 @@ namespace BriraRa.Entities
 		}
 
 		/// <summary>
+		/// The line shown under the description in lists: the code, then the customer when the
+		/// job is linked to one, e.g. "C01 - Rossi Srl".
+		/// </summary>
+		public string Details
+		{
+			get
+			{
+				return anaCod != 0 ? $"{Key.Cod} - {Anag?.RagSoc}" : Key.Cod;
+			}
+		}
+
+		/// <summary>
 		/// Created on first access and bound to the same storage, so later BindTo calls must carry
 		/// it along too.
 		/// </summary>

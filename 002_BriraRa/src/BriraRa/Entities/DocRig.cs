@@ -852,7 +852,7 @@ namespace BriraRa.Entities
                         }
                         // Discounts and commission are proposed only for Normale and Omaggio rows.
                         // Other omaggio types keep zero discounts and commission.
-                        if (this.TipoOmag == (byte)TipoOrdineMagazzino.Normale || this.TipoOmag == (byte)TipoOrdineMagazzino.Omaggio)
+                        if (this.TipoOmag == (byte)TipiOmag.Normale || this.TipoOmag == (byte)TipiOmag.Omaggio)
                         {
                             sco1 = list.Sco1;
                             sco2 = list.Sco2;
@@ -938,7 +938,7 @@ namespace BriraRa.Entities
                     {
                         // The VAT code is proposed again only when switching to Normale. Other
                         // omaggio types keep the current code.
-                        if (this.TipoOmag == (byte)TipoOrdineMagazzino.Normale)
+                        if (this.TipoOmag == (byte)TipiOmag.Normale)
                         {
                             this.PropCodIva(); // solo in normale
                         }
@@ -1771,12 +1771,12 @@ namespace BriraRa.Entities
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            // A change of PromoCod or PromoRig outside initialization drops the cached promo, so
+            // A change of PromoCod or PromoRiga outside initialization drops the cached promo, so
             // the next read of Promo loads the new one.
             if (!this.Initializing)
             {
                 // Reset relations with Promo entity.
-                if ((e.PropertyName == "PromoCod" || e.PropertyName == "PromoRig") && promoRelation != null)
+                if ((e.PropertyName == "PromoCod" || e.PropertyName == "PromoRiga") && promoRelation != null)
                 {
                     promoRelation.Reset();
                     NotifyPropertyChanged(() => Promo);

@@ -7,6 +7,7 @@ using One.Common.Entities;
 using One.Core;
 using One.Core.Data;
 using BriraRa.Repositories;
+using BriraRa.Constants;
 using LorleTec.Core.Data;
 using BriraRa.Exceptions;
 using System.Data.SqlTypes;

@@ -1,5 +1,4 @@
 using One.Core.Data;
-using Xamarin.CommunityToolkit.ObjectModel;
 using BriraRa.Constants;
 using BriraRa.Repositories;
 using One.Repositories;
@@ -142,7 +141,7 @@ namespace BriraRa.Entities
                 if (base.CodPag != value)
                 {
                     base.CodPag = value;
-                    tbPaga = new TbPagaRepository(storage).Read(new TbPagaKey(key.Az, base.CodPag));
+                    tbPaga = new TbPagaRepository((OneStorage)storage).Read(new TbPagaKey(key.Az, base.CodPag));
                     if (!Initializing || !Exists)
                         ScoComm = tbPaga.Sco;
                 }
@@ -162,7 +161,7 @@ namespace BriraRa.Entities
                 if (base.CodCauTra != value)
                 {
                     base.CodCauTra = value;
-                    tbCauTra = new TbCauTraRepository(storage).Read(new TbCauTraKey(key.Az, base.CodCauTra));
+                    tbCauTra = new TbCauTraRepository((OneStorage)storage).Read(new TbCauTraKey(key.Az, base.CodCauTra));
                 }
             }
         }
@@ -180,7 +179,7 @@ namespace BriraRa.Entities
                 if (base.CodVett != value)
                 {
                     base.CodVett = value;
-                    tbVett = new TbVettRepository(storage).Read(new TbVettKey(key.Az, base.CodVett));
+                    tbVett = new TbVettRepository((OneStorage)storage).Read(new TbVettKey(key.Az, base.CodVett));
                 }
             }
         }
@@ -198,7 +197,7 @@ namespace BriraRa.Entities
                 if (base.CodPorto != value)
                 {
                     base.CodPorto = value;
-                    tbPorto = new TbPortoRepository(storage).Read(new TbPortoKey(key.Az, base.CodPorto));
+                    tbPorto = new TbPortoRepository((OneStorage)storage).Read(new TbPortoKey(key.Az, base.CodPorto));
                 }
 
             }
@@ -610,34 +609,34 @@ namespace BriraRa.Entities
         /// </summary>
         public override void BindTo(ILocalStorage storage)
         {
-            TbDocTipoRepository = new TbDocTipoRepository(storage);
-            TbDocProRepository = new TbDocProRepository(storage);
-            AnagRepository = new AnagRepository(storage);
-            ArticoliRepository = new ArticoliRepository(storage);
-            ArticoliUmRepository = new ArticoliUmRepository(storage);
-            TbCauMagRepository = new TbCauMagRepository(storage);
-            TbIvaRepository = new TbIvaRepository(storage);
-            ProgrAnagRepository = new ProgrAnagRepository(storage);
-            ListiniRepository = new ListiniRepository(storage);
-            ScontiRepository = new ScontiRepository(storage);
-            ScadenRepository = new ScadenRepository(storage);
-            ScadenPagRepository = new ScadenPagRepository(storage);
+            TbDocTipoRepository = new TbDocTipoRepository((OneStorage)storage);
+            TbDocProRepository = new TbDocProRepository((OneStorage)storage);
+            AnagRepository = new AnagRepository((OneStorage)storage);
+            ArticoliRepository = new ArticoliRepository((OneStorage)storage);
+            ArticoliUmRepository = new ArticoliUmRepository((OneStorage)storage);
+            TbCauMagRepository = new TbCauMagRepository((OneStorage)storage);
+            TbIvaRepository = new TbIvaRepository((OneStorage)storage);
+            ProgrAnagRepository = new ProgrAnagRepository((OneStorage)storage);
+            ListiniRepository = new ListiniRepository((OneStorage)storage);
+            ScontiRepository = new ScontiRepository((OneStorage)storage);
+            ScadenRepository = new ScadenRepository((OneStorage)storage);
+            ScadenPagRepository = new ScadenPagRepository((OneStorage)storage);
 
             anag = new HasOneRelation<Anag>(() => AnagRepository.Read(new AnagKey(key.Az, AnaTipo, AnaCod)));
-            anagDest = new HasOneRelation<AnagDest>(() => new AnagDestRepository(storage).Read(new AnagDestKey(Key.Az, AnaTipo, AnaCod, CodDest)));
-            tbMagsAnag = new HasManyRelation<TbMag>(() => new TbMagRepository(storage).GetAll(key.Az, AnaTipo, AnaCod).ToList());
-            tbListino = new HasOneRelation<TbListino>(() => new TbListiniRepository(storage).Read(new TbListinoKey(Key.Az, CodList)));
-            tbDocPro = new HasOneRelation<TbDocPro>(() => new TbDocProRepository(storage).Read(new TbDocProKey(Key.Az, CodDocPro)));
+            anagDest = new HasOneRelation<AnagDest>(() => new AnagDestRepository((OneStorage)storage).Read(new AnagDestKey(Key.Az, AnaTipo, AnaCod, CodDest)));
+            tbMagsAnag = new HasManyRelation<TbMag>(() => new TbMagRepository((OneStorage)storage).GetAll(key.Az, AnaTipo, AnaCod).ToList());
+            tbListino = new HasOneRelation<TbListino>(() => new TbListiniRepository((OneStorage)storage).Read(new TbListinoKey(Key.Az, CodList)));
+            tbDocPro = new HasOneRelation<TbDocPro>(() => new TbDocProRepository((OneStorage)storage).Read(new TbDocProKey(Key.Az, CodDocPro)));
             // The agent table is read from the application store, not from the storage passed in.
             tbAgente = new HasOneRelation<TbAgente>(() => new TbAgentiRepository(Application.Current.One).Read(new TbAgenteKey(Key.Az, CodAge)));
             scadenPagsRelation = new HasManyRelation<ScadenPag>(() =>
                 {
                     var lista = new List<ScadenPag>();
-                    lista.AddRange(new ScadenPagRepository(storage).GetAllDocPags(Key, true));
+                    lista.AddRange(new ScadenPagRepository((OneStorage)storage).GetAllDocPags(Key, true));
                     return lista;
                 });
 
-            TbAzienda compAnag = new TbAziendeRepository(storage).Read(key.Az);
+            TbAzienda compAnag = new TbAziendeRepository((OneStorage)storage).Read(key.Az);
             percMar = compAnag.PercMar;
 
             base.BindTo(storage);
@@ -679,7 +678,7 @@ namespace BriraRa.Entities
             // This is later set again in PropDatiCliente once the customer's source document is
             // known.
             CodCauTra = TbDocPro.CodCauTra;
-            TbMag tbMag=new TbMagRepository(storage).Read(new TbMagKey(key.Az, Application.Current.CurrentProfile.TbAgente.CodMag));
+            TbMag tbMag=new TbMagRepository((OneStorage)storage).Read(new TbMagKey(key.Az, Application.Current.CurrentProfile.TbAgente.CodMag));
             CicloXE = tbMag.CicloXE;
             this.IdTurno = Application.Current.CurrentProfile.TbAgente.IdUltTurno;
             PropDatiCliente();
@@ -700,7 +699,7 @@ namespace BriraRa.Entities
             else
             {
                 // Provenienza da DocumentType...
-                var list = new TbDocProRepository(storage).GetAll(tbDocTipo.DocTipo, "", Key.Serie).ToList();
+                var list = new TbDocProRepository((OneStorage)storage).GetAll(tbDocTipo.DocTipo, "", Key.Serie).ToList();
                 TbDocPro tbDocPro = (list.Count > 0) ? list[0]: null;
                 if (tbDocPro != null && tbDocPro.Exists)
                     this.CodDocPro = tbDocPro.Key.Cod;
@@ -827,11 +826,11 @@ namespace BriraRa.Entities
         {
             if (changedPropertyName == "CodCauTra")
             {
-                this.TbCauTra = new TbCauTraRepository(storage).Read(new TbCauTraKey(key.Az, CodCauTra ?? ""));
+                this.TbCauTra = new TbCauTraRepository((OneStorage)storage).Read(new TbCauTraKey(key.Az, CodCauTra ?? ""));
             }
             else if (changedPropertyName == "CodPag")
             {
-                this.TbPaga = new TbPagaRepository(storage).Read(new TbPagaKey(key.Az, CodPag ?? ""));
+                this.TbPaga = new TbPagaRepository((OneStorage)storage).Read(new TbPagaKey(key.Az, CodPag ?? ""));
 
                 // ScoComm is also set here from the same table, since the property change reaches
                 // this method too.
@@ -840,11 +839,11 @@ namespace BriraRa.Entities
             }
             else if (changedPropertyName == "CodVett")
             {
-                this.TbVett = new TbVettRepository(storage).Read(new TbVettKey(key.Az, CodVett ?? ""));
+                this.TbVett = new TbVettRepository((OneStorage)storage).Read(new TbVettKey(key.Az, CodVett ?? ""));
             }
             else if (changedPropertyName == "CodPorto")
             {
-                this.TbPorto = new TbPortoRepository(storage).Read(new TbPortoKey(key.Az, CodPorto ?? ""));
+                this.TbPorto = new TbPortoRepository((OneStorage)storage).Read(new TbPortoKey(key.Az, CodPorto ?? ""));
             }
             else if (changedPropertyName == "AnaCod")
             {
@@ -887,7 +886,7 @@ namespace BriraRa.Entities
 
             if (AnaCod != 0)
             {
-                var docTesRepo = new DocTesRepository(storage);
+                var docTesRepo = new DocTesRepository((OneStorage)storage);
 
                 TotDdtSosp = docTesRepo.GetTotImportoDocumenti(AnaTipo, AnaCod, CodDest);
                 // The open invoice amount is the invoiced total minus what has already been paid
@@ -1426,7 +1425,7 @@ namespace BriraRa.Entities
             decimal totSco;
             decimal totReso;
 
-            DocTesRepository tesrepo = new DocTesRepository(storage);
+            DocTesRepository tesrepo = new DocTesRepository((OneStorage)storage);
             tesrepo.GetTotRes(AnaTipo, AnaCod, CodDest, Data.Month, out totFat, out totSco, out totReso);
             // The allowed return is a percentage of the month's invoiced amount plus discounts,
             // rounded to money. For example, (1000 + 200) * 5 / 100 = 60. With a percentage of 0,
@@ -1565,7 +1564,7 @@ namespace BriraRa.Entities
         private decimal GetTotIncassoFat()
         {
             // The flag false excludes unpaid returned items, and the flag true selects them.
-            return new ScadenPagRepository(storage).GetAll(key, false).Sum(scadenPag => scadenPag.ImpPag);
+            return new ScadenPagRepository((OneStorage)storage).GetAll(key, false).Sum(scadenPag => scadenPag.ImpPag);
         }
 
         /// <summary>
@@ -1573,7 +1572,7 @@ namespace BriraRa.Entities
         /// </summary>
         private decimal GetTotIncassoIns()
         {
-            return new ScadenPagRepository(storage).GetAll(key, true).Sum(scadenPag => scadenPag.ImpPag);
+            return new ScadenPagRepository((OneStorage)storage).GetAll(key, true).Sum(scadenPag => scadenPag.ImpPag);
         }
         #endregion
     }

@@ -722,7 +722,7 @@ namespace BriraRa.Entities
             this.TotProv1 = totProvAge1;
             this.TotImpNoPromo = castaliq.Sum(item => item.Value.ImpNoPromo);
             this.TotProv1NoPromo = totProvAge1NoPromo;
-            if (Application.Current.Options.CheckMarOp != Constants.CheckMarOP.NoChk)
+            if (Application.Current.Options.CheckMarOp != Constants.OptionGenericCheck.NoCheck)
                 this.TotMarOp = totImpAcq + ((totImpAcq * percMar) / 100);
 
 

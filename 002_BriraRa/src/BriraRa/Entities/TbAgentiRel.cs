@@ -1,7 +1,6 @@
 using One.Core.Data;
 using One.Common.Entities;
 using System;
-using XLabs.Forms.Mvvm;
 
 namespace BriraRa.Entities
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BriraRa.Common.UI;
 using BriraRa.Entities;
-using BriraRa.Forms.Extensions;
 using BriraRa.Forms.Platform;
 using BriraRa.Forms.ViewModels;
 using BriraRa.Forms.Views;
@@ -23,6 +22,9 @@ using One.Core.Data;
 using One.Forms;
 using One.Forms.Platform;
 using Rg.Plugins.Popup.Extensions;
+using MasterDetailPage = Xamarin.Forms.MasterDetailPage;
+using MenuItem = BriraRa.Common.UI.MenuItem;
+using Page = Xamarin.Forms.Page;
 
 namespace BriraRa.Forms
 {

@@ -31,7 +31,7 @@ namespace BriraRa.Forms
             // Any failure here is reported as a message rather than escaping the UI event handler.
             try
             {
-                var attiv = e.ScheduleEvent.BindingContext as Entities.Attiv;
+                var attiv = e.ScheduleEvent.BindingContext as BriraRa.Entities.Attiv;
                 var parameter = new EventEditCommandParameter(viewModel, attiv.Key);
                 // A command that cannot execute is skipped silently.
                 if (viewModel.EventEditCommand.CanExecute(parameter))

@@ -1,4 +1,3 @@
-using One.Forms.Extensions;
 using BriraRa.Forms.Commands;
 using BriraRa.Forms.Controls.Schedule;
 using BriraRa.Forms.ViewModels;

@@ -22,7 +22,7 @@ namespace BriraRa.Forms {
             InitializeComponent();
             Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, "Indietro");
             // Swiping is turned off so horizontal gestures inside tabs don't switch pages.
-            this.On<Android>().SetIsSwipePagingEnabled(false);
+            this.On<Xamarin.Forms.PlatformConfiguration.Android>().SetIsSwipePagingEnabled(false);
         }
 
         public CustomerDetailsPage(Anag anag)

@@ -172,7 +172,7 @@ namespace BriraRa.Forms
 
                             var anagViewModel = new CustomerPageViewModel(this.Navigation, anag);
 
-                            var page = new CustomerPage(anagViewModel, isNewCustomer: true);
+                            var page = new CustomerPage(anagViewModel, allowEdit: true);
                             page.Cancel += async (ps, pe) =>
                             {
                                 try

@@ -4,7 +4,6 @@ using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using Sync;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

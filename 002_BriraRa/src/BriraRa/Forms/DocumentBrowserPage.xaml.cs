@@ -160,7 +160,7 @@ namespace BriraRa.Forms
 			}
         }
 
-        void ListViewDocuments_PropertyChanging(object sender, PropertyChangingEventArgs e)
+        void ListViewDocuments_PropertyChanging(object sender, Xamarin.Forms.PropertyChangingEventArgs e)
         {	
 			if(e.PropertyName == "SelectedItem")
 			{
@@ -219,7 +219,7 @@ namespace BriraRa.Forms
         {
             // This assumes the group header Grid's first gesture recognizer is the
             // TapGestureRecognizer whose CommandParameter is bound to Key.
-            var doc = ((TapGestureRecognizer)((Grid)sender).GestureRecognizers[0]).CommandParameter as Entities.DocTesEntity;
+            var doc = ((TapGestureRecognizer)((Grid)sender).GestureRecognizers[0]).CommandParameter as BriraRa.Entities.DocTesEntity;
             if (doc != null)
                 viewModel.DocumentList.SelectItem(doc.Key);
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
-using BriraRa.Forms.Helpers;
 using BriraRa.Forms.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

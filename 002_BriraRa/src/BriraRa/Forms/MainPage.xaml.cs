@@ -14,17 +14,17 @@ namespace BriraRa.Forms {
             else
                 this.Padding = new Thickness(0, 0, 0, 0);
 
-            if (BriraRa.Forms.Application.Current.UserPreferences.ShowTipWelcome)
+            if (BriraRa.Application.Current.UserPreferences.ShowTipWelcome)
                 this.AddTip();
 
             NavigationPage.SetBackButtonTitle(this, "One");
-            Title = BriraRa.Forms.Application.Current.Title;
-            BriraRa.Forms.Application.Current.StatusChanged += Instance_StatusChanged;
-            BriraRa.Forms.Application.Current.ProfileChanged += Instance_ProfileChanged;
-            tipButton.IconImageSource = BriraRa.Forms.Application.Current.Help == null ? "TipIconNoHelp.png" : "TipIcon.png";
+            Title = BriraRa.Application.Current.Title;
+            BriraRa.Application.Current.StatusChanged += Instance_StatusChanged;
+            BriraRa.Application.Current.ProfileChanged += Instance_ProfileChanged;
+            tipButton.IconImageSource = BriraRa.Application.Current.Help == null ? "TipIconNoHelp.png" : "TipIcon.png";
 
-            BriraRa.Forms.Application.Current.PropertyChanged += App_PropertyChanged;
-            BriraRa.Forms.Application.Current.SpeechService.PropertyChanged += SpeechService_PropertyChanged;
+            BriraRa.Application.Current.PropertyChanged += App_PropertyChanged;
+            BriraRa.Application.Current.SpeechService.PropertyChanged += SpeechService_PropertyChanged;
 
             InitializeWidgets();
             UpdateSpeechStatusInfo();
@@ -43,7 +43,7 @@ namespace BriraRa.Forms {
             // WaitingCommand.
             BackgroundColor = Color.Transparent;
 
-            switch (BriraRa.Forms.Application.Current.SpeechService.Status) {
+            switch (BriraRa.Application.Current.SpeechService.Status) {
                 case One.Forms.Services.SpeechServiceStatus.Disabled :
                     imageSpeech.IsVisible = false;
                     imageSpeech.IsEnabled = false;
@@ -82,7 +82,7 @@ namespace BriraRa.Forms {
             App.Current.InvokeOnMainThread(() => {
                 // Help counts as available only when Help and its Index are both set; the
                 // constructor checks only Help.
-                tipButton.IconImageSource = BriraRa.Forms.Application.Current.Help == null || BriraRa.Forms.Application.Current.Help.Index == null ? "TipIconNoHelp.png" : "TipIcon.png";
+                tipButton.IconImageSource = BriraRa.Application.Current.Help == null || BriraRa.Application.Current.Help.Index == null ? "TipIconNoHelp.png" : "TipIcon.png";
             });
         }
 
@@ -102,7 +102,7 @@ namespace BriraRa.Forms {
                     // the page has appeared or the profile has changed rather than during that
                     // transition.
                     await System.Threading.Tasks.Task.Delay(500);
-                    master.IsPresented = BriraRa.Forms.Application.Current.DevicePreferences.MenuPinned;
+                    master.IsPresented = BriraRa.Application.Current.DevicePreferences.MenuPinned;
                 });
             }
         }
@@ -127,7 +127,7 @@ namespace BriraRa.Forms {
 
             // Today's figures need both permission to emit documents and the device preference;
             // either one being false leaves the widget out.
-            if (Application.Current.CanEmitDocuments && BriraRa.Forms.Application.Current.DevicePreferences.ShowTodayStats) {
+            if (Application.Current.CanEmitDocuments && BriraRa.Application.Current.DevicePreferences.ShowTodayStats) {
                 var todayStatsView = new BriraRa.Forms.Views.Widgets.TodayStatsView() {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.Start,
@@ -137,7 +137,7 @@ namespace BriraRa.Forms {
 
             // The schedule widget also needs the Crm module licence, so an unlicensed user never
             // sees it even with the preference on.
-            if (Application.Current.HasModuleLicensed(BriraRa.Constants.LicenseModules.Crm) && BriraRa.Forms.Application.Current.DevicePreferences.ShowTodaySchedule) {
+            if (Application.Current.HasModuleLicensed(BriraRa.Constants.LicenseModules.Crm) && BriraRa.Application.Current.DevicePreferences.ShowTodaySchedule) {
                 var todayScheduleView = new BriraRa.Forms.Views.Widgets.TodayScheduleView() {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -154,7 +154,7 @@ namespace BriraRa.Forms {
         }
 
         private void Instance_StatusChanged(object sender, EventArgs e) {
-            Title = BriraRa.Forms.Application.Current.Title;
+            Title = BriraRa.Application.Current.Title;
         }
 
         private void AddTip() {
@@ -164,7 +164,7 @@ namespace BriraRa.Forms {
             // preference is handled by Try.Execute and does not reach the UI.
             tip.Closed += (object sender, EventArgs e) => {
                 One.Core.Try.Execute(() => {
-                    BriraRa.Forms.Application.Current.UserPreferences.ShowTipWelcome = false;
+                    BriraRa.Application.Current.UserPreferences.ShowTipWelcome = false;
                 });
             };
         }
@@ -179,19 +179,19 @@ namespace BriraRa.Forms {
             try {
                 // Tries one refresh when help is missing, then checks again; a second failure is
                 // treated as having no connection.
-                if (BriraRa.Forms.Application.Current.Help == null || BriraRa.Forms.Application.Current.Help.Index == null) {
-                    await BriraRa.Forms.Application.Current.RefreshHelp();
+                if (BriraRa.Application.Current.Help == null || BriraRa.Application.Current.Help.Index == null) {
+                    await BriraRa.Application.Current.RefreshHelp();
                 }
 
-                if (BriraRa.Forms.Application.Current.Help == null || BriraRa.Forms.Application.Current.Help.Index == null) {
-                    BriraRa.Forms.Application.Current.Messages.Info("Internet sembra non funzionare, l'help online è disponibile solo quando si è connessi ad internet.");
+                if (BriraRa.Application.Current.Help == null || BriraRa.Application.Current.Help.Index == null) {
+                    BriraRa.Application.Current.Messages.Info("Internet sembra non funzionare, l'help online è disponibile solo quando si è connessi ad internet.");
                     return;
                 }
 
                 await this.Navigation.PushPopupAsync(new BriraRa.Forms.HelpBrowserPopupPage());
             }
             catch (Exception exception) {
-                BriraRa.Forms.Application.Current.Messages.Error(exception);
+                BriraRa.Application.Current.Messages.Error(exception);
             }
         }
 
@@ -204,7 +204,7 @@ namespace BriraRa.Forms {
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(page);
             }
             catch (Exception exception) {
-                BriraRa.Forms.Application.Current.Messages.Error(exception);
+                BriraRa.Application.Current.Messages.Error(exception);
             }
         }
 

@@ -6,6 +6,7 @@ namespace BriraRa.Forms
     using BriraRa.Forms.Views;
     using PanCardView;
     using Xamarin.Forms;
+    using Application = BriraRa.Application;
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]

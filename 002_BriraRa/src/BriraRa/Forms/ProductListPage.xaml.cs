@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using BriraRa.Constants;
 using BriraRa.Entities;
-using BriraRa.Forms.ContentPages;
 using BriraRa.Forms.ViewModels;
 using BriraRa.Forms.Views;
 using BriraRa.Repositories;

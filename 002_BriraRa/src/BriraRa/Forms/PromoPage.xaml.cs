@@ -22,6 +22,8 @@ namespace BriraRa.Forms
         private PromoPage()
         {
             InitializeComponent();
+            // The rows are built by the promotion row template.
+            listViewPromos.ItemTemplate = new DataTemplate(() => new nk().LoadDataTemplate());
             if (Device.RuntimePlatform == Device.Android)
             {
                 // Devices whose model name starts with "SM-" get the default keyboard on both

@@ -6,7 +6,6 @@ using One.Forms;
 using BriraRa.Forms.ViewModels;
 using BriraRa.Forms.Views;
 
-using static BriraRa.Forms.Services.DimensionService;
 
 namespace BriraRa.Forms
 {

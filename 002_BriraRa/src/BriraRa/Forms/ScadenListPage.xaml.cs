@@ -5,9 +5,7 @@ using One.Forms;
 
 using System;
 using Xamarin.Forms;
-using One.Core.Messages;
-using One.Core.Sync;
-using BriraRa.Services.SM;
+using Xamarin.Forms.Xaml;
 
 namespace BriraRa.Forms {
 	[XamlCompilation( XamlCompilationOptions.Compile )]

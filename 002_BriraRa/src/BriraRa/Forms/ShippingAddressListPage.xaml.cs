@@ -54,9 +54,9 @@ namespace BriraRa.Forms
             #endregion data
 
             #region commands
-            // The add button exists only for agents whose PrivGeAnagra is not None; without it the
+            // The add button exists only for agents whose PrivGeAnagra is not 0; without it the
             // page is read-only.
-            if (Application.Current.CurrentProfile.TbAgente.PrivGeAnagra != Entities.AgentiPrivileges.None)
+            if (Application.Current.CurrentProfile.TbAgente.PrivGeAnagra != 0)
             {
                 this.toolbarItemNewAddress = new ToolbarItem
                 {
@@ -67,17 +67,17 @@ namespace BriraRa.Forms
                 {
                     // A temporary key is built from the company and the customer's type and code,
                     // so the destination belongs to this customer before it is saved.
-                    var newAnagDestKey = Entities.AnagDestKey.CreateNewTempKey(
+                    var newAnagDestKey = BriraRa.Entities.AnagDestKey.CreateNewTempKey(
                         Application.Current.One.CodAz,
                         anag.Key.Tipo,
                         anag.Key.Cod);
 
-                    var anagDest = new Entities.AnagDest(newAnagDestKey)
+                    var anagDest = new BriraRa.Entities.AnagDest(newAnagDestKey)
                     {
                         CodAge = Application.Current.CurrentProfile.CodAge
                     };
 
-                    var page = new ShippingAddressPage(anagDest, isNew: true);
+                    var page = new ShippingAddressPage(anagDest, allowEdit: true);
 
                     page.Cancel += (ps, pe) =>
                     {

@@ -20,7 +20,7 @@ namespace BriraRa.Forms {
             InitializeComponent();            
         }
 
-        public ShippingAddressPage(Entities.AnagDest anagDest, bool allowEdit = false) : this() {
+        public ShippingAddressPage(BriraRa.Entities.AnagDest anagDest, bool allowEdit = false) : this() {
 
             this.Title = anagDest.Exists ? "Informazioni destinazione" : "Nuova destinazione";
             this.allowEdit = allowEdit;
@@ -89,7 +89,7 @@ namespace BriraRa.Forms {
         /// field and returns false with that field's message. Fields without a case below leave the
         /// message empty.
         /// </summary>
-        private bool IsValid(Entities.AnagDest anag, out string errorMessage)
+        private bool IsValid(BriraRa.Entities.AnagDest anag, out string errorMessage)
         {
 
             errorMessage = "";

@@ -18,7 +18,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Application = BriraRa.Forms.Application;
+using Application = BriraRa.Application;
 using ErrorEventArgs = One.Core.ErrorEventArgs;
 
 namespace BriraRa.Forms

@@ -22,7 +22,7 @@ namespace BriraRa.Repositories
 		public override void Create(Cart entity)
 		{
 			EnsureCartHasDocument(entity);
-			DocumentiRepository docRepos = new DocumentiRepository(storage);
+			DocumentiRepository docRepos = new DocumentiRepository((OneStorage)storage);
 			if (!entity.Documento.Exists)
 				docRepos.Create(entity.Documento);
 			else
@@ -38,7 +38,7 @@ namespace BriraRa.Repositories
 			int count = 0;
 
 			EnsureCartHasDocument(entity);
-			DocumentiRepository docRepos = new DocumentiRepository(storage);
+			DocumentiRepository docRepos = new DocumentiRepository((OneStorage)storage);
 			if (!entity.Documento.Exists)
 			{
 				docRepos.Create(entity.Documento);
@@ -52,7 +52,7 @@ namespace BriraRa.Repositories
 		public override int Delete(Cart entity)
 		{
 			EnsureCartHasDocument(entity);
-			return new DocumentiRepository(storage).Delete(entity.Documento);
+			return new DocumentiRepository((OneStorage)storage).Delete(entity.Documento);
 		}
 
 		/// <summary>

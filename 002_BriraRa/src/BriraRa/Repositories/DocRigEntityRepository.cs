@@ -192,7 +192,7 @@ namespace BriraRa.Repositories
 				sqlWhere.AppendFormat(" AND DocTes.CodDest = {0}", options.AnagDestKey.Cod.ToSql());
 			}
 
-			if (options.SyncState != SyncState.None)
+			if (options.SyncState != DocSyncState.Undefined)
 			{
 				sqlWhere.AppendFormat(" AND DocTes.SyncSta = {0}", options.SyncState.ToSql());
 			}

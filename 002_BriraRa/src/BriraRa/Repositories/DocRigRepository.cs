@@ -1,12 +1,12 @@
 using One.Core.Data;
 using BriraRa.Constants;
 using BriraRa.Entities;
+using One.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using LorleTec.Core;
-using static One.Common.Constants;
 
 namespace BriraRa.Repositories
 {
@@ -54,27 +54,27 @@ namespace BriraRa.Repositories
         /// </summary>
         public override void Create(DocRig entity)
         {
-            ProgrMagRepository reposProgrMag = new ProgrMagRepository(storage);
-            TbCauMagRepository reposTbCauMag = new TbCauMagRepository(storage);
-            DocRigDetRepository reposDocRigDet = new DocRigDetRepository(storage);
+            ProgrMagRepository reposProgrMag = new ProgrMagRepository((OneStorage)storage);
+            TbCauMagRepository reposTbCauMag = new TbCauMagRepository((OneStorage)storage);
+            DocRigDetRepository reposDocRigDet = new DocRigDetRepository((OneStorage)storage);
 
             Create(entity, reposDocRigDet, reposProgrMag, reposTbCauMag);
         }
 
         public override int Update(DocRig entity)
         {
-            ProgrMagRepository reposProgrMag = new ProgrMagRepository(storage);
-            TbCauMagRepository reposTbCauMag = new TbCauMagRepository(storage);
-            DocRigDetRepository reposDocRigDet = new DocRigDetRepository(storage);
+            ProgrMagRepository reposProgrMag = new ProgrMagRepository((OneStorage)storage);
+            TbCauMagRepository reposTbCauMag = new TbCauMagRepository((OneStorage)storage);
+            DocRigDetRepository reposDocRigDet = new DocRigDetRepository((OneStorage)storage);
 
             return Update(entity, reposDocRigDet, reposProgrMag, reposTbCauMag);
         }
 
         public override int Delete(DocRig entity)
         {
-            ProgrMagRepository reposProgrMag = new ProgrMagRepository(storage);
-            TbCauMagRepository reposTbCauMag = new TbCauMagRepository(storage);
-            DocRigDetRepository reposDocRigDet = new DocRigDetRepository(storage);
+            ProgrMagRepository reposProgrMag = new ProgrMagRepository((OneStorage)storage);
+            TbCauMagRepository reposTbCauMag = new TbCauMagRepository((OneStorage)storage);
+            DocRigDetRepository reposDocRigDet = new DocRigDetRepository((OneStorage)storage);
 
             return Delete(entity, reposDocRigDet, reposProgrMag, reposTbCauMag);
         }

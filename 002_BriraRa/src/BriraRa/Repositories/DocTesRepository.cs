@@ -59,7 +59,7 @@ namespace BriraRa.Repositories
                 {
                     // Runs before the row callback. It creates the doc-type repository once for
                     // the whole read instead of once per row.
-                    repos = new TbDocTipoRepository(storage);
+                    repos = new TbDocTipoRepository((OneStorage)storage);
                 });
             }
 

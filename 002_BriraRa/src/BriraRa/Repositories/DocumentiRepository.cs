@@ -56,22 +56,22 @@ namespace BriraRa.Repositories
                         // failure at any step leaves nothing half-saved.
                         base.Create(entity);
 
-                        DocRigRepository rowRepo = new DocRigRepository(entity, storage);
+                        DocRigRepository rowRepo = new DocRigRepository(entity, (OneStorage)storage);
                         foreach (DocRig row in entity.Rows)
                             rowRepo.Create(row);
 
                         //aggiorno mobil tot
-                        ProgrAnagRepository prgaRepo = new ProgrAnagRepository(storage);
+                        ProgrAnagRepository prgaRepo = new ProgrAnagRepository((OneStorage)storage);
                         // Adds this document to the customer totals; Update and Delete subtract
                         // the original values, so these three calls must stay symmetric.
                         prgaRepo.AddMobTot(entity);
 
                         // aggiorno il residuo sul budget associato
-                        BudgetRepository bdgtRepo = new BudgetRepository(storage);
+                        BudgetRepository bdgtRepo = new BudgetRepository((OneStorage)storage);
                         bdgtRepo.UpdateResiduo(entity);
 
                         //aggiorno il numeratore
-                        TbNumeRepository tbNumeRepo = new TbNumeRepository(storage);
+                        TbNumeRepository tbNumeRepo = new TbNumeRepository((OneStorage)storage);
                         TbNume nume = tbNumeRepo.Read(new TbNumeKey(entity.Key.Az, entity.TbDocTipo.CodNume, entity.Key.Anno, entity.Key.Serie));
                         // A missing numerator aborts the whole save, rows included, because the
                         // exception escapes the transaction before Complete.
@@ -163,7 +163,7 @@ namespace BriraRa.Repositories
 
                 result = base.Update(entity);
 
-                DocRigRepository rowRepo = new DocRigRepository(entity, storage);
+                DocRigRepository rowRepo = new DocRigRepository(entity, (OneStorage)storage);
                 // Deleted rows are removed before the remaining rows are written, so a row taken
                 // out and a new row added in the same edit are handled in that order.
                 foreach (DocRig r in entity.GetChangedRows(Constants.ChangeTypes.Deleted))
@@ -182,7 +182,7 @@ namespace BriraRa.Repositories
                 }
 
                 // aggiorno mobil tot
-                ProgrAnagRepository prgaRepo = new ProgrAnagRepository(storage);
+                ProgrAnagRepository prgaRepo = new ProgrAnagRepository((OneStorage)storage);
                 // The previous totals are taken out before the new ones are added, so the customer
                 // totals change by the difference; for example, original 100 and new 120 gives a
                 // net change of +20.
@@ -190,7 +190,7 @@ namespace BriraRa.Repositories
                 prgaRepo.AddMobTot(entity);
 
                 // aggiorno il residuo sul budget associato
-                BudgetRepository bdgtRepo = new BudgetRepository(storage);
+                BudgetRepository bdgtRepo = new BudgetRepository((OneStorage)storage);
                 bdgtRepo.UpdateResiduo(entity);
 
                 trans.Complete();
@@ -208,7 +208,7 @@ namespace BriraRa.Repositories
 
             using (TransactionScope trans = new TransactionScope())
             {
-                DocRigRepository rowRepo = new DocRigRepository(entity, storage);
+                DocRigRepository rowRepo = new DocRigRepository(entity, (OneStorage)storage);
                 // Rows already removed in memory are deleted only if they existed in the database,
                 // that is if their original value exists.
                 foreach (DocRig r in entity.GetChangedRows(Constants.ChangeTypes.Deleted))
@@ -222,13 +222,13 @@ namespace BriraRa.Repositories
                         result += rowRepo.Delete(r);
                 }
                 // aggiorno mobil tot
-                ProgrAnagRepository prgaRepo = new ProgrAnagRepository(storage);
+                ProgrAnagRepository prgaRepo = new ProgrAnagRepository((OneStorage)storage);
                 // Customer totals, budget residue and payment schedule are all recomputed from the
                 // original values, since the in-memory document may hold unsaved edits.
                 prgaRepo.SubtractMobTot(entity.OriginalValue);
 
                 // aggiorno residuo di budget in base al tipo di documento
-                BudgetRepository bdgtRepo = new BudgetRepository(storage);
+                BudgetRepository bdgtRepo = new BudgetRepository((OneStorage)storage);
                 bdgtRepo.RestoreResiduo(entity.OriginalValue);
 
                 // aggiorno scadenziario
@@ -242,7 +242,7 @@ namespace BriraRa.Repositories
                 if (eliminazioni > 0)
                 {
                     //aggiorno il numeratore
-                    TbNumeRepository tbNumeRepo = new TbNumeRepository(storage);
+                    TbNumeRepository tbNumeRepo = new TbNumeRepository((OneStorage)storage);
                     TbNume nume = tbNumeRepo.Read(new TbNumeKey(entity.Key.Az, entity.TbDocTipo.CodNume, entity.Key.Anno, entity.Key.Serie));
                     if (!nume.Exists)
                         throw new ArgumentException(String.Format("Numeratore inesistente {0}-{1}/'{2}'", entity.TbDocTipo.CodNume, entity.Key.Anno, entity.Key.Serie));
@@ -402,12 +402,12 @@ namespace BriraRa.Repositories
             base.LoadProperties(entity, context);
 
             // carico  i dettagli di tutte le righe del documento
-            DocRigDetRepository rigaDetRepo = new DocRigDetRepository(storage);
+            DocRigDetRepository rigaDetRepo = new DocRigDetRepository((OneStorage)storage);
             // All details of the document are read in one query and matched to their rows in
             // memory by the full row key, with Tipo and Serie compared case-insensitively.
             var dets = rigaDetRepo.GetAll(entity.Key);
 
-            DocRigRepository rigaRepo = new DocRigRepository(entity, storage);
+            DocRigRepository rigaRepo = new DocRigRepository(entity, (OneStorage)storage);
             var rows = rigaRepo.GetAll();
 
             // compongo i dettagli riga con il det del documento

@@ -178,7 +178,7 @@ namespace BriraRa.Repositories
                                 break;
                         }
                         
-                        ScontiRepository scontiRepo = new ScontiRepository(storage);  
+                        ScontiRepository scontiRepo = new ScontiRepository((OneStorage)storage);  
                         scontiRepo.GetSco(vincoloSconto, codLis, articolo.Key.Cod, anag.Key.Tipo, anag.Key.Cod, anag.CodClsSco,
                                             articolo.CodClsSco, data, qta, articolo.CodGMerc, articolo.CodSGMerc, out sco1, out sco2, out sco3, out sco4, out sco5, out sco6);
                     }

@@ -202,7 +202,7 @@ namespace BriraRa.Repositories
             if (items == null || items.Count() == 0)
                 return;
 
-            var documentiRepository = new DocumentiRepository(Storage);
+            var documentiRepository = new DocumentiRepository((OneStorage)Storage);
             using (var ts = new TransactionScope())
             {
                 foreach (var item in items)
@@ -210,7 +210,7 @@ namespace BriraRa.Repositories
                     if (!item.Exists)
                     {
                         //numerazione
-                        var tbNumRepository = new TbNumRepository(storage);
+                        var tbNumRepository = new TbNumRepository((OneStorage)storage);
                         // Numbering is per company, "SP", agent and payment year: each new payment
                         // takes the stored counter plus one, e.g. a stored Nr of 41 gives this
                         // payment Nr 42 and saves 42 back.

@@ -15,8 +15,6 @@ using LorleTec.Core;
 using LorleTec.Core.Data;
 using BriraRa.Repositories;
 using Xamarin.Forms;
-using BriraRa.UIUtility;
-using Application = BriraRa.UIUtility.Application;
 
 namespace BriraRa.Repositories
 {

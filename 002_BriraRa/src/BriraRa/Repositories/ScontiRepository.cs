@@ -4,6 +4,7 @@ using System.Linq;
 using One.Repositories;
 using BriraRa.Data;
 using BriraRa.Entities;
+using BriraRa.Constants;
 using LorleTec.Core;
 
 namespace BriraRa.Repositories

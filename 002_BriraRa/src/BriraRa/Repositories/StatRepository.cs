@@ -41,7 +41,7 @@ namespace BriraRa.Repositories
         {
             try
             {
-                StatVisteRepository svisteDAO = new StatVisteRepository(this.storage);
+                StatVisteRepository svisteDAO = new StatVisteRepository((OneStorage)this.storage);
                 List<Stat> list = new List<Stat>();
                 foreach (StatVista statVista in svisteDAO.GetAll())
                 {

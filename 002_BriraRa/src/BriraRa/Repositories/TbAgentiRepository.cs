@@ -46,7 +46,7 @@ namespace BriraRa.Repositories
         internal TbAgente ReadTbAgentePadre(TbAgenteKey tbAgenteFiglioKey)
         {
             TbAgente parent = null;
-            TbAgentiRelRepository objRelRepo = new TbAgentiRelRepository(storage);
+            TbAgentiRelRepository objRelRepo = new TbAgentiRelRepository((OneStorage)storage);
             TbAgenteRel tbAgenteRel = objRelRepo.Query().Where(e => e.Key.Az == tbAgenteFiglioKey.Az && e.Key.CodFiglio == tbAgenteFiglioKey.Cod 
                                                                 && e.Key.CodPadre != tbAgenteFiglioKey.Cod)
                                                                 .FirstOrDefault();

@@ -13,7 +13,6 @@ using BriraRa.Repositories;
 using BriraRa.Searches;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using BriraRa.Forms.Services;
 
 namespace BriraRa.ViewModels
 {
@@ -41,7 +40,7 @@ namespace BriraRa.ViewModels
         string filtraAgenteToolbarText = "Mostra tutte";
         public ScadenSummaryViewModel(Anag anag)
         {
-            filtroScad = (FiltroScadenze)BriraRa.Forms.Application.Current.CurrentProfile.TbAgente.PrivVisSca;
+            filtroScad = (FiltroScadenze)BriraRa.Application.Current.CurrentProfile.TbAgente.PrivVisSca;
 
             Anag = anag;
 
@@ -68,7 +67,7 @@ namespace BriraRa.ViewModels
         public async Task Read()
         {
             var items = await Task.Run(() => new List<Scaden>(
-                    new ScadenRepository(BriraRa.Forms.Application.Current.One)
+                    new ScadenRepository(BriraRa.Application.Current.One)
                         .GetAllOpenScaden(Anag, filtroScad)
             ));
 
@@ -117,7 +116,7 @@ namespace BriraRa.ViewModels
                 {
                     options.AnagKey = Anag.Key;
                 }
-                return new List<DocTes>(new DocTesRepository(BriraRa.Forms.Application.Current.One).GetAll(options));
+                return new List<DocTes>(new DocTesRepository(BriraRa.Application.Current.One).GetAll(options));
             });
             foreach (var item in ddtSosps)
             {
@@ -150,7 +149,7 @@ namespace BriraRa.ViewModels
         /// The toggle is shown only when the profile's PrivVisSca is 2; its initial value also
         /// seeds filtroScad in the constructor.
         /// </summary>
-        public bool FiltraAgenteIsVisible => BriraRa.Forms.Application.Current.CurrentProfile.TbAgente.PrivVisSca == 2;
+        public bool FiltraAgenteIsVisible => BriraRa.Application.Current.CurrentProfile.TbAgente.PrivVisSca == 2;
 
         public bool IsAgenteFiltered
         {

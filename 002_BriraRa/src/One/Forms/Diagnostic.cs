@@ -27,7 +27,7 @@ namespace One.Forms
                 {
                     body = body + message;
                 }
-                await Email.SendMessage(OneApp.Current.Info.DiagnosticEmailAddress, null, null, $"{OneApp.Current.Info.Name}: {subject}", body);
+                await Net.Email.SendMessage(OneApp.Current.Info.DiagnosticEmailAddress, null, null, $"{OneApp.Current.Info.Name}: {subject}", body);
             }
             catch (Exception ex)
             {

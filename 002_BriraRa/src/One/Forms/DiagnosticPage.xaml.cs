@@ -12,11 +12,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using LorleTec.Core.Archive;
-using TordeTo.Sync.Droid.Model;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Platform.Device;
 using static LorleTec.Core.Archive.ZipStorer;
 
 namespace One.Forms

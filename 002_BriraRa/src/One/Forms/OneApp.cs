@@ -4,7 +4,6 @@ using One.Core;
 using One.Core.Interaction;
 using One.ViewModels;
 
-using ReportEngine;
 
 using System;
 using System.ComponentModel;

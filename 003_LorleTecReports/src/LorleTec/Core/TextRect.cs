@@ -3,7 +3,7 @@ using System;
 using Android.Graphics;
 using Android.OS;
 
-namespace LorleTec.Reports.LorleTec.Core
+namespace LorleTec.Core
 {
   /// <summary>
   /// Text render

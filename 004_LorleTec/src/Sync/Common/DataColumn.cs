@@ -112,6 +112,14 @@ namespace LorleTec.Sync.Common
 			return new DataColumns(tableName, filteredColumns.ToDictionary(c => c.Key, c => c.Value));
 		}
 
+		/// <summary>
+		/// A nullable text column (the varchar columns of the sync tables).
+		/// </summary>
+		public DataColumns AddColumn (string name)
+		{
+			return AddColumn(name, StorageType.String);
+		}
+
 		public DataColumns AddColumn (string name, StorageType type)
 		{
 			return AddColumn(name, type, true);

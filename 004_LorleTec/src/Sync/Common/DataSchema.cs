@@ -19,7 +19,7 @@ namespace LorleTec.Sync.Common
 		{
 			Table = new DataSQL(name);
 			TableDrop = new DataSQL(name);
-			DeleteData = new DataSQL(name);
+			DeleteData = new DataSQL(name, "DELETE FROM " + name);
 			
 			keys = new System.Collections.Generic.Dictionary<string, DataSQL>();
 			constraints = new System.Collections.Generic.Dictionary<string, DataSQL>();

@@ -24,6 +24,7 @@ namespace LorleTec.Sync.Common {
 		public enum SQLTypeEnum {
 			SQLServer = 0,
 			SQLite = 1,
+			TipoSQLServer = SQLServer,
 		}
 		public abstract SQLTypeEnum SQLType { get; }
         public abstract DbConnection CreateConnection(string connectionString);

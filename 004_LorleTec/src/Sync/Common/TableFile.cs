@@ -31,8 +31,12 @@ namespace LorleTec.Sync.Common {
             public TableStat() { ;}
         }
 
-		public enum ReceivePhase { BeforeLoadData, AfterReconcileData };
-        public enum SendPhase { BeforeExtractData, AfterExtractData, BeforePublish };
+		/// <summary>
+		/// ReceiveFromAnagraficheOne comes after LoadData and before the reconcile; AfterGetDataToPublish and
+		/// SendToAnagraficheOne come after ExtractData, in this order.
+		/// </summary>
+		public enum ReceivePhase { BeforeLoadData, AfterReconcileData, ReceiveFromAnagraficheOne };
+        public enum SendPhase { BeforeExtractData, AfterExtractData, BeforePublish, AfterGetDataToPublish, SendToAnagraficheOne };
 
         public enum FilterPartitionDataResult { InBoth, InCurrent, InPrevious, None, NotApplicable = InBoth, Synchronize = InBoth, Insert = InCurrent, Delete = InPrevious, Skip = None };
 

@@ -21,6 +21,25 @@ namespace One.Core.Data
         /// <summary>
         /// Copy the data and metadata.
         /// </summary>
-        All = PrimaryKey | Data | Metadata
+        All = PrimaryKey | Data | Metadata,
+        /// <summary>
+        /// The key and the data, as a copy that stands for the same record.
+        /// </summary>
+        AllProperties = PrimaryKey | Data,
+        Field = PrimaryKey | Data,
+        /// <summary>
+        /// The data only, leaving the target's key as it is.
+        /// </summary>
+        DataProperties = Data,
+        Selected = Data,
+        DiffKeyOnly = Data,
+        CreateNewInstancesForSubEntitiesCollections = Data,
+        DoNotCopyIdentity = Data,
+        DoNotCopyBlobAndImageProperties = Data,
+        /// <summary>
+        /// Everything, as a full copy of the source.
+        /// </summary>
+        FullCopy = All,
+        Cloned = All
     }
 }

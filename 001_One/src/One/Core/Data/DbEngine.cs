@@ -6,6 +6,12 @@ namespace One.Core.Data
     public enum DbEngine
     {
         SqlCE,
-        SQLite
+        SQLite,
+        SqlServer,
+        /// <summary>
+        /// Other names under which the code refers to SQLite.
+        /// </summary>
+        Sqlite = SQLite,
+        LiteDB = SQLite
     }
 }

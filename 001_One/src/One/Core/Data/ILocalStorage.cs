@@ -31,12 +31,12 @@ namespace One.Core.Data
         int ExecuteReader(string sql, Action<IDataReader> forEachRow, Action<IDataReader> beginRead = null, Action<IDataReader> endRead = null);
 
         /// <summary>
-        /// nullValue is returned instead of a converted result when the scalar is null; defaults to
+        /// defaultValue is returned instead of a converted result when the scalar is null; defaults to
         /// default(T).
         /// </summary>
-        T ExecuteScalar<T>(DbCommand command, T nullValue = default);
+        T ExecuteScalar<T>(DbCommand command, T defaultValue = default);
 
-        T ExecuteScalar<T>(string sql, T nullValue = default);
+        T ExecuteScalar<T>(string sql, T defaultValue = default);
 
         /// <summary>
         /// Lets callers check for a table before creating or querying it.

@@ -9,6 +9,9 @@ namespace One.Core.Data
 		, Inserted = 1
 		, Updated = 2
 		, Deleted = 3
+		, NuovoRecord = Inserted
+		, RecordModificato = Updated
+		, RecordCancellato = Deleted
 	}
 
 }

@@ -8,6 +8,7 @@ namespace One.Core.Data
     {
         Require,
         RequireNew,
-        Suppress
+        Suppress,
+        Required = Require
     }
 }

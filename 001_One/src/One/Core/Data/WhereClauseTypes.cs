@@ -7,6 +7,10 @@ namespace One.Core.Data
         /// </summary>
         None = 0,
         PrimaryKey,
-        Company
+        Company,
+        /// <summary>
+        /// The company only, for callers that append the rest of the condition.
+        /// </summary>
+        CodAzOnly = Company
     }
 }

@@ -25,6 +25,15 @@ namespace One.Core.Extensions
         }
 
         /// <summary>
+        /// The same for a Dictionary, which would otherwise match the framework's
+        /// IReadOnlyDictionary extension as well.
+        /// </summary>
+        public static string GetValueOrDefault(this Dictionary<string, string> dictionary, string key, string defaultValue)
+        {
+            return ((IDictionary<string, string>)dictionary).GetValueOrDefault(key, defaultValue);
+        }
+
+        /// <summary>
         /// For each requested key, reads the first element with that name anywhere in the XML and
         /// stores its inner markup as text. A missing key throws ArgumentException; a key already
         /// in the dictionary throws from Add.

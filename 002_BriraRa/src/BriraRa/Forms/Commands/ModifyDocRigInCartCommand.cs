@@ -72,7 +72,7 @@ namespace BriraRa.Forms.Commands
         /// </summary>
         protected virtual DocumentRowEditPage CreateDocumentEditPage(DocRig docRig)
         {
-            return new DocumentRowEditPage(this.docViewModel, docRig, editMode: false);
+            return new DocumentRowEditPage(this.docViewModel, docRig, copyRig: false);
         }
     }
 }

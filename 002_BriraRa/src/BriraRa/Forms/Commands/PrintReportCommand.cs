@@ -28,7 +28,7 @@ namespace BriraRa.Forms.Commands
             this.printTemplatePrefix = printTemplateRefix;
             this.prepareReportData = prepareReportData;
             // Printing is only possible when a print service is registered on this platform.
-            deviceCanPrint = Xamarin.Forms.DependencyService.Get<Services.IPrintService>() != null;
+            deviceCanPrint = Xamarin.Forms.DependencyService.Get<BriraRa.Services.IPrintService>() != null;
             availableReports = GetAvailableReports();
         }
 
@@ -53,7 +53,7 @@ namespace BriraRa.Forms.Commands
         /// Runs the preview on the main thread and blocks the calling thread until it ends, so it
         /// must not be called from the main thread or it would wait forever.
         /// </summary>
-        private bool PrintReport(Xamarin.Forms.INavigation navigation, Services.IPrintService printService, string reportTemplate, string displayFilename, LorleTec.Reports.IStorage data)
+        private bool PrintReport(Xamarin.Forms.INavigation navigation, BriraRa.Services.IPrintService printService, string reportTemplate, string displayFilename, LorleTec.Reports.IStorage data)
         {
             var tsc = new TaskCompletionSource<bool>();       
             Application.Current.InvokeOnMainThread(async () =>
@@ -133,7 +133,7 @@ namespace BriraRa.Forms.Commands
                     }
                     if (reportTemplate != null)
                     {
-                        var printService = Xamarin.Forms.DependencyService.Get<Services.IPrintService>();
+                        var printService = Xamarin.Forms.DependencyService.Get<BriraRa.Services.IPrintService>();
                         if (printService == null)
                             throw new One.Core.WarningException("Servizio di stampa non disponibile");
 

@@ -16,9 +16,9 @@ namespace BriraRa.Forms.Commands
     class SearchAnagCommand : DelegateCommand<object>
     {
 
-        public Entities.Anag CurrentValue { get; set; }
+        public BriraRa.Entities.Anag CurrentValue { get; set; }
 
-        public SearchAnagCommand(INavigation navigation, OneStorage storage, Command<SearchListViewModel> onSelectionCommand, Entities.Anag initialValue = null) : base()
+        public SearchAnagCommand(INavigation navigation, OneStorage storage, Command<SearchListViewModel> onSelectionCommand, BriraRa.Entities.Anag initialValue = null) : base()
         {
             // CurrentValue starts as the initial value; changing it later changes the preselected
             // item of the next search.
@@ -38,8 +38,8 @@ namespace BriraRa.Forms.Commands
                                 else
                                     args.Results = anags.Where(item => item.RagSoc.Contains(args.SearchText, StringComparison.InvariantCultureIgnoreCase)).ToArray();
                             }), onSelectionCommand,
-                            new Binding(nameof(Entities.Anag.RagSoc)), anags, CurrentValue )
-                        { Title = "Seleziona un cliente", DetailBinding = new Binding(nameof(Entities.Anag.Details)) })
+                            new Binding(nameof(BriraRa.Entities.Anag.RagSoc)), anags, CurrentValue )
+                        { Title = "Seleziona un cliente", DetailBinding = new Binding(nameof(BriraRa.Entities.Anag.Details)) })
                     );
                     if (Application.Current.IsWindows )
                     {

@@ -11,19 +11,19 @@ namespace BriraRa.Forms.Commands
     /// <summary>
     /// Opens a modal search over the delivery destinations of the customer passed as parameter.
     /// </summary>
-    class SearchAnagDestCommand : DelegateCommand<Entities.Anag>
+    class SearchAnagDestCommand : DelegateCommand<BriraRa.Entities.Anag>
     {
 
-        public Entities.AnagDest CurrentValue { get; set; }
+        public BriraRa.Entities.AnagDest CurrentValue { get; set; }
 
 
-        public SearchAnagDestCommand(INavigation navigation, One.Repositories.OneStorage storage, Command<SearchListViewModel> onSelectionCommand, Entities.AnagDest initialValue = null) : base()
+        public SearchAnagDestCommand(INavigation navigation, One.Repositories.OneStorage storage, Command<SearchListViewModel> onSelectionCommand, BriraRa.Entities.AnagDest initialValue = null) : base()
         {
             // Runs only when the agent has the destination privilege and the customer exists; a
             // null customer disables it.
             this.canExecuteFunc = (anag) => { return !IsRunning && Application.Current.CurrentProfile.TbAgente.PrivDest != 0 && anag?.Exists == true; };
             this.CurrentValue = initialValue;
-            func = ((DelegateCommand<Entities.Anag> command, Entities.Anag anag) =>
+            func = ((DelegateCommand<BriraRa.Entities.Anag> command, BriraRa.Entities.Anag anag) =>
             {
                 var anags = new AnagDestRepository(Application.Current.One).GetAll(anag);
                 var searchViewModel = new One.Forms.ViewModels.SearchListViewModel(
@@ -42,13 +42,13 @@ namespace BriraRa.Forms.Commands
                                     args.Results = new AnagDestRepository(Application.Current.One).GetAll(anag, o);
                                 }
                             }), onSelectionCommand,
-                            new Binding(nameof(Entities.AnagDest.RagSoc)), anags, this.CurrentValue )
+                            new Binding(nameof(BriraRa.Entities.AnagDest.RagSoc)), anags, this.CurrentValue )
                         {
                             // The fake "nessuna" item lets the user choose no destination.
                             Title = "Seleziona una destinazione",
-                            DetailBinding = new Binding(nameof(Entities.AnagDest.IndirizzoCompleto)),
+                            DetailBinding = new Binding(nameof(BriraRa.Entities.AnagDest.IndirizzoCompleto)),
                             // Mettiamo un item fittizio che rappresenta l'assenza di destinazione
-                            EmptyItem = new Entities.AnagDest() { RagSoc = "nessuna" }
+                            EmptyItem = new BriraRa.Entities.AnagDest() { RagSoc = "nessuna" }
                         };
                 // Creating destinations is offered only when the agent has the customer data
                 // privilege.

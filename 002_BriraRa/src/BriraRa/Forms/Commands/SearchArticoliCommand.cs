@@ -29,7 +29,7 @@ namespace BriraRa.Forms.Commands
             onCancel?.Invoke();
         }
 
-        public SearchArticoliCommand(INavigation navigation, OneStorage storage, Command<SearchListViewModel> onSelectionCommand, Entities.Articolo initialValue = null, Action onCancel = null) : base()
+        public SearchArticoliCommand(INavigation navigation, OneStorage storage, Command<SearchListViewModel> onSelectionCommand, BriraRa.Entities.Articolo initialValue = null, Action onCancel = null) : base()
         {
             func = async (One.Forms.Commands.DelegateCommand<object> command,object arg) =>
             {
@@ -45,8 +45,8 @@ namespace BriraRa.Forms.Commands
                                 else
                                     args.Results = new ArticoliRepository(storage).Query().Where(item => item.Key.Cod.Contains(args.SearchText)|| item.Des.Contains(args.SearchText)).ToArray();
                             }), onSelectionCommand,
-                            new Binding(nameof(Entities.Articolo.Des)), new List<Entities.Articolo>(), initialValue )
-                        { Title = "Seleziona un articolo", DetailBinding = new Binding(nameof(Entities.Articolo.CodArt)) });
+                            new Binding(nameof(BriraRa.Entities.Articolo.Des)), new List<BriraRa.Entities.Articolo>(), initialValue )
+                        { Title = "Seleziona un articolo", DetailBinding = new Binding(nameof(BriraRa.Entities.Articolo.CodArt)) });
                     page.Cancelled += SearchPage_Cancelled;
                     var pageContainer = new NavigationPage(page);
 

@@ -15,9 +15,9 @@ namespace BriraRa.Forms.Commands
     /// </summary>
     class SearchCommessaCommand : DelegateCommand<object>
     {
-        public Entities.Anag Anag { get; set; }
+        public BriraRa.Entities.Anag Anag { get; set; }
 
-        public SearchCommessaCommand(INavigation navigation, OneStorage storage, Command<SearchListViewModel> onSelectionCommand, Entities.Commessa initialValue = null) : base()
+        public SearchCommessaCommand(INavigation navigation, OneStorage storage, Command<SearchListViewModel> onSelectionCommand, BriraRa.Entities.Commessa initialValue = null) : base()
         {
             func = async (One.Forms.Commands.DelegateCommand<object> command,object arg) =>
             {
@@ -35,8 +35,8 @@ namespace BriraRa.Forms.Commands
                                 else
                                     args.Results = initialItems.Where(item => item.Des.Contains(args.SearchText, StringComparison.InvariantCultureIgnoreCase)).ToArray();
                             }), onSelectionCommand,
-                            new Binding(nameof(Entities.Commessa.Des)), initialItems, initialValue )
-                        { Title = "Seleziona una commessa", DetailBinding = new Binding(nameof(Entities.Commessa.Details)) })
+                            new Binding(nameof(BriraRa.Entities.Commessa.Des)), initialItems, initialValue )
+                        { Title = "Seleziona una commessa", DetailBinding = new Binding(nameof(BriraRa.Entities.Commessa.Details)) })
                     );
                     // On Windows the bar gets white text on a blue background.
                     if (Application.Current.IsWindows )

@@ -13,7 +13,7 @@ namespace BriraRa.Forms.Commands
     class SearchTbRaggrCommand : DelegateCommand<object>
     {
 
-        public SearchTbRaggrCommand(INavigation navigation, byte tipoRaggr, One.Repositories.OneStorage storage, Command<One.Forms.ViewModels.SearchListViewModel> onSelectionCommand, Entities.TbRaggr initialValue = null) : base()
+        public SearchTbRaggrCommand(INavigation navigation, byte tipoRaggr, One.Repositories.OneStorage storage, Command<One.Forms.ViewModels.SearchListViewModel> onSelectionCommand, BriraRa.Entities.TbRaggr initialValue = null) : base()
         {
             func = async (One.Forms.Commands.DelegateCommand<object> command,object arg) =>
             {
@@ -30,7 +30,7 @@ namespace BriraRa.Forms.Commands
                                     args.Results = items;
                                 else args.Results = items.Where(item => item.Des.ToLowerInvariant().Contains(args.SearchText.ToLowerInvariant()) && item.Key.Tipo == tipoRaggr).ToArray();
                             }), onSelectionCommand,
-                        new Binding(nameof(Entities.TbRaggr.Des)), items, initialValue )
+                        new Binding(nameof(BriraRa.Entities.TbRaggr.Des)), items, initialValue )
                         { Title = "Seleziona un raggruppamento", DetailBinding = new Binding("Key.Cod") }
                     );
 

@@ -1,5 +1,4 @@
 using BriraRa.Entities;
-using BriraRa.Forms.Services;
 using BriraRa.ViewModels;
 using System;
 using System.Windows.Input;

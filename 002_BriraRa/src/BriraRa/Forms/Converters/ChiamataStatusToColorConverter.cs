@@ -16,19 +16,18 @@ namespace BriraRa.Forms.Converters
             // A null value, or any state other than the three listed, stays Transparent.
             Color res = Color.Transparent;
 
-            Entities.Chiamata chiamata = value as Entities.Chiamata;
+            BriraRa.Entities.Chiamata chiamata = value as BriraRa.Entities.Chiamata;
 
-            // Stato is compared against the enum values cast to byte, so Stato must keep the byte
-            // representation used by Chiamata.Stati.
+            // Stato is compared against the StatiChiamata values cast to byte.
             switch (chiamata?.Stato)
             {
-                case (byte)Entities.Chiamata.Stati.AReferto:
+                case (byte)BriraRa.Constants.StatiChiamata.Aperta:
                     res = Color.Green;
                     break;
-                case (byte)Entities.Chiamata.Stati.InProgress:
+                case (byte)BriraRa.Constants.StatiChiamata.Sospesa:
                     res = Color.Orange;
                     break;
-                case (byte)Entities.Chiamata.Stati.Conclusa:
+                case (byte)BriraRa.Constants.StatiChiamata.Chiusa:
                     res = Color.Gray;
                     break;
             }
@@ -39,7 +38,7 @@ namespace BriraRa.Forms.Converters
         /// <inheritdoc />
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Entities.Chiamata chiamata = value as Entities.Chiamata;
+            BriraRa.Entities.Chiamata chiamata = value as BriraRa.Entities.Chiamata;
 
             // Null is allowed and gives Transparent. Any non-Chiamata value throws
             // ArgumentException.

@@ -13,7 +13,7 @@ namespace BriraRa.Forms.Converters
         /// <inheritdoc />
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Entities.Anag customer = value as Entities.Anag;
+            BriraRa.Entities.Anag customer = value as BriraRa.Entities.Anag;
 
             if (value != null && customer == null)
                 throw new ArgumentException(string.Format("CustomerStatusToColorConverter non può essere bindinato con '{0}:{1}' ma ad una istanza di Anag", value.GetType(), value));

@@ -15,10 +15,10 @@ namespace BriraRa.Forms.Converters
             if (value == null)
                 return null;
 
-            if (value != null && !(value is Entities.Articolo))
+            if (value != null && !(value is BriraRa.Entities.Articolo))
                 throw new ArgumentException(string.Format("ProductAllScontosToOneConverter non può essere bindinato con '{0}:{1}' ma ad una istanza di BriraRa.Articolo", value.GetType(), value));
 
-            Entities.Articolo articolo = (Entities.Articolo)value;
+            BriraRa.Entities.Articolo articolo = (BriraRa.Entities.Articolo)value;
 
             string res = "";
             bool first = true;

@@ -18,14 +18,14 @@ namespace BriraRa.Forms.Converters
                 return false;
 
             // The format has no {1} placeholder, so the value itself never appears in the message.
-            if (value != null && !(value is Entities.DocRig))
+            if (value != null && !(value is BriraRa.Entities.DocRig))
                 throw new ArgumentException(string.Format("ProductCodUmVisibility non può essere bindinato con '{0}' ma ad una istanza di BriraRa.DogRig", value.GetType(), value));
 
             // An exact type check is used, so a subclass of DocRig passes the check above but
             // falls through to false here.
-            if (value.GetType() == typeof(Entities.DocRig))
+            if (value.GetType() == typeof(BriraRa.Entities.DocRig))
             {
-                Entities.DocRig riga = (Entities.DocRig)value;
+                BriraRa.Entities.DocRig riga = (BriraRa.Entities.DocRig)value;
                 // Visible only when the document unit differs from the warehouse unit.
                 return ((riga.CodUm == riga.CodUmMag) ? false : true);
             }

@@ -15,7 +15,7 @@ namespace BriraRa.Forms.Converters
             if (value == null)
                 return null;
 
-            if (value != null && !(value is Entities.Listino || value is Entities.DocRig))
+            if (value != null && !(value is BriraRa.Entities.Listino || value is BriraRa.Entities.DocRig))
                 throw new ArgumentException(string.Format("ProductScontosToStringConverter non può essere bindinato con '{0}:{1}' ma ad una istanza di BriraRa.Listino o BriraRa.DogRig", value.GetType(), value));
 
             string res = "";
@@ -30,9 +30,9 @@ namespace BriraRa.Forms.Converters
 
             // Exact type checks are used here. A subclass passes the check above but shows an
             // empty string, because all six discounts stay 0.
-            if (value.GetType() == typeof(Entities.Listino))
+            if (value.GetType() == typeof(BriraRa.Entities.Listino))
             {
-                Entities.Listino listino = (Entities.Listino)value;
+                BriraRa.Entities.Listino listino = (BriraRa.Entities.Listino)value;
                 sconto1 = listino.Sco1;
                 sconto2 = listino.Sco2;
                 sconto3 = listino.Sco3;
@@ -41,9 +41,9 @@ namespace BriraRa.Forms.Converters
                 sconto6 = listino.Sco6;
             }
 
-            else if (value.GetType() == typeof(Entities.DocRig))
+            else if (value.GetType() == typeof(BriraRa.Entities.DocRig))
             {
-                Entities.DocRig riga = (Entities.DocRig)value;
+                BriraRa.Entities.DocRig riga = (BriraRa.Entities.DocRig)value;
                 sconto1 = riga.Sco1;
                 sconto2 = riga.Sco2;
                 sconto3 = riga.Sco3;

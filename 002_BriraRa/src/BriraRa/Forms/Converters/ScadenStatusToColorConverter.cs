@@ -13,7 +13,7 @@ namespace BriraRa.Forms.Converters
         /// <inheritdoc />
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Entities.Scaden scaden = value as Entities.Scaden;
+            BriraRa.Entities.Scaden scaden = value as BriraRa.Entities.Scaden;
 
             if (value != null && scaden == null)
                 throw new ArgumentException(string.Format("ScadenStatusToColorConverter non può essere bindinato con '{0}:{1}' ma ad una istanza di Scaden", value.GetType(), value));
@@ -24,14 +24,14 @@ namespace BriraRa.Forms.Converters
             // Valuto lo status.
             if (scaden != null)
             {
-                // Order sets priority: Aut, then Ins or an overdue F-type, then any other overdue
+                // Order sets priority: Aut, then Ins or an overdue RD, then any other overdue
                 // item. The comparison is by date only, so an item due today is not overdue.
                 if (scaden.Aut)
                 {
                     // Arancio, scandenza automezzo scaduta.
                     res = Color.FromRgb(239, 128, 0);
                 }
-                else if (scaden.Ins || (scaden.Tipo == (byte)Entities.Scaden.Tipi.F && scaden.DataScad < DateTime.Now.Date))
+                else if (scaden.Ins || (scaden.Tipo == (byte)BriraRa.Constants.TipoScaden.RD && scaden.DataScad < DateTime.Now.Date))
                 {
                     // Arancio-Rosso, scandenza inserita o scaduta.
                     res = Color.FromRgb(255, 80, 0);

@@ -21,7 +21,7 @@ namespace BriraRa.Forms.Droid
 
         public static void Setup(Config config)
         {
-            var prefs = Application.Context.GetSharedPreferences(ConfigName, FileCreationMode.Private);
+            var prefs = Android.App.Application.Context.GetSharedPreferences(ConfigName, FileCreationMode.Private);
             // Subscribing before reading means every later edit is saved and reloaded.
             config.EditEnded += Config_EditEnded;
             ReadConfigs(prefs, config);
@@ -31,7 +31,7 @@ namespace BriraRa.Forms.Droid
         {
             config.Profiles.Clear();
             ProfileConfiguration profile;
-            var profiles = new string[] { "2", "3" };
+            var profiles = new string[] { "2", "3", "4" };
 
             // The first profile always exists, with code "1" and an empty password if nothing was
             // saved.
@@ -115,7 +115,7 @@ namespace BriraRa.Forms.Droid
         static void Config_EditEnded(object sender, EventArgs e)
         {
             var config = (Config)sender;
-            var prefs = Application.Context.GetSharedPreferences(ConfigName, FileCreationMode.Private);
+            var prefs = Android.App.Application.Context.GetSharedPreferences(ConfigName, FileCreationMode.Private);
             var editor = prefs.Edit();
             foreach (var profile in config.Profiles)
             {

@@ -1,9 +1,9 @@
 using One.Core.Data;
-using One.Core.Utils;
 using One.Forms.Commands;
 using One.Forms.ViewModels;
 using One.ViewModels;
 using BriraRa.Constants;
+using BriraRa.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -36,12 +36,12 @@ namespace BriraRa.Forms.ViewModels
                 this.profiles.Add(profileViewModel);
             }
 
-            // Fills slots 1 to 3 with Area2 to Area4 so four profiles are always listed; the first
+            // Fills slots 1 to 3 with one2 to one4 so four profiles are always listed; the first
             // configured profile stays at index 0. Insert at i assumes the earlier slots are
             // already filled.
             for (int i = 1; i < 4; i++)
             {
-                var area = "Area" + (i + 1).ToString();
+                var area = "one" + (i + 1).ToString();
                 var profile = this.profiles.FirstOrDefault(item => String.Compare(area, item.Area, ignoreCase: true) == 0);
                 if (profile == null)
                 {

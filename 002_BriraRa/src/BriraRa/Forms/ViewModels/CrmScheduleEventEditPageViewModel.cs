@@ -263,7 +263,7 @@ namespace BriraRa.Forms.ViewModels
                         // Delete runs synchronously before the popup is closed and the parent list
                         // refreshed, so the refresh sees the removal.
                         this.Delete();
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                        await navigation.PopAsync();
                         if (ParentViewModel != null)
                         {
                             await ParentViewModel.RefreshView();

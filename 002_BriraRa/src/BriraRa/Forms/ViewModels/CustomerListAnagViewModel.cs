@@ -46,9 +46,9 @@ namespace BriraRa.Forms.ViewModels
             this.totInsFactory = new Lazy<decimal>(() =>
             {
                 // The agent's visibility privilege limits which due items count toward the total.
-                var filtroScadenze = (FiltroScadenze)BriraRa.Forms.Platform.Application.Current.CurrentProfile.TbAgente.PrivVisSca;
-                var scadenRepo = new ScadenRepository(BriraRa.Forms.Platform.Application.Current.One);
-                var scadenze = scadenRepo.GetAllOpenScaden(anag: anag, filtroScadene: filtroScadenze, dropScaduteDayCount: 0, FiltraStatoPagamento.Tutte);
+                var filtroScadenze = (FiltroScadenze)Application.Current.CurrentProfile.TbAgente.PrivVisSca;
+                var scadenRepo = new ScadenRepository(Application.Current.One);
+                var scadenze = scadenRepo.GetAllOpenScaden(anag: anag, filtroScad: filtroScadenze, limit: 0, FiltraStatoPagamento.Tutte);
                 
                 decimal tot = 0.0m;
                 foreach (var osc in scadenze)

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using MvvmHelpers;
 using One;
 using One.Common.ViewModels;
-using One.Entities;
 using One.Forms.Commands;
 using One.Forms.Controls;
 using BriraRa.Constants;
@@ -73,9 +72,9 @@ namespace BriraRa.Forms.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    _ = Application.Current.InvokeOnMainThread(delegate ()
+                    Application.Current.InvokeOnMainThread(delegate ()
                     {
-                        _ = Application.Current.Messages.Error(ex);
+                        Application.Current.Messages.Error(ex);
                     });
                 }
             });
@@ -90,7 +89,7 @@ namespace BriraRa.Forms.ViewModels
                 {
                     Device.BeginInvokeOnMainThread(delegate ()
                     {
-                        _ = Application.Current.Messages.Error(ex);
+                        Application.Current.Messages.Error(ex);
                     });
                 }
             }, "Visualizzazione cliente in corso..."));
@@ -111,7 +110,7 @@ namespace BriraRa.Forms.ViewModels
                 {
                     Device.BeginInvokeOnMainThread(delegate ()
                     {
-                        _ = Application.Current.Messages.Error(ex);
+                        Application.Current.Messages.Error(ex);
                     });
                 }
             }, "Visualizzazione contatto in corso..."));
@@ -130,9 +129,9 @@ namespace BriraRa.Forms.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    _ = Application.Current.InvokeOnMainThread(delegate ()
+                    Application.Current.InvokeOnMainThread(delegate ()
                     {
-                        _ = Application.Current.Messages.Error(ex);
+                        Application.Current.Messages.Error(ex);
                     });
                 }
             }, "Visualizzazione opzioni di ricerca in corso..."));
@@ -314,9 +313,9 @@ namespace BriraRa.Forms.ViewModels
             }
             catch (Exception ex)
             {
-                _ = Application.Current.InvokeOnMainThread(delegate ()
+                Application.Current.InvokeOnMainThread(delegate ()
                 {
-                    _ = Application.Current.Messages.Error(ex);
+                    Application.Current.Messages.Error(ex);
                 });
             }
         }

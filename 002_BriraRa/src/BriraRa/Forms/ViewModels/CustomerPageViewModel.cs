@@ -2,7 +2,7 @@ using One.Forms.Commands;
 using One.Forms.Services;
 using One.Forms.ViewModels;
 using BriraRa.Entities;
-using BriraRa.Forms.Services;
+using BriraRa.Forms.Platform;
 using BriraRa.Forms.Views;
 using BriraRa.Repositories;
 using Plugin.Clipboard;
@@ -24,10 +24,10 @@ namespace BriraRa.Forms.ViewModels
 	public class CustomerPageViewModel : CustomerViewModel
 	{
 		private Anag originalAnag;
-		private Entities.Anag anag;
+		private BriraRa.Entities.Anag anag;
 		private Lazy<int> countShippingAddreses;
 
-		public event EventHandler<Entities.Anag> Saved;
+		public event EventHandler<BriraRa.Entities.Anag> Saved;
 
 		public CustomerPageViewModel(INavigation navigation, Anag anag) : base(navigation)
 		{
@@ -66,7 +66,7 @@ namespace BriraRa.Forms.ViewModels
 						new Command<SearchListViewModel>(viewModel => {
 							// The empty "nessuno" item is a TbPaga with no key set, so picking it
 							// takes Cod from a default key.
-							Anag.CodPag = ((Entities.TbPaga)viewModel.SelectedItem).Key.Cod;
+							Anag.CodPag = ((BriraRa.Entities.TbPaga)viewModel.SelectedItem).Key.Cod;
 						}), 
 						new Binding(nameof(TbPaga.Des)), entities, Anag.TbPaga)
 					{
@@ -100,12 +100,12 @@ namespace BriraRa.Forms.ViewModels
 										.Where(item => item.Des.Contains(args.SearchText)).ToArray();
 							}),
 						new Command<SearchListViewModel>(viewModel => {
-							Anag.CodCanComm = ((Entities.CanComm)viewModel.SelectedItem).Key.Cod;
+							Anag.CodCanComm = ((BriraRa.Entities.CanComm)viewModel.SelectedItem).Key.Cod;
 						}),
 						new Binding(nameof(CanComm.Des)), entities, Anag.CanComm)
 					{
 						Title = "Cerca",
-						EmptyItem = new Entities.CanComm() { Des = "Predefinito" }
+						EmptyItem = new BriraRa.Entities.CanComm() { Des = "Predefinito" }
 					};
 					var view = new SearchEntityPage(viewModel);
 					view.Cancelled += (object s, EventArgs a) =>
@@ -149,7 +149,7 @@ namespace BriraRa.Forms.ViewModels
 			get { return anag?.RagSoc ?? "Cliente"; }
 		}
 
-		public Entities.Anag Anag
+		public BriraRa.Entities.Anag Anag
 		{
 			get { return this.anag; }
 			set { this.SetAndNotifyIfChanged(ref this.anag, value); }

@@ -1,4 +1,4 @@
-using Application = BriraRa.Forms.Application;
+using Application = BriraRa.Application;
 using BriraRa.Repositories;
 using BriraRa.Core.Binding;
 using One.Core.Data;

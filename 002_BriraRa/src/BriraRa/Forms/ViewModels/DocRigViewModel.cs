@@ -473,7 +473,7 @@ namespace BriraRa.Forms.ViewModels
         /// Lots apply only when enabled globally and on the article; reads DocRig.Articolo without
         /// a null check.
         /// </summary>
-        public bool GesLotti => Application.Current.Options.GestLotti != ControlloLotti.NonGestiti && this.DocRig.Articolo.GesLotti;
+        public bool GesLotti => Application.Current.Options.GestLotti != FlagGestLotti.NonGestiti && this.DocRig.Articolo.GesLotti;
 
         public bool IsCodUmVisible
         {

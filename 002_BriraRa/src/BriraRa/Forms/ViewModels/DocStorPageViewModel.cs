@@ -66,7 +66,7 @@ namespace BriraRa.Forms.ViewModels
 							IsEmpty = true;
 						}
 					}
-				}, args: null, canExecute: args => IsButtonRefreshVisible);
+				}, runningMessage: null, canExecuteFunc: args => IsButtonRefreshVisible);
 		}
 
 		public async Task ReadDocCol(DocStorKey key)

@@ -15,14 +15,14 @@ namespace BriraRa.Forms.ViewModels
 		/// Sets the article view model's DocStor to this document. The article view model must not
 		/// be null.
 		/// </summary>
-		public DocStorViewModel(Entities.DocStorEntity docStor, ArticoloViewModel articoloViewModel, ICommand plusClickedCommand) : this(docStor)
+		public DocStorViewModel(BriraRa.Entities.DocStorEntity docStor, ArticoloViewModel articoloViewModel, ICommand plusClickedCommand) : this(docStor)
 		{
 			this.articoloViewModel = articoloViewModel;
 			this.articoloViewModel.DocStor = docStor;
 			this.plusClickedCommand = plusClickedCommand;
 		}
 
-		public DocStorViewModel(Entities.DocStorEntity docStor)
+		public DocStorViewModel(BriraRa.Entities.DocStorEntity docStor)
 		{
 			this.DocStor = docStor;
 
@@ -62,7 +62,7 @@ namespace BriraRa.Forms.ViewModels
 			}
 		}
 
-		public Entities.DocStorEntity DocStor { get; private set; }
+		public BriraRa.Entities.DocStorEntity DocStor { get; private set; }
 
 		public string DocStorInfo
 		{

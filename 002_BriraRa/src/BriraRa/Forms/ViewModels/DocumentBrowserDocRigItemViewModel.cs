@@ -11,10 +11,10 @@ namespace BriraRa.Forms.ViewModels
 {
 	public class DocumentBrowserDocRigItemViewModel : DocumentBrowserDocItemViewModel
 	{
-		private Entities.DocRigEntity docRig;
+		private BriraRa.Entities.DocRigEntity docRig;
 		private string infoPrezzo;
 		private Lazy<DateTime> primaDataArrivoPrevista;
-		public DocumentBrowserDocRigItemViewModel(Entities.DocRigEntity docRig, bool visPrzList, bool isDocEvadibile, bool isHeaderLayout) : this(null, docRig, visPrzList, isDocEvadibile, isHeaderLayout)
+		public DocumentBrowserDocRigItemViewModel(BriraRa.Entities.DocRigEntity docRig, bool visPrzList, bool isDocEvadibile, bool isHeaderLayout) : this(null, docRig, visPrzList, isDocEvadibile, isHeaderLayout)
 		{
 		}
 
@@ -38,7 +38,7 @@ namespace BriraRa.Forms.ViewModels
 			
 		}
 
-		public Entities.DocRigEntity DocRig
+		public BriraRa.Entities.DocRigEntity DocRig
 		{
 			get { return this.docRig; }
 			private set

@@ -104,7 +104,7 @@ namespace BriraRa.Forms.ViewModels
 			// so the filter page comes back after the search.
 			searchArticoliCommand = new SearchArticoliCommand( navigation, ( App.Current as App ).One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
 			{
-				this.ArticoloKey = ( (Entities.Articolo) viewModel.SelectedItem ).Key;
+				this.ArticoloKey = ( (BriraRa.Entities.Articolo) viewModel.SelectedItem ).Key;
 			} ), this.Articolo, () =>
 			{
 				ShowPage?.Invoke( this, EventArgs.Empty );
@@ -415,7 +415,7 @@ namespace BriraRa.Forms.ViewModels
 				// A new customer clears the destination, since a destination belongs to one
 				// customer.
 				this.Anag = new BriraRa.Repositories.AnagRepository( ( App.Current as App ).One ).Read( this.AnagKey );
-				this.AnagDest = Entities.AnagDest.Empty;
+				this.AnagDest = BriraRa.Entities.AnagDest.Empty;
 				NotifyPropertyChanged( () => this.FormattedDescription );
 				NotifyPropertyChanged( () => this.HasFormattedDescription );
 				NotifyPropertyChanged( () => this.IsResetAnagKeyVisible );

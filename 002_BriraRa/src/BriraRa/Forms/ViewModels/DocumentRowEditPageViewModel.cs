@@ -1,7 +1,6 @@
 using One.ViewModels;
 using One.Forms.Commands;
 using BriraRa.Entities;
-using BriraRa.Forms.Constants;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
@@ -17,7 +16,6 @@ using BriraRa.Constants;
 using BriraRa.Repositories;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using DAL = BriraRa.Forms.Constants;
 using Xamarin.Forms;
 
 namespace BriraRa.Forms.ViewModels
@@ -26,8 +24,8 @@ namespace BriraRa.Forms.ViewModels
 	{
 		private BriraRa.Entities.DocRig templateDocRig;
 
-		private Entities.DocRig docRig;
-		private Entities.DocRig originalDocRig;
+		private BriraRa.Entities.DocRig docRig;
+		private BriraRa.Entities.DocRig originalDocRig;
 		private string labelDoneText;
 		private bool inShoppingCart;
 		private bool showUmMag;
@@ -47,7 +45,7 @@ namespace BriraRa.Forms.ViewModels
 		private string errorMessageBackgroundColor = "red";
 		private string errorMessage;
 		private ILookupItem selectedTipoOmag;
-		private List<Entities.ArticoloUm> codUms = new List<Entities.ArticoloUm>();
+		private List<BriraRa.Entities.ArticoloUm> codUms = new List<BriraRa.Entities.ArticoloUm>();
 		private List<ILookupItem> tipiOmaggio = new List<ILookupItem>();
 		private ILookupItem selectedTbCauMag;
 		private List<ILookupItem> tbCauMags = new List<ILookupItem>();
@@ -126,12 +124,12 @@ namespace BriraRa.Forms.ViewModels
 			}
 		}
 
-		public DocumentRowEditPageViewModel(DocumentViewModel viewModel, Entities.DocRig currentDocRig) 
+		public DocumentRowEditPageViewModel(DocumentViewModel viewModel, BriraRa.Entities.DocRig currentDocRig) 
 			: this(viewModel, currentDocRig, false)
 		{
 		}
 
-		public DocumentRowEditPageViewModel(DocumentViewModel viewModel, Entities.DocRig templateDocRig, bool copyRow)
+		public DocumentRowEditPageViewModel(DocumentViewModel viewModel, BriraRa.Entities.DocRig templateDocRig, bool copyRow)
 		{
 			ListinoAcq = GetListinoAcq(templateDocRig.Articolo, viewModel.Doc.Anag);
 			ListinoMin = GetListinoMin(templateDocRig.Articolo, viewModel.Doc.Anag);
@@ -218,9 +216,9 @@ namespace BriraRa.Forms.ViewModels
 		/// assigned. This class's PropertyChanged handler is therefore not yet attached while the
 		/// copy runs.
 		/// </summary>
-		private void SetupViewModel(Entities.DocRig templateDocRig)
+		private void SetupViewModel(BriraRa.Entities.DocRig templateDocRig)
 		{
-			Entities.DocRig newDocRig = docView.Doc.NewRow();
+			BriraRa.Entities.DocRig newDocRig = docView.Doc.NewRow();
 			this.templateDocRig = templateDocRig;
 			isMarOpVisible = (docView?.IsPrzAcqVisible ?? false) && Application.Current.Options.CheckMarOpRig != OptionGenericCheck.NoCheck;
 			isSwitchMarOpVisible = docView?.IsSwitchPrzAcqVisible ?? false;
@@ -298,7 +296,7 @@ namespace BriraRa.Forms.ViewModels
 			DispEffettiva = ReadDispEffettiva(docRig.Key.Az, docRig.DocTipo, docRig.CodArt);
 
 			Repositories.TbMagRepository tbMagsRepository = new Repositories.TbMagRepository(App.Current.One);
-			Entities.DocRig docRowToEdit = docRig;
+			BriraRa.Entities.DocRig docRowToEdit = docRig;
 			tbMags.Clear();
 			// These assign the field, bypassing the setter, so OnPropertyChanged does not write
 			// CodMag back during setup.
@@ -741,7 +739,7 @@ namespace BriraRa.Forms.ViewModels
 		/// The setter moves the PropertyChanged subscription to the new row, so only the current
 		/// row drives this model.
 		/// </summary>
-		public Entities.DocRig DocRig
+		public BriraRa.Entities.DocRig DocRig
 		{
 			get { return docRig; }
 			private set
@@ -876,7 +874,7 @@ namespace BriraRa.Forms.ViewModels
 		{
 			get
 			{
-				return hasPrivSco2 && docRig.TipoOmag == (byte)OmaggioTipo.Normale && (!hasPrivSco1 || docRig.Sco1 != 0 || IsArtDescr);
+				return hasPrivSco2 && docRig.TipoOmag == (byte)TipiOmag.Normale && (!hasPrivSco1 || docRig.Sco1 != 0 || IsArtDescr);
 			}
 
 			private set
@@ -889,7 +887,7 @@ namespace BriraRa.Forms.ViewModels
 		{
 			get
 			{
-				return hasPrivSco3 && docRig.TipoOmag == (byte)OmaggioTipo.Normale && (!hasPrivSco2 || docRig.Sco2 != 0 || IsArtDescr);
+				return hasPrivSco3 && docRig.TipoOmag == (byte)TipiOmag.Normale && (!hasPrivSco2 || docRig.Sco2 != 0 || IsArtDescr);
 			}
 
 			private set
@@ -902,7 +900,7 @@ namespace BriraRa.Forms.ViewModels
 		{
 			get
 			{
-				return hasPrivSco4 && docRig.TipoOmag == (byte)OmaggioTipo.Normale && (!hasPrivSco3 || docRig.Sco3 != 0 || IsArtDescr);
+				return hasPrivSco4 && docRig.TipoOmag == (byte)TipiOmag.Normale && (!hasPrivSco3 || docRig.Sco3 != 0 || IsArtDescr);
 			}
 
 			private set
@@ -915,7 +913,7 @@ namespace BriraRa.Forms.ViewModels
 		{
 			get
 			{
-				return hasPrivSco5 && docRig.TipoOmag == (byte)OmaggioTipo.Normale && (!hasPrivSco4 || docRig.Sco4 != 0 || IsArtDescr);
+				return hasPrivSco5 && docRig.TipoOmag == (byte)TipiOmag.Normale && (!hasPrivSco4 || docRig.Sco4 != 0 || IsArtDescr);
 			}
 
 			private set
@@ -928,7 +926,7 @@ namespace BriraRa.Forms.ViewModels
 		{
 			get
 			{
-				return hasPrivSco6 && docRig.TipoOmag == (byte)OmaggioTipo.Normale && (!hasPrivSco5 || docRig.Sco5 != 0 || IsArtDescr);
+				return hasPrivSco6 && docRig.TipoOmag == (byte)TipiOmag.Normale && (!hasPrivSco5 || docRig.Sco5 != 0 || IsArtDescr);
 			}
 
 			private set
@@ -1044,7 +1042,7 @@ namespace BriraRa.Forms.ViewModels
 				if (SetAndNotifyIfChanged(ref selectedTipoOmag, value))
 				{
 					docRig.TipoOmag = (byte)selectedTipoOmag.Value;
-					if (docRig.TipoOmag != (byte)OmaggioTipo.Normale)
+					if (docRig.TipoOmag != (byte)TipiOmag.Normale)
 					{
 						docRig.Sco1 = 0;
 						docRig.Sco2 = 0;

@@ -2,6 +2,7 @@ using BriraRa.Common.UI;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using MenuItem = BriraRa.Common.UI.MenuItem;
 
 namespace BriraRa.Forms.ViewModels
 {

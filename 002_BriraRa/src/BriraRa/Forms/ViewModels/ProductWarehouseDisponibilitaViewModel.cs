@@ -12,7 +12,6 @@ using One.Forms.Services;
 using BriraRa.Entities;
 using BriraRa.Repositories;
 using BriraRa.Sync;
-using Convert = One.Common.Convert;
 
 namespace BriraRa.Forms.ViewModels
 {
@@ -91,10 +90,11 @@ namespace BriraRa.Forms.ViewModels
 					this.IsEmpty = false;
 					try
 					{
-						var client = new SyncBriraRaClient(new SyncOptions(Application.Current.One, "mobile", Application.Current.SubscriberPartId, Application.Current.CurrentProfile.CodAge, Application.Current.CurrentProfile.PublicationName, Application.Current.Config.DeviceId.ToString("N"), Application.Current.CurrentProfile.CodAz, Application.Current.DevicePreferences.SubscriberSchemaVer, new LorleTec.Sync.One.PublicationMetadata()));
-
-						client.ServerAddress = Application.Current.DefaultConnection.Address;
-						client.Credentials = SyncBriraRaCredentials.Create();
+						var client = new SyncBriraRaClient(new SyncOptions(Application.Current.One, "mobile", Application.Current.SubscriberPartId, Application.Current.CurrentProfile.CodAge, Application.Current.CurrentProfile.PublicationName, Application.Current.Config.DeviceId.ToString("N"), Application.Current.CurrentProfile.CodAz, Application.Current.DevicePreferences.SubscriberSchemaVer, new LorleTec.Sync.One.PublicationMetadata())
+						{
+							ServerAddress = Application.Current.DefaultConnection.Address,
+							Credentials = SyncBriraRaCredentials.Create()
+						});
 
 						var progStaNew = await client.SendGetProgrStaByCodArt(articolo.Key.Az, articolo.Key.Cod);
 						// A null reply keeps the locally loaded rows instead of clearing them.

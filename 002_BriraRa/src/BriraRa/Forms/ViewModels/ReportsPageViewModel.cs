@@ -14,6 +14,7 @@ namespace BriraRa.Forms.ViewModels
     using System.IO;
 
     using Xamarin.Forms;
+    using Application = BriraRa.Application;
 
     using One;
     using One.Core;
@@ -71,7 +72,7 @@ namespace BriraRa.Forms.ViewModels
                     {
                         var search = new SearchStat(
                                 SelectedReport.Stat,
-                                SelectedReport.StatVista);
+                                new[] { SelectedReport.StatVista });
 
                         // The filters come from the current ReportOptions. They must be applied to
                         // the search before the query runs, or the data set ignores what the user
@@ -81,7 +82,7 @@ namespace BriraRa.Forms.ViewModels
                         // An empty result is raised as a warning and goes to the catch below, so
                         // the user sees a message and printing is never attempted.
                         if (dataSet.Tables["StatVal"].Rows.Count == 0)
-                            throw new WarningException("Nessun dato da stampare.");
+                            throw new One.Core.WarningException("Nessun dato da stampare.");
                         
                         // The data set is passed with its "StatVal" table name, the same table
                         // that was checked above.

@@ -672,7 +672,7 @@ namespace BriraRa.Forms.ViewModels
                                 var ds = scadenRepository.GetReceiptData(editedScadenPags, scadens, docs, anag);
                                 var printCmd = new PrintReportCommand("ric_", (reportFilename) => DependencyService.Get<IPrintService>().CreateDataStorage(ds, "Scaden"));
                                 var exportCmd = new ExportReportCommand("ric_", reportFilename => DependencyService.Get<IPrintService>().CreateDataStorage(ds, "Scaden"));
-                                bool canPrint = printCmd.CanExecute();
+                                bool canPrint = printCmd.CanExecute(null);
 
                                 DisplayOption option = new DisplayOption(commandTitles);
                                 // Without a printer or a Saving handler the payments are just
@@ -693,7 +693,7 @@ namespace BriraRa.Forms.ViewModels
 
                                     if (response == commandTitles[1])
                                     {
-                                        await printCmd.Execute();
+                                        await printCmd.Execute(null);
                                     }
                                     else if (response == commandTitles[2])
                                     {
@@ -837,9 +837,9 @@ namespace BriraRa.Forms.ViewModels
             {
                 foreach (Scaden scaden in scadens.Where(
                         (s) => (filterType == ScadenType.SoloIns && s.Ins == true) ||
-                        (filterType == ScadenType.SoloRDScad && s.Tipo == (short)TipoDoc.RD && s.DataScad < DateTime.Now.Date) ||
-                        (filterType == ScadenType.SoloDaRiscuotere && ((s.Tipo == (short)TipoDoc.RD && s.DataScad < DateTime.Now.Date) || (s.Tipo != (short)TipoDoc.RD && s.Ins == true))) ||
-                        (filterType == ScadenType.SoloScad && ((s.Tipo != (short)TipoDoc.RD && s.Ins == false) || (s.Tipo == (short)TipoDoc.RD && s.DataScad >= DateTime.Now))) ||
+                        (filterType == ScadenType.SoloRDScad && s.Tipo == (short)TipoScaden.RD && s.DataScad < DateTime.Now.Date) ||
+                        (filterType == ScadenType.SoloDaRiscuotere && ((s.Tipo == (short)TipoScaden.RD && s.DataScad < DateTime.Now.Date) || (s.Tipo != (short)TipoScaden.RD && s.Ins == true))) ||
+                        (filterType == ScadenType.SoloScad && ((s.Tipo != (short)TipoScaden.RD && s.Ins == false) || (s.Tipo == (short)TipoScaden.RD && s.DataScad >= DateTime.Now))) ||
                         filterType == ScadenType.Tutte).OrderBy(x => x.DataScad))
                 {
                     ScadenGroup g;
@@ -850,7 +850,7 @@ namespace BriraRa.Forms.ViewModels
                         groupName = "Autorizzazioni";
                     else if (scaden.Ins == true)
                         groupName = "Insoluti";
-                    else if (scaden.Tipo == (short)TipoDoc.RD && scaden.DataScad < DateTime.Now.Date)
+                    else if (scaden.Tipo == (short)TipoScaden.RD && scaden.DataScad < DateTime.Now.Date)
                         groupName = "R.D. Scadute";
                     else
                         groupName = "Scadenze";

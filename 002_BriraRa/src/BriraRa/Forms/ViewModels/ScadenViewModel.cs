@@ -12,7 +12,6 @@ using One.ViewModels;
 using One.Forms;
 using One.Forms.Services;
 using System.Linq.Expressions;
-using BriraRa.Core.Extensions;
 using BriraRa.Entities;
 using BriraRa.Repositories;
 using BriraRa.Constants;

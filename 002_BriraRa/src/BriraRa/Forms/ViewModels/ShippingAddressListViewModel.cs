@@ -12,7 +12,6 @@ using One.Common.ViewModels;
 using One.ViewModels;
 using One.Forms.Commands;
 using BriraRa.Core;
-using BriraRa.Core.Extensions;
 using Xamarin.Forms;
 
 namespace BriraRa.Forms.ViewModels;

@@ -3,7 +3,6 @@ using One.Forms.ViewModels;
 using One.ViewModels;
 using BriraRa.Entities;
 using BriraRa.Forms.Controls;
-using BriraRa.Forms.Pages;
 using BriraRa.Repositories;
 using BriraRa.Searches;
 using Syncfusion.SfChart.XForms;

@@ -16,7 +16,7 @@ namespace BriraRa.Forms.Views
         {
             try
             {
-                var item = (sender as MenuItem).CommandParameter as Entities.DocTes;
+                var item = (sender as MenuItem).CommandParameter as BriraRa.Entities.DocTes;
 
                 var vm = BindingContext as ViewModels.CustomerListDocumentsPaneViewModel;
 
@@ -41,7 +41,7 @@ namespace BriraRa.Forms.Views
                 var vm = BindingContext as ViewModels.CustomerListDocumentsPaneViewModel;
                 // The row's DocTes comes from the inherited binding context, not from the
                 // recognizer's CommandParameter.
-                var item = (sender as BindableObject).BindingContext as Entities.DocTes;
+                var item = (sender as BindableObject).BindingContext as BriraRa.Entities.DocTes;
 
                 if ((sender as BindableObject) != null && item != null && item != null)
                 {

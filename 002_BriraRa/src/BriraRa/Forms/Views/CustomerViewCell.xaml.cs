@@ -1,5 +1,4 @@
 using BriraRa.Forms.ViewModels;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -154,7 +154,7 @@ namespace BriraRa.Forms.Views
 
 					if (selectedFile != null)
 					{
-						var path = System.IO.Path.Combine(BriraRa.Forms.Application.Current.CurrentProfile.CatalogPath, selectedFile.FileRig.Url);
+						var path = System.IO.Path.Combine(BriraRa.Application.Current.CurrentProfile.CatalogPath, selectedFile.FileRig.Url);
 
 						// The tap does nothing when the catalogue file is not on disk.
 						if(System.IO.File.Exists(path))

@@ -4,6 +4,7 @@ namespace BriraRa.Forms.Views
     using Xamarin.Forms.Xaml;
     using Xamarin.Forms.Internals;
     using Xamarin.Forms;
+    using Application = BriraRa.Application;
     using System.ComponentModel;
     using BriraRa.Forms.ViewModels;
     

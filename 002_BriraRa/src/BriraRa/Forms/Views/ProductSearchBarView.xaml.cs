@@ -5,6 +5,7 @@ namespace BriraRa.Forms.Views
     using System;
     using System.Threading.Tasks;
     using Xamarin.Forms;
+    using Application = BriraRa.Application;
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]

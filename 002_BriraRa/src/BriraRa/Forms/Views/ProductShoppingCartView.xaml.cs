@@ -1,10 +1,8 @@
 using System;
-using One.Forms.Interfaces.Navigation;
 using BriraRa.Constants;
 using BriraRa.Entities;
 using BriraRa.Forms.ViewCells;
 using BriraRa.Forms.ViewModels;
-using One.Forms.Resources;
 using WeakEventListener;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;

@@ -569,20 +569,20 @@ namespace One.Common.Data
             command.Connection = cn;
             return command.ExecuteScalar();
         }
-        public T ExecuteScalar<T>(string sql, T nullValue = default(T))
+        public T ExecuteScalar<T>(string sql, T defaultValue = default(T))
         {
             using (var cmd = CreateCommand(sql))
             {
-                return ExecuteScalar<T>(cmd, nullValue);
+                return ExecuteScalar<T>(cmd, defaultValue);
             }
         }
-        public T ExecuteScalar<T>(DbCommand command, T nullValue = default(T))
+        public T ExecuteScalar<T>(DbCommand command, T defaultValue = default(T))
         {
             var obj = ExecuteScalar(command);
-            // Null or DBNull returns nullValue; otherwise Convert.ChangeType converts, e.g. a long
+            // Null or DBNull returns defaultValue; otherwise Convert.ChangeType converts, e.g. a long
             // 5 with T as int gives 5. A nullable T such as int? throws InvalidCastException for a
             // non-null value.
-            if (obj == DBNull.Value || obj == null) return nullValue;
+            if (obj == DBNull.Value || obj == null) return defaultValue;
             return (T)Convert.ChangeType(obj, typeof(T));
         }
 

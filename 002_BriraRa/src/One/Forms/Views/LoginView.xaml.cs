@@ -1,4 +1,3 @@
-using One.Forms.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -7,6 +7,7 @@ using Android.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidX.RecyclerView.Widget;
+using Rect = Android.Graphics.Rect;
 
 namespace XLabs.Forms.Controls
 {

@@ -13,6 +13,14 @@ namespace LorleTec.Internal.Core.Extensions
 	/// </summary>
 	public static class VirtualTableExtensions
 	{
+		/// <summary>
+		/// The row as the kind of row it is (a cast).
+		/// </summary>
+		public static T As<T> (this IKeyValuePair row) where T : IKeyValuePair
+		{
+			return (T)row;
+		}
+
 		public static T Field<T> (this IKeyValuePair row, string columnName)
 		{
 			return Field<T>(row, columnName, default(T));

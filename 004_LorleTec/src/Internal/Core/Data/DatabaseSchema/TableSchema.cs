@@ -20,6 +20,32 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 			
 		static readonly List<string> defaultNoUpdateFields = new List<string>(new string[] { "Guid", "VerRec", "UidIns", "DataIns" });
 
+		/// <summary>
+		/// The table an entity maps to: its key fields first (they also form the primary key),
+		/// then its data fields. Enum properties map through their underlying integer type and
+		/// nullable ones through their inner type; any other unmapped type throws
+		/// NotSupportedException.
+		/// </summary>
+		public static TableSchema FromEntity(Type entityType, string name)
+		{
+			TableSchema tableSchema = new TableSchema() { Name = name };
+			One.Core.Data.EntityMetadata metadata = One.Core.Data.EntityMetadata.GetMetadata(entityType);
+
+			foreach (One.Core.Data.FieldMetadata fieldMetadata in metadata.PrimaryKeyFields)
+			{
+				Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
+				tableSchema.Columns.Add(column);
+				tableSchema.PrimaryKey.Columns.Add(new IndexColumn(column));
+			}
+
+			foreach (One.Core.Data.FieldMetadata fieldMetadata in metadata.Fields)
+			{
+				tableSchema.Columns.Add(new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType)));
+			}
+
+			return tableSchema;
+		}
+
 		internal TableSchema ()
 		{
 			Name = "";

@@ -1,0 +1,12 @@
+namespace BriraRa.Constants
+{
+    /// <summary>
+    /// Which changed rows of a document to return.
+    /// </summary>
+    public enum ChangeTypes
+    {
+        None,
+        Deleted,
+        All
+    }
+}

@@ -1,0 +1,78 @@
+using One.Forms.Commands;
+using BriraRa.Entities;
+using BriraRa.Forms.ViewModels;
+using BriraRa.Repositories;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace BriraRa.Forms.Commands
+{
+    /// <summary>
+    /// Opens the customer in an editable form over a copy of its record; "Salva" stores it and
+    /// raises Confirmed with the saved customer, "Annulla" closes without saving.
+    /// </summary>
+    class CreateAndEditCustomerCommand : AsyncCommand<object>
+    {
+        INavigation navigation;
+        CustomerPageViewModel customer;
+
+        public event EventHandler<Anag> Confirmed;
+
+        public CreateAndEditCustomerCommand(INavigation navigation, CustomerPageViewModel customer)
+        {
+            this.navigation = navigation;
+            this.customer = customer;
+        }
+
+        public override Task Execute(object parameter)
+        {
+            // The page is made and shown on the main thread; the task ends with the push.
+            var tsc = new TaskCompletionSource<bool>();
+            Application.Current.InvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    var viewModel = new CustomerPageViewModel(navigation, customer.Anag);
+                    var page = new CustomerPage(viewModel, allowEdit: true);
+                    page.Cancel += async (s, e) =>
+                    {
+                        try
+                        {
+                            await page.Navigation.PopModalAsync();
+                        }
+                        catch (Exception ex)
+                        {
+                            Application.Current.Messages.Error(ex);
+                        }
+                    };
+                    page.Confirm += async (s, e) =>
+                    {
+                        try
+                        {
+                            if (viewModel.Anag.Exists)
+                                new AnagRepository(Application.Current.One).Update(viewModel.Anag);
+                            else
+                                new AnagRepository(Application.Current.One).Create(viewModel.Anag);
+                            viewModel.SaveAnag();
+
+                            await page.Navigation.PopModalAsync();
+                            Confirmed?.Invoke(this, viewModel.Anag);
+                        }
+                        catch (Exception ex)
+                        {
+                            Application.Current.Messages.Error(ex);
+                        }
+                    };
+                    await navigation.PushModalAsync(new NavigationPage(page));
+                    tsc.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    tsc.SetException(e);
+                }
+            });
+            return tsc.Task;
+        }
+    }
+}

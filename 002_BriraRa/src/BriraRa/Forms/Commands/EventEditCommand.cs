@@ -1,0 +1,62 @@
+using One.Forms.Commands;
+using BriraRa.Entities;
+using BriraRa.Forms.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace BriraRa.Forms.Commands
+{
+    /// <summary>
+    /// The activity to open, the list it was picked from (null for none) and whether it opens
+    /// read-only.
+    /// </summary>
+    class EventEditCommandParameter
+    {
+        public EventEditCommandParameter(CrmEventListPageBaseViewModel parentViewModel, AttivKey attivKey, bool isReadOnly = false)
+        {
+            ParentViewModel = parentViewModel;
+            AttivKey = attivKey;
+            IsReadOnly = isReadOnly;
+        }
+
+        public CrmEventListPageBaseViewModel ParentViewModel { get; private set; }
+
+        public AttivKey AttivKey { get; private set; }
+
+        public bool IsReadOnly { get; private set; }
+    }
+
+    /// <summary>
+    /// Opens the editor of a stored activity.
+    /// </summary>
+    class EventEditCommand : AsyncCommand<EventEditCommandParameter>
+    {
+        INavigation navigation;
+
+        public EventEditCommand(INavigation navigation)
+        {
+            this.navigation = navigation;
+        }
+
+        public override Task Execute(EventEditCommandParameter parameter)
+        {
+            // The page is made and pushed on the main thread; the task ends with the push.
+            var tsc = new TaskCompletionSource<bool>();
+            Application.Current.InvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    var viewModel = new CrmScheduleEventEditPageViewModel(navigation, parameter.ParentViewModel, parameter.AttivKey, parameter.IsReadOnly);
+                    await navigation.PushAsync(new CrmScheduleEventEditPage(viewModel));
+                    tsc.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    tsc.SetException(e);
+                }
+            });
+            return tsc.Task;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BriraRa.Forms.Commands
+{
+    /// <summary>
+    /// Filled by ExportReportCommand with the PDF it wrote.
+    /// </summary>
+    internal class ExportReportArgs
+    {
+        public string ExportedFilename { get; set; }
+    }
+}

@@ -1,0 +1,58 @@
+using One.Forms.Commands;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace BriraRa.Forms.Commands
+{
+    /// <summary>
+    /// Writes to a PDF file the print template of the profile's resource folder that the user
+    /// picks (the only one, when there is just one), and gives its path in the arguments.
+    /// </summary>
+    internal class ExportReportCommand : AsyncCommand<ExportReportArgs>
+    {
+        private Func<string, LorleTec.Reports.IStorage> prepareReportData;
+        private string printTemplatePrefix;
+        private string[] availableReports;
+
+        public ExportReportCommand(string printTemplatePrefix, Func<string, LorleTec.Reports.IStorage> prepareReportData) : base()
+        {
+            this.printTemplatePrefix = printTemplatePrefix;
+            this.prepareReportData = prepareReportData;
+            availableReports = Directory.Exists(Application.Current.CurrentProfile.ResourceFilesPath)
+                ? Directory.GetFiles(Application.Current.CurrentProfile.ResourceFilesPath, printTemplatePrefix + "*.xml")
+                : new string[0];
+        }
+
+        public override bool CanExecute(ExportReportArgs parameter)
+        {
+            return DependencyService.Get<BriraRa.Services.IPrintService>() != null && base.CanExecute(parameter) && availableReports.Length > 0;
+        }
+
+        public override async Task Execute(ExportReportArgs parameter)
+        {
+            var printService = DependencyService.Get<BriraRa.Services.IPrintService>();
+            if (printService == null)
+                throw new One.Core.WarningException("Servizio di stampa non disponibile");
+
+            string reportTemplate = availableReports.Length == 1 ? availableReports[0] : null;
+            if (reportTemplate == null)
+            {
+                var names = availableReports.Select(item => Path.GetFileNameWithoutExtension(item).Substring(printTemplatePrefix.Length)).ToArray();
+                var action = await App.CurrentPage.DisplayActionSheet("Esporta", "Annulla", null, names);
+                reportTemplate = availableReports.Where((item, i) => names[i] == action).FirstOrDefault();
+            }
+            if (reportTemplate == null)
+                return;
+
+            var data = prepareReportData(reportTemplate.Substring(Application.Current.CurrentProfile.ResourceFilesPath.Length));
+            // As for printing, the name keeps the text after the last underscore, with the date.
+            var displayFilename = Path.GetFileNameWithoutExtension(reportTemplate).Split('_').Last() + " del " + DateTime.Now.ToString("dd-MM-yy");
+            string file = await printService.ExportToPdf(reportTemplate, displayFilename, data, 1);
+            if (parameter != null)
+                parameter.ExportedFilename = file;
+        }
+    }
+}

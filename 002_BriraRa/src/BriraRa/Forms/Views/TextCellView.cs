@@ -1,0 +1,90 @@
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace BriraRa.Forms.Views
+{
+    /// <summary>
+    /// A field of a form: its label over its text, which can be edited when IsEditable holds; on the
+    /// right an optional forward arrow and an optional image button.
+    /// </summary>
+    public class TextCellView : ContentView
+    {
+        public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(TextCellView), null);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCellView), null, BindingMode.TwoWay);
+        public static readonly BindableProperty IsEditableProperty = BindableProperty.Create(nameof(IsEditable), typeof(bool), typeof(TextCellView), false);
+        public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(TextCellView), int.MaxValue);
+        public static readonly BindableProperty LabelTextColorProperty = BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(TextCellView), Color.Gray);
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCellView), Color.Default);
+        public static readonly BindableProperty LabelFontAttributesProperty = BindableProperty.Create(nameof(LabelFontAttributes), typeof(FontAttributes), typeof(TextCellView), FontAttributes.None);
+        public static readonly BindableProperty TextFontAttributesProperty = BindableProperty.Create(nameof(TextFontAttributes), typeof(FontAttributes), typeof(TextCellView), FontAttributes.None);
+        public static readonly BindableProperty IsForwardIconVisibleProperty = BindableProperty.Create(nameof(IsForwardIconVisible), typeof(bool), typeof(TextCellView), false);
+        public static readonly BindableProperty ImageButtonIconProperty = BindableProperty.Create(nameof(ImageButtonIcon), typeof(ImageSource), typeof(TextCellView), null);
+        public static readonly BindableProperty ImageButtonIsVisibleProperty = BindableProperty.Create(nameof(ImageButtonIsVisible), typeof(bool), typeof(TextCellView), false);
+        public static readonly BindableProperty ImageButtonIsEnableProperty = BindableProperty.Create(nameof(ImageButtonIsEnable), typeof(bool), typeof(TextCellView), true);
+        public static readonly BindableProperty ImageButtonCommandProperty = BindableProperty.Create(nameof(ImageButtonCommand), typeof(ICommand), typeof(TextCellView), null);
+        public static readonly BindableProperty ImageButtonCommandParameterProperty = BindableProperty.Create(nameof(ImageButtonCommandParameter), typeof(object), typeof(TextCellView), null);
+
+        public TextCellView()
+        {
+            var label = new Label { FontSize = 12, LineBreakMode = LineBreakMode.TailTruncation };
+            label.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Label), source: this));
+            label.SetBinding(Xamarin.Forms.Label.TextColorProperty, new Binding(nameof(LabelTextColor), source: this));
+            label.SetBinding(Xamarin.Forms.Label.FontAttributesProperty, new Binding(nameof(LabelFontAttributes), source: this));
+
+            var text = new Label { LineBreakMode = LineBreakMode.TailTruncation };
+            text.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Text), source: this));
+            text.SetBinding(Xamarin.Forms.Label.TextColorProperty, new Binding(nameof(TextColor), source: this));
+            text.SetBinding(Xamarin.Forms.Label.FontAttributesProperty, new Binding(nameof(TextFontAttributes), source: this));
+            text.SetBinding(IsVisibleProperty, new Binding(nameof(IsEditable), source: this, converter: new One.Forms.Converters.InverseBooleanConverter()));
+
+            var entry = new Entry();
+            entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
+            entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(Label), source: this));
+            entry.SetBinding(Entry.MaxLengthProperty, new Binding(nameof(MaxLength), source: this));
+            entry.SetBinding(Entry.TextColorProperty, new Binding(nameof(TextColor), source: this));
+            entry.SetBinding(IsVisibleProperty, new Binding(nameof(IsEditable), source: this));
+
+            var forwardIcon = new Image { Source = "Forward.png", WidthRequest = 24, HeightRequest = 24, VerticalOptions = LayoutOptions.Center };
+            forwardIcon.SetBinding(IsVisibleProperty, new Binding(nameof(IsForwardIconVisible), source: this));
+
+            var imageButton = new ImageButton { WidthRequest = 32, HeightRequest = 32, BackgroundColor = Color.Transparent, VerticalOptions = LayoutOptions.Center };
+            imageButton.SetBinding(ImageButton.SourceProperty, new Binding(nameof(ImageButtonIcon), source: this));
+            imageButton.SetBinding(IsVisibleProperty, new Binding(nameof(ImageButtonIsVisible), source: this));
+            imageButton.SetBinding(IsEnabledProperty, new Binding(nameof(ImageButtonIsEnable), source: this));
+            imageButton.SetBinding(ImageButton.CommandProperty, new Binding(nameof(ImageButtonCommand), source: this));
+            imageButton.SetBinding(ImageButton.CommandParameterProperty, new Binding(nameof(ImageButtonCommandParameter), source: this));
+
+            var grid = new Grid
+            {
+                Padding = new Thickness(8, 2),
+                ColumnSpacing = 4,
+                RowSpacing = 0,
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = GridLength.Auto },
+                },
+            };
+            grid.Children.Add(new StackLayout { Spacing = 0, VerticalOptions = LayoutOptions.Center, Children = { label, text, entry } }, 0, 0);
+            grid.Children.Add(forwardIcon, 1, 0);
+            grid.Children.Add(imageButton, 2, 0);
+            Content = grid;
+        }
+
+        public string Label { get => (string)GetValue(LabelProperty); set => SetValue(LabelProperty, value); }
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public bool IsEditable { get => (bool)GetValue(IsEditableProperty); set => SetValue(IsEditableProperty, value); }
+        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
+        public Color LabelTextColor { get => (Color)GetValue(LabelTextColorProperty); set => SetValue(LabelTextColorProperty, value); }
+        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+        public FontAttributes LabelFontAttributes { get => (FontAttributes)GetValue(LabelFontAttributesProperty); set => SetValue(LabelFontAttributesProperty, value); }
+        public FontAttributes TextFontAttributes { get => (FontAttributes)GetValue(TextFontAttributesProperty); set => SetValue(TextFontAttributesProperty, value); }
+        public bool IsForwardIconVisible { get => (bool)GetValue(IsForwardIconVisibleProperty); set => SetValue(IsForwardIconVisibleProperty, value); }
+        public ImageSource ImageButtonIcon { get => (ImageSource)GetValue(ImageButtonIconProperty); set => SetValue(ImageButtonIconProperty, value); }
+        public bool ImageButtonIsVisible { get => (bool)GetValue(ImageButtonIsVisibleProperty); set => SetValue(ImageButtonIsVisibleProperty, value); }
+        public bool ImageButtonIsEnable { get => (bool)GetValue(ImageButtonIsEnableProperty); set => SetValue(ImageButtonIsEnableProperty, value); }
+        public ICommand ImageButtonCommand { get => (ICommand)GetValue(ImageButtonCommandProperty); set => SetValue(ImageButtonCommandProperty, value); }
+        public object ImageButtonCommandParameter { get => GetValue(ImageButtonCommandParameterProperty); set => SetValue(ImageButtonCommandParameterProperty, value); }
+    }
+}

@@ -1,0 +1,11 @@
+namespace BriraRa.Zebra
+{
+    /// <summary>
+    /// A connection to a printer that takes raw printer commands.
+    /// </summary>
+    public interface ISpooler
+    {
+        void OpenConnection();
+        void SendData(byte[] buffer);
+    }
+}

@@ -1,0 +1,11 @@
+namespace One.Common.Constants
+{
+    /// <summary>
+    /// Direction of a sort.
+    /// </summary>
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}

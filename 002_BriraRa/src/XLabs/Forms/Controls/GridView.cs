@@ -1,0 +1,25 @@
+using System;
+using Xamarin.Forms;
+
+namespace XLabs.Forms.Controls
+{
+    /// <summary>
+    /// The grid of cells that GridViewAndroid shows; its renderer reports each scroll through
+    /// RaiseOnScroll.
+    /// </summary>
+    public class GridView : View
+    {
+        /// <summary>
+        /// Raised on each scroll with the vertical delta; ScrollOffset is the new vertical offset.
+        /// </summary>
+        public event EventHandler<GridEventArgs<int>> Scrolled;
+
+        public int ScrollOffset { get; private set; }
+
+        public void RaiseOnScroll(int delta, int offset)
+        {
+            ScrollOffset = offset;
+            Scrolled?.Invoke(this, new GridEventArgs<int>(delta));
+        }
+    }
+}

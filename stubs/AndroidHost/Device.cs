@@ -1,0 +1,182 @@
+// Stand-in for the Android device: what Android does for the app and no more. It gives the app a data folder
+// (private files in DATA/files, which is the app's Documents folder; shared storage in DATA/sdcard; cache in
+// DATA/cache; shared preferences in DATA/shared_prefs), makes this thread the main looper, creates the activity
+// and lets it create, start and resume itself; then it shows the screen as text after every touch and reads
+// the touches from standard input, one per line:
+//   tap TEXT          a button, toolbar item, menu entry, list row or tappable label whose text is TEXT
+//   type LABEL TEXT   put TEXT into the field whose placeholder or label is LABEL, then complete it
+//                     (LABEL may be quoted: type "Codice agente" 5)
+//   back              the hardware back button (the activity's OnBackPressed)
+//   quit              the activity stops and the program ends (so does the end of the input)
+// An empty line shows the screen again.
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.OS;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidHost
+{
+    public sealed class Device
+    {
+        readonly Func<Activity> createActivity;
+        Activity activity;
+        volatile bool finished;
+
+        Device(Func<Activity> createActivity)
+        {
+            this.createActivity = createActivity;
+        }
+
+        public static int Run(string[] args, string packageName, Func<Activity> createActivity)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: AndroidHost DATA_FOLDER");
+                return 2;
+            }
+            var data = Path.GetFullPath(args[0]);
+            var files = Path.Combine(data, "files");
+            var cache = Path.Combine(data, "cache");
+            Directory.CreateDirectory(files);
+            Directory.CreateDirectory(cache);
+            // The app's private files folder is what .NET calls Personal / MyDocuments on Android; temp files go to its cache.
+            System.Environment.SetEnvironmentVariable("HOME", files);
+            System.Environment.SetEnvironmentVariable("TMPDIR", cache);
+            Console.OutputEncoding = Encoding.UTF8;
+
+            new Android.App.Application(packageName, data);
+            Looper.PrepareMainLooper();
+            var device = new Device(createActivity);
+            new Thread(device.Drive) { IsBackground = true, Name = "touches" }.Start();
+            try
+            {
+                Looper.Loop();
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                // As on Android, an exception that the app leaves uncaught on the main thread ends it.
+                Console.Out.Flush();
+                Console.Error.WriteLine("FATAL EXCEPTION: main");
+                Console.Error.WriteLine(ex);
+                return 1;
+            }
+        }
+
+        void Drive()
+        {
+            OnMain(() =>
+            {
+                activity = createActivity();
+                activity.Finished += (s, e) => finished = true;
+                activity.PerformCreate(null);
+                activity.PerformStart();
+                activity.PerformResume();
+                return 0;
+            });
+            Settle();
+            Show();
+
+            string line;
+            while (!finished && (line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0)
+                {
+                    Show();
+                    continue;
+                }
+                if (Console.IsInputRedirected)
+                    Console.WriteLine("> " + line);
+                if (line == "quit")
+                    break;
+                var answer = OnMain(() => Execute(line));
+                if (answer != null)
+                    Console.WriteLine("(" + answer + ")");
+                Settle();
+                if (!finished)
+                    Show();
+            }
+            if (finished)
+                Console.WriteLine("(the app has closed)");
+            OnMain(() =>
+            {
+                activity.PerformPause();
+                activity.PerformStop();
+                activity.PerformDestroy();
+                return 0;
+            });
+            Settle();
+            Looper.MainLooper.Quit();
+        }
+
+        /// <summary>Runs one touch on the main thread; answers a note for the user, or null.</summary>
+        string Execute(string line)
+        {
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "back":
+                    var dialogs = FormsDialog.Open;
+                    if (dialogs.Count > 0)
+                        dialogs[dialogs.Count - 1].Cancel();
+                    else
+                        activity.OnBackPressed();
+                    return null;
+                case "tap":
+                    return Screen.Take().Tap(rest);
+                case "type":
+                    return Screen.Take().Type(rest);
+                default:
+                    return "touches: tap TEXT | type LABEL TEXT | back | quit";
+            }
+        }
+
+        void Show()
+        {
+            var text = OnMain(() => Screen.Take().Text);
+            Console.Write(text);
+            Console.Out.Flush();
+        }
+
+        static T OnMain<T>(Func<T> work)
+        {
+            T result = default;
+            using (var done = new ManualResetEventSlim())
+            {
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    result = work();
+                    done.Set();
+                });
+                done.Wait();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms, and no page busy
+        /// or activity indicator running; 15 s at most.
+        /// </summary>
+        static void Settle()
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            int quiet = 0;
+            while (clock.Elapsed < TimeSpan.FromSeconds(15))
+            {
+                Thread.Sleep(50);
+                ThreadPool.GetAvailableThreads(out var available, out _);
+                ThreadPool.GetMaxThreads(out var max, out _);
+                var idle = !Looper.MainLooper.IsBusy && ThreadPool.PendingWorkItemCount == 0 && available == max;
+                quiet = idle ? quiet + 1 : 0;
+                if (quiet >= 6 && !OnMain(() => Screen.Take().Busy))
+                    return;
+            }
+        }
+    }
+}

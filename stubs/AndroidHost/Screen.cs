@@ -1,0 +1,531 @@
+// The device's screen as text: what is on it (the page title, toolbar, the visible labels, fields, buttons,
+// switches, pickers and list rows, then open popups and dialogs above the page) and what can be touched on it.
+// A screen is taken on the main thread, and a touch acts on the screen it was taken from.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Windows.Input;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidHost
+{
+    sealed class Screen
+    {
+        const int MaxRows = 200;
+
+        /// <summary>Something that can be touched: by one of its names, with tap, or with type when it takes text.</summary>
+        sealed class Target
+        {
+            public string[] Names;
+            public Func<string> Tap;
+            public Func<string, string> Type;
+        }
+
+        readonly StringBuilder text = new StringBuilder();
+        readonly List<Target> targets = new List<Target>();
+        string lastLabel;
+        bool busy;
+
+        public string Text => text.ToString();
+
+        /// <summary>A page is busy or an activity indicator runs.</summary>
+        public bool Busy => busy;
+
+        public static Screen Take()
+        {
+            var screen = new Screen();
+            screen.Draw(Xamarin.Forms.Application.Current);
+            return screen;
+        }
+
+        void Draw(Xamarin.Forms.Application app)
+        {
+            text.AppendLine(new string('=', 60));
+            var pages = FormsAppCompatActivity.DisplayedPages(app);
+            if (pages.Count == 0)
+            {
+                text.AppendLine("(no page)");
+                return;
+            }
+
+            var layer = new List<Target>();
+            var title = pages.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrEmpty(t));
+            busy = pages.Any(p => p.IsBusy);
+            text.AppendLine((title ?? "") + (busy ? "  (busy)" : ""));
+
+            var toolbar = new List<string>();
+            foreach (var page in pages)
+            {
+                if (page is MasterDetailPage mdp && !mdp.IsPresented && !((IMasterDetailPageController)mdp).ShouldShowSplitMode
+                    && !(mdp.Detail is NavigationPage nav && nav.StackDepth > 1))
+                {
+                    toolbar.Add("[☰]");
+                    Add(layer, () => { mdp.IsPresented = true; return null; }, null, "☰");
+                }
+                if (page is TabbedPage tabs)
+                {
+                    text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(c => c == tabs.CurrentPage ? $"[*{c.Title}*]" : $"[{c.Title}]")));
+                    foreach (var child in tabs.Children)
+                        Add(layer, () => { tabs.CurrentPage = child; return null; }, null, child.Title);
+                }
+            }
+            foreach (var item in pages.SelectMany(p => p.ToolbarItems).Distinct())
+            {
+                toolbar.Add(Bracket(item.Text, item.IsEnabled));
+                var i = item;
+                Add(layer, () => Enabled(i.IsEnabled, i.Text) ?? Do(() => ((IMenuItemController)i).Activate()), null, item.Text);
+            }
+            if (toolbar.Count > 0)
+                text.AppendLine("toolbar: " + string.Join(" ", toolbar));
+            text.AppendLine(new string('-', 60));
+
+            var contentPages = pages.Where(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage) && !(p is FlyoutPage)).ToList();
+            foreach (var page in contentPages)
+            {
+                if (contentPages.Count > 1 && page != contentPages.Last())
+                    text.AppendLine($"-- {page.Title} --");
+                Visit(page, layer, null);
+            }
+
+            foreach (var popup in PopupNavigation.Instance.PopupStack)
+            {
+                layer = new List<Target>();
+                popup.IsPlatformEnabled = true;
+                text.AppendLine($"=== popup {popup.Title} ===".Replace("  ", " "));
+                Visit(popup, layer, null);
+                targets.Clear();
+                targets.AddRange(layer);
+            }
+            if (PopupNavigation.Instance.PopupStack.Count == 0)
+                targets.AddRange(layer);
+
+            foreach (var dialog in FormsDialog.Open)
+            {
+                text.AppendLine($"*** {dialog.Title}".TrimEnd());
+                if (!string.IsNullOrEmpty(dialog.Message))
+                    text.AppendLine("    " + dialog.Message.Replace("\n", "\n    "));
+                targets.Clear();
+                if (dialog.HasInput)
+                {
+                    var d = dialog;
+                    text.AppendLine($"    {d.Placeholder ?? "text"}: \"{d.Input}\"");
+                    Add(targets, null, value => { d.Input = value; return null; }, d.Placeholder ?? "text", d.Message, d.Title);
+                }
+                text.AppendLine("    " + string.Join(" ", dialog.Buttons.Select(b => $"[{b}]")));
+                foreach (var button in dialog.Buttons)
+                {
+                    var d = dialog;
+                    var b = button;
+                    Add(targets, () => Do(() => d.Press(b)), null, button);
+                }
+            }
+        }
+
+        void Visit(Element element, List<Target> layer, View tappable)
+        {
+            if (element is VisualElement ve && !ve.IsVisible)
+                return;
+            if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                tappable = view;
+
+            switch (element)
+            {
+                case Label label:
+                    var caption = label.FormattedText?.ToString() ?? label.Text;
+                    if (string.IsNullOrWhiteSpace(caption))
+                        return;
+                    if (tappable != null)
+                    {
+                        Line(Bracket(caption, tappable.IsEnabled));
+                        var t = tappable;
+                        Add(layer, () => Enabled(t.IsEnabled, caption) ?? Do(() => SendTapped(t)), null, caption);
+                    }
+                    else
+                    {
+                        Line(caption);
+                        lastLabel = caption;
+                    }
+                    return;
+                case Button button:
+                    Line(Bracket(button.Text, button.IsEnabled));
+                    Add(layer, () => Enabled(button.IsEnabled, button.Text) ?? Do(button.SendClicked), null, button.Text);
+                    return;
+                case ImageButton imageButton:
+                    var name = (imageButton.Source as FileImageSource)?.File ?? "image";
+                    Line(Bracket(name, imageButton.IsEnabled));
+                    Add(layer, () => Enabled(imageButton.IsEnabled, name) ?? Do(imageButton.SendClicked), null, name);
+                    return;
+                case SearchBar search:
+                    Field(layer, search, search.Placeholder, search.Text, false, () => search.OnSearchButtonPressed());
+                    return;
+                case Entry entry:
+                    Field(layer, entry, entry.Placeholder, entry.Text, entry.IsPassword, entry.SendCompleted);
+                    return;
+                case Editor editor:
+                    Field(layer, editor, editor.Placeholder, editor.Text, false, editor.SendCompleted);
+                    return;
+                case Switch toggle:
+                    Toggle(layer, toggle, toggle.IsToggled, () => toggle.IsToggled = !toggle.IsToggled);
+                    return;
+                case CheckBox check:
+                    Toggle(layer, check, check.IsChecked, () => check.IsChecked = !check.IsChecked);
+                    return;
+                case Picker picker:
+                    var choices = picker.Items.ToList();
+                    var pickerName = picker.Title ?? lastLabel ?? "picker";
+                    var shown = choices.Count <= 10 ? string.Join(" | ", choices) : string.Join(" | ", choices.Take(10)) + $" | ... ({choices.Count})";
+                    Line($"{pickerName}: <{(picker.SelectedIndex >= 0 && picker.SelectedIndex < choices.Count ? choices[picker.SelectedIndex] : "")}>  (one of: {shown})");
+                    Add(layer, null, value =>
+                    {
+                        var index = choices.FindIndex(i => Same(i, value));
+                        if (index < 0)
+                            return $"{pickerName} has no item {value}";
+                        picker.SelectedIndex = index;
+                        return null;
+                    }, pickerName, picker.Title, lastLabel);
+                    return;
+                case DatePicker date:
+                    var dateName = lastLabel ?? "date";
+                    Line($"{dateName}: <{date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format)}>");
+                    Add(layer, null, value => Parse(value, out DateTime d) ? Set(() => date.Date = d) : "not a date: " + value, dateName);
+                    return;
+                case TimePicker time:
+                    var timeName = lastLabel ?? "time";
+                    Line($"{timeName}: <{time.Time}>");
+                    Add(layer, null, value => TimeSpan.TryParse(value, out var t) ? Set(() => time.Time = t) : "not a time: " + value, timeName);
+                    return;
+                case Stepper stepper:
+                    Number(layer, stepper.Value, v => stepper.Value = v);
+                    return;
+                case Slider slider:
+                    Number(layer, slider.Value, v => slider.Value = v);
+                    return;
+                case ActivityIndicator indicator:
+                    if (indicator.IsRunning)
+                    {
+                        busy = true;
+                        Line("(working...)");
+                    }
+                    return;
+                case ProgressBar progress:
+                    Line($"(progress {progress.Progress:P0})");
+                    return;
+                case WebView web:
+                    Line("(web page " + ((web.Source as UrlWebViewSource)?.Url ?? "") + ")");
+                    return;
+                case ListView list:
+                    VisitList(list, layer);
+                    return;
+                case ItemsView items:
+                    VisitItems(items, layer);
+                    return;
+                case TableView table:
+                    var model = ((ITableViewController)table).Model;
+                    foreach (var section in table.Root)
+                    {
+                        if (!string.IsNullOrEmpty(section.Title))
+                            Line("# " + section.Title);
+                        foreach (var cell in section)
+                            Row(layer, cell, () => Do(() => model.RowSelected(cell)));
+                    }
+                    return;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                Visit(child, layer, tappable);
+        }
+
+        void VisitList(ListView list, List<Target> layer)
+        {
+            VisitHeader(list.Header, list.HeaderTemplate, layer);
+            var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            int rows = 0;
+            if (list.IsGroupingEnabled)
+            {
+                for (int g = 0; g < templated.Count && rows < MaxRows; g++)
+                {
+                    var group = templated.GetGroup(g);
+                    var header = group.HeaderContent;
+                    var headerText = header != null ? CellText(header, new List<Target>()) : null;
+                    if (!string.IsNullOrEmpty(headerText))
+                        Line("# " + headerText);
+                    for (int i = 0; i < group.Count && rows < MaxRows; i++, rows++)
+                    {
+                        var cell = group[i];
+                        int gi = g, ii = i;
+                        Row(layer, cell, () => Do(() => list.NotifyRowTapped(gi, ii, cell)));
+                    }
+                }
+            }
+            else
+            {
+                for (int i = 0; i < templated.Count && rows < MaxRows; i++, rows++)
+                {
+                    var cell = templated[i];
+                    int ii = i;
+                    Row(layer, cell, () => Do(() => list.NotifyRowTapped(ii, cell)));
+                }
+            }
+            if (rows == MaxRows)
+                Line($"  ... (more rows)");
+            VisitHeader(list.Footer, list.FooterTemplate, layer);
+        }
+
+        void VisitHeader(object header, DataTemplate template, List<Target> layer)
+        {
+            if (header is View view)
+                Visit(view, layer, null);
+            else if (header != null && template != null && template.CreateContent() is View made)
+            {
+                made.BindingContext = header;
+                Visit(made, layer, null);
+            }
+            else if (header != null)
+                Line(header.ToString());
+        }
+
+        /// <summary>CollectionView and CarouselView: each item made from the item template with the item as its binding context.</summary>
+        void VisitItems(ItemsView items, List<Target> layer)
+        {
+            var source = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            if (source.Count == 0)
+            {
+                if (items.EmptyView is View empty)
+                    Visit(empty, layer, null);
+                else if (items.EmptyView != null)
+                    Line(items.EmptyView.ToString());
+                return;
+            }
+            var grouped = items is GroupableItemsView g && g.IsGrouped;
+            int rows = 0;
+            foreach (var entry in source)
+            {
+                if (rows >= MaxRows)
+                {
+                    Line($"  ... (more rows)");
+                    break;
+                }
+                if (grouped)
+                {
+                    var groupHeader = Made(items, ((GroupableItemsView)items).GroupHeaderTemplate, entry);
+                    if (groupHeader != null)
+                        Line("# " + CellText(groupHeader, new List<Target>()));
+                    foreach (var item in (IEnumerable)entry)
+                    {
+                        ItemRow(items, item, layer);
+                        rows++;
+                    }
+                }
+                else
+                {
+                    ItemRow(items, entry, layer);
+                    rows++;
+                }
+            }
+        }
+
+        void ItemRow(ItemsView items, object item, List<Target> layer)
+        {
+            var view = Made(items, items.ItemTemplate, item);
+            Func<string> tap = () =>
+            {
+                if (items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
+                {
+                    if (selectable.SelectionMode == SelectionMode.Single)
+                        selectable.SelectedItem = item;
+                    else if (selectable.SelectedItems.Contains(item))
+                        selectable.SelectedItems.Remove(item);
+                    else
+                        selectable.SelectedItems.Add(item);
+                    return null;
+                }
+                return view != null && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? Do(() => SendTapped(view)) : "this row does nothing when tapped";
+            };
+            if (view == null)
+            {
+                Line("- " + item);
+                Add(layer, tap, null, item?.ToString());
+            }
+            else
+                RowOf(layer, view, tap);
+        }
+
+        static View Made(ItemsView owner, DataTemplate template, object item)
+        {
+            if (template is DataTemplateSelector selector)
+                template = selector.SelectTemplate(item, owner);
+            if (template?.CreateContent() is View view)
+            {
+                view.BindingContext = item;
+                view.Parent = owner;
+                return view;
+            }
+            return null;
+        }
+
+        void Row(List<Target> layer, Cell cell, Func<string> tap)
+        {
+            switch (cell)
+            {
+                case ViewCell viewCell when viewCell.View != null:
+                    RowOf(layer, viewCell.View, tap);
+                    return;
+                case SwitchCell switchCell:
+                    Line($"- {switchCell.Text}: {(switchCell.On ? "on" : "off")}");
+                    Add(layer, () => { switchCell.On = !switchCell.On; return null; }, null, switchCell.Text);
+                    return;
+                case EntryCell entryCell:
+                    Line($"- {entryCell.Label}: \"{entryCell.Text}\"");
+                    Add(layer, null, value => { entryCell.Text = value; entryCell.SendCompleted(); return null; }, entryCell.Label, entryCell.Placeholder);
+                    return;
+                default:
+                    var line = CellText(cell, layer);
+                    Line("- " + line);
+                    Add(layer, tap, null, line);
+                    return;
+            }
+        }
+
+        /// <summary>A row made of a view: one line of its texts; what it holds can be touched, and the rest of it taps the row.</summary>
+        void RowOf(List<Target> layer, View view, Func<string> tap)
+        {
+            var inner = new Screen { lastLabel = lastLabel };
+            inner.Visit(view, layer, null);
+            busy |= inner.busy;
+            var parts = inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            var line = string.Join(" | ", parts);
+            if (line.Length == 0)
+                return;
+            Line("- " + line);
+            Add(layer, tap, null, new[] { line }.Concat(parts).ToArray());
+        }
+
+        static string CellText(Cell cell, List<Target> layer)
+        {
+            switch (cell)
+            {
+                case TextCell textCell:
+                    return string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " | " + textCell.Detail;
+                case ViewCell viewCell when viewCell.View != null:
+                    var inner = new Screen();
+                    inner.Visit(viewCell.View, new List<Target>(), null);
+                    return string.Join(" | ", inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+                default:
+                    return cell.ToString();
+            }
+        }
+
+        static string CellText(View view, List<Target> layer)
+        {
+            var inner = new Screen();
+            inner.Visit(view, layer, null);
+            return string.Join(" | ", inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        void Field(List<Target> layer, InputView input, string placeholder, string value, bool password, Action complete)
+        {
+            var label = lastLabel;
+            var shown = password && !string.IsNullOrEmpty(value) ? new string('*', value.Length) : value;
+            Line($"{placeholder ?? label ?? "field"}: \"{shown}\"" + (input.IsEnabled && !input.IsReadOnly ? "" : " (read only)"));
+            Add(layer, null, typed =>
+            {
+                if (!input.IsEnabled || input.IsReadOnly)
+                    return (placeholder ?? label) + " is read only";
+                var controller = (IElementController)input;
+                controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                input.Text = typed;
+                complete();
+                controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                return null;
+            }, placeholder, label);
+        }
+
+        void Toggle(List<Target> layer, View view, bool on, Action flip)
+        {
+            var label = lastLabel ?? "switch";
+            Line($"{label}: [{(on ? "on" : "off")}]");
+            Add(layer, () => Enabled(view.IsEnabled, label) ?? Do(flip), null, label);
+        }
+
+        void Number(List<Target> layer, double value, Action<double> set)
+        {
+            var label = lastLabel ?? "value";
+            Line($"{label}: <{value}>");
+            Add(layer, null, typed => double.TryParse(typed, NumberStyles.Float, CultureInfo.CurrentCulture, out var v) || double.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
+                ? Set(() => set(v)) : "not a number: " + typed, label);
+        }
+
+        void Line(string line) => text.AppendLine(line);
+
+        static void Add(List<Target> layer, Func<string> tap, Func<string, string> type, params string[] names) =>
+            layer.Add(new Target { Names = names.Where(n => !string.IsNullOrWhiteSpace(n)).ToArray(), Tap = tap, Type = type });
+
+        static string Bracket(string caption, bool enabled) => $"[{caption}]" + (enabled ? "" : " (disabled)");
+
+        static string Enabled(bool enabled, string caption) => enabled ? null : caption + " is disabled";
+
+        static string Do(Action action)
+        {
+            action();
+            return null;
+        }
+
+        static string Set(Action action) => Do(action);
+
+        static void SendTapped(View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                tap.SendTapped(view);
+        }
+
+        static bool Parse(string value, out DateTime date) =>
+            DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.None, out date) || DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
+
+        static string Normal(string s) => string.Join(" ", (s ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).TrimEnd(':', '*', ' ').ToLowerInvariant();
+
+        static bool Same(string a, string b) => Normal(a) == Normal(b);
+
+        /// <summary>The first target with this name, else the first whose name starts with it.</summary>
+        Target Find(string name, Func<Target, bool> can)
+        {
+            var wanted = Normal(name);
+            if (wanted.Length == 0)
+                return null;
+            return targets.FirstOrDefault(t => can(t) && t.Names.Any(n => Normal(n) == wanted))
+                ?? targets.FirstOrDefault(t => can(t) && t.Names.Any(n => Normal(n).StartsWith(wanted, StringComparison.Ordinal)));
+        }
+
+        public string Tap(string name)
+        {
+            var target = Find(name, t => t.Tap != null);
+            return target == null ? $"nothing to tap called \"{name}\"" : target.Tap();
+        }
+
+        /// <summary>LABEL TEXT, or "LABEL" TEXT: the longest label that names a field takes the rest as its text.</summary>
+        public string Type(string rest)
+        {
+            if (rest.StartsWith("\""))
+            {
+                var end = rest.IndexOf('"', 1);
+                if (end > 0)
+                {
+                    var quoted = Find(rest.Substring(1, end - 1), t => t.Type != null);
+                    return quoted == null ? $"no field called \"{rest.Substring(1, end - 1)}\"" : quoted.Type(rest.Substring(end + 1).Trim());
+                }
+            }
+            var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            for (int n = words.Length; n >= 1; n--)
+            {
+                var label = string.Join(" ", words.Take(n));
+                var target = targets.FirstOrDefault(t => t.Type != null && t.Names.Any(x => Normal(x) == Normal(label)));
+                if (target != null)
+                    return target.Type(string.Join(" ", words.Skip(n)));
+            }
+            return $"no field called \"{rest}\"";
+        }
+    }
+}

@@ -1,0 +1,52 @@
+// Stand-in for Rg.Plugins.Popup's PopupPage: a ContentPage that PopupNavigation shows above the app's page.
+// The host program draws the pages of PopupNavigation.Instance.PopupStack and hands a tap outside a popup's
+// content to SendBackgroundClicked, the hardware back button to Popup.SendBackPressed.
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Pages
+{
+    public class PopupPage : ContentPage
+    {
+        public static readonly BindableProperty CloseWhenBackgroundIsClickedProperty =
+            BindableProperty.Create(nameof(CloseWhenBackgroundIsClicked), typeof(bool), typeof(PopupPage), true);
+
+        /// <summary>
+        /// Whether a tap on the background, outside the content, closes the popup.
+        /// </summary>
+        public bool CloseWhenBackgroundIsClicked
+        {
+            get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
+            set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
+        }
+
+        /// <summary>
+        /// A tap on the background: the popup is taken off the popup stack when OnBackgroundClicked says so.
+        /// </summary>
+        public async Task SendBackgroundClicked()
+        {
+            if (OnBackgroundClicked())
+            {
+                await PopupNavigation.Instance.RemovePageAsync(this);
+            }
+        }
+
+        /// <summary>
+        /// Returns true when a tap on the background is to close the popup.
+        /// </summary>
+        protected virtual bool OnBackgroundClicked()
+        {
+            return CloseWhenBackgroundIsClicked;
+        }
+
+        /// <summary>
+        /// A popup leaves the back button to Popup.SendBackPressed, which closes it; an override returns true
+        /// to keep it open.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
+    }
+}

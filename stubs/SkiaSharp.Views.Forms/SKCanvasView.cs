@@ -1,0 +1,103 @@
+// Stand-in for SkiaSharp.Views.Forms' SKCanvasView: InvalidateSurface hands PaintSurface a SkiaSharp raster
+// surface of the view's size (its laid-out size, else its requested size), and touches come in through SendTouch
+// (the host program or a test calls it) to Touch, when EnableTouchEvents is set.
+using System;
+using Xamarin.Forms;
+
+namespace SkiaSharp.Views.Forms
+{
+    public class SKCanvasView : View
+    {
+        public static readonly BindableProperty EnableTouchEventsProperty =
+            BindableProperty.Create(nameof(EnableTouchEvents), typeof(bool), typeof(SKCanvasView), false);
+
+        public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
+
+        public event EventHandler<SKTouchEventArgs> Touch;
+
+        public bool EnableTouchEvents
+        {
+            get => (bool)GetValue(EnableTouchEventsProperty);
+            set => SetValue(EnableTouchEventsProperty, value);
+        }
+
+        public SKSize CanvasSize => new SKSize((float)(Width > 0 ? Width : WidthRequest), (float)(Height > 0 ? Height : HeightRequest));
+
+        public void InvalidateSurface()
+        {
+            var size = CanvasSize;
+            if (size.Width <= 0 || size.Height <= 0)
+                return;
+
+            var info = new SKImageInfo((int)Math.Ceiling(size.Width), (int)Math.Ceiling(size.Height));
+            using (var surface = SKSurface.Create(info))
+            {
+                OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+            }
+        }
+
+        /// <summary>
+        /// A touch on the view; returns whether a handler took it.
+        /// </summary>
+        public bool SendTouch(SKTouchEventArgs e)
+        {
+            if (!EnableTouchEvents)
+                return false;
+
+            OnTouch(e);
+            return e.Handled;
+        }
+
+        protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e)
+        {
+            PaintSurface?.Invoke(this, e);
+        }
+
+        protected virtual void OnTouch(SKTouchEventArgs e)
+        {
+            Touch?.Invoke(this, e);
+        }
+    }
+
+    public class SKPaintSurfaceEventArgs : EventArgs
+    {
+        public SKPaintSurfaceEventArgs(SKSurface surface, SKImageInfo info)
+        {
+            Surface = surface;
+            Info = info;
+        }
+
+        public SKSurface Surface { get; }
+
+        public SKImageInfo Info { get; }
+    }
+
+    public class SKTouchEventArgs : EventArgs
+    {
+        public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
+        {
+            Id = id;
+            ActionType = type;
+            Location = location;
+            InContact = inContact;
+        }
+
+        public long Id { get; }
+
+        public SKTouchAction ActionType { get; }
+
+        public SKPoint Location { get; }
+
+        public bool InContact { get; }
+
+        public bool Handled { get; set; }
+    }
+
+    public enum SKTouchAction
+    {
+        Pressed,
+        Moved,
+        Released,
+        Cancelled
+    }
+}

@@ -1,0 +1,486 @@
+// Replacement for the company's sync server (not in the tree). It speaks the app's framing ('VOMa' header, the
+// XML actions, UTF-16LE replies), keeps the company's data in a SQLite database made with the project's own
+// table definitions (005) and filled from seed.sql, builds the download files with the project's own sync
+// commands (the same chain the device uses to pack its upload) and loads the uploads into its database.
+// It stands in for the licence server too, which always refuses: sync-open answers licensed false.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using LorleTec.Core.Archive;
+using LorleTec.Core.Net.SocketServer;
+using LorleTec.Sync.Common;
+using LorleTec.Sync.One;
+using LorleTec.Sync.One.Groups;
+using LorleTec.Sync.SQLite.Subscriber;
+
+namespace SyncServer
+{
+    public class Server : MessageNetwork, IDisposable
+    {
+        public const int SchemaVer = 27;
+
+        readonly string folder;
+        readonly object dbLock = new object();
+        readonly ConcurrentDictionary<string, DeviceSession> sessions = new ConcurrentDictionary<string, DeviceSession>();
+        TcpListener listener;
+        Thread acceptThread;
+
+        public Server(string folder)
+        {
+            this.folder = folder;
+            Directory.CreateDirectory(folder);
+            if (!File.Exists(DatabaseFile))
+                CreateDatabase();
+        }
+
+        public int Port { get; private set; }
+
+        public string DatabaseFile => Path.Combine(folder, "company.db");
+
+        public string ConnectionString => "Data Source=" + DatabaseFile + ";BinaryGUID=0";
+
+        string SessionsPath => Path.Combine(folder, "sessions");
+
+        /// <summary>Listens on 127.0.0.1 (port 0 picks a free one, see Port).</summary>
+        public void Start(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            acceptThread = new Thread(AcceptLoop) { IsBackground = true };
+            acceptThread.Start();
+        }
+
+        public void Dispose()
+        {
+            listener?.Stop();
+        }
+
+        void AcceptLoop()
+        {
+            try
+            {
+                while (true)
+                {
+                    var socket = listener.AcceptSocket();
+                    new Thread(() => Serve(new TcpSessionInfo(socket))) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        #region database
+
+        SyncSession NewSession(string id, DeviceSession device)
+        {
+            var session = new SyncSession(2, id, SessionsPath, ConnectionString, new LorleTec.Sync.One.PublicationMetadata(), new NamesResolver());
+            session.Az = device?.Az ?? 1;
+            session.PublisherSchemaVer = SchemaVer;
+            session.SubscriberSchemaVer = device?.SubscriberSchemaVer ?? SchemaVer;
+            session.DataPartId = device?.PartId ?? "";
+            session.SubscriberPartId = device?.SubscriberPartId ?? "server";
+            session.UserAgent = device?.UserAgent;
+            // The publication's selects are written for SQL Server: its IsNull is SQLite's ifnull.
+            session.GetCustomizeCommandEvent += (sender, e) => e.Sql = System.Text.RegularExpressions.Regex.Replace(e.Sql, @"\bIsNull\(", "ifnull(", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return session;
+        }
+
+        /// <summary>The company's tables as the device has them (005's DDL), the sync tables, and the seed.</summary>
+        void CreateDatabase()
+        {
+            using (var session = NewSession("setup", null))
+            {
+                var subscriber = new SyncSubscriber(session);
+                subscriber.CreateSchema(new MobileDownloadGroup(session), new FilesGroup(session), new StatisticsGroup(session), new ProgrGroup(session));
+                subscriber.CreateSchema(new LorleTec.Sync.One.Tables.DocStor(session));
+                string seed = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql"));
+                using (var cmd = session.CreateCommand(seed))
+                    cmd.ExecuteNonQuery();
+                session.ReleaseDatabase();
+            }
+        }
+
+        object Scalar(SyncSession session, string sql, params object[] values)
+        {
+            using (var cmd = session.CreateCommand(sql))
+            {
+                for (int i = 0; i < values.Length; i++)
+                {
+                    var p = cmd.CreateParameter();
+                    p.ParameterName = "@p" + i;
+                    p.Value = values[i] ?? DBNull.Value;
+                    cmd.Parameters.Add(p);
+                }
+                var value = cmd.ExecuteScalar();
+                return value == DBNull.Value ? null : value;
+            }
+        }
+
+        #endregion
+
+        #region framing
+
+        void Serve(TcpSessionInfo connection)
+        {
+            using (var stream = new NetworkStream(connection.Socket, true))
+            {
+                var reader = new BinaryReader(stream);
+                var writer = new BinaryWriter(stream);
+                var link = new Link();
+                try
+                {
+                    while (true)
+                    {
+                        byte[] request = ReadFrame(reader);
+                        if (request == null)
+                            return;
+                        var raw = link.NextRaw;
+                        link.NextRaw = null;
+                        byte[] reply = raw != null ? Encoding.Unicode.GetBytes(raw(request)) : Dispatch(request, link);
+                        SendProtocolHeader(writer, new MessageHeader(reply.Length));
+                        writer.Write(reply);
+                        writer.Flush();
+                    }
+                }
+                catch (IOException) { }
+            }
+        }
+
+        byte[] ReadFrame(BinaryReader reader)
+        {
+            byte[] raw = reader.ReadBytes(8);
+            if (raw.Length < 8)
+                return null;
+            if (!DecodeHeader(raw, raw.Length, out MessageHeader header))
+                throw new IOException("bad header");
+            header.DecodeHeader(raw);
+            byte[] data = reader.ReadBytes(header.DataLength);
+            if (data.Length < header.DataLength)
+                return null;
+            return data;
+        }
+
+        static string Reply(string action, string data)
+        {
+            return $"<results><result><name>{action}</name><status><code>OK</code><type></type><message></message></status><data>{data}</data></result></results>";
+        }
+
+        static string Error(string action, string type, string message)
+        {
+            // The client looks for its phrases after the first character of the message.
+            return $"<results><result><name>{action}</name><status><code>ERR</code><type>{type}</type><message>{SecurityElement.Escape("Errore: " + message)}</message></status><data></data></result></results>";
+        }
+
+        #endregion
+
+        #region actions
+
+        /// <summary>Answers one request of a connection.</summary>
+        byte[] Dispatch(byte[] request, Link link)
+        {
+            // Requests come in UTF-16LE, or in UTF-8 (no NUL bytes).
+            string text = request.Contains((byte)0) ? Encoding.Unicode.GetString(request) : Encoding.UTF8.GetString(request);
+            string action = "";
+            try
+            {
+                var doc = new XmlDocument();
+                doc.LoadXml(text);
+                action = doc.SelectSingleNode("/action/name")?.InnerText ?? "";
+                var dataNode = doc.SelectSingleNode("/action/data");
+                string data = dataNode?.InnerXml ?? "";
+                if (dataNode?.Attributes?["encoding"]?.Value == "base64")
+                    data = Encoding.UTF8.GetString(Convert.FromBase64String(dataNode.InnerText));
+                var p = Parameters(data);
+                object result = Run(action, data, p, link);
+                return result as byte[] ?? Encoding.Unicode.GetBytes(Reply(action, (string)result));
+            }
+            catch (ArgumentException ex)
+            {
+                return Encoding.Unicode.GetBytes(Error(action, "argument", ex.Message));
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("{0}: {1}", action, ex);
+                return Encoding.Unicode.GetBytes(Error(action, "error", ex.Message));
+            }
+        }
+
+        static Dictionary<string, string> Parameters(string data)
+        {
+            var result = new Dictionary<string, string>();
+            if (!data.TrimStart().StartsWith("<parameters"))
+                return result;
+            var doc = new XmlDocument();
+            doc.LoadXml(data);
+            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
+                if (node is XmlElement element)
+                    result[element.Name] = element.HasChildNodes && element.FirstChild is XmlElement ? element.InnerXml : element.InnerText;
+            return result;
+        }
+
+        DeviceSession Device(Dictionary<string, string> p)
+        {
+            if (p.TryGetValue("session-id", out string id) && sessions.TryGetValue(id, out DeviceSession device))
+                return device;
+            throw new InvalidOperationException("Session not found");
+        }
+
+        object Run(string action, string data, Dictionary<string, string> p, Link link)
+        {
+            switch (action)
+            {
+                case "sync-open": return SyncOpen(p);
+                case "sync-begin-download": return BeginDownload(Device(p), p);
+                case "sync-download-file": return File.ReadAllBytes(PartPath(Device(p), p["transaction-id"], p["file-name"]));
+                case "sync-begin-upload": return BeginUpload(Device(p));
+                case "sync-upload-file": return UploadFile(Device(p), p, link);
+                case "sync-commit": return Commit(Device(p), p["transaction-id"]);
+                case "sync-close":
+                    sessions.TryRemove(p["session-id"], out _);
+                    return "";
+                case "keep-alive":
+                case "close-work-shift":
+                    return "";
+                case "echo": return data;
+                case "query-sync-queue": return "<count>0</count>";
+                case "create-xedocument": return $"<anno>{DateTime.Today.Year}</anno><nr>{Interlocked.Increment(ref xeNumber)}</nr><serie>XE</serie>";
+                case "create-contacts": return "<contacts></contacts>";
+                case "log-message":
+                    File.AppendAllText(Path.Combine(folder, "log.txt"), $"{DateTime.Now:s} {p.GetValueOrDefault("level")} {p.GetValueOrDefault("message")}{Environment.NewLine}");
+                    return "";
+                case "license-info": return "<active>false</active>";
+                case "download-resource-files": return ResourceFiles();
+                case "disp-art": return DispArt(p);
+                default: throw new ArgumentException("Azione non supportata: " + action);
+            }
+        }
+
+        static int xeNumber;
+
+        /// <summary>Checks the credential against the agent's password; always unlicensed (demo).</summary>
+        string SyncOpen(Dictionary<string, string> p)
+        {
+            short az = short.Parse(p["az"], CultureInfo.InvariantCulture);
+            string partId = p["partid"];
+            string[] credential = (p.GetValueOrDefault("credential") ?? "").Split(':');
+            string password;
+            lock (dbLock)
+                using (var session = NewSession("open", null))
+                    password = (string)Scalar(session, "SELECT Password FROM TbAgenti WHERE Az = @p0 AND Cod = @p1", az, partId);
+            if (credential.Length != 5 || credential[0] != "SHA256" || credential[2] != partId || password == null
+                || !string.Equals(credential[3], Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(credential[1] + password))), StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("Username o Password non validi");
+            var device = new DeviceSession
+            {
+                Id = "S" + Guid.NewGuid().ToString("N"),
+                Az = az,
+                PartId = partId,
+                SubscriberPartId = p.GetValueOrDefault("subscriberpartid") ?? "",
+                SubscriberSchemaVer = int.TryParse(p.GetValueOrDefault("subscriberschemaver"), out int ver) ? ver : 0,
+                UserAgent = p.GetValueOrDefault("useragent"),
+            };
+            sessions[device.Id] = device;
+            return $"<session-id>{device.Id}</session-id><licensed>false</licensed><read-only>false</read-only><message></message>" +
+                $"<publisherschemaver>{SchemaVer}</publisherschemaver><license-modules></license-modules>";
+        }
+
+        string TransactionPath(DeviceSession device, string transactionId)
+        {
+            if (!device.Transactions.Contains(transactionId))
+                throw new ArgumentException("Transazione sconosciuta: " + transactionId);
+            return Path.Combine(folder, "transactions", transactionId);
+        }
+
+        string PartPath(DeviceSession device, string transactionId, string fileName)
+        {
+            if (fileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+                throw new ArgumentException("Nome file non valido: " + fileName);
+            return Path.Combine(TransactionPath(device, transactionId), fileName);
+        }
+
+        /// <summary>
+        /// Packs the group (or table) for the device: all its rows on an init, else the changes after
+        /// from-sync-data-id, with the same commands the device uses for its upload.
+        /// </summary>
+        string BeginDownload(DeviceSession device, Dictionary<string, string> p)
+        {
+            long from = long.Parse(p.GetValueOrDefault("from-sync-data-id") ?? "0", CultureInfo.InvariantCulture);
+            bool isInit = bool.Parse(p.GetValueOrDefault("is-init") ?? "false");
+            string transactionId = Guid.NewGuid().ToString("N");
+            device.Transactions.Add(transactionId);
+            string path = Path.Combine(folder, "transactions", transactionId);
+            Directory.CreateDirectory(path);
+            var files = new StringBuilder();
+            long to;
+            lock (dbLock)
+                using (var session = NewSession(transactionId, device))
+                {
+                    to = Convert.ToInt64(Scalar(session, "SELECT coalesce(max(Id), 0) FROM SysSyncData") ?? 0L);
+                    session.Subscribed = !isInit;
+                    session.ForceInit = isInit;
+                    session.PrecSyncDataId = from;
+                    session.MaxSyncDataId = to;
+                    var resolver = new NamesResolver();
+                    string groupName = p.GetValueOrDefault("group-name");
+                    var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"])) : resolver.ResolveTableFilesGroup(session, groupName);
+                    var packer = new SyncSubscriber(session);
+                    var transaction = packer.PrepareSend(group);
+                    session.PrecSyncDataId = from;
+                    session.MaxSyncDataId = to;
+                    packer.BeginSend(transaction, group);
+                    try
+                    {
+                        packer.SendGroup(transaction);
+                        foreach (string part in Directory.GetFiles(session.SessionPathOut, transaction.Id + "_*").OrderBy(f => f))
+                        {
+                            string name = Path.GetFileName(part).Substring(transaction.Id.Length + 1);
+                            File.Move(part, Path.Combine(path, name));
+                            files.Append("<file-name>").Append(name).Append("</file-name>");
+                        }
+                    }
+                    catch (SyncNoDataException) { }
+                    finally
+                    {
+                        // Packing changes nothing in the company's data (LockDocuments is for the device).
+                        packer.Rollback(transaction);
+                    }
+                }
+            return $"<transaction-id>{transactionId}</transaction-id><is-init>{(isInit ? "true" : "false")}</is-init>" +
+                $"<files>{files}</files><to-sync-data-id>{to}</to-sync-data-id>";
+        }
+
+        string BeginUpload(DeviceSession device)
+        {
+            string transactionId = Guid.NewGuid().ToString("N");
+            device.Transactions.Add(transactionId);
+            device.Uploads.Add(transactionId);
+            Directory.CreateDirectory(Path.Combine(folder, "transactions", transactionId));
+            return $"<transaction-id>{transactionId}</transaction-id><from-sync-data-id>0</from-sync-data-id>";
+        }
+
+        /// <summary>
+        /// Answers "start now" and takes the part in the next frame of the connection; the part is refused
+        /// when its length or the MD5 in its name is wrong.
+        /// </summary>
+        string UploadFile(DeviceSession device, Dictionary<string, string> p, Link link)
+        {
+            string name = p["file-name"];
+            string target = PartPath(device, p["transaction-id"], name);
+            long length = long.Parse(p["file-length"], CultureInfo.InvariantCulture);
+            link.NextRaw = part =>
+            {
+                string md5 = Path.GetFileNameWithoutExtension(name);
+                if (part.Length != length || !string.Equals(md5, Convert.ToHexString(MD5.HashData(part)), StringComparison.OrdinalIgnoreCase))
+                    return Error("sync-upload-file", "error", "File corrotto: " + name);
+                File.WriteAllBytes(target, part);
+                return Reply("sync-upload-file", $"<received>{part.Length}</received>");
+            };
+            return "<startnow />";
+        }
+
+        /// <summary>An upload's parts are joined, unpacked and applied to the company's data.</summary>
+        string Commit(DeviceSession device, string transactionId)
+        {
+            string path = TransactionPath(device, transactionId);
+            if (device.Uploads.Remove(transactionId) && Directory.GetFiles(path, "*.compress_??").Length > 0)
+                lock (dbLock)
+                    using (var session = NewSession(transactionId, device))
+                    {
+                        var receiver = new Publisher(session);
+                        var group = new MobileUploadGroup(session);
+                        var transaction = receiver.PrepareReceive(group);
+                        foreach (string part in Directory.GetFiles(path, "*.compress_??"))
+                            File.Copy(part, Path.Combine(session.SessionPathIn, transaction.Id + "_" + Path.GetFileName(part)));
+                        receiver.BeginReceive(transaction, group);
+                        try
+                        {
+                            receiver.ReceiveGroup(transaction);
+                            receiver.Commit(transaction);
+                        }
+                        catch
+                        {
+                            receiver.Rollback(transaction);
+                            throw;
+                        }
+                    }
+            Directory.Delete(path, true);
+            device.Transactions.Remove(transactionId);
+            return "";
+        }
+
+        /// <summary>The report templates and other files of the folder resources/, in a zip.</summary>
+        byte[] ResourceFiles()
+        {
+            string source = Path.Combine(AppContext.BaseDirectory, "resources");
+            string zip = Path.Combine(folder, "resources.zip");
+            using (var storer = ZipStorer.Create(zip, ""))
+                if (Directory.Exists(source))
+                    foreach (string file in Directory.GetFiles(source))
+                        storer.AddFile(ZipStorer.Compression.Deflate, file, Path.GetFileName(file), "");
+            return File.ReadAllBytes(zip);
+        }
+
+        string DispArt(Dictionary<string, string> p)
+        {
+            lock (dbLock)
+                using (var session = NewSession("disp", null))
+                {
+                    var value = Scalar(session, "SELECT coalesce(sum(Esist), 0) FROM ProgrArt WHERE Az = @p0 AND CodMag = @p1 AND CodArt = @p2",
+                        short.Parse(p["az"], CultureInfo.InvariantCulture), int.Parse(p["codmag"], CultureInfo.InvariantCulture), p["codart"]);
+                    return $"<value>{Convert.ToDecimal(value ?? 0m).ToString(CultureInfo.CurrentCulture)}</value>";
+                }
+        }
+
+        #endregion
+
+        /// <summary>What the server keeps of a device's sync session.</summary>
+        class DeviceSession
+        {
+            public string Id;
+            public short Az;
+            public string PartId;
+            public string SubscriberPartId;
+            public int SubscriberSchemaVer;
+            public string UserAgent;
+            public readonly HashSet<string> Transactions = new HashSet<string>();
+            public readonly HashSet<string> Uploads = new HashSet<string>();
+        }
+
+        /// <summary>A connection's state: after sync-upload-file its next frame is the raw part.</summary>
+        class Link
+        {
+            public Func<byte[], string> NextRaw;
+        }
+
+        /// <summary>A group holding one table, to pack a table asked for by name (DocStor).</summary>
+        class TableGroup : TableFilesGroup
+        {
+            public TableGroup(SyncSessionBase session, TableFile tableFile) : base(session, tableFile.Name)
+            {
+                AddTableFile(tableFile);
+            }
+        }
+
+        /// <summary>Applies an upload with the publisher's rules.</summary>
+        class Publisher : SyncSubscriber
+        {
+            public Publisher(SyncSession session) : base(session) { }
+
+            protected override SyncCommandBase ReconcileCommand(TableFile tableFile, string transactionId)
+            {
+                return tableFile.ReconcileDataPublisherCommand(session, transactionId);
+            }
+        }
+    }
+}

@@ -1,0 +1,450 @@
+// Stand-in for Xamarin.Essentials (Android): Platform, DeviceInfo, MainThread and Permissions answered by this
+// device, and the calls that hand over to another app (Launcher, Email, Map, PhoneDialer) or to a location or
+// geocoding service, which the device prints on standard output. It has no GPS fix and no geocoder, so those
+// answer with nothing found.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.OS;
+
+namespace Xamarin.Essentials
+{
+    public static class Platform
+    {
+        public static Activity CurrentActivity { get; private set; }
+
+        public static void Init(Activity activity, Bundle bundle)
+        {
+            CurrentActivity = activity;
+        }
+
+        /// <summary>The answers to permission requests; this device grants every permission before it is asked.</summary>
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+
+        internal static void Tell(string what) => Console.WriteLine("[device] " + what);
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException() { }
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+
+    public enum DeviceType
+    {
+        Unknown = 0,
+        Physical = 1,
+        Virtual = 2,
+    }
+
+    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    {
+        readonly string name;
+
+        DevicePlatform(string name)
+        {
+            this.name = name;
+        }
+
+        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+
+        public bool Equals(DevicePlatform other) => name == other.name;
+        public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+        public override string ToString() => name ?? string.Empty;
+        public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
+        public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
+    }
+
+    public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
+    {
+        readonly string name;
+
+        DeviceIdiom(string name)
+        {
+            this.name = name;
+        }
+
+        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
+        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
+
+        public bool Equals(DeviceIdiom other) => name == other.name;
+        public override bool Equals(object obj) => obj is DeviceIdiom other && Equals(other);
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+        public override string ToString() => name ?? string.Empty;
+        public static bool operator ==(DeviceIdiom left, DeviceIdiom right) => left.Equals(right);
+        public static bool operator !=(DeviceIdiom left, DeviceIdiom right) => !left.Equals(right);
+    }
+
+    /// <summary>This device: the host machine, an Android tablet that says it is virtual.</summary>
+    public static class DeviceInfo
+    {
+        public static string Model => Build.Model;
+        public static string Manufacturer => Build.Manufacturer;
+        public static string Name => Build.Device;
+        public static string VersionString => Build.VERSION.Release;
+        public static Version Version => Version.TryParse(VersionString, out var v) ? v : new Version(int.Parse(VersionString), 0);
+        public static DevicePlatform Platform => DevicePlatform.Android;
+        public static DeviceIdiom Idiom => DeviceIdiom.Tablet;
+        public static DeviceType DeviceType => DeviceType.Virtual;
+    }
+
+    public static class MainThread
+    {
+        public static bool IsMainThread => Looper.MainLooper?.IsCurrentThread ?? false;
+
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (IsMainThread)
+                action();
+            else
+                new Handler(Looper.MainLooper ?? throw new InvalidOperationException("No main looper.")).Post(action);
+        }
+    }
+
+    public enum PermissionStatus
+    {
+        Unknown = 0,
+        Denied = 1,
+        Disabled = 2,
+        Granted = 3,
+        Restricted = 4,
+    }
+
+    public static class Permissions
+    {
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().CheckStatusAsync();
+
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
+
+        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission, new() => new TPermission().ShouldShowRationale();
+
+        public abstract class BasePermission
+        {
+            public abstract Task<PermissionStatus> CheckStatusAsync();
+            public abstract Task<PermissionStatus> RequestAsync();
+            public abstract void EnsureDeclared();
+            public abstract bool ShouldShowRationale();
+        }
+
+        /// <summary>A permission made of Android permissions, granted when the device grants each of them.</summary>
+        public class BasePlatformPermission : BasePermission
+        {
+            public virtual (string androidPermission, bool isRuntime)[] RequiredPermissions => Array.Empty<(string, bool)>();
+
+            public override Task<PermissionStatus> CheckStatusAsync()
+            {
+                var context = Android.App.Application.Context;
+                var granted = RequiredPermissions.All(p => !p.isRuntime || context.CheckSelfPermission(p.androidPermission) == Android.Content.PM.Permission.Granted);
+                return Task.FromResult(granted ? PermissionStatus.Granted : PermissionStatus.Denied);
+            }
+
+            /// <summary>The device asks nothing of the user for a permission it already grants.</summary>
+            public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
+
+            public override void EnsureDeclared() { }
+
+            public override bool ShouldShowRationale() => false;
+        }
+
+        public class LocationWhenInUse : BasePlatformPermission
+        {
+            public override (string androidPermission, bool isRuntime)[] RequiredPermissions => new[]
+            {
+                (Android.Manifest.Permission.AccessCoarseLocation, true),
+                (Android.Manifest.Permission.AccessFineLocation, true),
+            };
+        }
+
+        public class Phone : BasePlatformPermission
+        {
+            public override (string androidPermission, bool isRuntime)[] RequiredPermissions => new[]
+            {
+                (Android.Manifest.Permission.ReadPhoneState, true),
+                (Android.Manifest.Permission.CallPhone, true),
+            };
+        }
+
+        public class StorageRead : BasePlatformPermission
+        {
+            public override (string androidPermission, bool isRuntime)[] RequiredPermissions => new[] { (Android.Manifest.Permission.ReadExternalStorage, true) };
+        }
+
+        public class StorageWrite : BasePlatformPermission
+        {
+            public override (string androidPermission, bool isRuntime)[] RequiredPermissions => new[] { (Android.Manifest.Permission.WriteExternalStorage, true) };
+        }
+    }
+
+    public enum DistanceUnits
+    {
+        Kilometers = 0,
+        Miles = 1,
+    }
+
+    public class Location
+    {
+        const double EarthRadiusKm = 6371;
+
+        public Location() { }
+
+        public Location(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+            Timestamp = DateTimeOffset.UtcNow;
+        }
+
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public double? Altitude { get; set; }
+        public double? Accuracy { get; set; }
+        public DateTimeOffset Timestamp { get; set; }
+
+        public double CalculateDistance(Location locationEnd, DistanceUnits units) => CalculateDistance(this, locationEnd, units);
+
+        /// <summary>The great-circle (haversine) distance.</summary>
+        public static double CalculateDistance(Location locationStart, Location locationEnd, DistanceUnits units)
+        {
+            double Rad(double deg) => deg * Math.PI / 180;
+            var dLat = Rad(locationEnd.Latitude - locationStart.Latitude);
+            var dLon = Rad(locationEnd.Longitude - locationStart.Longitude);
+            var a = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(Rad(locationStart.Latitude)) * Math.Cos(Rad(locationEnd.Latitude)) * Math.Pow(Math.Sin(dLon / 2), 2);
+            var km = 2 * EarthRadiusKm * Math.Asin(Math.Min(1, Math.Sqrt(a)));
+            return units == DistanceUnits.Miles ? km / 1.609344 : km;
+        }
+
+        public override string ToString() => $"{Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)},{Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
+    }
+
+    public enum GeolocationAccuracy
+    {
+        Default = 0,
+        Lowest = 1,
+        Low = 2,
+        Medium = 3,
+        High = 4,
+        Best = 5,
+    }
+
+    public class GeolocationRequest
+    {
+        public GeolocationRequest()
+        {
+            Timeout = TimeSpan.Zero;
+        }
+
+        public GeolocationRequest(GeolocationAccuracy accuracy)
+        {
+            DesiredAccuracy = accuracy;
+        }
+
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
+        {
+            DesiredAccuracy = accuracy;
+            Timeout = timeout;
+        }
+
+        public TimeSpan Timeout { get; set; }
+        public GeolocationAccuracy DesiredAccuracy { get; set; }
+    }
+
+    public static class Geolocation
+    {
+        public static Task<Location> GetLocationAsync(GeolocationRequest request) => GetLocationAsync(request, CancellationToken.None);
+
+        /// <summary>This device has no location fix: like a device whose providers found none in time, it answers null.</summary>
+        public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
+        {
+            Platform.Tell($"location asked (accuracy {request.DesiredAccuracy}, timeout {request.Timeout.TotalSeconds}s): no fix");
+            return Task.FromResult<Location>(null);
+        }
+    }
+
+    public static class Geocoding
+    {
+        /// <summary>This device has no geocoder service, so no address is found.</summary>
+        public static Task<IEnumerable<Location>> GetLocationsAsync(string address)
+        {
+            Platform.Tell($"geocoding asked for \"{address}\": no geocoder, nothing found");
+            return Task.FromResult(Enumerable.Empty<Location>());
+        }
+    }
+
+    public enum NavigationMode
+    {
+        None = 0,
+        Default = 1,
+        Bicycling = 2,
+        Driving = 3,
+        Transit = 4,
+        Walking = 5,
+    }
+
+    public class MapLaunchOptions
+    {
+        public string Name { get; set; }
+        public NavigationMode NavigationMode { get; set; } = NavigationMode.None;
+    }
+
+    public static class Map
+    {
+        public static Task OpenAsync(Location location) => OpenAsync(location, new MapLaunchOptions());
+
+        public static Task OpenAsync(Location location, MapLaunchOptions options) => OpenAsync(location.Latitude, location.Longitude, options);
+
+        public static Task OpenAsync(double latitude, double longitude, MapLaunchOptions options)
+        {
+            var at = new Location(latitude, longitude);
+            Platform.Tell($"maps opened at {at}" + (string.IsNullOrEmpty(options?.Name) ? "" : $" \"{options.Name}\"")
+                + (options == null || options.NavigationMode == NavigationMode.None ? "" : $", navigation {options.NavigationMode}"));
+            return Task.CompletedTask;
+        }
+    }
+
+    public abstract class FileBase
+    {
+        protected FileBase(string fullPath, string contentType = null)
+        {
+            FullPath = fullPath ?? throw new ArgumentNullException(nameof(fullPath));
+            ContentType = contentType;
+        }
+
+        public string FullPath { get; }
+        public string ContentType { get; set; }
+        public string FileName => Path.GetFileName(FullPath);
+
+        internal string Describe() => FullPath + (ContentType != null ? " (" + ContentType + ")" : "") + (File.Exists(FullPath) ? "" : " [missing]");
+    }
+
+    public class ReadOnlyFile : FileBase
+    {
+        public ReadOnlyFile(string fullPath, string contentType = null) : base(fullPath, contentType) { }
+    }
+
+    public class OpenFileRequest
+    {
+        public OpenFileRequest() { }
+
+        public OpenFileRequest(string title, ReadOnlyFile file)
+        {
+            Title = title;
+            File = file;
+        }
+
+        public string Title { get; set; }
+        public ReadOnlyFile File { get; set; }
+    }
+
+    public static class Launcher
+    {
+        public static Task<bool> CanOpenAsync(string uri) => Task.FromResult(true);
+
+        public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
+
+        public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
+
+        public static Task OpenAsync(Uri uri)
+        {
+            Platform.Tell("opened " + uri);
+            return Task.CompletedTask;
+        }
+
+        public static Task OpenAsync(OpenFileRequest request)
+        {
+            Platform.Tell("opened file " + request.File.Describe() + (string.IsNullOrEmpty(request.Title) ? "" : $" \"{request.Title}\""));
+            return Task.CompletedTask;
+        }
+
+        public static async Task<bool> TryOpenAsync(string uri)
+        {
+            await OpenAsync(uri);
+            return true;
+        }
+
+        public static async Task<bool> TryOpenAsync(Uri uri)
+        {
+            await OpenAsync(uri);
+            return true;
+        }
+    }
+
+    public enum EmailBodyFormat
+    {
+        PlainText = 0,
+        Html = 1,
+    }
+
+    public class EmailAttachment : FileBase
+    {
+        public EmailAttachment(string fullPath, string contentType = null) : base(fullPath, contentType) { }
+    }
+
+    public class EmailMessage
+    {
+        public EmailMessage() { }
+
+        public EmailMessage(string subject, string body, params string[] to)
+        {
+            Subject = subject;
+            Body = body;
+            To = to?.ToList() ?? new List<string>();
+        }
+
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public EmailBodyFormat BodyFormat { get; set; }
+        public List<string> To { get; set; } = new List<string>();
+        public List<string> Cc { get; set; } = new List<string>();
+        public List<string> Bcc { get; set; } = new List<string>();
+        public List<EmailAttachment> Attachments { get; set; } = new List<EmailAttachment>();
+    }
+
+    public static class Email
+    {
+        public static Task ComposeAsync() => ComposeAsync(new EmailMessage());
+
+        public static Task ComposeAsync(string subject, string body, params string[] to) => ComposeAsync(new EmailMessage(subject, body, to));
+
+        /// <summary>The mail app opens with the message ready; the device prints it, with its attachments' paths.</summary>
+        public static Task ComposeAsync(EmailMessage message)
+        {
+            var text = "e-mail composed:"
+                + $"\n  to: {string.Join(", ", message.To ?? new List<string>())}"
+                + (message.Cc?.Count > 0 ? $"\n  cc: {string.Join(", ", message.Cc)}" : "")
+                + (message.Bcc?.Count > 0 ? $"\n  bcc: {string.Join(", ", message.Bcc)}" : "")
+                + $"\n  subject: {message.Subject}"
+                + $"\n  body ({message.BodyFormat}): {message.Body}";
+            foreach (var attachment in message.Attachments ?? new List<EmailAttachment>())
+                text += "\n  attachment: " + attachment.Describe();
+            Platform.Tell(text);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>The device's contacts; present so that the files' using alias resolves (no member is called).</summary>
+    public static class Contacts
+    {
+    }
+
+    public static class PhoneDialer
+    {
+        public static void Open(string number)
+        {
+            if (string.IsNullOrWhiteSpace(number))
+                throw new ArgumentNullException(nameof(number));
+            Platform.Tell("dialler opened with " + number);
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using BriraRa.Data;
+using BriraRa.Entities;
+using BriraRa.Repositories;
+using LorleTec.Sync.One.Groups;
+using LorleTec.Sync.SQLite.Subscriber;
+using One.Core.Data;
+using One.Repositories;
+
+namespace BriraRa.Tests;
+
+/// <summary>
+/// The local data layer (One.Core.Data, OneStorage and the app's repositories) on a SQLite file with the
+/// schema that the sync creates for the main download group.
+/// </summary>
+public class DataLayerTests : IDisposable
+{
+    readonly string root = Directory.CreateTempSubdirectory("data").FullName;
+    readonly OneStorage storage;
+
+    public DataLayerTests()
+    {
+        storage = new OneStorage(new DataProviderSQLite(), Path.Combine(root, "one.db")) { CodAz = 1, LoginUsername = "test" };
+        using var session = new SyncSession(2, "init", Path.Combine(root, "tmp"), storage.ConnectionString, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
+        { Az = 1, SubscriberSchemaVer = 27, PublisherSchemaVer = 27 };
+        new SyncSubscriber(session).CreateSchema(new MobileDownloadGroup(session));
+    }
+
+    public void Dispose() => storage.Close();
+
+    [Fact]
+    public void AnEntityWithACompositeKeyIsCreatedReadUpdatedAndDeleted()
+    {
+        var repository = new TbCampRepository(storage);
+        repository.Create(new TbCamp(new TbCampKey(1, 7)) { Des = "Estate", Ord = 2 });
+
+        var read = repository.Read(new TbCampKey(1, 7));
+        Assert.True(read.Exists);
+        Assert.Equal(("Estate", 2), (read.Des, read.Ord));
+
+        read.Des = "Inverno";
+        Assert.Equal(1, repository.Update(read));
+        Assert.Equal("Inverno", repository.Read(new TbCampKey(1, 7)).Des);
+
+        Assert.Equal(1, repository.Delete(read));
+        Assert.False(repository.Read(new TbCampKey(1, 7)).Exists);
+    }
+
+    [Fact]
+    public void QueryWhereReadsTheMatchingRowsOfTheCompany()
+    {
+        var repository = new TbCampRepository(storage);
+        repository.Create(new TbCamp(new TbCampKey(1, 1)) { Des = "Promo estate" });
+        repository.Create(new TbCamp(new TbCampKey(2, 1)) { Des = "Promo estate" });
+        repository.Create(new TbCamp(new TbCampKey(1, 2)) { Des = "Autunno" });
+
+        short az = storage.CodAz;
+        var found = repository.Query().Where(item => item.Key.Az == az && item.Des.Contains("ESTATE")).ToArray();
+
+        Assert.Equal(new TbCampKey(1, 1), Assert.Single(found).Key);
+        Assert.Equal(2, repository.GetAll().Count());
+    }
+
+    [Fact]
+    public void ARowWrittenInATransactionScopeThatIsNotCompletedIsRolledBack()
+    {
+        var repository = new TbCampRepository(storage);
+        using (new One.Core.Data.TransactionScope())
+            repository.Create(new TbCamp(new TbCampKey(1, 9)) { Des = "Bozza" });
+
+        Assert.False(repository.Read(new TbCampKey(1, 9)).Exists);
+    }
+
+    [Fact]
+    public void AHasOneRelationLoadsTheRelatedEntity()
+    {
+        new TbCampRepository(storage).Create(new TbCamp(new TbCampKey(1, 3)) { Des = "Fiera" });
+        var repository = new AttivRepository(storage);
+        repository.Create(new Attiv(new AttivKey(1, "dev1", 1)) { CodCamp = 3, Des = "Visita" });
+
+        Assert.Equal("Fiera", repository.Read(new AttivKey(1, "dev1", 1)).TbCamp.Des);
+    }
+}
