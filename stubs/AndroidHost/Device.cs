@@ -42,9 +42,12 @@ namespace AndroidHost
             var cache = Path.Combine(data, "cache");
             Directory.CreateDirectory(files);
             Directory.CreateDirectory(cache);
-            // The app's private files folder is what .NET calls Personal / MyDocuments on Android; temp files go to its cache.
+            // The app's private files folder is what .NET calls Personal / MyDocuments on Android (and the other
+            // user folders lie inside it); temp files go to its cache.
             System.Environment.SetEnvironmentVariable("HOME", files);
             System.Environment.SetEnvironmentVariable("TMPDIR", cache);
+            foreach (var xdg in new[] { "XDG_DATA_HOME", "XDG_CONFIG_HOME", "XDG_CACHE_HOME" })
+                System.Environment.SetEnvironmentVariable(xdg, null);
             Console.OutputEncoding = Encoding.UTF8;
 
             new Android.App.Application(packageName, data);

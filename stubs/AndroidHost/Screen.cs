@@ -369,10 +369,12 @@ namespace AndroidHost
 
         void Row(List<Target> layer, Cell cell, Func<string> tap)
         {
+            if (!cell.IsEnabled)
+                tap = () => "this row is disabled";
             switch (cell)
             {
                 case ViewCell viewCell when viewCell.View != null:
-                    RowOf(layer, viewCell.View, tap);
+                    RowOf(layer, viewCell.View, tap, cell.IsEnabled);
                     return;
                 case SwitchCell switchCell:
                     Line($"- {switchCell.Text}: {(switchCell.On ? "on" : "off")}");
@@ -384,14 +386,14 @@ namespace AndroidHost
                     return;
                 default:
                     var line = CellText(cell, layer);
-                    Line("- " + line);
+                    Line("- " + line + (cell.IsEnabled ? "" : " (disabled)"));
                     Add(layer, tap, null, line);
                     return;
             }
         }
 
         /// <summary>A row made of a view: one line of its texts; what it holds can be touched, and the rest of it taps the row.</summary>
-        void RowOf(List<Target> layer, View view, Func<string> tap)
+        void RowOf(List<Target> layer, View view, Func<string> tap, bool enabled = true)
         {
             var inner = new Screen { lastLabel = lastLabel };
             inner.Visit(view, layer, null);
@@ -400,7 +402,7 @@ namespace AndroidHost
             var line = string.Join(" | ", parts);
             if (line.Length == 0)
                 return;
-            Line("- " + line);
+            Line("- " + line + (enabled ? "" : " (disabled)"));
             Add(layer, tap, null, new[] { line }.Concat(parts).ToArray());
         }
 

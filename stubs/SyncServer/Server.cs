@@ -436,8 +436,8 @@ namespace SyncServer
             lock (dbLock)
                 using (var session = NewSession("disp", null))
                 {
-                    var value = Scalar(session, "SELECT coalesce(sum(Esist), 0) FROM ProgrArt WHERE Az = @p0 AND CodMag = @p1 AND CodArt = @p2",
-                        short.Parse(p["az"], CultureInfo.InvariantCulture), int.Parse(p["codmag"], CultureInfo.InvariantCulture), p["codart"]);
+                    var value = Scalar(session, "SELECT coalesce(sum(OAPQtaMag), 0) FROM ProgrArt WHERE Az = @p0 AND CodArt = @p1",
+                        short.Parse(p["az"], CultureInfo.InvariantCulture), p["codart"]);
                     return $"<value>{Convert.ToDecimal(value ?? 0m).ToString(CultureInfo.CurrentCulture)}</value>";
                 }
         }

@@ -36,6 +36,12 @@ namespace Xamarin.Essentials
         public FeatureNotSupportedException(string message) : base(message) { }
     }
 
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException() { }
+        public FeatureNotEnabledException(string message) : base(message) { }
+    }
+
     public class PermissionException : UnauthorizedAccessException
     {
         public PermissionException(string message) : base(message) { }
@@ -315,6 +321,8 @@ namespace Xamarin.Essentials
 
     public abstract class FileBase
     {
+        string fileName;
+
         protected FileBase(string fullPath, string contentType = null)
         {
             FullPath = fullPath ?? throw new ArgumentNullException(nameof(fullPath));
@@ -323,9 +331,13 @@ namespace Xamarin.Essentials
 
         public string FullPath { get; }
         public string ContentType { get; set; }
-        public string FileName => Path.GetFileName(FullPath);
+        public string FileName
+        {
+            get => fileName ?? Path.GetFileName(FullPath);
+            set => fileName = value;
+        }
 
-        internal string Describe() => FullPath + (ContentType != null ? " (" + ContentType + ")" : "") + (File.Exists(FullPath) ? "" : " [missing]");
+        internal string Describe() => FullPath + (fileName != null && fileName != Path.GetFileName(FullPath) ? $" as \"{fileName}\"" : "") + (ContentType != null ? " (" + ContentType + ")" : "") + (File.Exists(FullPath) ? "" : " [missing]");
     }
 
     public class ReadOnlyFile : FileBase

@@ -149,9 +149,9 @@ namespace Xamarin.Forms.Platform.Android
                 if (DisplayedPages(application).SequenceEqual(shown))
                     return;
             }
-            catch (InvalidOperationException)
+            catch (Exception)
             {
-                // The pages changed while they were read: look again now, on the main thread.
+                // The pages changed while they were read: look again, on the main thread.
             }
             if (Interlocked.Exchange(ref updatePosted, 1) == 0)
                 new Handler(Looper.MainLooper).Post(UpdateAppearing);

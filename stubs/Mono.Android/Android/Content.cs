@@ -197,8 +197,10 @@ namespace Android.Content
                         values[change.Key] = change.Value;
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
-                new XDocument(new XElement("map", values.OrderBy(v => v.Key, StringComparer.Ordinal)
-                    .Select(v => new XElement("string", new XAttribute("name", v.Key), v.Value)))).Save(file);
+                var map = new XElement("map", values.OrderBy(v => v.Key, StringComparer.Ordinal)
+                    .Select(v => new XElement("string", new XAttribute("name", v.Key), v.Value)));
+                using (var writer = System.Xml.XmlWriter.Create(file, new System.Xml.XmlWriterSettings { Indent = true, Encoding = new System.Text.UTF8Encoding(false) }))
+                    new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(writer);
                 return true;
             }
         }

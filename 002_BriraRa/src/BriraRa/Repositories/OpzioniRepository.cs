@@ -108,7 +108,7 @@ namespace BriraRa.Repositories
 			{
 				var meta = queryBuilder.GetEntityMetadata(typeof(Opzione));
 
-				var cmd = queryBuilder.GetSelectCommand(storage, typeof(Opzione));
+				var cmd = queryBuilder.GetSelectCommand(storage, typeof(Opzione), WhereClauseTypes.None);
 				cmd.CommandText += " WHERE " + "(Azienda = @Azienda OR Azienda IS NULL OR Azienda = 0) AND Nome Like @Nome";
 				cmd.AddParameter("Nome", DbType.String);
 				cmd.AddParameter("Azienda", DbType.Int16);
@@ -172,7 +172,7 @@ namespace BriraRa.Repositories
 			{
 				var meta = queryBuilder.GetEntityMetadata(typeof(Opzione));
 
-				var cmd = queryBuilder.GetSelectCommand(storage, typeof(Opzione));
+				var cmd = queryBuilder.GetSelectCommand(storage, typeof(Opzione), WhereClauseTypes.None);
 				cmd.CommandText += " WHERE " + "(Azienda = @Azienda OR Azienda IS NULL OR Azienda = 0) AND Nome Like @Nome";
 				cmd.AddParameter("Nome", DbType.String);
 				cmd.AddParameter("Azienda", DbType.Int16);

@@ -16,6 +16,7 @@ using System.Text;
 using System.Xml;
 using System.Diagnostics;
 using System.Linq;
+using ProgressEventArgs = LorleTec.Core.Net.SocketServer.ProgressEventArgs;
 
 namespace BriraRa.Sync {
 	/// <summary>

@@ -7,14 +7,12 @@ using System.Xml.XPath;
 using System.Threading.Tasks;
 using LorleTec.Sync.Common;
 using LorleTec.Core.Utils;
-using One.Common.Utils;
 using One.Core;
-using One.Core.Collections;
 using One.Core.Exceptions;
 using LorleTec.Core;
 using LorleTec.Core.Data;
 using LorleTec.Core.Net.SocketServer;
-using LorleTec.Core.Data.Virtual;
+using LorleTec.Internal.Core.Data.Virtual;
 using System.Collections.Generic;
 using BriraRa.Core;
 
