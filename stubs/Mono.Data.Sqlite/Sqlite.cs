@@ -144,6 +144,9 @@ namespace Mono.Data.Sqlite
             bool binary = (Connection as SqliteConnection)?.BinaryGuid ?? true;
             foreach (Ms.SqliteParameter p in Parameters)
             {
+                // A parameter whose value was never set binds NULL, as in Mono.Data.Sqlite.
+                if (p.Value == null)
+                    p.Value = DBNull.Value;
                 object value = p.Value;
                 if (value is Guid g)
                 {

@@ -2,6 +2,7 @@
 // XML actions, UTF-16LE replies), keeps the company's data in a SQLite database made with the project's own
 // table definitions (005) and filled from seed.sql, builds the download files with the project's own sync
 // commands (the same chain the device uses to pack its upload) and loads the uploads into its database.
+// The catalogue's images come from its folder catalogue/, the report templates from resources/.
 // It stands in for the licence server too, which always refuses: sync-open answers licensed false.
 using System;
 using System.Collections.Concurrent;
@@ -18,7 +19,10 @@ using System.Threading;
 using System.Xml;
 using LorleTec.Core.Archive;
 using LorleTec.Core.Net.SocketServer;
+using LorleTec.Internal.Core.Data.Virtual;
+using LorleTec.Internal.Core.Extensions;
 using LorleTec.Sync.Common;
+using LorleTec.Sync.Common.Commands;
 using LorleTec.Sync.One;
 using LorleTec.Sync.One.Groups;
 using LorleTec.Sync.SQLite.Subscriber;
@@ -113,18 +117,24 @@ namespace SyncServer
 
         object Scalar(SyncSession session, string sql, params object[] values)
         {
-            using (var cmd = session.CreateCommand(sql))
+            using (var cmd = Command(session, sql, values))
             {
-                for (int i = 0; i < values.Length; i++)
-                {
-                    var p = cmd.CreateParameter();
-                    p.ParameterName = "@p" + i;
-                    p.Value = values[i] ?? DBNull.Value;
-                    cmd.Parameters.Add(p);
-                }
                 var value = cmd.ExecuteScalar();
                 return value == DBNull.Value ? null : value;
             }
+        }
+
+        static System.Data.Common.DbCommand Command(SyncSession session, string sql, params object[] values)
+        {
+            var cmd = session.CreateCommand(sql);
+            for (int i = 0; i < values.Length; i++)
+            {
+                var p = cmd.CreateParameter();
+                p.ParameterName = "@p" + i;
+                p.Value = values[i] ?? DBNull.Value;
+                cmd.Parameters.Add(p);
+            }
+            return cmd;
         }
 
         #endregion
@@ -262,6 +272,7 @@ namespace SyncServer
                 case "license-info": return "<active>false</active>";
                 case "download-resource-files": return ResourceFiles();
                 case "disp-art": return DispArt(p);
+                case "brirara-get-data": return GetNamedData(p);
                 default: throw new ArgumentException("Azione non supportata: " + action);
             }
         }
@@ -333,7 +344,8 @@ namespace SyncServer
                     session.MaxSyncDataId = to;
                     var resolver = new NamesResolver();
                     string groupName = p.GetValueOrDefault("group-name");
-                    var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"])) : resolver.ResolveTableFilesGroup(session, groupName);
+                    var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"]))
+                        : groupName == "FilesGroup" ? new CatalogueGroup(session, Path.Combine(AppContext.BaseDirectory, "catalogue")) : resolver.ResolveTableFilesGroup(session, groupName);
                     var packer = new SyncSubscriber(session);
                     var transaction = packer.PrepareSend(group);
                     session.PrecSyncDataId = from;
@@ -431,14 +443,52 @@ namespace SyncServer
             return File.ReadAllBytes(zip);
         }
 
+        /// <summary>The stock available (ProgrSta.ArtEsisDisp) of an article in a warehouse.</summary>
         string DispArt(Dictionary<string, string> p)
         {
             lock (dbLock)
                 using (var session = NewSession("disp", null))
                 {
-                    var value = Scalar(session, "SELECT coalesce(sum(OAPQtaMag), 0) FROM ProgrArt WHERE Az = @p0 AND CodArt = @p1",
-                        short.Parse(p["az"], CultureInfo.InvariantCulture), p["codart"]);
+                    var value = Scalar(session, "SELECT coalesce(sum(ArtEsisDisp), 0) FROM ProgrSta WHERE Az = @p0 AND CodMag = @p1 AND CodArt = @p2",
+                        short.Parse(p["az"], CultureInfo.InvariantCulture), int.Parse(p["codmag"], CultureInfo.InvariantCulture), p["codart"]);
                     return $"<value>{Convert.ToDecimal(value ?? 0m).ToString(CultureInfo.CurrentCulture)}</value>";
+                }
+        }
+
+        /// <summary>The named queries of brirara-get-data: the table they read and the parameters they filter on.</summary>
+        static readonly Dictionary<string, (string Table, string[] Keys)> NamedQueries = new Dictionary<string, (string, string[])>
+        {
+            ["BriraRa.DocStorByRigCol"] = ("DocStor", new[] { "Az", "DocColTipo", "DocColAnno", "DocColSerie", "DocColNr", "DocColRiga" }),
+            ["BriraRa.ProgrStaByCodArt"] = ("ProgrSta", new[] { "Az", "CodArt" }),
+        };
+
+        /// <summary>
+        /// Answers a named query with the rows of its table that match its parameters, in the table's published
+        /// columns, as table text (TextFileSerializer) in CDATA.
+        /// </summary>
+        string GetNamedData(Dictionary<string, string> p)
+        {
+            string name = p.GetValueOrDefault("named-query") ?? "";
+            if (!NamedQueries.TryGetValue(name, out var query))
+                throw new ArgumentException("Named query non supportata: " + name);
+            var parameters = new XmlDocument();
+            parameters.LoadXml("<query-parameters>" + p.GetValueOrDefault("query-parameters") + "</query-parameters>");
+            var values = query.Keys.Select(key => (object)(parameters.DocumentElement[key]?.InnerText ?? throw new ArgumentException("Parametro mancante: " + key))).ToArray();
+            lock (dbLock)
+                using (var session = NewSession("get-data", null))
+                using (var cmd = Command(session, $"SELECT * FROM {query.Table} WHERE " + string.Join(" AND ", query.Keys.Select((key, i) => $"{key} = @p{i}")), values))
+                using (var reader = cmd.ExecuteReader())
+                using (var stream = new MemoryStream())
+                using (var writer = new StreamWriter(stream))
+                {
+                    var columns = new NamesResolver().ResolveTableFile(session, query.Table).DataHolder.DataSelects[query.Table].PublishedColumns;
+                    var cursor = new CursorDataProvider(columns.ToTableSchema(), writer);
+                    var table = new DataTable(cursor);
+                    while (reader.Read())
+                        table.Rows.Add(table.LoadRow(reader));
+                    writer.Flush();
+                    cursor.Complete();
+                    return "<![CDATA[" + Encoding.UTF8.GetString(stream.ToArray()) + "]]>";
                 }
         }
 
@@ -469,6 +519,39 @@ namespace SyncServer
             public TableGroup(SyncSessionBase session, TableFile tableFile) : base(session, tableFile.Name)
             {
                 AddTableFile(tableFile);
+            }
+        }
+
+        /// <summary>
+        /// The catalogue (FilesGroup) as the company's server sends it: the rows of FilesTes and FilesRig, and the
+        /// images they name, packed from the server's folder catalogue/ into the archive that the device unpacks
+        /// into its catalogue folder.
+        /// </summary>
+        class CatalogueGroup : TableFilesGroup
+        {
+            public CatalogueGroup(SyncSessionBase session, string folder) : base(session, "FilesGroup", "Files")
+            {
+                AddTableFile(new CatalogueFiles(session, this, folder));
+            }
+        }
+
+        class CatalogueFiles : LorleTec.Sync.One.Units.Files
+        {
+            readonly string folder;
+
+            public CatalogueFiles(SyncSessionBase session, TableFilesGroup group, string folder) : base(session, group)
+            {
+                this.folder = folder;
+            }
+
+            public override SyncCommandBase SendCommand(SyncSessionBase session, string transactionId, SendPhase phase)
+            {
+                if (phase != SendPhase.SendToAnagraficheOne)
+                    return base.SendCommand(session, transactionId, phase);
+                string[] urls = DataHolder.DataSelects["FilesRig"].DataTable.Rows
+                    .Where(row => row.Field<byte>("SyncOper") != (byte)ReconcileDataOperation.Delete)
+                    .Select(row => row.Field<string>("Url")).Distinct().ToArray();
+                return new ArchiveFilesCommand(Path.Combine(session.SessionTmpPathOut, transactionId, Name + ".Files-[blank].archive"), folder, urls, true);
             }
         }
 

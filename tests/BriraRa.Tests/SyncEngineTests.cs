@@ -42,7 +42,7 @@ public class SyncEngineTests : IDisposable
     {
         var ticks = DateTime.Now.Ticks.ToString();
         var hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(ticks + password)));
-        return Field(Call(client, "sync-open", $"<proto>3</proto><credential>SHA256:{ticks}:001:{hash}:1</credential><az>1</az><pubid>OneMob01</pubid><partid>001</partid>" +
+        return Field(Call(client, "sync-open", $"<proto>3</proto><credential>SHA256:{ticks}:1:{hash}:1</credential><az>1</az><pubid>OneMob01</pubid><partid>1</partid>" +
             "<deviceid>dev1</deviceid><productline>mobile</productline><subscriberschemaver>27</subscriberschemaver><useragent>test</useragent><subscriberpartid>dev1</subscriberpartid>"), "session-id");
     }
 
@@ -52,7 +52,7 @@ public class SyncEngineTests : IDisposable
         using var client = new MessageClient("127.0.0.1", server.Port);
         string sessionId = Open(client);
         using var session = new SyncSession(2, sessionId, Path.Combine(root, "tmp"), Device, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
-        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "001", PublisherSchemaVer = 27 };
+        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "1", PublisherSchemaVer = 27 };
         var subscriber = new SyncSubscriber(session);
         var group = new MobileDownloadGroup(session);
         var transaction = subscriber.PrepareReceive(group);
@@ -88,7 +88,7 @@ public class SyncEngineTests : IDisposable
         using var client = new MessageClient("127.0.0.1", server.Port);
         string sessionId = Open(client);
         using var session = new SyncSession(2, sessionId, Path.Combine(root, "tmp"), Device, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
-        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "001", PublisherSchemaVer = 27 };
+        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "1", PublisherSchemaVer = 27 };
         var subscriber = new SyncSubscriber(session);
         var group = new MobileUploadGroup(session);
         var transaction = subscriber.PrepareSend(group);
@@ -110,7 +110,7 @@ public class SyncEngineTests : IDisposable
     }
 
     const string NewDocument = "INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, VerRec, AnaTipo, AnaCod, Data, CodAge, ReplUid, SyncSta) " +
-        "VALUES (1, 'OC', 2026, 'A', 99, '6f9619ff-8b86-d011-b42d-00c04fc964ff', 1, 'C', 1, '2026-12-13 10:00:00', '001', '001', 1)";
+        "VALUES (1, 'OC', 2026, 'A', 99, '6f9619ff-8b86-d011-b42d-00c04fc964ff', 1, 'C', 1, '2026-12-13 10:00:00', '1', '1', 1)";
 
     [Fact]
     public void ADocumentMadeOnTheDeviceIsHeldByTheServerAfterTheUpload()
@@ -143,20 +143,20 @@ public class SyncEngineTests : IDisposable
     public void FirstSyncCreatesTheSchemaAndLoadsTheServersTablesThenOnlyChangesComeDown()
     {
         Assert.True(Download() > 10);
-        Assert.Equal(3L, Scalar(Device, "SELECT count(*) FROM Anag"));
-        Assert.Equal("mrossi", Scalar(Device, "SELECT UserName FROM TbAgenti WHERE Cod = '001'"));
+        Assert.Equal(5L, Scalar(Device, "SELECT count(*) FROM Anag"));
+        Assert.Equal("mrossi", Scalar(Device, "SELECT UserName FROM TbAgenti WHERE Cod = '1'"));
 
         Scalar(server.ConnectionString, "UPDATE Anag SET RagSoc = 'Alimentari Verdi & Figli' WHERE Cod = 2");
         Assert.Equal(1, Download());
         Assert.Equal("Alimentari Verdi & Figli", Scalar(Device, "SELECT RagSoc FROM Anag WHERE Cod = 2"));
-        Assert.Equal(3L, Scalar(Device, "SELECT count(*) FROM Anag"));
+        Assert.Equal(5L, Scalar(Device, "SELECT count(*) FROM Anag"));
     }
 
     [Fact]
     public void AWrongPasswordIsRefused()
     {
         using var client = new MessageClient("127.0.0.1", server.Port);
-        var reply = Encoding.Unicode.GetString(client.Send("<action><name>sync-open</name><data encoding=\"none\"><parameters><credential>SHA256:1:001:00:1</credential><az>1</az><partid>001</partid></parameters></data></action>", 30000));
+        var reply = Encoding.Unicode.GetString(client.Send("<action><name>sync-open</name><data encoding=\"none\"><parameters><credential>SHA256:1:1:00:1</credential><az>1</az><partid>1</partid></parameters></data></action>", 30000));
         Assert.Contains("Username o Password non validi", reply);
     }
 }

@@ -1,6 +1,7 @@
 using BriraRa.Data;
 using BriraRa.Entities;
 using BriraRa.Repositories;
+using BriraRa.Sync;
 using LorleTec.Sync.One.Groups;
 using LorleTec.Sync.SQLite.Subscriber;
 using One.Core.Data;
@@ -10,7 +11,7 @@ namespace BriraRa.Tests;
 
 /// <summary>
 /// The local data layer (One.Core.Data, OneStorage and the app's repositories) on a SQLite file with the
-/// schema that the sync creates for the main download group.
+/// schema that the sync creates on an init: the main download group's tables, then the system tables.
 /// </summary>
 public class DataLayerTests : IDisposable
 {
@@ -23,6 +24,16 @@ public class DataLayerTests : IDisposable
         using var session = new SyncSession(2, "init", Path.Combine(root, "tmp"), storage.ConnectionString, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
         { Az = 1, SubscriberSchemaVer = 27, PublisherSchemaVer = 27 };
         new SyncSubscriber(session).CreateSchema(new MobileDownloadGroup(session));
+        SyncClient.CreateSystemTables(storage);
+    }
+
+    class SyncClient : SyncBriraRaClient
+    {
+        SyncClient(SyncOptions options) : base(options) { }
+
+        public static void CreateSystemTables(OneStorage storage) =>
+            new SyncClient(new SyncOptions(storage, "mobile", "dev1", "001", "OneMob01", "dev1", 1, 27, new LorleTec.Sync.One.PublicationMetadata()) { ServerAddress = "127.0.0.1" })
+                .CreateSytemTables(storage);
     }
 
     public void Dispose() => storage.Close();

@@ -14,7 +14,9 @@ static class DroidDevice
     {
         var folder = Directory.CreateTempSubdirectory("brirara-device").FullName;
         Directory.CreateDirectory(Path.Combine(folder, "files"));
-        Environment.SetEnvironmentVariable("HOME", Path.Combine(folder, "files"));
+        // The app's private files folder, which .NET calls MyDocuments on Android.
+        System.Environment.SetEnvironmentVariable("HOME", Path.Combine(folder, "files"));
+        System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(folder, "files"));
         new Android.App.Application("brirara", folder);
         using var ready = new ManualResetEventSlim();
         new Thread(() =>
@@ -43,6 +45,7 @@ static class DroidDevice
     }
 }
 
+[Collection("Device")]
 public class ShellTests
 {
     [Fact]

@@ -63,7 +63,7 @@ namespace BriraRa.Forms
                 }
                 else
                 {
-                    SmartParseDecimal(entry.Text, out decimal parsedDecimal);
+                    entry.Text.SmartParseDecimal(out decimal parsedDecimal);
                     footerViewModel.DocViewModel.Doc.ImpPag = parsedDecimal;
                 }
 

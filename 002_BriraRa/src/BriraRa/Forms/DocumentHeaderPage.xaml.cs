@@ -53,7 +53,7 @@ namespace BriraRa.Forms
                 await cell.View.FadeTo(1, 150);
                 // The fade plays on every tap, but the calendar opens only when the edit-date
                 // option is not DontEdit.
-                if (Application.Current.Options.EditDataDoc != Options.EditDataDocOption.DontEdit)
+                if (Application.Current.Options.EditDataDoc != BriraRa.Constants.EditField.Disabilitata)
                 {
                     BriraRa.Forms.Views.PopupCalendarPage popupCalendar = new BriraRa.Forms.Views.PopupCalendarPage(headerViewModel.DocViewModel.Doc.Data);
                     popupCalendar.DateSelected += (s, dea) =>

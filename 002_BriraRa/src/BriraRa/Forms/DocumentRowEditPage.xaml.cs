@@ -96,7 +96,7 @@ namespace BriraRa.Forms
             {
                 // The cast depends on InitDetailViews having set ItemsSource to a List<View>.
                 // Index 0 is the general data view and index 1, when present, is the detail view.
-                var focusableView = Try.Execute(() => ((List<View>)carouselView.ItemsSource)[carouselView.SelectedIndex] as IFocusable);
+                var focusableView = Try.Execute(() => ((List<View>)carouselView.ItemsSource)[carouselView.SelectedIndex] as IFocusable, null);
                 focusableView?.Focus();
                 string title;
                 if(carouselView.SelectedIndex == 0)
@@ -111,7 +111,7 @@ namespace BriraRa.Forms
                         var qta = rig.GetTotQtaDocRigDet();
                         if (rig.Qta != qta)
                         {
-                            Messages.Query(this,
+                            Services.Messages.Query(this,
                                 new QueryMessage
                                 {
                                     Message = $"La qta della riga ({rig.Qta}) è diversa da quella dei dettagli riga ({qta}). Aggiornarla?",

@@ -5,9 +5,10 @@ namespace One.Core.Interaction
     {
 
         /// <summary>
-        /// The context string tells the target which focus request is meant.
+        /// The context string tells the target which focus request is meant; callers with no
+        /// particular request leave it out.
         /// </summary>
-        bool Focus(string context);
+        bool Focus(string context = null);
 
     }
 }

@@ -162,7 +162,7 @@ namespace BriraRa.Forms.ViewModels
             if (!String.IsNullOrEmpty(docRig.PromoCod) && docRig.Promo.Tipo == TipiPromo.Kit)
             {
                 if (e.PropertyName == nameof(DocRig.PromoCod) ||
-                e.PropertyName == nameof(DocRig.PromoRig) ||
+                e.PropertyName == nameof(DocRig.PromoRiga) ||
                 e.PropertyName == nameof(DocRig.QtaMag) ||
                 e.PropertyName == nameof(DocRig.Imp))
                 {

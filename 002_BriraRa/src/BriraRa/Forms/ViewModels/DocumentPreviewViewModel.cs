@@ -4,6 +4,7 @@ using System.Windows.Input;
 using BriraRa.Entities;
 using Xamarin.Forms;
 using BriraRa.Repositories;
+using BriraRa.Forms.Commands;
 using BriraRa.Messaging;
 using One.Forms.Commands;
 using One.Core;
@@ -75,6 +76,39 @@ namespace BriraRa.Forms.ViewModels
 		public ICommand ShowDocColCommand { get; private set; }
 
 		public bool CanPrintDocument { get; internal set; }
+
+		/// <summary>
+		/// The preview of the browser's selected document: it opens the document for editing and
+		/// deletes it, then reads again the lines or the browser's list.
+		/// </summary>
+		public DocumentPreviewViewModel(INavigation navigation, DocumentBrowserViewModel documentBrowserViewModel, DocumentBrowserDocItemViewModel docTesViewModel)
+			: base(navigation, documentBrowserViewModel)
+		{
+			DocumentBrowserView = documentBrowserViewModel;
+
+			var editCommand = new EditDocumentCommand(navigation);
+			editCommand.DocumentSaved += EditCommand_DocumentSaved;
+			EditDocument = editCommand;
+
+			DeleteDocument = new DelegateCommand<DocTesKey>(async (command, docTesKey) =>
+			{
+				try
+				{
+					if (await Application.Current.Messages.Query("Sei sicuro di voler eliminare questo documento?", "Si", "No"))
+					{
+						new DocumentiRepository(Application.Current.One).Delete(docTesKey);
+						MessagingCenter.Send(Application.Current, new DocumentDeletedMessage());
+						await documentBrowserViewModel.DocumentList.Read();
+					}
+				}
+				catch (Exception ex)
+				{
+					Application.Current.Messages.Error(ex);
+				}
+			});
+
+			DocTesViewModel = docTesViewModel;
+		}
 
 		protected override void OnPropertyChanged(PropertyChangedEventArgs e)
 		{

@@ -1,5 +1,6 @@
 using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
+using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;

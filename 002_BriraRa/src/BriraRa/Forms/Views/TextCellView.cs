@@ -4,13 +4,18 @@ using Xamarin.Forms;
 namespace BriraRa.Forms.Views
 {
     /// <summary>
-    /// A field of a form: its label over its text, which can be edited when IsEditable holds; on the
-    /// right an optional forward arrow and an optional image button.
+    /// A field of a form: its label over its text (and detail), which can be edited when IsEditable
+    /// holds; on the left an optional colour marker, on the right an optional forward arrow and an
+    /// optional image button.
     /// </summary>
     public class TextCellView : ContentView
     {
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(TextCellView), null);
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCellView), null, BindingMode.TwoWay);
+        public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCellView), null);
+        public static readonly BindableProperty LabelFontSizeProperty = BindableProperty.Create(nameof(LabelFontSize), typeof(double), typeof(TextCellView), 12.0);
+        public static readonly BindableProperty TextHorizontalAlignmentProperty = BindableProperty.Create(nameof(TextHorizontalAlignment), typeof(TextAlignment), typeof(TextCellView), TextAlignment.Start);
+        public static readonly BindableProperty MarkerColorProperty = BindableProperty.Create(nameof(MarkerColor), typeof(Color), typeof(TextCellView), Color.Transparent);
         public static readonly BindableProperty IsEditableProperty = BindableProperty.Create(nameof(IsEditable), typeof(bool), typeof(TextCellView), false);
         public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(TextCellView), int.MaxValue);
         public static readonly BindableProperty LabelTextColorProperty = BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(TextCellView), Color.Gray);
@@ -26,22 +31,31 @@ namespace BriraRa.Forms.Views
 
         public TextCellView()
         {
-            var label = new Label { FontSize = 12, LineBreakMode = LineBreakMode.TailTruncation };
+            var label = new Label { LineBreakMode = LineBreakMode.TailTruncation };
+            label.SetBinding(Xamarin.Forms.Label.FontSizeProperty, new Binding(nameof(LabelFontSize), source: this));
             label.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Label), source: this));
             label.SetBinding(Xamarin.Forms.Label.TextColorProperty, new Binding(nameof(LabelTextColor), source: this));
             label.SetBinding(Xamarin.Forms.Label.FontAttributesProperty, new Binding(nameof(LabelFontAttributes), source: this));
 
-            var text = new Label { LineBreakMode = LineBreakMode.TailTruncation };
+            var text = new Label { LineBreakMode = LineBreakMode.TailTruncation, HorizontalOptions = LayoutOptions.FillAndExpand };
+            text.SetBinding(Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new Binding(nameof(TextHorizontalAlignment), source: this));
             text.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Text), source: this));
             text.SetBinding(Xamarin.Forms.Label.TextColorProperty, new Binding(nameof(TextColor), source: this));
             text.SetBinding(Xamarin.Forms.Label.FontAttributesProperty, new Binding(nameof(TextFontAttributes), source: this));
-            text.SetBinding(IsVisibleProperty, new Binding(nameof(IsEditable), source: this, converter: new One.Forms.Converters.InverseBooleanConverter()));
+
+            var detail = new Label { FontSize = 12, TextColor = Color.Gray, VerticalOptions = LayoutOptions.Center };
+            detail.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Detail), source: this));
+            detail.SetBinding(IsVisibleProperty, new Binding(nameof(Detail), source: this, converter: new One.Forms.Converters.NotNullToBoolConverter()));
+
+            var textLine = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 4, Children = { text, detail } };
+            textLine.SetBinding(IsVisibleProperty, new Binding(nameof(IsEditable), source: this, converter: new One.Forms.Converters.InverseBooleanConverter()));
 
             var entry = new Entry();
             entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
             entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(Label), source: this));
             entry.SetBinding(Entry.MaxLengthProperty, new Binding(nameof(MaxLength), source: this));
             entry.SetBinding(Entry.TextColorProperty, new Binding(nameof(TextColor), source: this));
+            entry.SetBinding(Entry.HorizontalTextAlignmentProperty, new Binding(nameof(TextHorizontalAlignment), source: this));
             entry.SetBinding(IsVisibleProperty, new Binding(nameof(IsEditable), source: this));
 
             var forwardIcon = new Image { Source = "Forward.png", WidthRequest = 24, HeightRequest = 24, VerticalOptions = LayoutOptions.Center };
@@ -54,6 +68,9 @@ namespace BriraRa.Forms.Views
             imageButton.SetBinding(ImageButton.CommandProperty, new Binding(nameof(ImageButtonCommand), source: this));
             imageButton.SetBinding(ImageButton.CommandParameterProperty, new Binding(nameof(ImageButtonCommandParameter), source: this));
 
+            var marker = new BoxView { WidthRequest = 4 };
+            marker.SetBinding(BoxView.ColorProperty, new Binding(nameof(MarkerColor), source: this));
+
             var grid = new Grid
             {
                 Padding = new Thickness(8, 2),
@@ -61,19 +78,25 @@ namespace BriraRa.Forms.Views
                 RowSpacing = 0,
                 ColumnDefinitions =
                 {
+                    new ColumnDefinition { Width = GridLength.Auto },
                     new ColumnDefinition { Width = GridLength.Star },
                     new ColumnDefinition { Width = GridLength.Auto },
                     new ColumnDefinition { Width = GridLength.Auto },
                 },
             };
-            grid.Children.Add(new StackLayout { Spacing = 0, VerticalOptions = LayoutOptions.Center, Children = { label, text, entry } }, 0, 0);
-            grid.Children.Add(forwardIcon, 1, 0);
-            grid.Children.Add(imageButton, 2, 0);
+            grid.Children.Add(marker, 0, 0);
+            grid.Children.Add(new StackLayout { Spacing = 0, VerticalOptions = LayoutOptions.Center, Children = { label, textLine, entry } }, 1, 0);
+            grid.Children.Add(forwardIcon, 2, 0);
+            grid.Children.Add(imageButton, 3, 0);
             Content = grid;
         }
 
         public string Label { get => (string)GetValue(LabelProperty); set => SetValue(LabelProperty, value); }
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
+        public double LabelFontSize { get => (double)GetValue(LabelFontSizeProperty); set => SetValue(LabelFontSizeProperty, value); }
+        public TextAlignment TextHorizontalAlignment { get => (TextAlignment)GetValue(TextHorizontalAlignmentProperty); set => SetValue(TextHorizontalAlignmentProperty, value); }
+        public Color MarkerColor { get => (Color)GetValue(MarkerColorProperty); set => SetValue(MarkerColorProperty, value); }
         public bool IsEditable { get => (bool)GetValue(IsEditableProperty); set => SetValue(IsEditableProperty, value); }
         public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
         public Color LabelTextColor { get => (Color)GetValue(LabelTextColorProperty); set => SetValue(LabelTextColorProperty, value); }

@@ -1,0 +1,216 @@
+using BriraRa.Entities;
+using BriraRa.Forms.Droid;
+using BriraRa.Forms.ViewModels;
+using BriraRa.Repositories;
+using BriraRa.Searches;
+using BriraRa.Sync;
+using One.Common.Constants;
+using One.Common.Data;
+using One.Core.Data;
+
+namespace BriraRa.Tests;
+
+/// <summary>
+/// The app started on the device stand-in and initialised by a first sync (J22) with the server replacement's
+/// demo data, as SyncPage runs it; one per process.
+/// </summary>
+static class DemoApp
+{
+    static readonly Lazy<BriraRa.Forms.App> started = new(() =>
+    {
+        var app = DroidDevice.OnMain(() =>
+        {
+            new MainActivity().PerformCreate(null);
+            return BriraRa.Forms.App.Current;
+        });
+        var server = new SyncServer.Server(Path.Combine(DroidDevice.DataFolder, "server"));
+        server.Start(0);
+        app.CurrentProfile.CodAge = "1";
+        app.CurrentProfile.Password = "demo";
+
+        var options = new SyncOptions((LocalStorage)app.One, "mobile", app.SubscriberPartId, "1", app.CurrentProfile.PublicationName,
+            app.Config.DeviceId.ToString("N"), app.CurrentProfile.CodAz, 0, new LorleTec.Sync.One.PublicationMetadata())
+        {
+            ServerAddress = "127.0.0.1:" + server.Port,
+            Credentials = SyncBriraRaCredentials.Create(),
+            SyncTmpPath = Path.Combine(app.CurrentProfile.BasePath, "tmp"),
+            SyncFilesDestinationPath = app.CurrentProfile.CatalogPath,
+            ResourceFilesPath = app.CurrentProfile.ResourceFilesPath,
+            CodAge = "1",
+            RequestInit = true,
+            SyncDirection = SyncMode.Download,
+            SyncFiles = SyncFilesMode.None,
+            SyncStatistics = SyncFilesMode.None,
+        };
+        var client = new SyncBriraRaClient(options);
+        client.SyncSysTableCreated += (s, e) => app.CreateTables(options.Storage);
+        client.SyncAll();
+        return DroidDevice.OnMain(() =>
+        {
+            app.RefreshStatus(true);
+            app.DevicePreferences.SubscriberSchemaVer = options.SubscriberPublicationMetadata.SchemaVer;
+            EntityMetadata.CurrentSchemaRevision = app.DevicePreferences.SubscriberSchemaVer;
+            app.CurrentProfile.Initialize();
+            return app;
+        });
+    });
+
+    public static BriraRa.Forms.App App => started.Value;
+}
+
+/// <summary>
+/// The sales documents (J5, J6, J7, J16, J18) through DocumentViewModel and the repositories, on the demo data.
+/// </summary>
+[Collection("Device")]
+public class DocumentTests
+{
+    readonly BriraRa.Forms.App app = DemoApp.App;
+
+    // Another test of the device may have started an app of its own since.
+    public DocumentTests() => Xamarin.Forms.Application.Current = app;
+
+    // Documents are edited on the main thread, as the app does: changes raised elsewhere reach their
+    // handlers later, on the main thread.
+    static void OnMain(Action work) => DroidDevice.OnMain(() => { work(); return 0; });
+
+    DocumentViewModel NewDocument(string tipo, AnagKey anagKey)
+    {
+        var options = new DocumentoOptions { DocKey = DocTesKey.Next(1, app.AnnoFiscaleCorrente, tipo), AnagKey = anagKey, DefaultQtyNrDec = app.QtyNumberOfDecimals };
+        return new DocumentViewModel(null, Documento.New(options));
+    }
+
+    static DocRig Row(DocumentViewModel document, string codArt, decimal qta, string codLotto = null)
+    {
+        var row = document.Doc.NewRow();
+        row.CodArt = codArt;
+        row.Qta = qta;
+        if (codLotto != null)
+        {
+            var lot = row.NewDetRow();
+            lot.CodLotto = codLotto;
+            lot.Qta = qta;
+            row.AddDetRow(lot);
+        }
+        return row;
+    }
+
+    [Fact]
+    public void J5_AnOrderIsSavedWithItsRowsItsLotAndItsTotalsPerVatRate()
+    {
+        OnMain(() =>
+        {
+            var document = NewDocument("OC", new AnagKey(1, "C", 1));
+            document.AddRow(Row(document, "CAFFE1", 2));
+            document.AddRow(Row(document, "ZUCC05", 3));
+            document.AddRow(Row(document, "BISC01", 4, "L2411"));
+            Assert.Equal(3, document.DocRigViewModelCollection.Count);
+            Assert.Equal(new[] { 10m, 22m }, document.Doc.RicalcolaTotali().Keys.OrderBy(aliq => aliq));
+
+            // The row editor refuses a quantity of 0.
+            var editor = new DocumentRowEditPageViewModel(document, document.Doc.Rows[0]);
+            editor.DocRig.Qta = 0;
+            editor.ValidateData();
+            Assert.True(editor.HasErrors);
+
+            Assert.True(document.Save(false));
+            var read = new DocumentiRepository(app.One).Read(document.Doc.Key);
+            Assert.Equal(new[] { "CAFFE1", "ZUCC05", "BISC01" }, read.Rows.Select(row => row.CodArt));
+            Assert.Equal("L2411", Assert.Single(read.Rows[2].DocRigDets).CodLotto);
+            Assert.True(read.Totale > read.TotImp && read.TotImp > 0);
+            Assert.Equal(document.Doc.Totale, read.Totale);
+        });
+    }
+
+    [Fact]
+    public void J6_ASuspendedDocumentIsResumedChangedConfirmedAndDeleted()
+    {
+        OnMain(() =>
+        {
+            var document = NewDocument("OC", new AnagKey(1, "C", 2));
+            document.AddRow(Row(document, "CAFM25", 5));
+            Assert.True(document.Save(true));
+            var key = document.Doc.Key;
+            Assert.Contains(new DocTesRepository(app.One).GetAll(new SearchDocumentOptions { Tipo = "OC", Sospesi = true, Evasi = null }), doc => doc.Key.Equals(key));
+
+            var repository = new DocumentiRepository(app.One);
+            var resumed = new DocumentViewModel(null, repository.Read(key));
+            Assert.True(resumed.Doc.IsSuspended);
+            var editor = new DocumentRowEditPageViewModel(resumed, resumed.Doc.Rows[0]);
+            editor.DocRig.Qta = 8;
+            resumed.UpdateRow(editor.DocRig, 0);
+            Assert.True(resumed.Save(false));
+
+            var confirmed = repository.Read(key);
+            Assert.False(confirmed.IsSuspended);
+            Assert.Equal(8, Assert.Single(confirmed.Rows).Qta);
+
+            repository.Delete(key);
+            Assert.False(repository.Exists(key));
+        });
+    }
+
+    [Fact]
+    public async Task J7_TheOrdersOfACustomerInAPeriodAreBrowsedAndOneIsPreviewed()
+    {
+        DocumentBrowserViewModel browser = null;
+        DocTesKey key = null;
+        OnMain(() =>
+        {
+            var document = NewDocument("OC", new AnagKey(1, "C", 4));
+            document.AddRow(Row(document, "ACQ05", 48));
+            document.AddRow(Row(document, "BISC01", 6));
+            Assert.True(document.Save(false));
+            key = document.Doc.Key;
+
+            browser = new DocumentBrowserViewModel(null, new AnagRepository(app.One).Read(new AnagKey(1, "C", 4)));
+            browser.DocumentBrowserFilterViewModel.DaData = DateTime.Today.AddDays(-30);
+            browser.DocumentBrowserFilterViewModel.AData = DateTime.Today;
+        });
+        await browser.DocumentList.Read();
+
+        var order = Assert.Single(browser.DocumentList.Items, item => item.DocTes.Key.Equals(key));
+        OnMain(() => browser.DocumentList.SelectedItem = order);
+        await browser.DocumentPreviewViewModel.Read();
+        Assert.Equal(new[] { "ACQ05", "BISC01" }, browser.DocumentPreviewViewModel.Items.Select(item => ((DocumentBrowserDocRigItemViewModel)item).DocRig.CodArt));
+    }
+
+    [Fact]
+    public async Task J16_TheVanIsReintegratedAndItsReturnsAreListedForUnloading()
+    {
+        OnMain(() =>
+        {
+            // The document type and counterpart that the menu's "Carico merce" takes.
+            var tipoDoc = new TbDocTipoRepository(app.One).GetAll()
+                .Where(item => !item.IsAcq() && item.IdIcona != 0 && item.AnaCod != 0 && app.CurrentProfile.TbAgente.IsTipoDocAllowed(item.Key.Cod))
+                .OrderBy(item => item.IdIcona).First();
+            var document = NewDocument(tipoDoc.Key.Cod, new AnagKey(1, tipoDoc.AnaTipo, tipoDoc.AnaCod));
+            document.IsDocReintegro = true;
+            document.AddRow(Row(document, "CAFFE1", 10));
+            Assert.True(document.Save(false));
+            var read = new DocumentiRepository(app.One).Read(document.Doc.Key);
+            Assert.Equal(("TRA", 900, 10m), (read.Key.Tipo, read.AnaCod, Assert.Single(read.Rows).QtaMag));
+        });
+
+        var returns = new ScaricoResiViewModel(null);
+        await returns.Initialize();
+        Assert.Equal(new[] { "BISC01", "CAFM25" }, returns.Items.Select(item => item.ProgrSta.Key.CodArt).OrderBy(codArt => codArt));
+    }
+
+    [Fact]
+    public async Task J18_TheDailySummaryCountsADocumentIssuedToday()
+    {
+        var stats = new DailyStatsViewModel();
+        await stats.RefreshData();
+        var before = stats.DayActivity.DocumentiEmessi;
+
+        OnMain(() =>
+        {
+            var document = NewDocument("DDT", new AnagKey(1, "C", 3));
+            document.AddRow(Row(document, "ACQ05", 24));
+            Assert.True(document.Save(false));
+        });
+
+        await stats.RefreshData();
+        Assert.Equal(before + 1, stats.DayActivity.DocumentiEmessi);
+    }
+}
