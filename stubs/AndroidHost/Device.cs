@@ -3,9 +3,11 @@
 // DATA/cache; shared preferences in DATA/shared_prefs), makes this thread the main looper, creates the activity
 // and lets it create, start and resume itself; then it shows the screen as text after every touch and reads
 // the touches from standard input, one per line:
-//   tap TEXT          a button, toolbar item, menu entry, list row or tappable label whose text is TEXT
+//   tap TEXT          a button, toolbar item, menu entry, list row or tappable label whose text is TEXT (an
+//                     entry of the closed drawer too: the drawer opens and the entry is tapped)
 //   type LABEL TEXT   put TEXT into the field whose placeholder or label is LABEL, then complete it
-//                     (LABEL may be quoted: type "Codice agente" 5)
+//                     (LABEL may be quoted: type "Codice agente" 5; under a section heading it may be
+//                     preceded by the section's title: type "Connessione WAN Indirizzo server" 127.0.0.1)
 //   back              the hardware back button (the activity's OnBackPressed)
 //   quit              the activity stops and the program ends (so does the end of the input)
 // An empty line shows the screen again.
@@ -46,10 +48,12 @@ namespace AndroidHost
             // user folders lie inside it); temp files go to its cache.
             System.Environment.SetEnvironmentVariable("HOME", files);
             System.Environment.SetEnvironmentVariable("TMPDIR", cache);
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
             foreach (var xdg in new[] { "XDG_DATA_HOME", "XDG_CONFIG_HOME", "XDG_CACHE_HOME" })
                 System.Environment.SetEnvironmentVariable(xdg, null);
             Console.OutputEncoding = Encoding.UTF8;
 
+            timersAtRest = Timer.ActiveCount;
             new Android.App.Application(packageName, data);
             Looper.PrepareMainLooper();
             var device = new Device(createActivity);
@@ -162,9 +166,13 @@ namespace AndroidHost
             return result;
         }
 
+        /// <summary>The timers that stay when the app is at rest; more of them are waits (Task.Delay) still to end.</summary>
+        static long timersAtRest;
+
         /// <summary>
-        /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms, and no page busy
-        /// or activity indicator running; 15 s at most.
+        /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms, no wait of the
+        /// app's still to end (a timer that stays for 2 s counts as one that runs at rest), and no page busy or
+        /// activity indicator running; 15 s at most.
         /// </summary>
         static void Settle()
         {
@@ -175,10 +183,15 @@ namespace AndroidHost
                 Thread.Sleep(50);
                 ThreadPool.GetAvailableThreads(out var available, out _);
                 ThreadPool.GetMaxThreads(out var max, out _);
+                var timers = Timer.ActiveCount; if (System.Environment.GetEnvironmentVariable("HOSTDEBUG") != null) Console.Error.WriteLine($"settle {clock.ElapsedMilliseconds} timers {timers} rest {timersAtRest} busy {Looper.MainLooper.IsBusy} pool {ThreadPool.PendingWorkItemCount}");
+                timersAtRest = Math.Min(timersAtRest, timers);
                 var idle = !Looper.MainLooper.IsBusy && ThreadPool.PendingWorkItemCount == 0 && available == max;
                 quiet = idle ? quiet + 1 : 0;
-                if (quiet >= 6 && !OnMain(() => Screen.Take().Busy))
+                if ((quiet >= 6 && timers <= timersAtRest || quiet >= 40) && !OnMain(() => Screen.Take().Busy))
+                {
+                    timersAtRest = timers;
                     return;
+                }
             }
         }
     }

@@ -29,6 +29,7 @@ namespace AndroidHost
         readonly StringBuilder text = new StringBuilder();
         readonly List<Target> targets = new List<Target>();
         string lastLabel;
+        string section;
         bool busy;
 
         public string Text => text.ToString();
@@ -59,6 +60,8 @@ namespace AndroidHost
             text.AppendLine((title ?? "") + (busy ? "  (busy)" : ""));
 
             var toolbar = new List<string>();
+            var drawer = new List<Target>();
+            string menu = null;
             foreach (var page in pages)
             {
                 if (page is MasterDetailPage mdp && !mdp.IsPresented && !((IMasterDetailPageController)mdp).ShouldShowSplitMode
@@ -66,6 +69,16 @@ namespace AndroidHost
                 {
                     toolbar.Add("[☰]");
                     Add(layer, () => { mdp.IsPresented = true; return null; }, null, "☰");
+                    // The closed drawer's entries are named on one line; tapping one opens the drawer and taps it.
+                    var closed = new Screen();
+                    var inDrawer = new List<Target>();
+                    closed.Visit(mdp.Master, inDrawer, null);
+                    menu = string.Join(" | ", closed.Text.Split(Environment.NewLine).Where(l => l.StartsWith("- ")).Select(l => l.Substring(2).Split(" | ")[0]));
+                    foreach (var target in inDrawer.Where(t => t.Tap != null))
+                    {
+                        var tap = target.Tap;
+                        Add(drawer, () => { mdp.IsPresented = true; return tap(); }, null, target.Names);
+                    }
                 }
                 if (page is TabbedPage tabs)
                 {
@@ -82,6 +95,8 @@ namespace AndroidHost
             }
             if (toolbar.Count > 0)
                 text.AppendLine("toolbar: " + string.Join(" ", toolbar));
+            if (!string.IsNullOrEmpty(menu))
+                text.AppendLine("menu ☰: " + menu);
             text.AppendLine(new string('-', 60));
 
             var contentPages = pages.Where(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage) && !(p is FlyoutPage)).ToList();
@@ -91,6 +106,7 @@ namespace AndroidHost
                     text.AppendLine($"-- {page.Title} --");
                 Visit(page, layer, null);
             }
+            layer.AddRange(drawer);
 
             foreach (var popup in PopupNavigation.Instance.PopupStack)
             {
@@ -152,8 +168,9 @@ namespace AndroidHost
                     }
                     return;
                 case Button button:
-                    Line(Bracket(button.Text, button.IsEnabled));
-                    Add(layer, () => Enabled(button.IsEnabled, button.Text) ?? Do(button.SendClicked), null, button.Text);
+                    var buttonName = string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File ?? "button" : button.Text;
+                    Line(Bracket(buttonName, button.IsEnabled));
+                    Add(layer, () => Enabled(button.IsEnabled, buttonName) ?? Do(button.SendClicked), null, buttonName);
                     return;
                 case ImageButton imageButton:
                     var name = (imageButton.Source as FileImageSource)?.File ?? "image";
@@ -226,13 +243,15 @@ namespace AndroidHost
                     return;
                 case TableView table:
                     var model = ((ITableViewController)table).Model;
-                    foreach (var section in table.Root)
+                    foreach (var tableSection in table.Root)
                     {
-                        if (!string.IsNullOrEmpty(section.Title))
-                            Line("# " + section.Title);
-                        foreach (var cell in section)
+                        if (!string.IsNullOrEmpty(tableSection.Title))
+                            Line("# " + tableSection.Title);
+                        section = lastLabel = string.IsNullOrEmpty(tableSection.Title) ? null : tableSection.Title;
+                        foreach (var cell in tableSection)
                             Row(layer, cell, () => Do(() => model.RowSelected(cell)));
                     }
+                    section = null;
                     return;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
@@ -253,6 +272,7 @@ namespace AndroidHost
                     var headerText = header != null ? CellText(header, new List<Target>()) : null;
                     if (!string.IsNullOrEmpty(headerText))
                         Line("# " + headerText);
+                    section = string.IsNullOrEmpty(headerText) ? null : headerText;
                     for (int i = 0; i < group.Count && rows < MaxRows; i++, rows++)
                     {
                         var cell = group[i];
@@ -260,6 +280,7 @@ namespace AndroidHost
                         Row(layer, cell, () => Do(() => list.NotifyRowTapped(gi, ii, cell)));
                     }
                 }
+                section = null;
             }
             else
             {
@@ -312,8 +333,10 @@ namespace AndroidHost
                 if (grouped)
                 {
                     var groupHeader = Made(items, ((GroupableItemsView)items).GroupHeaderTemplate, entry);
-                    if (groupHeader != null)
-                        Line("# " + CellText(groupHeader, new List<Target>()));
+                    var groupText = groupHeader != null ? CellText(groupHeader, new List<Target>()) : null;
+                    if (!string.IsNullOrEmpty(groupText))
+                        Line("# " + groupText);
+                    section = string.IsNullOrEmpty(groupText) ? null : groupText;
                     foreach (var item in (IEnumerable)entry)
                     {
                         ItemRow(items, item, layer);
@@ -326,6 +349,7 @@ namespace AndroidHost
                     rows++;
                 }
             }
+            section = null;
         }
 
         void ItemRow(ItemsView items, object item, List<Target> layer)
@@ -381,7 +405,7 @@ namespace AndroidHost
                     Add(layer, () => { switchCell.On = !switchCell.On; return null; }, null, switchCell.Text);
                     return;
                 case EntryCell entryCell:
-                    Line($"- {entryCell.Label}: \"{entryCell.Text}\"");
+                    Line($"- {(string.IsNullOrEmpty(entryCell.Label) ? entryCell.Placeholder : entryCell.Label)}: \"{entryCell.Text}\"");
                     Add(layer, null, value => { entryCell.Text = value; entryCell.SendCompleted(); return null; }, entryCell.Label, entryCell.Placeholder);
                     return;
                 default:
@@ -395,7 +419,7 @@ namespace AndroidHost
         /// <summary>A row made of a view: one line of its texts; what it holds can be touched, and the rest of it taps the row.</summary>
         void RowOf(List<Target> layer, View view, Func<string> tap, bool enabled = true)
         {
-            var inner = new Screen { lastLabel = lastLabel };
+            var inner = new Screen { lastLabel = lastLabel, section = section };
             inner.Visit(view, layer, null);
             busy |= inner.busy;
             var parts = inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
@@ -463,8 +487,14 @@ namespace AndroidHost
 
         void Line(string line) => text.AppendLine(line);
 
-        static void Add(List<Target> layer, Func<string> tap, Func<string, string> type, params string[] names) =>
-            layer.Add(new Target { Names = names.Where(n => !string.IsNullOrWhiteSpace(n)).ToArray(), Tap = tap, Type = type });
+        /// <summary>Under a section heading (a table section or a list group) a target is also named "SECTION NAME".</summary>
+        void Add(List<Target> layer, Func<string> tap, Func<string, string> type, params string[] names)
+        {
+            var named = names.Where(n => !string.IsNullOrWhiteSpace(n)).ToList();
+            if (section != null)
+                named.AddRange(named.Select(n => section + " " + n).ToList());
+            layer.Add(new Target { Names = named.ToArray(), Tap = tap, Type = type });
+        }
 
         static string Bracket(string caption, bool enabled) => $"[{caption}]" + (enabled ? "" : " (disabled)");
 

@@ -15,7 +15,7 @@ ALTER TABLE TbCauTra ADD COLUMN VisMob bit NULL;
 -- The company, its agent (password "demo", van warehouse 2, unsaleable goods in 3) and warehouses.
 INSERT INTO TbAziende (Cod, Guid, StaRec, VerRec, Des, PercMar) VALUES (1, lower(hex(randomblob(16))), 0, 1, 'Demo Distribuzione S.r.l.', 15);
 INSERT INTO TbAgenti (Az, Cod, Guid, StaRec, VerRec, Des, UserName, Password, CodMag, CodMagInvend, PropSerie, GiorniDoc, PrivPag, PrivPorto, PrivVett, PrivDest, PrivList, PrivSped, PrivCauTra, PrivPrz, PrivSco, PrivIva, PrivCauMag, PrivMag, PrivOmag, PrivDesArt, PrivDoc, PrivGeAnagra, PrivGeCont, PrivGeAtt, PrivGeArticoli, PrivGeSca, PrivVisSca, PrivChiam, PrivModAnagra, PrivTipiDoc, IdUltTurno)
-  VALUES (1, '1', lower(hex(randomblob(16))), 0, 1, 'Mario Rossi', 'mrossi', 'demo', 2, 3, 'A', 90, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 3, 1, 1, 1, 1, 2, 1, 1, 'OC,DDT,FAC,TRA,B', 0);
+  VALUES (1, '1', lower(hex(randomblob(16))), 0, 1, 'Mario Rossi', 'mrossi', 'demo', 2, 3, 'A', 90, 1, 1, 1, 1, 1, 1, 1, 1, 7, 1, 1, 1, 1, 1, 1, 3, 1, 1, 1, 1, 2, 1, 1, 'OC,DDT,FAC,TRA,B', 0);
 INSERT INTO TbAgentiRel (Az, CodPadre, CodFiglio, Guid, StaRec, VerRec) VALUES (1, '1', '1', lower(hex(randomblob(16))), 0, 1);
 INSERT INTO TbMag (Az, Cod, Guid, StaRec, VerRec, Des, Targa, Tipo, CicloXE, Disp, VisMob) VALUES
   (1, 1, lower(hex(randomblob(16))), 0, 1, 'Magazzino sede', '', 0, 0, 1, 1),
@@ -48,9 +48,9 @@ INSERT INTO TbStrBar (Az, Cod, Guid, StaRec, VerRec, Tipo, Sep, Defin, AnaTipo, 
 INSERT INTO TbCauMag (Az, Cod, Guid, StaRec, VerRec, Des, DesSint, Esis, VisMob, CodMagContr, CodCauContr, ValResoCli, ResoInvend, TipoXE) VALUES
   (1, 'VEN', lower(hex(randomblob(16))), 0, 1, 'Vendita', 'Vend.', '-', 1, 0, '', '', 0, 0),
   (1, 'RES', lower(hex(randomblob(16))), 0, 1, 'Reso da cliente', 'Reso', '+', 1, 3, '', '-', 1, 0),
-  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento', 'Trasf.', '-', 1, 2, 'CAR', '', 0, 1),
-  (1, 'CAR', lower(hex(randomblob(16))), 0, 1, 'Carico da trasferimento', 'Car.', '+', 1, 0, '', '', 0, 1),
-  (1, 'RIB', lower(hex(randomblob(16))), 0, 1, 'Ribaltamento merce resa', 'Rib.', '+', 1, 3, '', '', 1, 2);
+  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento', 'Trasf.', '-', 1, 2, 'CAR', '', 0, 0),
+  (1, 'CAR', lower(hex(randomblob(16))), 0, 1, 'Carico da trasferimento', 'Car.', '+', 1, 0, '', '', 0, 0),
+  (1, 'RIB', lower(hex(randomblob(16))), 0, 1, 'Ribaltamento merce resa', 'Rib.', '+', 1, 3, '', '', 1, 0);
 INSERT INTO TbDocTipo (Az, Cod, Guid, StaRec, VerRec, Des, DesSint, DocTipo, CodNume, IdIcona, PropSerie, CodCau, CodMag, CodMagContr, AnaTipo, AnaCod, FlgInvio, InvEmAge, NrCopie, CodDocPro, VisMob) VALUES
   (1, 'OC', lower(hex(randomblob(16))), 0, 1, 'Ordine cliente', 'Ordine', 'OV', 'OC', 1, '', 'VEN', 1, 0, '', 0, 0, 0, 1, 'STD', 1),
   (1, 'DDT', lower(hex(randomblob(16))), 0, 1, 'Documento di trasporto', 'DDT', 'BV', 'DDT', 2, '', 'VEN', 2, 0, '', 0, 0, 0, 2, 'STD', 1),
@@ -200,9 +200,9 @@ INSERT INTO Attiv (Az, PartId, Cod, Guid, StaRec, VerRec, Des, Luogo, Stato, Dat
 -- Service: a job order and the calls of the agent, the equipment of the customers is in Matricole.
 INSERT INTO Commesse (Az, Cod, Guid, StaRec, VerRec, Des, DataAper, DataChius, DataScad, AnaTipo, AnaCod) VALUES
   (1, 'ASS-GINO', lower(hex(randomblob(16))), 0, 1, 'Assistenza macchine caffè Da Gino', datetime('now', 'localtime', 'start of day', '-180 days'), NULL, datetime('now', 'localtime', 'start of day', '+185 days'), 'C', 3);
-INSERT INTO Chiamate (Az, PartId, Nr, Guid, StaRec, VerRec, AnaTipo, AnaCod, CodComm, Motivo, LavEff, DaData, AData, DirInt, CodAge, Stato, OreNonPag, OreTotali, Data) VALUES
-  (1, '1', 1, lower(hex(randomblob(16))), 0, 1, 'C', 3, 'ASS-GINO', 'La macchina della sala non eroga acqua calda', '', datetime('now', 'localtime', 'start of day', '+9 hours'), NULL, 1, '1', 0, 0, 0, datetime('now', 'localtime', 'start of day', '-1 days', '+16 hours')),
-  (1, '1', 2, lower(hex(randomblob(16))), 0, 1, 'C', 1, '', 'Manutenzione programmata', 'Sostituite le guarnizioni dei gruppi', datetime('now', 'localtime', 'start of day', '-12 days', '+14 hours'), datetime('now', 'localtime', 'start of day', '-12 days', '+16 hours'), 0, '1', 2, 0.5, 2, datetime('now', 'localtime', 'start of day', '-14 days', '+10 hours'));
+INSERT INTO Chiamate (Az, PartId, Nr, Guid, StaRec, VerRec, AnaTipo, AnaCod, CodComm, Motivo, LavEff, DirInt, CodAge, Stato, OreNonPag, OreTotali, Data) VALUES
+  (1, '1', 1, lower(hex(randomblob(16))), 0, 1, 'C', 3, 'ASS-GINO', 'La macchina della sala non eroga acqua calda', '', 1, '1', 0, 0, 0, datetime('now', 'localtime', 'start of day', '-1 days', '+16 hours')),
+  (1, '1', 2, lower(hex(randomblob(16))), 0, 1, 'C', 1, '', 'Manutenzione programmata', 'Sostituite le guarnizioni dei gruppi', 0, '1', 2, 0.5, 2, datetime('now', 'localtime', 'start of day', '-14 days', '+10 hours'));
 
 -- Statistics: sales by customer, article and month, with a chart, a trend, a table and a printed report.
 INSERT INTO Stat (Az, Cod, Guid, StaRec, VerRec, Des, Note, CodAge, DataAgg) VALUES (1, 1, lower(hex(randomblob(16))), 0, 1, 'Vendite', 'Venduto degli ultimi tre mesi', '1', datetime('now', 'localtime', 'start of day', '-1 days', '+22 hours'));

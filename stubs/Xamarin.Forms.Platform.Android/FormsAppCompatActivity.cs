@@ -16,7 +16,7 @@ namespace Xamarin.Forms.Platform.Android
         bool stopped;
         IReadOnlyList<Page> shown = Array.Empty<Page>();
         int updatePosted;
-        Timer watch;
+        Thread watch;
 
         /// <summary>The layouts the renderers inflate for tabs and the toolbar; no renderer runs here.</summary>
         public static int TabLayoutResource { get; set; }
@@ -50,7 +50,20 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnResume();
             UpdateAppearing();
-            watch ??= new Timer(_ => Watch(), null, 100, 100);
+            // A thread rather than a timer: the host counts the app's timers to know whether it waits for something.
+            if (watch == null)
+            {
+                Thread thread = null;
+                thread = watch = new Thread(() =>
+                {
+                    while (watch == thread)
+                    {
+                        Thread.Sleep(100);
+                        Watch();
+                    }
+                }) { IsBackground = true, Name = "pages" };
+                thread.Start();
+            }
         }
 
         protected override void OnStop()
@@ -62,7 +75,6 @@ namespace Xamarin.Forms.Platform.Android
 
         protected override void OnDestroy()
         {
-            watch?.Dispose();
             watch = null;
             base.OnDestroy();
         }

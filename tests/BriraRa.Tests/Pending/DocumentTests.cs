@@ -122,6 +122,30 @@ public class DocumentTests
     }
 
     [Fact]
+    public void AQuantityOverTheAvailabilityIsReportedWhenTheCheckWarnsAndRefusedWhenItBlocks()
+    {
+        OnMain(() =>
+        {
+            var doc = NewDocument("OC", new AnagKey(1, "C", 2)).Doc;
+            var check = app.Options.CheckDisp;
+            try
+            {
+                app.Options.CheckDisp = BriraRa.Constants.OptionGenericCheck.Avverti;
+                Assert.True(DocumentViewModel.ValidateQta(doc, "CAFFE1", 1, out var message));
+                Assert.Equal("", message);
+                Assert.True(DocumentViewModel.ValidateQta(doc, "CAFFE1", 100000, out message));
+                Assert.NotEqual("", message);
+                app.Options.CheckDisp = BriraRa.Constants.OptionGenericCheck.Blocca;
+                Assert.False(DocumentViewModel.ValidateQta(doc, "CAFFE1", 100000, out message));
+            }
+            finally
+            {
+                app.Options.CheckDisp = check;
+            }
+        });
+    }
+
+    [Fact]
     public void J6_ASuspendedDocumentIsResumedChangedConfirmedAndDeleted()
     {
         OnMain(() =>

@@ -26,7 +26,10 @@ namespace One.Core.Data
         /// The key and the data, as a copy that stands for the same record.
         /// </summary>
         AllProperties = PrimaryKey | Data,
-        Field = PrimaryKey | Data,
+        /// <summary>
+        /// The key, the data and the stored state (Exists): a working copy of the same record.
+        /// </summary>
+        Field = PrimaryKey | Data | Metadata,
         /// <summary>
         /// The data only, leaving the target's key as it is.
         /// </summary>
