@@ -48,8 +48,8 @@ INSERT INTO TbStrBar (Az, Cod, Guid, StaRec, VerRec, Tipo, Sep, Defin, AnaTipo, 
 INSERT INTO TbCauMag (Az, Cod, Guid, StaRec, VerRec, Des, DesSint, Esis, VisMob, CodMagContr, CodCauContr, ValResoCli, ResoInvend, TipoXE) VALUES
   (1, 'VEN', lower(hex(randomblob(16))), 0, 1, 'Vendita', 'Vend.', '-', 1, 0, '', '', 0, 0),
   (1, 'RES', lower(hex(randomblob(16))), 0, 1, 'Reso da cliente', 'Reso', '+', 1, 3, '', '-', 1, 0),
-  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento', 'Trasf.', '-', 1, 2, 'CAR', '', 0, 0),
-  (1, 'CAR', lower(hex(randomblob(16))), 0, 1, 'Carico da trasferimento', 'Car.', '+', 1, 0, '', '', 0, 0),
+  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento', 'Trasf.', '-', 1, 2, 'CAR', '', 0, 1),
+  (1, 'CAR', lower(hex(randomblob(16))), 0, 1, 'Carico da trasferimento', 'Car.', '+', 1, 0, '', '', 0, 1),
   (1, 'RIB', lower(hex(randomblob(16))), 0, 1, 'Ribaltamento merce resa', 'Rib.', '+', 1, 3, '', '', 1, 0);
 INSERT INTO TbDocTipo (Az, Cod, Guid, StaRec, VerRec, Des, DesSint, DocTipo, CodNume, IdIcona, PropSerie, CodCau, CodMag, CodMagContr, AnaTipo, AnaCod, FlgInvio, InvEmAge, NrCopie, CodDocPro, VisMob) VALUES
   (1, 'OC', lower(hex(randomblob(16))), 0, 1, 'Ordine cliente', 'Ordine', 'OV', 'OC', 1, '', 'VEN', 1, 0, '', 0, 0, 0, 1, 'STD', 1),

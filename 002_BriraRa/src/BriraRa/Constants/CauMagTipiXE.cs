@@ -1,12 +1,12 @@
 namespace BriraRa.Constants
 {
     /// <summary>
-    /// The kind of a warehouse cause (TbCauMag.TipoXE) for the documents the server makes on an XE load or
-    /// unload: 0 when the cause is neither.
+    /// The kind of a warehouse cause (TbCauMag.TipoXE): the row editor offers the Entrata causes in the documents
+    /// and the Uscita causes in a van's restocking.
     /// </summary>
     public enum CauMagTipiXE : byte
     {
-        Entrata = 1,
-        Uscita = 2
+        Entrata = 0,
+        Uscita = 1
     }
 }

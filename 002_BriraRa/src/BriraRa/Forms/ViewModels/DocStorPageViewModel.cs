@@ -49,7 +49,7 @@ namespace BriraRa.Forms.ViewModels
 								Application.Current.DevicePreferences.SubscriberSchemaVer,
 								new LorleTec.Sync.One.PublicationMetadata())
 							{
-								ServerAddress = Application.Current.DefaultConnection.Address,
+								ServerAddress = Application.Current.DefaultConnection.Url,
 								Credentials = SyncBriraRaCredentials.Create()
 							});
 

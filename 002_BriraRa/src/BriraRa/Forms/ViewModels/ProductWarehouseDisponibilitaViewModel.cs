@@ -92,7 +92,7 @@ namespace BriraRa.Forms.ViewModels
 					{
 						var client = new SyncBriraRaClient(new SyncOptions(Application.Current.One, "mobile", Application.Current.SubscriberPartId, Application.Current.CurrentProfile.CodAge, Application.Current.CurrentProfile.PublicationName, Application.Current.Config.DeviceId.ToString("N"), Application.Current.CurrentProfile.CodAz, Application.Current.DevicePreferences.SubscriberSchemaVer, new LorleTec.Sync.One.PublicationMetadata())
 						{
-							ServerAddress = Application.Current.DefaultConnection.Address,
+							ServerAddress = Application.Current.DefaultConnection.Url,
 							Credentials = SyncBriraRaCredentials.Create()
 						});
 

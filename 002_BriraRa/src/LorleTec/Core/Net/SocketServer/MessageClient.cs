@@ -39,7 +39,16 @@ namespace LorleTec.Core.Net.SocketServer
         {
             tcpClient = new TcpClient();
             tcpClient.NoDelay = true;
-            tcpClient.Connect(host, port);
+            try
+            {
+                tcpClient.Connect(host, port);
+            }
+            catch (SocketException ex)
+            {
+                // Callers tell the errors apart by their Windows Sockets numbers (10061 refused ...), which is what
+                // ErrorCode holds on the device; here it would hold the system's own number.
+                throw new SocketException((int)ex.SocketErrorCode);
+            }
         }
 
         private void EnsureConnected()
