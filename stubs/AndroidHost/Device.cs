@@ -129,9 +129,13 @@ namespace AndroidHost
             switch (verb)
             {
                 case "back":
+                    // A dialog takes the back button before the activity: an alert, else a toolkit popup.
                     var dialogs = FormsDialog.Open;
+                    var popups = Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack;
                     if (dialogs.Count > 0)
                         dialogs[dialogs.Count - 1].Cancel();
+                    else if (popups.Count > 0)
+                        popups[popups.Count - 1].LightDismiss();
                     else
                         activity.OnBackPressed();
                     return null;
@@ -170,9 +174,9 @@ namespace AndroidHost
         static long timersAtRest;
 
         /// <summary>
-        /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms, no wait of the
-        /// app's still to end (a timer that stays for 2 s counts as one that runs at rest), and no page busy or
-        /// activity indicator running; 15 s at most.
+        /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms (the pool's threads
+        /// may be held while an alert is open), no wait of the app's still to end (a timer that stays for 2 s
+        /// counts as one that runs at rest), and no page busy or activity indicator running; 15 s at most.
         /// </summary>
         static void Settle()
         {
@@ -183,9 +187,10 @@ namespace AndroidHost
                 Thread.Sleep(50);
                 ThreadPool.GetAvailableThreads(out var available, out _);
                 ThreadPool.GetMaxThreads(out var max, out _);
-                var timers = Timer.ActiveCount; if (System.Environment.GetEnvironmentVariable("HOSTDEBUG") != null) Console.Error.WriteLine($"settle {clock.ElapsedMilliseconds} timers {timers} rest {timersAtRest} busy {Looper.MainLooper.IsBusy} pool {ThreadPool.PendingWorkItemCount}");
+                var timers = Timer.ActiveCount;
                 timersAtRest = Math.Min(timersAtRest, timers);
-                var idle = !Looper.MainLooper.IsBusy && ThreadPool.PendingWorkItemCount == 0 && available == max;
+                // While an alert waits for the user, work that waits for its answer may hold a thread.
+                var idle = !Looper.MainLooper.IsBusy && ThreadPool.PendingWorkItemCount == 0 && (available == max || FormsDialog.Open.Count > 0);
                 quiet = idle ? quiet + 1 : 0;
                 if ((quiet >= 6 && timers <= timersAtRest || quiet >= 40) && !OnMain(() => Screen.Take().Busy))
                 {

@@ -1,6 +1,8 @@
-// The device's screen as text: what is on it (the page title, toolbar, the visible labels, fields, buttons,
-// switches, pickers and list rows, then open popups and dialogs above the page) and what can be touched on it.
-// A screen is taken on the main thread, and a touch acts on the screen it was taken from.
+// The device's screen as text: what is on it (the page title, toolbar, the closed drawer's entries, the visible
+// labels, fields, buttons, switches, pickers, list rows with their context actions, the current card or carousel
+// item, a chart's points, a map's pins, a calendar, a drawing area; then open popups, toasts and dialogs above the
+// page) and what can be touched on it. A screen is taken on the main thread, and a touch acts on the screen it
+// was taken from.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,7 +36,7 @@ namespace AndroidHost
 
         public string Text => text.ToString();
 
-        /// <summary>A page is busy or an activity indicator runs.</summary>
+        /// <summary>A page is busy or an activity indicator runs, on top (an open dialog waits for the user).</summary>
         public bool Busy => busy;
 
         public static Screen Take()
@@ -108,20 +110,32 @@ namespace AndroidHost
             }
             layer.AddRange(drawer);
 
+            // Above the page: the popup pages, then the toolkit's popups (dialogs of the page); only the top one takes touches.
+            targets.AddRange(layer);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
             {
-                layer = new List<Target>();
                 popup.IsPlatformEnabled = true;
                 text.AppendLine($"=== popup {popup.Title} ===".Replace("  ", " "));
-                Visit(popup, layer, null);
-                targets.Clear();
-                targets.AddRange(layer);
+                Cover(popup);
             }
-            if (PopupNavigation.Instance.PopupStack.Count == 0)
-                targets.AddRange(layer);
+            foreach (var popup in Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack)
+            {
+                text.AppendLine("=== popup ===");
+                Cover(popup);
+            }
+            var dialogs = Acr.UserDialogs.UserDialogs.Instance;
+            if (dialogs.LoadingTitle != null)
+            {
+                busy = true;
+                text.AppendLine($"(loading {dialogs.LoadingTitle})".Replace(" )", ")"));
+            }
+            var toasts = Xamarin.CommunityToolkit.Extensions.ToastExtensions.ShownToasts.Select(t => t.MessageOptions?.Message).Append(dialogs.ErrorMessage);
+            foreach (var toast in toasts.Where(t => t != null))
+                text.AppendLine("toast: " + toast);
 
             foreach (var dialog in FormsDialog.Open)
             {
+                busy = false;
                 text.AppendLine($"*** {dialog.Title}".TrimEnd());
                 if (!string.IsNullOrEmpty(dialog.Message))
                     text.AppendLine("    " + dialog.Message.Replace("\n", "\n    "));
@@ -142,11 +156,24 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>
+        /// Shows a popup above what is shown so far: its targets take the place of those below it, and what is below
+        /// waits for it, so only the popup can be busy.
+        /// </summary>
+        void Cover(Element popup)
+        {
+            busy = false;
+            var layer = new List<Target>();
+            Visit(popup, layer, null);
+            targets.Clear();
+            targets.AddRange(layer);
+        }
+
         void Visit(Element element, List<Target> layer, View tappable)
         {
             if (element is VisualElement ve && !ve.IsVisible)
                 return;
-            if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            if (element is View view && Tappable(view))
                 tappable = view;
 
             switch (element)
@@ -221,6 +248,37 @@ namespace AndroidHost
                     return;
                 case Slider slider:
                     Number(layer, slider.Value, v => slider.Value = v);
+                    return;
+                case Image image when tappable != null:
+                    var file = (image.Source as FileImageSource)?.File ?? "image";
+                    var owner = tappable;
+                    Line(Bracket(file, owner.IsEnabled));
+                    Add(layer, () => Enabled(owner.IsEnabled, file) ?? Do(() => SendTapped(owner)), null, file);
+                    return;
+                case Xamarin.Plugin.Calendar.Controls.Calendar calendar:
+                    var calendarName = lastLabel ?? "calendar";
+                    Line($"{calendarName}: <{calendar.SelectedDate:d}>  (a day from {calendar.MinimumDate:d} to {calendar.MaximumDate:d})");
+                    Add(layer, null, value => Parse(value, out DateTime day) ? Set(() => calendar.TapDay(day)) : "not a date: " + value, calendarName, "calendar");
+                    return;
+                case SkiaSharp.Views.Forms.SKCanvasView canvas when canvas.EnableTouchEvents:
+                    Line("[drawing area]");
+                    Add(layer, () => Do(() => Stroke(canvas)), null, "drawing area");
+                    return;
+                case PanCardView.CarouselView cards when cards.Children.Count > 0:
+                    // Only the card at SelectedIndex is visible; a swipe shows the one before or after it.
+                    Line($"(card {cards.SelectedIndex + 1} of {cards.Children.Count})  [previous card] [next card]");
+                    Add(layer, () => cards.SelectedIndex > 0 ? Do(() => cards.SelectedIndex--) : "this is the first card", null, "previous card");
+                    Add(layer, () => cards.SelectedIndex < cards.Children.Count - 1 ? Do(() => cards.SelectedIndex++) : "this is the last card", null, "next card");
+                    break;
+                case Syncfusion.SfChart.XForms.SfChart chart:
+                    foreach (var series in chart.Series)
+                    {
+                        var points = series.ItemsSource?.Cast<object>().Select(p => $"{Value(p, series.XBindingPath)} {Value(p, series.YBindingPath)}").ToList() ?? new List<string>();
+                        Line($"(chart {series.Label}: {string.Join("; ", points.Take(24))}{(points.Count > 24 ? "; ..." : "")})".Replace("chart :", "chart:"));
+                    }
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    VisitMap(map, layer);
                     return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
@@ -321,6 +379,9 @@ namespace AndroidHost
                     Line(items.EmptyView.ToString());
                 return;
             }
+            // A carousel shows one item at a time: as its renderer does, the host makes the item at Position current.
+            if (items is CarouselView carousel && carousel.CurrentItem == null)
+                carousel.CurrentItem = source[Math.Clamp(carousel.Position, 0, source.Count - 1)];
             var grouped = items is GroupableItemsView g && g.IsGrouped;
             int rows = 0;
             foreach (var entry in source)
@@ -357,6 +418,13 @@ namespace AndroidHost
             var view = Made(items, items.ItemTemplate, item);
             Func<string> tap = () =>
             {
+                // A tap on a carousel's other item is a swipe to it.
+                if (items is CarouselView carousel)
+                    return Do(() =>
+                    {
+                        carousel.Position = carousel.ItemsSource.Cast<object>().ToList().IndexOf(item);
+                        carousel.CurrentItem = item;
+                    });
                 if (items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
                 {
                     if (selectable.SelectionMode == SelectionMode.Single)
@@ -375,7 +443,7 @@ namespace AndroidHost
                 Add(layer, tap, null, item?.ToString());
             }
             else
-                RowOf(layer, view, tap);
+                RowOf(layer, view, tap, true, items is CarouselView c && Equals(c.CurrentItem, item) ? " (current)" : "");
         }
 
         static View Made(ItemsView owner, DataTemplate template, object item)
@@ -399,34 +467,48 @@ namespace AndroidHost
             {
                 case ViewCell viewCell when viewCell.View != null:
                     RowOf(layer, viewCell.View, tap, cell.IsEnabled);
-                    return;
+                    break;
                 case SwitchCell switchCell:
-                    Line($"- {switchCell.Text}: {(switchCell.On ? "on" : "off")}");
-                    Add(layer, () => { switchCell.On = !switchCell.On; return null; }, null, switchCell.Text);
-                    return;
+                    Line($"- {switchCell.Text}: {(switchCell.On ? "on" : "off")}" + (cell.IsEnabled ? "" : " (disabled)"));
+                    Add(layer, () => Enabled(cell.IsEnabled, switchCell.Text) ?? Do(() => switchCell.On = !switchCell.On), null, switchCell.Text);
+                    break;
                 case EntryCell entryCell:
                     Line($"- {(string.IsNullOrEmpty(entryCell.Label) ? entryCell.Placeholder : entryCell.Label)}: \"{entryCell.Text}\"");
                     Add(layer, null, value => { entryCell.Text = value; entryCell.SendCompleted(); return null; }, entryCell.Label, entryCell.Placeholder);
-                    return;
+                    break;
                 default:
                     var line = CellText(cell, layer);
                     Line("- " + line + (cell.IsEnabled ? "" : " (disabled)"));
                     Add(layer, tap, null, line);
-                    return;
+                    break;
+            }
+            // The cell's context actions (a long press shows them): named by their text, also after the row's first text.
+            if (cell.ContextActions.Count > 0)
+            {
+                var shown = text.ToString().TrimEnd().Split(Environment.NewLine).Last();
+                var head = shown.StartsWith("- ") ? shown.Substring(2).Split(" | ")[0].Trim('[', ']') : "";
+                Line("  actions: " + string.Join(" ", cell.ContextActions.Select(a => Bracket(a.Text, a.IsEnabled))));
+                foreach (var action in cell.ContextActions.ToList())
+                    Add(layer, () => Enabled(action.IsEnabled, action.Text) ?? Do(((IMenuItemController)action).Activate), null, action.Text, head + " " + action.Text);
             }
         }
 
         /// <summary>A row made of a view: one line of its texts; what it holds can be touched, and the rest of it taps the row.</summary>
-        void RowOf(List<Target> layer, View view, Func<string> tap, bool enabled = true)
+        void RowOf(List<Target> layer, View view, Func<string> tap, bool enabled = true, string note = "")
         {
             var inner = new Screen { lastLabel = lastLabel, section = section };
+            var first = layer.Count;
             inner.Visit(view, layer, null);
             busy |= inner.busy;
             var parts = inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             var line = string.Join(" | ", parts);
             if (line.Length == 0)
                 return;
-            Line("- " + line + (enabled ? "" : " (disabled)"));
+            // What the row holds is also named after the row's first text: tap "Cellulare Phone.png".
+            var head = parts[0].StartsWith("[") && parts[0].Contains(']') ? parts[0].Substring(1, parts[0].IndexOf(']') - 1) : parts[0];
+            foreach (var held in layer.Skip(first))
+                held.Names = held.Names.Concat(held.Names.Where(n => !Same(n, head)).Select(n => head + " " + n)).ToArray();
+            Line("- " + line + (enabled ? "" : " (disabled)") + note);
             Add(layer, tap, null, new[] { line }.Concat(parts).ToArray());
         }
 
@@ -492,7 +574,7 @@ namespace AndroidHost
         {
             var named = names.Where(n => !string.IsNullOrWhiteSpace(n)).ToList();
             if (section != null)
-                named.AddRange(named.Select(n => section + " " + n).ToList());
+                named.AddRange(named.Where(n => !Same(n, section)).Select(n => section + " " + n).ToList());
             layer.Add(new Target { Names = named.ToArray(), Tap = tap, Type = type });
         }
 
@@ -508,10 +590,67 @@ namespace AndroidHost
 
         static string Set(Action action) => Do(action);
 
+        /// <summary>A view that takes a tap: it has a tap gesture or a touch effect's command.</summary>
+        static bool Tappable(View view) =>
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || Xamarin.CommunityToolkit.Effects.TouchEffect.GetCommand(view) != null;
+
         static void SendTapped(View view)
         {
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                 tap.SendTapped(view);
+            Xamarin.CommunityToolkit.Effects.TouchEffect.Tap(view);
+        }
+
+        /// <summary>A finger drawn across the canvas from its left to its right, up and down, as one stroke.</summary>
+        static void Stroke(SkiaSharp.Views.Forms.SKCanvasView canvas)
+        {
+            var size = canvas.CanvasSize;
+            float width = size.Width > 0 ? size.Width : 400, height = size.Height > 0 ? size.Height : 200;
+            void Touch(SkiaSharp.Views.Forms.SKTouchAction action, int step) =>
+                canvas.SendTouch(new SkiaSharp.Views.Forms.SKTouchEventArgs(1, action,
+                    new SkiaSharp.SKPoint(width * (0.1f + 0.08f * step), height * (step % 2 == 0 ? 0.6f : 0.4f)), action != SkiaSharp.Views.Forms.SKTouchAction.Released));
+            Touch(SkiaSharp.Views.Forms.SKTouchAction.Pressed, 0);
+            for (int step = 1; step <= 10; step++)
+                Touch(SkiaSharp.Views.Forms.SKTouchAction.Moved, step);
+            Touch(SkiaSharp.Views.Forms.SKTouchAction.Released, 10);
+        }
+
+        /// <summary>The value at a binding path of a chart's item (a property, or a key of a dictionary or a row).</summary>
+        static object Value(object item, string path)
+        {
+            if (string.IsNullOrEmpty(path))
+                return item;
+            foreach (var name in path.Split('.'))
+            {
+                if (item == null)
+                    return null;
+                var property = item.GetType().GetProperty(name);
+                item = property != null ? property.GetValue(item)
+                    : item is IDictionary dictionary ? dictionary[name]
+                    : item.GetType().GetProperty("Item", new[] { typeof(string) })?.GetValue(item, new object[] { name });
+            }
+            return item;
+        }
+
+        /// <summary>The pin whose marker was tapped last: its info window is open.</summary>
+        static Xamarin.Forms.Maps.Pin infoWindow;
+
+        /// <summary>A map's pins: a tap on one is a tap on its marker, which opens its info window, which can be tapped too.</summary>
+        void VisitMap(Xamarin.Forms.Maps.Map map, List<Target> layer)
+        {
+            var region = map.VisibleRegion;
+            Line($"(map{(region == null ? "" : $" at {region.Center.Latitude:0.####},{region.Center.Longitude:0.####}")}, {map.Pins.Count} pins)");
+            foreach (var pin in map.Pins.ToList())
+            {
+                Line($"- pin [{pin.Label}] {pin.Address} ({pin.Position.Latitude:0.####},{pin.Position.Longitude:0.####})");
+                var p = pin;
+                Add(layer, () => Do(() => { infoWindow = p; p.SendMarkerClick(); }), null, pin.Label, "pin " + pin.Label);
+                if (pin == infoWindow)
+                {
+                    Line($"  info window: [{pin.Label} - {pin.Address}]");
+                    Add(layer, () => Do(p.SendInfoWindowClick), null, "info window", $"{pin.Label} - {pin.Address}");
+                }
+            }
         }
 
         static bool Parse(string value, out DateTime date) =>

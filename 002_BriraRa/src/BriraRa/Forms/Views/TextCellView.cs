@@ -11,7 +11,7 @@ namespace BriraRa.Forms.Views
     public class TextCellView : ContentView
     {
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(TextCellView), null);
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCellView), null, BindingMode.TwoWay);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCellView), null);
         public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCellView), null);
         public static readonly BindableProperty LabelFontSizeProperty = BindableProperty.Create(nameof(LabelFontSize), typeof(double), typeof(TextCellView), 12.0);
         public static readonly BindableProperty TextHorizontalAlignmentProperty = BindableProperty.Create(nameof(TextHorizontalAlignment), typeof(TextAlignment), typeof(TextCellView), TextAlignment.Start);
@@ -51,7 +51,10 @@ namespace BriraRa.Forms.Views
             textLine.SetBinding(IsVisibleProperty, new Binding(nameof(IsEditable), source: this, converter: new One.Forms.Converters.InverseBooleanConverter()));
 
             var entry = new Entry();
-            entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
+            // The entry shows Text and writes back only what the user types: a binding of its own back
+            // into Text would replace a one-way binding of Text with the value it shows.
+            entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.OneWay, source: this));
+            entry.TextChanged += (s, e) => { if (entry.IsFocused) Text = e.NewTextValue; };
             entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(Label), source: this));
             entry.SetBinding(Entry.MaxLengthProperty, new Binding(nameof(MaxLength), source: this));
             entry.SetBinding(Entry.TextColorProperty, new Binding(nameof(TextColor), source: this));

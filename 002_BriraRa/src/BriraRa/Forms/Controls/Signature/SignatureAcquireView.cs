@@ -25,7 +25,8 @@ namespace BriraRa.Forms.Controls.Signature
 
         public SignatureAcquireView()
         {
-            canvasView = new SKCanvasView { EnableTouchEvents = true };
+            // The pad fills the page; the size requested is what it measures before it is laid out.
+            canvasView = new SKCanvasView { EnableTouchEvents = true, WidthRequest = 400, HeightRequest = 200 };
             canvasView.PaintSurface += CanvasView_PaintSurface;
             canvasView.Touch += CanvasView_Touch;
             Content = canvasView;

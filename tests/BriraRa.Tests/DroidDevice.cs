@@ -1,0 +1,43 @@
+using Android.OS;
+
+namespace BriraRa.Tests;
+
+/// <summary>
+/// The Android stand-in's main thread, as the host makes it: one per process, with its own data folder.
+/// </summary>
+static class DroidDevice
+{
+    static readonly Lazy<string> data = new(() =>
+    {
+        var folder = Directory.CreateTempSubdirectory("brirara-device").FullName;
+        Directory.CreateDirectory(Path.Combine(folder, "files"));
+        // The app's private files folder, which .NET calls MyDocuments on Android.
+        System.Environment.SetEnvironmentVariable("HOME", Path.Combine(folder, "files"));
+        System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(folder, "files"));
+        new Android.App.Application("brirara", folder);
+        using var ready = new ManualResetEventSlim();
+        new Thread(() =>
+        {
+            Looper.PrepareMainLooper();
+            ready.Set();
+            Looper.Loop();
+        }) { IsBackground = true }.Start();
+        ready.Wait();
+        return folder;
+    });
+
+    public static string DataFolder => data.Value;
+
+    /// <summary>Runs the work on the main thread and hands back its result or its exception.</summary>
+    public static T OnMain<T>(Func<T> work)
+    {
+        _ = data.Value;
+        var done = new TaskCompletionSource<T>();
+        new Handler(Looper.MainLooper).Post(() =>
+        {
+            try { done.SetResult(work()); }
+            catch (Exception ex) { done.SetException(ex); }
+        });
+        return done.Task.GetAwaiter().GetResult();
+    }
+}
