@@ -45,25 +45,27 @@ INSERT INTO TbStrBar (Az, Cod, Guid, StaRec, VerRec, Tipo, Sep, Defin, AnaTipo, 
 
 -- Document types, causali, profiles and numbering: an order, the van's delivery note and invoice, the transfer
 -- to and from the van (its counterpart is the company's own registry, customer 900), the service-call document.
+-- A new document takes the profile whose series (DocSerie, e.g. "A") holds its own: the transfers have series T,
+-- so they get the transfer profile; the returns' profile (RIB) is named by the option CodDocProRibaltamento.
 INSERT INTO TbCauMag (Az, Cod, Guid, StaRec, VerRec, Des, DesSint, Esis, VisMob, CodMagContr, CodCauContr, ValResoCli, ResoInvend, TipoXE) VALUES
   (1, 'VEN', lower(hex(randomblob(16))), 0, 1, 'Vendita', 'Vend.', '-', 1, 0, '', '', 0, 0),
   (1, 'RES', lower(hex(randomblob(16))), 0, 1, 'Reso da cliente', 'Reso', '+', 1, 3, '', '-', 1, 0),
   (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento', 'Trasf.', '-', 1, 2, 'CAR', '', 0, 1),
   (1, 'CAR', lower(hex(randomblob(16))), 0, 1, 'Carico da trasferimento', 'Car.', '+', 1, 0, '', '', 0, 1),
-  (1, 'RIB', lower(hex(randomblob(16))), 0, 1, 'Ribaltamento merce resa', 'Rib.', '+', 1, 3, '', '', 1, 0);
+  (1, 'RIB', lower(hex(randomblob(16))), 0, 1, 'Ribaltamento merce resa', 'Rib.', '+', 1, 3, 'TRA', '', 0, 0);
 INSERT INTO TbDocTipo (Az, Cod, Guid, StaRec, VerRec, Des, DesSint, DocTipo, CodNume, IdIcona, PropSerie, CodCau, CodMag, CodMagContr, AnaTipo, AnaCod, FlgInvio, InvEmAge, NrCopie, CodDocPro, VisMob) VALUES
   (1, 'OC', lower(hex(randomblob(16))), 0, 1, 'Ordine cliente', 'Ordine', 'OV', 'OC', 1, '', 'VEN', 1, 0, '', 0, 0, 0, 1, 'STD', 1),
   (1, 'DDT', lower(hex(randomblob(16))), 0, 1, 'Documento di trasporto', 'DDT', 'BV', 'DDT', 2, '', 'VEN', 2, 0, '', 0, 0, 0, 2, 'STD', 1),
   (1, 'FAC', lower(hex(randomblob(16))), 0, 1, 'Fattura accompagnatoria', 'Fattura', 'FV', 'FAC', 3, '', 'VEN', 2, 0, '', 0, 0, 0, 2, 'STD', 1),
-  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento furgone', 'Trasf.', 'MM', 'TRA', 5, '', 'TRA', 1, 2, 'C', 900, 0, 0, 1, 'TRA', 1),
+  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'Trasferimento furgone', 'Trasf.', 'MM', 'TRA', 5, 'T', 'TRA', 1, 2, 'C', 900, 0, 0, 1, 'TRA', 1),
   (1, 'B', lower(hex(randomblob(16))), 0, 1, 'Bolla di intervento', 'Interv.', 'BV', 'B', 0, '', 'VEN', 2, 0, '', 0, 0, 0, 1, 'STD', 1);
 INSERT INTO TbDocPro (Az, Cod, Guid, StaRec, VerRec, DocTipo, Des, CodCau, CodMag, CodMagContr, AnaTipo, AnaCod, CodCauTra, CodClsDocPro, CodPag, StamPrz, StamTot, StamSitCF, DocSerie) VALUES
   (1, 'STD', lower(hex(randomblob(16))), 0, 1, '', 'Vendita standard', 'VEN', 0, 0, '', 0, 'VEN', '', '', 1, 1, 0, '"A"'),
-  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'MM', 'Trasferimento sede-furgone', 'TRA', 1, 2, 'C', 900, '', '', '', 0, 0, 0, ''),
+  (1, 'TRA', lower(hex(randomblob(16))), 0, 1, 'MM', 'Trasferimento sede-furgone', 'TRA', 1, 2, 'C', 900, '', '', '', 0, 0, 0, '"T"'),
   (1, 'RIB', lower(hex(randomblob(16))), 0, 1, 'MM', 'Ribaltamento merce resa', 'RIB', 1, 3, 'C', 900, '', '', '', 0, 0, 0, '');
 INSERT INTO TbNume (Az, Cod, Anno, Serie, Guid, StaRec, VerRec, Nr, Data)
-  SELECT 1, c.column1, CAST(strftime('%Y', 'now', 'localtime') AS INT), 'A', lower(hex(randomblob(16))), 0, 1, c.column2, datetime('now', 'localtime', 'start of day', '-3 days')
-  FROM (VALUES ('OC', 2), ('DDT', 2), ('FAC', 2), ('TRA', 1), ('B', 1)) c;
+  SELECT 1, c.column1, CAST(strftime('%Y', 'now', 'localtime') AS INT), c.column3, lower(hex(randomblob(16))), 0, 1, c.column2, datetime('now', 'localtime', 'start of day', '-3 days')
+  FROM (VALUES ('OC', 2, 'A'), ('DDT', 2, 'A'), ('FAC', 2, 'A'), ('TRA', 1, 'T'), ('B', 1, 'A')) c;
 INSERT INTO TbNum (Az, Tipo, Cod1, Cod2, Cod3, Guid, StaRec, VerRec, Nr, Data) VALUES (1, 'SP', '1', '', CAST(strftime('%Y', 'now', 'localtime') AS INT), lower(hex(randomblob(16))), 0, 1, 0, NULL);
 
 -- Customers (the company's own registry, 900, is the counterpart of the van's transfers) with shipping addresses,
@@ -81,7 +83,8 @@ INSERT INTO Contatti (Az, AnaTipo, AnaCod, Cod, Guid, StaRec, VerRec, Contatto, 
   (1, 'C', 3, 1, lower(hex(randomblob(16))), 0, 1, 'Gino Pieri', '055 112233', '347 7654321', 'gino@dagino.example', 'L', 1, 'Ristorante Da Gino', 'Piazza del Duomo 3', '50122', 'Firenze', 'FI', '11223344556', '1', 0),
   (1, 'C', 4, 2, lower(hex(randomblob(16))), 0, 1, 'Sara Neri', '051 556677', '', 'sara.neri@bellavista.example', 'L', 1, 'Hotel Bellavista', 'Viale dei Mille 20', '40121', 'Bologna', 'BO', '55667788990', '1', 0);
 
--- Articles with units, barcodes, lots, serial numbers, prices, discounts and a promotion.
+-- Articles with units, barcodes, lots, serial numbers, prices (a customer's own price has no list code),
+-- discounts and a promotion.
 INSERT INTO Articoli (Az, Cod, Guid, StaRec, VerRec, Tipo, Des, DesEcr, CodUm, CodUmVen, CodUmPrzVen, QtaConf, CodIva, CodGMerc, CodSGMerc, CodRagr1, GesLotti, GesKit, GesMatr, QtaMinOrd, Esaur, VisMob) VALUES
   (1, 'CAFFE1', lower(hex(randomblob(16))), 0, 1, 0, 'Caffè in grani miscela bar 1 kg', 'CAFFE GRANI 1KG', 'KG', 'KG', 'KG', 6, '22', 'CAF', 'GRA', 'BAR', 0, 0, 0, 1, 0, 1),
   (1, 'CAFM25', lower(hex(randomblob(16))), 0, 1, 0, 'Caffè macinato moka 250 g', 'CAFFE MACIN 250G', 'PZ', 'PZ', 'PZ', 20, '22', 'CAF', 'MAC', 'BAR', 0, 0, 0, 1, 0, 1),
@@ -106,7 +109,7 @@ INSERT INTO Matricole (Az, CodMatr, Guid, StaRec, VerRec, Des, CodArt, UltAnaTip
   (1, 'ME2G-0002', lower(hex(randomblob(16))), 0, 1, 'Macchina espresso banco', 'MACC01', 'C', 1, 'FAC', CAST(strftime('%Y', 'now', 'localtime', '-200 days') AS INT), 'A', 31, 1, datetime('now', 'localtime', 'start of day', '-200 days'));
 INSERT INTO Listini (Az, CodArt, AnaTipo, AnaCod, Cod, CodUm, CodClsAna, CodClsArt, DaData, AData, AQta, Guid, StaRec, VerRec, Prz, CodPromo, Netto)
   SELECT 1, p.column1, p.column2, p.column3, p.column4, p.column5, '', '', '2000-01-01 00:00:00', '2099-12-31 00:00:00', 999999, lower(hex(randomblob(16))), 0, 1, p.column6, '', p.column7
-  FROM (VALUES ('CAFFE1', '', 0, '1', 'KG', 18.5, 0), ('CAFFE1', '', 0, '2', 'KG', 16.9, 0), ('CAFFE1', 'C', 1, '1', 'KG', 17.8, 1),
+  FROM (VALUES ('CAFFE1', '', 0, '1', 'KG', 18.5, 0), ('CAFFE1', '', 0, '2', 'KG', 16.9, 0), ('CAFFE1', 'C', 1, '', 'KG', 17.8, 1),
                ('CAFM25', '', 0, '1', 'PZ', 3.9, 0), ('CAFM25', '', 0, '2', 'PZ', 3.5, 0), ('ZUCC05', '', 0, '1', 'CF', 6.2, 0), ('ZUCC05', '', 0, '2', 'CF', 5.8, 0),
                ('ACQ05', '', 0, '1', 'PZ', 0.35, 0), ('ACQ05', '', 0, '2', 'PZ', 0.3, 0), ('BISC01', '', 0, '1', 'CF', 4.8, 0), ('BISC01', '', 0, '2', 'CF', 4.4, 0),
                ('MACC01', '', 0, '1', 'PZ', 2450, 0), ('MACC01', '', 0, '2', 'PZ', 2290, 0)) p;
@@ -122,7 +125,8 @@ INSERT INTO ArticoliFreq (Az, AnaTipo, AnaCod, CodDest, CodArt, Guid, StaRec, Ve
   (1, 'C', 1, '', 'CAFFE1', lower(hex(randomblob(16))), 0, 1, 6, 'OC', CAST(strftime('%Y', 'now', 'localtime', '-20 days') AS INT), 'A', 1, 1, datetime('now', 'localtime', 'start of day', '-20 days'), 6, 17.8, 17.8, 48),
   (1, 'C', 1, '', 'ZUCC05', lower(hex(randomblob(16))), 0, 1, 2, 'OC', CAST(strftime('%Y', 'now', 'localtime', '-20 days') AS INT), 'A', 1, 2, datetime('now', 'localtime', 'start of day', '-20 days'), 2, 6.2, 6.01, 14);
 
--- Stock: the head office, the van and its unsaleable goods; lots; incoming purchases.
+-- Stock: the head office, the van and its unsaleable goods (articles without lots: the returns are unloaded with
+-- no lot); lots; incoming purchases.
 INSERT INTO ProgrArt (Az, CodArt, Guid, StaRec, VerRec, OAPDataCons, OAPQtaMag, CostUlt, CostMed) VALUES
   (1, 'CAFFE1', lower(hex(randomblob(16))), 0, 1, datetime('now', 'localtime', 'start of day', '+7 days'), 120, 11.2, 11.05),
   (1, 'CAFM25', lower(hex(randomblob(16))), 0, 1, NULL, 0, 2.1, 2.08), (1, 'ZUCC05', lower(hex(randomblob(16))), 0, 1, NULL, 0, 3.9, 3.85),
@@ -132,10 +136,10 @@ INSERT INTO ProgrSta (Az, CodMag, CodArt, Guid, StaRec, VerRec, Esis, TotOrdVen,
   SELECT 1, s.column1, s.column2, lower(hex(randomblob(16))), 0, 1, s.column3, s.column4, s.column5, s.column3 - s.column4
   FROM (VALUES (1, 'CAFFE1', 340, 6, 120), (1, 'CAFM25', 480, 0, 0), (1, 'ZUCC05', 95, 2, 0), (1, 'ACQ05', 2400, 0, 1200), (1, 'BISC01', 150, 0, 0), (1, 'MACC01', 4, 0, 0),
                (2, 'CAFFE1', 24, 0, 0), (2, 'CAFM25', 40, 0, 0), (2, 'ZUCC05', 12, 0, 0), (2, 'ACQ05', 240, 0, 0), (2, 'BISC01', 24, 0, 0),
-               (3, 'CAFM25', 3, 0, 0), (3, 'BISC01', 2, 0, 0)) s;
+               (3, 'CAFM25', 3, 0, 0), (3, 'ZUCC05', 2, 0, 0)) s;
 INSERT INTO ProgrLotti (Az, CodMag, CodArt, CodLotto, Guid, StaRec, VerRec, Esis) VALUES
   (1, 1, 'BISC01', 'L2410', lower(hex(randomblob(16))), 0, 1, 60), (1, 1, 'BISC01', 'L2411', lower(hex(randomblob(16))), 0, 1, 90),
-  (1, 2, 'BISC01', 'L2411', lower(hex(randomblob(16))), 0, 1, 24), (1, 3, 'BISC01', 'L2410', lower(hex(randomblob(16))), 0, 1, 2);
+  (1, 2, 'BISC01', 'L2411', lower(hex(randomblob(16))), 0, 1, 24);
 
 -- Documents of the agent: an order (partly delivered, see DocStor), a van delivery note and an invoice.
 INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, StaRec, VerRec, DocTipo, AnaTipo, AnaCod, Data, Sco1, Sco2, ScoComm, ImpPag, CodPag, CodPorto, CodVett, CodDest, CodAge, CodList, CodCauTra, Note, StaDoc, Evas, DataCons, ReplUid, SyncSta, SyncDis, CodDocPro, Bozza, TotColli)

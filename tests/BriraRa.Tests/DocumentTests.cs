@@ -12,7 +12,7 @@ namespace BriraRa.Tests;
 
 /// <summary>
 /// The app started on the device stand-in and initialised by a first sync (J22) with the server replacement's
-/// demo data, as SyncPage runs it; one per process.
+/// demo data and report templates, as SyncPage runs it; one per process.
 /// </summary>
 static class DemoApp
 {
@@ -20,7 +20,11 @@ static class DemoApp
     {
         var app = DroidDevice.OnMain(() =>
         {
-            new MainActivity().PerformCreate(null);
+            var activity = new MainActivity();
+            activity.PerformCreate(null);
+            // Android goes on with start and resume: the app's pages come on the screen, so its messages show as dialogs.
+            activity.PerformStart();
+            activity.PerformResume();
             return BriraRa.Forms.App.Current;
         });
         var server = new SyncServer.Server(Path.Combine(DroidDevice.DataFolder, "server"));
@@ -38,9 +42,10 @@ static class DemoApp
             ResourceFilesPath = app.CurrentProfile.ResourceFilesPath,
             CodAge = "1",
             RequestInit = true,
+            DownloadResourceFiles = true,
             SyncDirection = SyncMode.Download,
             SyncFiles = SyncFilesMode.None,
-            SyncStatistics = SyncFilesMode.None,
+            SyncStatistics = SyncFilesMode.ForceInit,
         };
         var client = new SyncBriraRaClient(options);
         client.SyncSysTableCreated += (s, e) => app.CreateTables(options.Storage);
@@ -100,11 +105,16 @@ public class DocumentTests
         OnMain(() =>
         {
             var document = NewDocument("OC", new AnagKey(1, "C", 1));
+            var totals = new BriraRa.Forms.DocumentPage(document).Children.OfType<BriraRa.Forms.DocumentTotalsPage>().Single();
             document.AddRow(Row(document, "CAFFE1", 2));
             document.AddRow(Row(document, "ZUCC05", 3));
             document.AddRow(Row(document, "BISC01", 4, "L2411"));
             Assert.Equal(3, document.DocRigViewModelCollection.Count);
             Assert.Equal(new[] { 10m, 22m }, document.Doc.RicalcolaTotali().Keys.OrderBy(aliq => aliq));
+
+            // The page's totals tab follows the rows.
+            var cells = ((Xamarin.Forms.TableView)totals.Content).Root.SelectMany(section => section).Select(cell => (BriraRa.Forms.Views.TextCellView)((Xamarin.Forms.ViewCell)cell).View);
+            Assert.Equal("€ " + document.Doc.Totale.ToString(app.MoneyDisplayFormat, System.Globalization.CultureInfo.CurrentUICulture), cells.First(cell => cell.Label == "Totale Documento").Text);
 
             // The row editor refuses a quantity of 0.
             var editor = new DocumentRowEditPageViewModel(document, document.Doc.Rows[0]);
@@ -119,6 +129,36 @@ public class DocumentTests
             Assert.True(read.Totale > read.TotImp && read.TotImp > 0);
             Assert.Equal(document.Doc.Totale, read.Totale);
         });
+    }
+
+    [Fact]
+    public async Task J8_AnOrderIsPrintedToAPdfWithItsRowsAndItsTotalsPerVatRate()
+    {
+        Documento doc = null;
+        OnMain(() =>
+        {
+            var document = NewDocument("OC", new AnagKey(1, "C", 3));
+            document.AddRow(Row(document, "CAFFE1", 2));
+            document.AddRow(Row(document, "ZUCC05", 5));
+            Assert.True(document.Save(false));
+            doc = document.Doc;
+        });
+
+        // The device's print manager writes what the app prints into the folder "printed".
+        var printed = Path.Combine(DroidDevice.DataFolder, "printed");
+        var before = Directory.Exists(printed) ? Directory.GetFiles(printed) : Array.Empty<string>();
+        await DroidDevice.OnMain(() => BriraRa.Forms.DocumentUtils.PrintDocument(null, doc));
+        var pdf = Assert.Single(Directory.GetFiles(printed).Except(before));
+        var pdftotext = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", $"-layout \"{pdf}\" -") { RedirectStandardOutput = true });
+        var text = pdftotext.StandardOutput.ReadToEnd();
+        pdftotext.WaitForExit();
+
+        Assert.Contains($"Nr. {doc.Key.Nr}", text);
+        Assert.Contains("CAFFE1", text);
+        Assert.Contains("ZUCC05", text);
+        Assert.Matches(@"IVA % 22\s+imponibile", text);
+        Assert.Matches(@"IVA % 10\s+imponibile", text);
+        Assert.Contains($"Totale EUR {doc.Totale.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)}", text);
     }
 
     [Fact]
@@ -187,6 +227,8 @@ public class DocumentTests
             key = document.Doc.Key;
 
             browser = new DocumentBrowserViewModel(null, new AnagRepository(app.One).Read(new AnagKey(1, "C", 4)));
+            // One line per document (a document's catalogue leaves the browser on its rows).
+            browser.CurrentLayout = DocumentBrowserLayout.DocumentHeaders;
             browser.DocumentBrowserFilterViewModel.DaData = DateTime.Today.AddDays(-30);
             browser.DocumentBrowserFilterViewModel.AData = DateTime.Today;
         });
@@ -199,7 +241,7 @@ public class DocumentTests
     }
 
     [Fact]
-    public async Task J16_TheVanIsReintegratedAndItsReturnsAreListedForUnloading()
+    public async Task J16_TheVanIsReintegratedAndItsReturnsAreUnloaded()
     {
         OnMain(() =>
         {
@@ -212,12 +254,27 @@ public class DocumentTests
             document.AddRow(Row(document, "CAFFE1", 10));
             Assert.True(document.Save(false));
             var read = new DocumentiRepository(app.One).Read(document.Doc.Key);
-            Assert.Equal(("TRA", 900, 10m), (read.Key.Tipo, read.AnaCod, Assert.Single(read.Rows).QtaMag));
+            var row = Assert.Single(read.Rows);
+            Assert.Equal(("TRA", "TRA", 900, "TRA", 10m), (read.Key.Tipo, read.CodDocPro, read.AnaCod, row.CodCau, row.QtaMag));
         });
 
-        var returns = new ScaricoResiViewModel(null);
+        var navigation = DroidDevice.OnMain(() => BriraRa.Forms.App.Navigation);
+        var returns = new ScaricoResiViewModel(navigation);
         await returns.Initialize();
-        Assert.Equal(new[] { "BISC01", "CAFM25" }, returns.Items.Select(item => item.ProgrSta.Key.CodArt).OrderBy(codArt => codArt));
+        Assert.Equal(new[] { "CAFM25", "ZUCC05" }, returns.Items.Select(item => item.ProgrSta.Key.CodArt).OrderBy(codArt => codArt));
+
+        // The returns are unloaded into the head office's warehouse: the van's unsaleable goods are gone.
+        await DroidDevice.OnMain(() => navigation.PushModalAsync(new BriraRa.Forms.ScaricoResiPage(returns)));
+        OnMain(() => returns.CreateDocumentsCommand.Execute(null));
+        foreach (var button in new[] { "Crea", "OK" })
+        {
+            for (var until = DateTime.Now.AddSeconds(10); DroidDevice.OnMain(() => Xamarin.Forms.Platform.Android.FormsDialog.Open.Count) == 0; Thread.Sleep(50))
+                Assert.True(DateTime.Now < until);
+            OnMain(() => Xamarin.Forms.Platform.Android.FormsDialog.Open.Last().Press(button));
+        }
+        var left = new ScaricoResiViewModel(null);
+        await left.Initialize();
+        Assert.Empty(left.Items);
     }
 
     [Fact]

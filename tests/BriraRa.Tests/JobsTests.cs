@@ -1,0 +1,257 @@
+using BriraRa.Forms.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using BriraRa.Entities;
+using BriraRa.Forms;
+using BriraRa.Forms.Commands;
+using BriraRa.Repositories;
+using BriraRa.Searches;
+using BriraRa.Constants;
+
+namespace BriraRa.Tests;
+
+/// <summary>
+/// The taps, dialogs and waits of the job tests on the demo app (DemoApp).
+/// </summary>
+static class JobsApp
+{
+    /// <summary>The navigation of the app's pages, as its view models get it.</summary>
+    public static INavigation Navigation() => DroidDevice.OnMain(() => BriraRa.Forms.App.Navigation);
+
+    /// <summary>Taps the toolbar item of the page that has this text.</summary>
+    public static void Tap(Page page, string text) =>
+        DroidDevice.OnMain(() => { ((IMenuItemController)page.ToolbarItems.Single(item => item.Text == text)).Activate(); return 0; });
+
+    /// <summary>The message of the dialog the app shows, closed with its button.</summary>
+    public static string Dialog(string button)
+    {
+        Eventually(() => FormsDialog.Open.Count > 0);
+        var dialog = FormsDialog.Open.Last();
+        DroidDevice.OnMain(() => { dialog.Press(button); return 0; });
+        return dialog.Message ?? dialog.Title;
+    }
+
+    /// <summary>Waits for a condition that the app reaches on its own threads.</summary>
+    public static void Eventually(Func<bool> condition, int seconds = 10)
+    {
+        var until = DateTime.Now.AddSeconds(seconds);
+        while (!DroidDevice.OnMain(condition))
+        {
+            Assert.True(DateTime.Now < until, "the app did not get there in time");
+            Thread.Sleep(50);
+        }
+    }
+}
+
+[Collection("Device")]
+public class CustomerJobsTests
+{
+    readonly BriraRa.Forms.App app = DemoApp.App;
+
+    public CustomerJobsTests() => Xamarin.Forms.Application.Current = app;
+
+    [Fact]
+    public void J1_SearchingCustomersByNameListsTheMatchingOnes()
+    {
+        var navigation = JobsApp.Navigation();
+        var viewModel = DroidDevice.OnMain(() => new CustomerListPaneViewModel(navigation));
+
+        DroidDevice.OnMain(() => viewModel.SearchOptions.SearchText = "verdi");
+
+        JobsApp.Eventually(() => viewModel.Results.SelectMany(group => group).Any());
+        Assert.Equal("Alimentari Verdi S.n.c.", Assert.Single(viewModel.Results.SelectMany(group => group)).Des);
+    }
+
+    [Fact]
+    public void J2_ACustomerWithoutItsRequiredNameIsRefusedThenCreatedAndEdited()
+    {
+        var navigation = JobsApp.Navigation();
+        var page = DroidDevice.OnMain(() => new CustomerPage(new CustomerPageViewModel(navigation,
+            new Anag(AnagKey.CreateNewTempKey(app.One.CodAz)) { CodAge = "1" }), allowEdit: true));
+        page.Confirm += (s, e) => new AnagRepository(app.One).Create(page.ViewModel.Anag);
+
+        JobsApp.Tap(page, "Salva");
+        Assert.Equal("Impossibile memorizzare l'anagrafica, Compilare la ragione sociale", JobsApp.Dialog("OK"));
+
+        page.ViewModel.Anag.RagSoc = "Pasticceria Nuova";
+        JobsApp.Tap(page, "Salva");
+        var saved = Assert.Single(new AnagRepository(app.One).GetAll(new SearchAnagOptions { SearchText = "Pasticceria" }));
+
+        // "Modifica" of the customer's sheet opens it editable; its save updates the stored customer.
+        var details = DroidDevice.OnMain(() => new CustomerDetailsPage(saved));
+        DroidDevice.OnMain(() => navigation.PushAsync(details)).Wait();
+        JobsApp.Tap(details, "Modifica");
+        JobsApp.Eventually(() => navigation.ModalStack.Count == 1);
+        var edit = (CustomerPage)((NavigationPage)navigation.ModalStack[0]).CurrentPage;
+        DroidDevice.OnMain(() => edit.ViewModel.Anag.Tel = "0471 123456");
+        JobsApp.Tap(edit, "Salva");
+        JobsApp.Eventually(() => navigation.ModalStack.Count == 0);
+        Assert.Equal("0471 123456", new AnagRepository(app.One).Read(saved.Key).Tel);
+        DroidDevice.OnMain(() => navigation.PopAsync()).Wait();
+    }
+
+    [Fact]
+    public void J4_ALeadIsCreatedWithItsDescriptionAndFoundAmongTheCustomers()
+    {
+        var navigation = JobsApp.Navigation();
+        var lead = new Contatto(ContattoKey.CreateNewTempKey(app.One.CodAz)) { Tipo = BriraRa.Constants.TipiContatto.Mobile.GetDbCod(), CodAge = "1" };
+        var page = DroidDevice.OnMain(() => new ContactInfoPage(new ContactPageViewModel(navigation, lead) { IsEditable = true, IsFullyEditable = true }));
+        page.Confirm += (s, e) => new ContattiRepository(app.One).Create(lead);
+
+        JobsApp.Tap(page, "Salva");
+        Assert.Equal("Impossibile memorizzare un contatto senza descrizione", JobsApp.Dialog("OK"));
+        lead.Des = "Gelateria Polo";
+        JobsApp.Tap(page, "Salva");
+
+        var list = DroidDevice.OnMain(() => new CustomerListPaneViewModel(navigation));
+        DroidDevice.OnMain(() => list.SearchOptions.SearchText = "polo");
+        JobsApp.Eventually(() => list.Results.SelectMany(group => group).Any());
+        Assert.Equal("Gelateria Polo", Assert.Single(list.Results.SelectMany(group => group)).Des);
+    }
+}
+
+[Collection("Device")]
+public class CatalogueJobsTests
+{
+    readonly BriraRa.Forms.App app = DemoApp.App;
+
+    public CatalogueJobsTests() => Xamarin.Forms.Application.Current = app;
+
+    [Fact]
+    public void J9_ArticlesAreFoundByTextAndByBarcodeAndAnUnknownBarcodeFindsNone()
+    {
+        var navigation = JobsApp.Navigation();
+        var catalogue = DroidDevice.OnMain(() => new ProductListPageViewModel(navigation, false));
+
+        DroidDevice.OnMain(() => catalogue.ReadAllArticoliBySearchText("acqua")).Wait();
+        Assert.Equal("ACQ05", Assert.Single(catalogue.Articoli).Articolo.Key.Cod);
+
+        DroidDevice.OnMain(() => catalogue.ReadAllArticoliByBarcodeText("8001234567890")).Wait();
+        Assert.Equal("CAFFE1", Assert.Single(catalogue.Articoli).Articolo.Key.Cod);
+
+        DroidDevice.OnMain(() => catalogue.ReadAllArticoliByBarcodeText("8009999999999")).Wait();
+        Assert.True(catalogue.IsEmpty);
+        Assert.Equal("Nessun articolo visualizzato", catalogue.IsEmptyText);
+    }
+
+    [Fact]
+    public void J10_ANetPricePromotionIsAddedToAnOrderFromItsMinimumQuantity()
+    {
+        var navigation = JobsApp.Navigation();
+        var order = DroidDevice.OnMain(() => new DocumentViewModel(navigation, Documento.New(new DocumentoOptions
+            { DocKey = DocTesKey.Next(1, app.AnnoFiscaleCorrente, "OC"), AnagKey = new AnagKey(1, "C", 1), DefaultQtyNrDec = app.QtyNumberOfDecimals })));
+        var catalogue = DroidDevice.OnMain(() => new ProductListPageViewModel(navigation, order));
+        DroidDevice.OnMain(() => catalogue.ReadAllArticoliBySearchText("CAFFE1")).Wait();
+        var caffe = Assert.Single(catalogue.Articoli);
+
+        DroidDevice.OnMain(() => ((One.Forms.Commands.AsyncCommand<ArticoloViewModel>)caffe.ShowPromoDetailsCommand).Execute(caffe)).Wait();
+        var promo = (PromoPageViewModel)((PromoPage)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last()).BindingContext;
+        Assert.Equal(15.9m, ((PromoPrezzoNettoViewModel)promo.SelectedPromo).PrzPromo);
+
+        DroidDevice.OnMain(() => { promo.QtaPromo = 2; promo.AddPromoCommand.Execute(null); return 0; });
+        Assert.Equal("Promo non applicabile per quantità inferiori a 6", JobsApp.Dialog("Ok"));
+        DroidDevice.OnMain(() => { promo.QtaPromo = 6; promo.AddPromoCommand.Execute(null); return 0; });
+
+        var row = order.Doc.Rows.Single(item => item.CodArt == "CAFFE1");
+        Assert.Equal((15.9m, 6m, "INV01"), (row.Prz, row.Qta, row.PromoCod));
+    }
+}
+
+[Collection("Device")]
+public class CustomerCareJobsTests
+{
+    readonly BriraRa.Forms.App app = DemoApp.App;
+
+    public CustomerCareJobsTests() => Xamarin.Forms.Application.Current = app;
+
+    static T Popup<T>() where T : Rg.Plugins.Popup.Pages.PopupPage
+    {
+        JobsApp.Eventually(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is T);
+        return (T)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last();
+    }
+
+    [Fact]
+    public void J11_ACollectionLargerThanTheOpenAmountIsRefusedAndARightOneIsTaken()
+    {
+        var navigation = JobsApp.Navigation();
+        var anag = new AnagRepository(app.One).Read(new AnagKey(1, "C", 1));
+        var summary = DroidDevice.OnMain(() => new BriraRa.ViewModels.ScadenSummaryViewModel(anag));
+        DroidDevice.OnMain(() => summary.Read()).Wait();
+        var list = DroidDevice.OnMain(() => new ScadenListViewModel(navigation, ScadenType.Tutte, summary, anag, null));
+        DroidDevice.OnMain(() => { list.RegistraToolbarCommand.Execute(null); return 0; });
+        var due = Assert.Single(list.DeadlineGroups.SelectMany(group => group));
+
+        DroidDevice.OnMain(() => { due.IncassoCommand.Execute(due); return 0; });
+        var collection = (PagRowPopupControllerViewModel)Popup<BriraRa.Forms.Views.PagRowPopupController>().BindingContext;
+        DroidDevice.OnMain(() => { collection.Pag = (due.Imp + 10).ToString(); collection.DoneCommand.Execute(null); return 0; });
+        Assert.StartsWith("L'importo massimo che è possible incassare è pari a", JobsApp.Dialog("OK"));
+        Assert.Equal(0m, due.EditedImpPag);
+
+        DroidDevice.OnMain(() => { collection.Pag = "100"; collection.DoneCommand.Execute(null); return 0; });
+        JobsApp.Eventually(() => due.EditedImpPag == 100m);
+    }
+
+    [Fact]
+    public void J13_TheAgendaShowsTheActivitiesAndANewOneIsSavedIntoIt()
+    {
+        var navigation = JobsApp.Navigation();
+        var agenda = DroidDevice.OnMain(() => new CrmSchedulePageViewModel(navigation));
+        var day = DateTime.Today;
+        DroidDevice.OnMain(() => agenda.UpdateView(day, day.AddDays(7))).Wait();
+        Assert.Contains(agenda.Events, item => item.Subject.Contains("Presentazione nuova miscela"));
+
+        DroidDevice.OnMain(() => new EventNewCommand(navigation, agenda, day.AddHours(15)).Execute(null)).Wait();
+        var page = (CrmScheduleEventEditPage)navigation.NavigationStack.Last();
+        var activity = (CrmScheduleEventEditPageViewModel)page.BindingContext;
+        DroidDevice.OnMain(() => { activity.SelectedAttiv.Des = "Degustazione"; activity.SaveCommand.Execute(null); return 0; });
+        JobsApp.Eventually(() => !(navigation.NavigationStack.Last() is CrmScheduleEventEditPage));
+
+        DroidDevice.OnMain(() => agenda.UpdateView(day, day.AddDays(7))).Wait();
+        Assert.Contains(agenda.Events, item => item.Subject.Contains("Degustazione") && item.StartTime == day.AddHours(15));
+    }
+
+    [Fact]
+    public void J14_AServiceCallIsCreatedForACustomerAndListed()
+    {
+        var navigation = JobsApp.Navigation();
+        var anag = new AnagRepository(app.One).Read(new AnagKey(1, "C", 2));
+        var calls = DroidDevice.OnMain(() => new ChiamataBrowserPageViewModel(navigation, true, anag));
+        DroidDevice.OnMain(() => new ChiamataNewCommand(navigation, calls, anag.Key).Execute(null)).Wait();
+        var call = (ChiamataPageViewModel)navigation.NavigationStack.Last().BindingContext;
+
+        DroidDevice.OnMain(() => { call.Chiamata.Motivo = "Frigorifero rumoroso"; call.SaveCommand.Execute(null); return 0; });
+        JobsApp.Dialog("Salva");
+        JobsApp.Eventually(() => !(navigation.NavigationStack.Last() is ChiamataPage));
+
+        DroidDevice.OnMain(() => { calls.RefreshView(); return 0; });
+        JobsApp.Eventually(() => calls.Chiamate.Any(item => item.Chiamata.Motivo == "Frigorifero rumoroso"));
+    }
+
+    [Fact]
+    public void J15_TheEquipmentOfACustomerIsListed()
+    {
+        var equipment = new AttrezzaturaBrowserPageViewModel(JobsApp.Navigation(), new AnagRepository(app.One).Read(new AnagKey(1, "C", 3)));
+
+        Assert.True(equipment.HasAttrezzatura);
+        Assert.Equal("ME2G-0001", Assert.Single(equipment.Attrezzatura).CodArt);
+    }
+}
+
+[Collection("Device")]
+public class StatisticJobsTests
+{
+    readonly BriraRa.Forms.App app = DemoApp.App;
+
+    public StatisticJobsTests() => Xamarin.Forms.Application.Current = app;
+
+    [Fact]
+    public void J17_AStatisticShowsItsValues()
+    {
+        var navigation = JobsApp.Navigation();
+        var statistics = DroidDevice.OnMain(() => new StatisticPageViewModel(navigation));
+        DroidDevice.OnMain(() => statistics.CurrentStatItem = statistics.StatItems.Single(item => item.IsTablular));
+
+        JobsApp.Eventually(() => !statistics.IsEmpty);
+        Assert.Equal(661.8m, statistics.Series.Values.SelectMany(values => values).Single(value => value.Label == "Caffè in grani miscela bar 1 kg").Value);
+    }
+}
