@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using LorleTec.Core;
 
@@ -7,6 +8,11 @@ using LorleTec.Core;
 public static class ConversionsExtensions
 {
     public static string ToSql(this object data)
+    {
+        return Conversions.ToSql(data);
+    }
+
+    public static string ToSql(this DateTime data)
     {
         return Conversions.ToSql(data);
     }

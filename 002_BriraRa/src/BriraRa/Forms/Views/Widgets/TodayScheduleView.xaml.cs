@@ -39,8 +39,6 @@ namespace BriraRa.Forms.Views.Widgets
         {
             try
             {
-                CrmScheduleEventEditPageViewModel viewModel = null;
-
                 var attiv = e.ScheduleEvent.BindingContext as BriraRa.Entities.Attiv;
                 // A null BindingContext or a non-Attiv item gives null here, so the edit command
                 // is skipped.
@@ -53,9 +51,6 @@ namespace BriraRa.Forms.Views.Widgets
                         await eventEditCommand.Execute(eventEditCommandParameter);
                     }
                 }
-
-                var editPage = new CrmScheduleEventEditPage(viewModel);
-                await this.Navigation.PushAsync(editPage);
             }
             catch (Exception exception)
             {
