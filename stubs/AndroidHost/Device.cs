@@ -176,12 +176,14 @@ namespace AndroidHost
         /// <summary>
         /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms (the pool's threads
         /// may be held while an alert is open), no wait of the app's still to end (a timer that stays for 2 s
-        /// counts as one that runs at rest), and no page busy or activity indicator running; 15 s at most.
+        /// counts as one that runs at rest), and no page busy or activity indicator running, also for a while after
+        /// the screen was taken; 15 s at most.
         /// </summary>
         static void Settle()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             int quiet = 0;
+            bool taken = false;
             while (clock.Elapsed < TimeSpan.FromSeconds(15))
             {
                 Thread.Sleep(50);
@@ -195,7 +197,12 @@ namespace AndroidHost
                 if ((quiet >= 6 && timers <= timersAtRest || quiet >= 40) && !OnMain(() => Screen.Take().Busy))
                 {
                     timersAtRest = timers;
-                    return;
+                    if (taken)
+                        return;
+                    // Taking the screen may start work of the app (a list's rows made, a value read for the first
+                    // time): the app is quiet when it stays so a little longer.
+                    taken = true;
+                    quiet = Math.Min(quiet, 4);
                 }
             }
         }

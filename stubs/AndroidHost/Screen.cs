@@ -30,8 +30,13 @@ namespace AndroidHost
 
         readonly StringBuilder text = new StringBuilder();
         readonly List<Target> targets = new List<Target>();
+        /// <summary>The texts of the labels shown, in order.</summary>
+        readonly List<string> texts = new List<string>();
         string lastLabel;
         string section;
+        /// <summary>The column headings of the list whose row is visited (a grid above the rows), for the row's grid.</summary>
+        Grid columns;
+        Grid headings;
         bool busy;
 
         public string Text => text.ToString();
@@ -41,6 +46,7 @@ namespace AndroidHost
 
         public static Screen Take()
         {
+            LayOut(Xamarin.Forms.Application.Current);
             var screen = new Screen();
             screen.Draw(Xamarin.Forms.Application.Current);
             return screen;
@@ -157,6 +163,88 @@ namespace AndroidHost
         }
 
         /// <summary>
+        /// Lays the screen out as Android's renderers do: every view on it is on the platform, and each page, popup
+        /// page and popup takes its place on the device's screen (then they lay themselves out again as they change).
+        /// </summary>
+        static void LayOut(Xamarin.Forms.Application app)
+        {
+            var main = app?.MainPage;
+            if (main == null)
+                return;
+            var screen = new Rectangle(Point.Zero, Xamarin.Forms.Device.Info.ScaledScreenSize);
+            foreach (var page in new[] { main }.Concat(main.Navigation.ModalStack).Concat(PopupNavigation.Instance.PopupStack))
+                Frame(page, screen);
+            foreach (var popup in Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack)
+            {
+                Enable(popup);
+                var size = popup.Size.Width > 0 && popup.Size.Height > 0 ? popup.Size : popup.Measure(screen.Width, screen.Height).Request;
+                size = new Size(Math.Min(size.Width, screen.Width), Math.Min(size.Height, screen.Height));
+                Place(popup, new Rectangle(new Point((screen.Width - size.Width) / 2, (screen.Height - size.Height) / 2), size));
+            }
+        }
+
+        /// <summary>
+        /// A page in its bounds, with the room its renderer gives what it holds: a flyout's menu 320 wide on the left
+        /// (beside the detail in split mode, else over it), and a navigation page's pages under its bar 56 high.
+        /// </summary>
+        static void Frame(Page page, Rectangle bounds)
+        {
+            Enable(page);
+            var moved = false;
+            if (page is FlyoutPage flyout)
+            {
+                var split = ((IFlyoutPageController)flyout).ShouldShowSplitMode;
+                var menu = new Rectangle(0, 0, Math.Min(320, bounds.Width - 56), bounds.Height);
+                var detail = split ? new Rectangle(menu.Width, 0, bounds.Width - menu.Width, bounds.Height) : new Rectangle(Point.Zero, bounds.Size);
+                moved = flyout.FlyoutBounds != menu || flyout.DetailBounds != detail;
+                flyout.FlyoutBounds = menu;
+                flyout.DetailBounds = detail;
+            }
+            if (page.Bounds != bounds)
+                page.Layout(bounds);
+            else if (moved)
+                page.ForceLayout();
+            switch (page)
+            {
+                case FlyoutPage holder:
+                    Frame(holder.Flyout, holder.FlyoutBounds);
+                    Frame(holder.Detail, holder.DetailBounds);
+                    break;
+                case NavigationPage navigation when navigation.CurrentPage != null:
+                    var area = new Rectangle(0, 0, bounds.Width, Math.Max(0, bounds.Height - (NavigationPage.GetHasNavigationBar(navigation.CurrentPage) ? 56 : 0)));
+                    if (navigation.ContainerArea != area)
+                        navigation.ContainerArea = area;
+                    break;
+            }
+        }
+
+        static void Place(VisualElement element, Rectangle bounds)
+        {
+            Enable(element);
+            if (element.Bounds != bounds)
+                element.Layout(bounds);
+        }
+
+        static void Enable(Element element)
+        {
+            if (element is VisualElement visual)
+                visual.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Enable(child);
+        }
+
+        /// <summary>A list's row, header or footer takes the list's width, and the row's height (else what it asks for).</summary>
+        static void Fit(View view, VisualElement list, double height = -1)
+        {
+            if (list == null || list.Width <= 0)
+                return;
+            Enable(view);
+            if (height <= 0)
+                height = view.Measure(list.Width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+            Place(view, new Rectangle(0, 0, list.Width, height));
+        }
+
+        /// <summary>
         /// Shows a popup above what is shown so far: its targets take the place of those below it, and what is below
         /// waits for it, so only the popup can be busy.
         /// </summary>
@@ -182,6 +270,7 @@ namespace AndroidHost
                     var caption = label.FormattedText?.ToString() ?? label.Text;
                     if (string.IsNullOrWhiteSpace(caption))
                         return;
+                    texts.Add(caption);
                     if (tappable != null)
                     {
                         Line(Bracket(caption, tappable.IsEnabled));
@@ -235,8 +324,9 @@ namespace AndroidHost
                     return;
                 case DatePicker date:
                     var dateName = lastLabel ?? "date";
-                    Line($"{dateName}: <{date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format)}>");
-                    Add(layer, null, value => Parse(value, out DateTime d) ? Set(() => date.Date = d) : "not a date: " + value, dateName);
+                    var dateFormat = string.IsNullOrEmpty(date.Format) ? "d" : date.Format;
+                    Line($"{dateName}: <{date.Date.ToString(dateFormat)}>");
+                    Add(layer, null, value => Parse(value, dateFormat, out DateTime d) ? Set(() => date.Date = d) : "not a date: " + value, dateName);
                     return;
                 case TimePicker time:
                     var timeName = lastLabel ?? "time";
@@ -258,7 +348,7 @@ namespace AndroidHost
                 case Xamarin.Plugin.Calendar.Controls.Calendar calendar:
                     var calendarName = lastLabel ?? "calendar";
                     Line($"{calendarName}: <{calendar.SelectedDate:d}>  (a day from {calendar.MinimumDate:d} to {calendar.MaximumDate:d})");
-                    Add(layer, null, value => Parse(value, out DateTime day) ? Set(() => calendar.TapDay(day)) : "not a date: " + value, calendarName, "calendar");
+                    Add(layer, null, value => Parse(value, "d", out DateTime day) ? Set(() => calendar.TapDay(day)) : "not a date: " + value, calendarName, "calendar");
                     return;
                 case SkiaSharp.Views.Forms.SKCanvasView canvas when canvas.EnableTouchEvents:
                     Line("[drawing area]");
@@ -312,13 +402,67 @@ namespace AndroidHost
                     section = null;
                     return;
             }
+            // In a grid a field takes the label beside it in its row, else the one above it in its column (in a list's
+            // row, else the list's column heading above it), else the label met before the grid.
+            var grid = element as Grid;
+            var outer = lastLabel;
+            var heading = grid != null ? columns : null;
+            if (grid != null || element is Layout && !(element is ContentView))
+                columns = null;
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                if (grid != null && child is View cell)
+                    lastLabel = Beside(grid, cell) ?? (heading != null && heading.ColumnDefinitions.Count == grid.ColumnDefinitions.Count
+                        ? Caption(heading.Children.FirstOrDefault(h => h.IsVisible && Grid.GetColumn(h) == Grid.GetColumn(cell))) : outer);
                 Visit(child, layer, tappable);
+            }
         }
+
+        /// <summary>The caption of the nearest view on the left of a grid's cell, on its rows; else of the nearest above it, on its columns.</summary>
+        static string Beside(Grid grid, View cell)
+        {
+            int row = Grid.GetRow(cell), column = Grid.GetColumn(cell);
+            int rows = Math.Max(1, Grid.GetRowSpan(cell)), columns = Math.Max(1, Grid.GetColumnSpan(cell));
+            var others = grid.Children.Where(v => v != cell && v.IsVisible).ToList();
+            var left = others.Where(v => Grid.GetRow(v) < row + rows && Grid.GetRow(v) + Math.Max(1, Grid.GetRowSpan(v)) > row
+                && Grid.GetColumn(v) + Math.Max(1, Grid.GetColumnSpan(v)) <= column).ToList();
+            var above = others.Where(v => Grid.GetColumn(v) < column + columns && Grid.GetColumn(v) + Math.Max(1, Grid.GetColumnSpan(v)) > column
+                && Grid.GetRow(v) + Math.Max(1, Grid.GetRowSpan(v)) <= row).ToList();
+            string Nearest(List<View> views, Func<View, int> end)
+            {
+                if (views.Count == 0)
+                    return null;
+                var edge = views.Max(end);
+                return views.Where(v => end(v) == edge).Select(Caption).LastOrDefault(c => c != null);
+            }
+            return Nearest(left, v => Grid.GetColumn(v) + Math.Max(1, Grid.GetColumnSpan(v)))
+                ?? Nearest(above, v => Grid.GetRow(v) + Math.Max(1, Grid.GetRowSpan(v)));
+        }
+
+        /// <summary>What a view says as a label: a plain label's text, or the last text of a layout of plain labels only.</summary>
+        static string Caption(View view)
+        {
+            if (view == null || !view.IsVisible || Tappable(view))
+                return null;
+            switch (view)
+            {
+                case Label label:
+                    var caption = label.FormattedText?.ToString() ?? label.Text;
+                    return string.IsNullOrWhiteSpace(caption) ? null : caption;
+                case Layout layout when Plain(layout):
+                    return layout.Children.OfType<View>().Select(Caption).LastOrDefault(c => c != null);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>A view that shows only text and pictures, nothing to touch.</summary>
+        static bool Plain(View view) => !view.IsVisible || !Tappable(view)
+            && (view is Label || view is Image || view is BoxView || view is Layout layout && layout.Children.All(c => c is View v && Plain(v)));
 
         void VisitList(ListView list, List<Target> layer)
         {
-            VisitHeader(list.Header, list.HeaderTemplate, layer);
+            headings = Headings(list, VisitHeader(list, list.Header, list.HeaderTemplate, layer));
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             int rows = 0;
             if (list.IsGroupingEnabled)
@@ -327,7 +471,9 @@ namespace AndroidHost
                 {
                     var group = templated.GetGroup(g);
                     var header = group.HeaderContent;
-                    var headerText = header != null ? CellText(header, new List<Target>()) : null;
+                    if (header is ViewCell headerCell && headerCell.View != null)
+                        Fit(headerCell.View, list, RowHeight(header));
+                    var headerText = header != null ? CellText(header, layer) : null;
                     if (!string.IsNullOrEmpty(headerText))
                         Line("# " + headerText);
                     section = string.IsNullOrEmpty(headerText) ? null : headerText;
@@ -351,20 +497,41 @@ namespace AndroidHost
             }
             if (rows == MaxRows)
                 Line($"  ... (more rows)");
-            VisitHeader(list.Footer, list.FooterTemplate, layer);
+            headings = null;
+            VisitHeader(list, list.Footer, list.FooterTemplate, layer);
         }
 
-        void VisitHeader(object header, DataTemplate template, List<Target> layer)
+        /// <summary>Shows a list's header or footer; answers its view.</summary>
+        View VisitHeader(ListView list, object header, DataTemplate template, List<Target> layer)
         {
             if (header is View view)
+            {
+                Fit(view, list);
                 Visit(view, layer, null);
+            }
             else if (header != null && template != null && template.CreateContent() is View made)
             {
                 made.BindingContext = header;
-                Visit(made, layer, null);
+                made.Parent = list;
+                Fit(made, list);
+                Visit(view = made, layer, null);
             }
-            else if (header != null)
-                Line(header.ToString());
+            else
+            {
+                if (header != null)
+                    Line(header.ToString());
+                return null;
+            }
+            return view;
+        }
+
+        /// <summary>The grid of column headings above a list's rows: its header, else the view just above it.</summary>
+        static Grid Headings(View list, View header)
+        {
+            if (header != null)
+                return header as Grid;
+            var siblings = (list.Parent as Layout)?.Children.OfType<View>().ToList();
+            return siblings?.Take(siblings.IndexOf(list)).LastOrDefault(v => v.IsVisible) as Grid;
         }
 
         /// <summary>CollectionView and CarouselView: each item made from the item template with the item as its binding context.</summary>
@@ -383,6 +550,7 @@ namespace AndroidHost
             if (items is CarouselView carousel && carousel.CurrentItem == null)
                 carousel.CurrentItem = source[Math.Clamp(carousel.Position, 0, source.Count - 1)];
             var grouped = items is GroupableItemsView g && g.IsGrouped;
+            headings = Headings(items, null);
             int rows = 0;
             foreach (var entry in source)
             {
@@ -394,7 +562,10 @@ namespace AndroidHost
                 if (grouped)
                 {
                     var groupHeader = Made(items, ((GroupableItemsView)items).GroupHeaderTemplate, entry);
-                    var groupText = groupHeader != null ? CellText(groupHeader, new List<Target>()) : null;
+                    if (groupHeader != null)
+                        Fit(groupHeader, items);
+                    // A group's header can be tapped where the app gives it a tap.
+                    var groupText = groupHeader != null ? CellText(groupHeader, layer) : null;
                     if (!string.IsNullOrEmpty(groupText))
                         Line("# " + groupText);
                     section = string.IsNullOrEmpty(groupText) ? null : groupText;
@@ -411,11 +582,14 @@ namespace AndroidHost
                 }
             }
             section = null;
+            headings = null;
         }
 
         void ItemRow(ItemsView items, object item, List<Target> layer)
         {
             var view = Made(items, items.ItemTemplate, item);
+            if (view != null)
+                Fit(view, items);
             Func<string> tap = () =>
             {
                 // A tap on a carousel's other item is a swipe to it.
@@ -446,6 +620,22 @@ namespace AndroidHost
                 RowOf(layer, view, tap, true, items is CarouselView c && Equals(c.CurrentItem, item) ? " (current)" : "");
         }
 
+        /// <summary>A cell's height as the list gives it: its own, else the list's for even rows; else what it asks for.</summary>
+        static double RowHeight(Cell cell)
+        {
+            if (cell.Height > 0)
+                return cell.Height;
+            switch (cell.Parent)
+            {
+                case ListView list when !list.HasUnevenRows && list.RowHeight > 0:
+                    return list.RowHeight;
+                case TableView table when !table.HasUnevenRows && table.RowHeight > 0:
+                    return table.RowHeight;
+                default:
+                    return -1;
+            }
+        }
+
         static View Made(ItemsView owner, DataTemplate template, object item)
         {
             if (template is DataTemplateSelector selector)
@@ -466,6 +656,7 @@ namespace AndroidHost
             switch (cell)
             {
                 case ViewCell viewCell when viewCell.View != null:
+                    Fit(viewCell.View, cell.Parent as VisualElement, RowHeight(cell));
                     RowOf(layer, viewCell.View, tap, cell.IsEnabled);
                     break;
                 case SwitchCell switchCell:
@@ -496,7 +687,7 @@ namespace AndroidHost
         /// <summary>A row made of a view: one line of its texts; what it holds can be touched, and the rest of it taps the row.</summary>
         void RowOf(List<Target> layer, View view, Func<string> tap, bool enabled = true, string note = "")
         {
-            var inner = new Screen { lastLabel = lastLabel, section = section };
+            var inner = new Screen { lastLabel = lastLabel, section = section, columns = headings };
             var first = layer.Count;
             inner.Visit(view, layer, null);
             busy |= inner.busy;
@@ -504,8 +695,10 @@ namespace AndroidHost
             var line = string.Join(" | ", parts);
             if (line.Length == 0)
                 return;
-            // What the row holds is also named after the row's first text: tap "Cellulare Phone.png".
-            var head = parts[0].StartsWith("[") && parts[0].Contains(']') ? parts[0].Substring(1, parts[0].IndexOf(']') - 1) : parts[0];
+            // What the row holds is also named after the row's first text (a label's, else the first thing shown):
+            // tap "Cellulare Phone.png", tap "CAFM25 switch".
+            var head = inner.texts.Count > 0 ? inner.texts[0].Split('\n')[0].Trim()
+                : parts[0].StartsWith("[") && parts[0].Contains(']') ? parts[0].Substring(1, parts[0].IndexOf(']') - 1) : parts[0];
             foreach (var held in layer.Skip(first))
                 held.Names = held.Names.Concat(held.Names.Where(n => !Same(n, head)).Select(n => head + " " + n)).ToArray();
             Line("- " + line + (enabled ? "" : " (disabled)") + note);
@@ -520,7 +713,7 @@ namespace AndroidHost
                     return string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " | " + textCell.Detail;
                 case ViewCell viewCell when viewCell.View != null:
                     var inner = new Screen();
-                    inner.Visit(viewCell.View, new List<Target>(), null);
+                    inner.Visit(viewCell.View, layer, null);
                     return string.Join(" | ", inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
                 default:
                     return cell.ToString();
@@ -653,8 +846,18 @@ namespace AndroidHost
             }
         }
 
-        static bool Parse(string value, out DateTime date) =>
-            DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.None, out date) || DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
+        /// <summary>
+        /// A date typed as the screen shows it (in the format shown, with the device's culture; a day or month of one
+        /// digit too), or in ISO form (2026-12-01).
+        /// </summary>
+        static bool Parse(string value, string format, out DateTime date)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var shown = format.Length == 1 ? culture.DateTimeFormat.GetAllDateTimePatterns(format[0]).First() : format;
+            var loose = shown.Contains("ddd") || shown.Contains("MMM") ? shown : shown.Replace("dd", "d").Replace("MM", "M");
+            return DateTime.TryParseExact(value, new[] { shown, loose }, culture, DateTimeStyles.AllowWhiteSpaces, out date)
+                || DateTime.TryParseExact(value, new[] { "yyyy-MM-dd", "yyyy-M-d" }, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out date);
+        }
 
         static string Normal(string s) => string.Join(" ", (s ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).TrimEnd(':', '*', ' ').ToLowerInvariant();
 

@@ -340,6 +340,9 @@ namespace SyncServer
                     to = Convert.ToInt64(Scalar(session, "SELECT coalesce(max(Id), 0) FROM SysSyncData") ?? 0L);
                     session.Subscribed = !isInit;
                     session.ForceInit = isInit;
+                    // On an init the device makes the tables of this publication's schema (from 005's definitions).
+                    if (isInit)
+                        session.SubscriberSchemaVer = SchemaVer;
                     session.PrecSyncDataId = from;
                     session.MaxSyncDataId = to;
                     var resolver = new NamesResolver();

@@ -12,11 +12,12 @@ ALTER TABLE Anag ADD COLUMN VisMob tinyint NULL;
 ALTER TABLE TbCauTra DROP COLUMN VisMob;
 ALTER TABLE TbCauTra ADD COLUMN VisMob bit NULL;
 
--- The company, its agent (password "demo", van warehouse 2, unsaleable goods in 3) and warehouses.
+-- The company, its agent (password "demo", van warehouse 2, unsaleable goods in 3), an agent under it and warehouses.
 INSERT INTO TbAziende (Cod, Guid, StaRec, VerRec, Des, PercMar) VALUES (1, lower(hex(randomblob(16))), 0, 1, 'Demo Distribuzione S.r.l.', 15);
 INSERT INTO TbAgenti (Az, Cod, Guid, StaRec, VerRec, Des, UserName, Password, CodMag, CodMagInvend, PropSerie, GiorniDoc, PrivPag, PrivPorto, PrivVett, PrivDest, PrivList, PrivSped, PrivCauTra, PrivPrz, PrivSco, PrivIva, PrivCauMag, PrivMag, PrivOmag, PrivDesArt, PrivDoc, PrivGeAnagra, PrivGeCont, PrivGeAtt, PrivGeArticoli, PrivGeSca, PrivVisSca, PrivChiam, PrivModAnagra, PrivTipiDoc, IdUltTurno)
-  VALUES (1, '1', lower(hex(randomblob(16))), 0, 1, 'Mario Rossi', 'mrossi', 'demo', 2, 3, 'A', 90, 1, 1, 1, 1, 1, 1, 1, 1, 7, 1, 1, 1, 1, 1, 1, 3, 1, 1, 1, 1, 2, 1, 1, 'OC,DDT,FAC,TRA,B', 0);
-INSERT INTO TbAgentiRel (Az, CodPadre, CodFiglio, Guid, StaRec, VerRec) VALUES (1, '1', '1', lower(hex(randomblob(16))), 0, 1);
+  VALUES (1, '1', lower(hex(randomblob(16))), 0, 1, 'Mario Rossi', 'mrossi', 'demo', 2, 3, 'A', 90, 1, 1, 1, 1, 1, 1, 1, 1, 7, 1, 1, 1, 1, 1, 1, 3, 1, 1, 1, 1, 2, 1, 1, 'OC,DDT,FAC,TRA,B', 0),
+         (1, '2', lower(hex(randomblob(16))), 0, 1, 'Luca Ferri', 'lferri', 'demo', 1, 3, 'B', 90, 1, 1, 1, 1, 1, 1, 1, 1, 7, 1, 1, 1, 1, 1, 1, 3, 1, 1, 1, 1, 2, 1, 1, 'OC,DDT,FAC', 0);
+INSERT INTO TbAgentiRel (Az, CodPadre, CodFiglio, Guid, StaRec, VerRec) VALUES (1, '1', '1', lower(hex(randomblob(16))), 0, 1), (1, '1', '2', lower(hex(randomblob(16))), 0, 1);
 INSERT INTO TbMag (Az, Cod, Guid, StaRec, VerRec, Des, Targa, Tipo, CicloXE, Disp, VisMob) VALUES
   (1, 1, lower(hex(randomblob(16))), 0, 1, 'Magazzino sede', '', 0, 0, 1, 1),
   (1, 2, lower(hex(randomblob(16))), 0, 1, 'Furgone FG 123 AB', 'FG123AB', 1, 1, 1, 1),
@@ -66,7 +67,7 @@ INSERT INTO TbDocPro (Az, Cod, Guid, StaRec, VerRec, DocTipo, Des, CodCau, CodMa
 INSERT INTO TbNume (Az, Cod, Anno, Serie, Guid, StaRec, VerRec, Nr, Data)
   SELECT 1, c.column1, CAST(strftime('%Y', 'now', 'localtime') AS INT), c.column3, lower(hex(randomblob(16))), 0, 1, c.column2, datetime('now', 'localtime', 'start of day', '-3 days')
   FROM (VALUES ('OC', 2, 'A'), ('DDT', 2, 'A'), ('FAC', 2, 'A'), ('TRA', 1, 'T'), ('B', 1, 'A')) c;
-INSERT INTO TbNum (Az, Tipo, Cod1, Cod2, Cod3, Guid, StaRec, VerRec, Nr, Data) VALUES (1, 'SP', '1', '', CAST(strftime('%Y', 'now', 'localtime') AS INT), lower(hex(randomblob(16))), 0, 1, 0, NULL);
+INSERT INTO TbNum (Az, Tipo, Cod1, Cod2, Cod3, Guid, StaRec, VerRec, Nr, Data) VALUES (1, 'SP', '1', '', CAST(strftime('%Y', 'now', 'localtime') AS INT), lower(hex(randomblob(16))), 0, 1, 1, NULL);
 
 -- Customers (the company's own registry, 900, is the counterpart of the van's transfers) with shipping addresses,
 -- credit, and a contact of two of them (a lead of the CRM).
@@ -197,9 +198,9 @@ INSERT INTO TbTipiAtt (Az, Cod, Guid, StaRec, VerRec, Des, Ord, VisMob) VALUES
 INSERT INTO TbCamp (Az, Cod, Guid, StaRec, VerRec, Des, Ord, VisMob) VALUES (1, 1, lower(hex(randomblob(16))), 0, 1, 'Campagna Horeca inverno', 1, 1);
 INSERT INTO Opport (Az, Cod, Guid, StaRec, VerRec, Des, Ord, VisMob) VALUES (1, 1, lower(hex(randomblob(16))), 0, 1, 'Fornitura caffè e macchina', 1, 1);
 INSERT INTO Attiv (Az, PartId, Cod, Guid, StaRec, VerRec, Des, Luogo, Stato, DataPre, TempPre, DataEse, TempEse, CodAge, CodCont, CodTipoAtt, CodOpp, CodCamp, Note, VisMob) VALUES
-  (1, '1', 1, lower(hex(randomblob(16))), 0, 1, 'Presentazione nuova miscela', 'Firenze', 0, datetime('now', 'localtime', 'start of day', '+10 hours'), 60, NULL, 0, '1', 1, 3, 1, 1, 'Portare i campioni', 1),
-  (1, '1', 2, lower(hex(randomblob(16))), 0, 1, 'Richiamare per il listino hotel', '', 0, datetime('now', 'localtime', 'start of day', '+1 days', '+15 hours'), 15, NULL, 0, '1', 2, 2, 0, 1, '', 1),
-  (1, '1', 3, lower(hex(randomblob(16))), 0, 1, 'Visita di cortesia', 'Firenze', 1, datetime('now', 'localtime', 'start of day', '-7 days', '+11 hours'), 30, datetime('now', 'localtime', 'start of day', '-7 days', '+11 hours'), 30, '1', 1, 1, 0, 0, 'Interessati alla macchina a due gruppi', 1);
+  (1, '1', 1, lower(hex(randomblob(16))), 0, 1, 'Presentazione nuova miscela', 'Firenze', 0, datetime('now', 'localtime', 'start of day', '+10 hours'), 1, NULL, 0, '1', 1, 3, 1, 1, 'Portare i campioni', 1),
+  (1, '1', 2, lower(hex(randomblob(16))), 0, 1, 'Richiamare per il listino hotel', '', 0, datetime('now', 'localtime', 'start of day', '+1 days', '+15 hours'), 0.25, NULL, 0, '1', 2, 2, 0, 1, '', 1),
+  (1, '1', 3, lower(hex(randomblob(16))), 0, 1, 'Visita di cortesia', 'Firenze', 1, datetime('now', 'localtime', 'start of day', '-7 days', '+11 hours'), 0.5, datetime('now', 'localtime', 'start of day', '-7 days', '+11 hours'), 0.5, '1', 1, 1, 0, 0, 'Interessati alla macchina a due gruppi', 1);
 
 -- Service: a job order and the calls of the agent, the equipment of the customers is in Matricole.
 INSERT INTO Commesse (Az, Cod, Guid, StaRec, VerRec, Des, DataAper, DataChius, DataScad, AnaTipo, AnaCod) VALUES
@@ -208,19 +209,22 @@ INSERT INTO Chiamate (Az, PartId, Nr, Guid, StaRec, VerRec, AnaTipo, AnaCod, Cod
   (1, '1', 1, lower(hex(randomblob(16))), 0, 1, 'C', 3, 'ASS-GINO', 'La macchina della sala non eroga acqua calda', '', 1, '1', 0, 0, 0, datetime('now', 'localtime', 'start of day', '-1 days', '+16 hours')),
   (1, '1', 2, lower(hex(randomblob(16))), 0, 1, 'C', 1, '', 'Manutenzione programmata', 'Sostituite le guarnizioni dei gruppi', 0, '1', 2, 0.5, 2, datetime('now', 'localtime', 'start of day', '-14 days', '+10 hours'));
 
--- Statistics: sales by customer, article and month, with a chart, a trend, a table and a printed report.
+-- Statistics: sales by customer, article and month, with a chart, a trend, a table and a printed report; every view
+-- can be filtered by agent and by grouping (dimensions 4 and 5). The values go to the device of agent 1 (CodAge).
 INSERT INTO Stat (Az, Cod, Guid, StaRec, VerRec, Des, Note, CodAge, DataAgg) VALUES (1, 1, lower(hex(randomblob(16))), 0, 1, 'Vendite', 'Venduto degli ultimi tre mesi', '1', datetime('now', 'localtime', 'start of day', '-1 days', '+22 hours'));
-INSERT INTO StatViste (Az, CodStat, Cod, Guid, StaRec, VerRec, Des, Tipo, CodAge, Gruppo, DefVal1, DefVal2, DefDim1, DefDim2, DefDim3) VALUES
-  (1, 1, 1, lower(hex(randomblob(16))), 0, 1, 'Venduto per cliente', 2, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', '<des>Quantità</des><meta>qta</meta>', '<des>Cliente</des><meta>Anag.Cod</meta><xyz>x</xyz>', NULL, NULL),
-  (1, 1, 2, lower(hex(randomblob(16))), 0, 1, 'Andamento mensile', 1, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', NULL, NULL, NULL, '<des>Mese</des><meta>Mese</meta><xyz>x</xyz><order-fieldname>ValDim3</order-fieldname>'),
-  (1, 1, 3, lower(hex(randomblob(16))), 0, 1, 'Venduto per articolo', 0, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', '<des>Quantità</des><meta>qta</meta>', NULL, '<des>Articolo</des><meta>Articoli.Cod</meta><xyz>x</xyz>', NULL),
-  (1, 1, 4, lower(hex(randomblob(16))), 0, 1, 'Riepilogo per cliente', 4, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', '<des>Quantità</des><meta>qta</meta>', '<des>Cliente</des><meta>Anag.Cod</meta><xyz>x</xyz>', NULL, NULL);
-INSERT INTO StatVal (Az, CodStat, Riga, Guid, StaRec, VerRec, CodAge, CodStatVista, Val1, Val2, ValDim1, DesDim1, ValDim2, DesDim2, ValDim3, DesDim3)
+INSERT INTO StatViste (Az, CodStat, Cod, Guid, StaRec, VerRec, Des, Tipo, CodAge, Gruppo, DefVal1, DefVal2, DefDim1, DefDim2, DefDim3, DefDim4, DefDim5) VALUES
+  (1, 1, 1, lower(hex(randomblob(16))), 0, 1, 'Venduto per cliente', 2, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', '<des>Quantità</des><meta>qta</meta>', '<des>Cliente</des><meta>Anag.Cod</meta><xyz>x</xyz>', NULL, NULL, '<des>Agente</des><meta>TbAgenti.Cod</meta>', '<des>Raggruppamento</des><meta>TbRaggr.Cod</meta>'),
+  (1, 1, 2, lower(hex(randomblob(16))), 0, 1, 'Andamento mensile', 1, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', NULL, NULL, NULL, '<des>Mese</des><meta>Mese</meta><xyz>x</xyz><order-fieldname>ValDim3</order-fieldname>', '<des>Agente</des><meta>TbAgenti.Cod</meta>', '<des>Raggruppamento</des><meta>TbRaggr.Cod</meta>'),
+  (1, 1, 3, lower(hex(randomblob(16))), 0, 1, 'Venduto per articolo', 0, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', '<des>Quantità</des><meta>qta</meta>', NULL, '<des>Articolo</des><meta>Articoli.Cod</meta><xyz>x</xyz>', NULL, '<des>Agente</des><meta>TbAgenti.Cod</meta>', '<des>Raggruppamento</des><meta>TbRaggr.Cod</meta>'),
+  (1, 1, 4, lower(hex(randomblob(16))), 0, 1, 'Riepilogo per cliente', 4, '', 'Vendite', '<des>Valore</des><meta>valore</meta><xyz>y</xyz>', '<des>Quantità</des><meta>qta</meta>', '<des>Cliente</des><meta>Anag.Cod</meta><xyz>x</xyz>', NULL, NULL, '<des>Agente</des><meta>TbAgenti.Cod</meta>', '<des>Raggruppamento</des><meta>TbRaggr.Cod</meta>');
+INSERT INTO StatVal (Az, CodStat, Riga, Guid, StaRec, VerRec, CodAge, CodStatVista, Val1, Val2, ValDim1, DesDim1, ValDim2, DesDim2, ValDim3, DesDim3, ValDim4, DesDim4, ValDim5, DesDim5)
   SELECT 1, 1, row_number() OVER (), lower(hex(randomblob(16))), 0, 1, '1', 0, round(v.column4 * v.column5, 2), v.column4, CAST(v.column1 AS TEXT), n.RagSoc, v.column2, a.Des,
-    strftime('%Y-%m', 'now', 'localtime', 'start of month', v.column3 || ' months'), strftime('%m/%Y', 'now', 'localtime', 'start of month', v.column3 || ' months')
-  FROM (VALUES (1, 'CAFFE1', -2, 18, 18.5), (1, 'ZUCC05', -2, 6, 6.2), (1, 'CAFFE1', -1, 12, 18.5), (1, 'CAFFE1', 0, 6, 17.8), (2, 'CAFM25', -2, 60, 3.9), (2, 'CAFM25', -1, 40, 3.9),
-               (2, 'ACQ05', 0, 240, 0.35), (3, 'ACQ05', -2, 480, 0.35), (3, 'BISC01', -1, 10, 4.8), (3, 'CAFM25', 0, 20, 3.9), (4, 'ACQ05', -1, 960, 0.3), (4, 'BISC01', 0, 24, 4.4)) v
-  JOIN Anag n ON n.Az = 1 AND n.Tipo = 'C' AND n.Cod = v.column1 JOIN Articoli a ON a.Az = 1 AND a.Cod = v.column2;
+    strftime('%Y-%m', 'now', 'localtime', 'start of month', v.column3 || ' months'), strftime('%m/%Y', 'now', 'localtime', 'start of month', v.column3 || ' months'), g.Cod, g.Des, r.Cod, r.Des
+  FROM (VALUES (1, 'CAFFE1', -2, 18, 18.5, '1'), (1, 'ZUCC05', -2, 6, 6.2, '1'), (1, 'CAFFE1', -1, 12, 18.5, '1'), (1, 'CAFFE1', 0, 6, 17.8, '1'), (2, 'CAFM25', -2, 60, 3.9, '1'),
+               (2, 'CAFM25', -1, 40, 3.9, '1'), (2, 'ACQ05', 0, 240, 0.35, '1'), (3, 'ACQ05', -2, 480, 0.35, '1'), (3, 'BISC01', -1, 10, 4.8, '1'), (3, 'CAFM25', 0, 20, 3.9, '1'),
+               (4, 'ACQ05', -1, 960, 0.3, '2'), (4, 'BISC01', 0, 24, 4.4, '2')) v
+  JOIN Anag n ON n.Az = 1 AND n.Tipo = 'C' AND n.Cod = v.column1 JOIN Articoli a ON a.Az = 1 AND a.Cod = v.column2
+  JOIN TbAgenti g ON g.Az = 1 AND g.Cod = v.column6 JOIN TbRaggr r ON r.Az = 1 AND r.Tipo = 1 AND r.Cod = a.CodRagr1;
 
 -- Catalogue images (FilesGroup): the files are in the server's folder catalogue/.
 INSERT INTO FilesTes (Az, Cod, Guid, StaRec, VerRec, Des) VALUES (1, '', lower(hex(randomblob(16))), 0, 1, 'Catalogo prodotti');

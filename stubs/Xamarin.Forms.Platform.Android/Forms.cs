@@ -138,8 +138,72 @@ namespace Xamarin.Forms.Platform.Android
 
         public void QuitApplication() => Console.Error.WriteLine("Xamarin.Forms on Android does not quit the application.");
 
-        /// <summary>Nothing is laid out on this screen: native views measure nothing.</summary>
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+        /// <summary>
+        /// What a native view measures, roughly, as no renderer runs: a text takes half its font size a character and
+        /// 1.3 times it a line (wrapped to the width given where it wraps), a control is 48 high to be touched, a
+        /// picture 24 square; a view of its own kind (a list, map, chart, web or drawing area) takes the room given.
+        /// </summary>
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
+        {
+            double fontSize = view.GetType().GetProperty("FontSize")?.GetValue(view) is double f && f > 0 ? f : 14;
+            Size Text(string text, bool wrap, double padWidth, double padHeight, double minHeight)
+            {
+                var lines = (text ?? "").Split('\n');
+                var width = lines.Max(l => l.Length) * fontSize * 0.5;
+                var count = (double)lines.Length;
+                var room = widthConstraint - padWidth;
+                if (wrap && width > room && room > 0)
+                {
+                    count = lines.Sum(l => Math.Max(1, Math.Ceiling(l.Length * fontSize * 0.5 / room)));
+                    width = room;
+                }
+                return new Size(width + padWidth, Math.Max(minHeight, count * fontSize * 1.3 + padHeight));
+            }
+            Size size;
+            switch (view)
+            {
+                case Label label:
+                    size = Text(label.FormattedText?.ToString() ?? label.Text, label.LineBreakMode == LineBreakMode.WordWrap || label.LineBreakMode == LineBreakMode.CharacterWrap,
+                        label.Padding.HorizontalThickness, label.Padding.VerticalThickness, 0);
+                    break;
+                case Button button:
+                    size = string.IsNullOrEmpty(button.Text) ? new Size(48, 48) : Text(button.Text, false, 32, 16, 48);
+                    break;
+                case Editor editor:
+                    size = Text(string.IsNullOrEmpty(editor.Text) ? editor.Placeholder : editor.Text, true, 16, 24, 48);
+                    break;
+                case InputView input:
+                    size = Text(string.IsNullOrEmpty(input.Text) ? input.Placeholder : input.Text, false, 16, 24, 48);
+                    break;
+                case Picker picker:
+                    size = Text(picker.SelectedItem?.ToString() ?? picker.Title, false, 16, 24, 48);
+                    break;
+                case DatePicker date:
+                    size = Text(date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format), false, 16, 24, 48);
+                    break;
+                case TimePicker time:
+                    size = Text(DateTime.Today.Add(time.Time).ToString(string.IsNullOrEmpty(time.Format) ? "t" : time.Format), false, 16, 24, 48);
+                    break;
+                case Switch _:
+                    size = new Size(52, 48);
+                    break;
+                case CheckBox _:
+                case ActivityIndicator _:
+                case ImageButton _:
+                    size = new Size(48, 48);
+                    break;
+                case Image image:
+                    size = image.Source == null ? Size.Zero : new Size(24, 24);
+                    break;
+                case ProgressBar _:
+                    size = new Size(Math.Min(widthConstraint, 100), 4);
+                    break;
+                default:
+                    size = new Size(double.IsInfinity(widthConstraint) ? 300 : widthConstraint, Math.Min(heightConstraint, 300));
+                    break;
+            }
+            return new SizeRequest(size);
+        }
     }
 
     /// <summary>Animations are off on this device (as with Android's animator scale at 0): they end at once.</summary>

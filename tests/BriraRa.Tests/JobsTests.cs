@@ -189,6 +189,10 @@ public class CustomerCareJobsTests
 
         DroidDevice.OnMain(() => { collection.Pag = "100"; collection.DoneCommand.Execute(null); return 0; });
         JobsApp.Eventually(() => due.EditedImpPag == 100m);
+
+        // Saved ("Salva"): the payment is stored against its instalment.
+        DroidDevice.OnMain(() => { list.ChiusoToolbarCommand.Execute(null); return 0; });
+        JobsApp.Eventually(() => new ScadenPagRepository(app.One).GetAll(due.Scaden).Any(item => item.ImpPag == 100m));
     }
 
     [Fact]
@@ -216,7 +220,8 @@ public class CustomerCareJobsTests
         var navigation = JobsApp.Navigation();
         var anag = new AnagRepository(app.One).Read(new AnagKey(1, "C", 2));
         var calls = DroidDevice.OnMain(() => new ChiamataBrowserPageViewModel(navigation, true, anag));
-        DroidDevice.OnMain(() => new ChiamataNewCommand(navigation, calls, anag.Key).Execute(null)).Wait();
+        JobsApp.Tap(DroidDevice.OnMain(() => ChiamataBrowserPage.CreateSelectChiamataPage(navigation, calls, "Chiamate")), "Nuova Chiamata");
+        JobsApp.Eventually(() => navigation.NavigationStack.LastOrDefault() is ChiamataPage);
         var call = (ChiamataPageViewModel)navigation.NavigationStack.Last().BindingContext;
 
         DroidDevice.OnMain(() => { call.Chiamata.Motivo = "Frigorifero rumoroso"; call.SaveCommand.Execute(null); return 0; });
@@ -225,6 +230,10 @@ public class CustomerCareJobsTests
 
         DroidDevice.OnMain(() => { calls.RefreshView(); return 0; });
         JobsApp.Eventually(() => calls.Chiamate.Any(item => item.Chiamata.Motivo == "Frigorifero rumoroso"));
+
+        // Its report prints this call, not the server's call of the same number.
+        var report = new ChiamateRepository(app.One).GetReportData(call.Chiamata, null).Tables["Chiamate"];
+        Assert.Equal("Frigorifero rumoroso", Assert.Single(report.Rows.Cast<System.Data.DataRow>())["Motivo"]);
     }
 
     [Fact]
@@ -245,7 +254,7 @@ public class StatisticJobsTests
     public StatisticJobsTests() => Xamarin.Forms.Application.Current = app;
 
     [Fact]
-    public void J17_AStatisticShowsItsValues()
+    public void J17_AStatisticShowsItsValuesAlsoForAnAgentAndAGrouping()
     {
         var navigation = JobsApp.Navigation();
         var statistics = DroidDevice.OnMain(() => new StatisticPageViewModel(navigation));
@@ -253,5 +262,15 @@ public class StatisticJobsTests
 
         JobsApp.Eventually(() => !statistics.IsEmpty);
         Assert.Equal(661.8m, statistics.Series.Values.SelectMany(values => values).Single(value => value.Label == "Caffè in grani miscela bar 1 kg").Value);
+
+        // Mario Rossi's sales of the hotel line.
+        DroidDevice.OnMain(() =>
+        {
+            statistics.FilterTbAgentiViewModel.SelectTbAgente(statistics.FilterTbAgentiViewModel.TbAgenti.Single(item => item.TbAgente.Des == "Mario Rossi"));
+            statistics.FilterTbRaggrViewModel.SelectTbRaggr(statistics.FilterTbRaggrViewModel.TbRaggr.Single(item => item.TbRaggr.Des == "Linea hotel"));
+            return 0;
+        });
+        JobsApp.Eventually(() => statistics.Series.Values.SelectMany(values => values).Select(value => (value.Label, value.Value))
+            .SequenceEqual(new (string, decimal?)[] { ("Acqua minerale naturale 0,5 l", 252m), ("Biscotti al burro 500 g", 48m) }));
     }
 }

@@ -1,3 +1,4 @@
+using BriraRa.Forms.Platform;
 using BriraRa.Forms.ViewModels;
 using System;
 using System.Timers;
@@ -99,6 +100,14 @@ namespace BriraRa.Forms {
             }
 
             this.BindingContext = viewModel;
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            // The phone buttons bind IsPhoneCallPermissionSet, as on the customer's page.
+            if (!this.viewModel.IsPhoneCallPermissionSet)
+                this.viewModel.IsPhoneCallPermissionSet = await RuntimePermissions.CheckPermission<Xamarin.Essentials.Permissions.Phone>();
         }
     }
 }

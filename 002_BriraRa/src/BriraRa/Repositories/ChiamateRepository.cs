@@ -17,7 +17,7 @@ namespace BriraRa.Repositories
 	{
 		/// <summary>
 		/// Returns the single call row plus two derived columns the report needs; a null key yields
-		/// null Az and Nr, so no rows match.
+		/// null Az, Nr and PartId, so no rows match.
 		/// </summary>
 		DataTable GetTable(ChiamataKey key)
 		{
@@ -34,8 +34,11 @@ namespace BriraRa.Repositories
 			query += " FROM " + tableName;
 			query += " WHERE Az = " + (key?.Az).ToSql();
 			query += " AND Nr = " + (key?.Nr).ToSql();
+			// Calls are numbered per PartId (the server's and each device's), so the part is in the key too.
+			query += " AND PartId = @p0";
 
-			return storage.Execute(query, tableName);
+			using (var cmd = storage.CreateCommand(query, key?.PartId))
+				return storage.Execute(cmd, tableName);
 		}
 
 		public ChiamateRepository(OneStorage storage) : base(storage)

@@ -23,9 +23,9 @@ namespace BriraRa.Repositories
         {
             try
             {
-                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.PrimaryKey))
+                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.Company))
                 {
-                    // The appended conditions narrow the primary-key select to the single
+                    // The appended conditions narrow the company select to the single
                     // instalment identified by the full key of scaden.
                     cmd.CommandText += " AND ScaAnno = @ScaAnno AND ScaSerie = @ScaSerie AND ScaNum = @ScaNum AND ScaRata = @ScaRata AND AnaTipo = @AnaTipo AND AnaCod = @AnaCod;";
 
@@ -36,7 +36,7 @@ namespace BriraRa.Repositories
                     cmd.AddParameter("AnaTipo", DbType.String);
                     cmd.AddParameter("AnaCod", DbType.Int32);
 
-                    // The Az parameter comes from the primary-key select built above; the extra
+                    // The Az parameter comes from the company select built above; the extra
                     // conditions only add to it.
                     cmd.Parameters["Az"].Value = scaden.Key.Az;
                     cmd.Parameters["ScaAnno"].Value = scaden.Key.Anno;
@@ -63,7 +63,7 @@ namespace BriraRa.Repositories
         {
             try
             {
-                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.PrimaryKey))
+                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.Company))
                 {
                     cmd.CommandText += " AND AnaTipo = @AnaTipo AND AnaCod = @AnaCod";
 
@@ -90,7 +90,7 @@ namespace BriraRa.Repositories
         {
             try
             {
-                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.PrimaryKey))
+                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.Company))
                 {
                     // Both date bounds are inclusive.
                     cmd.CommandText += " AND DataPag >= @DaDataPag AND DataPag <= @ADataPag AND CodAge = @CodAge;";
@@ -116,7 +116,7 @@ namespace BriraRa.Repositories
         {
             try
             {
-                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.PrimaryKey))
+                using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.Company))
                 {
                     // With onlyDoc true, only payments with no instalment (ScaNum null or 0) are
                     // returned; false returns every payment that references the document.
@@ -154,7 +154,7 @@ namespace BriraRa.Repositories
             try
             {
                 // This query builds its own FROM-join-WHERE, so Az is added here instead of coming
-                // from the primary-key clause.
+                // from the company clause.
                 using (var cmd = queryBuilder.GetSelectCommand(storage, typeof(ScadenPag), WhereClauseTypes.None))
                 {
                     cmd.CommandText += " INNER JOIN Scaden ON Scaden.Az = ScadenPag.Az AND Scaden.AnaTipo = ScadenPag.AnaTipo AND Scaden.AnaCod = ScadenPag.AnaCod AND Scaden.Anno = ScadenPag.ScaAnno AND Scaden.Serie = ScadenPag.ScaSerie AND Scaden.Num = ScadenPag.ScaNum AND Scaden.Rata = ScadenPag.ScaRata";

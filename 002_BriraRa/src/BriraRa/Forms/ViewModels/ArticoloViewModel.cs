@@ -6,10 +6,11 @@ using One.ViewModels;
 using Xamarin.Forms;
 using BriraRa.Repositories;
 using System.Windows.Input;
+using BriraRa.Forms.Interfaces.ViewCell;
 
 namespace BriraRa.Forms.ViewModels
 {
-    public class ArticoloViewModel : ViewModel
+    public class ArticoloViewModel : ViewModel, IProductListDetailViewCell
     {
         private static Color selectedColor;
 

@@ -85,6 +85,7 @@ namespace BriraRa.Forms.ViewModels {
     public ChiamataBrowserPageViewModel(INavigation navigation, bool showToolbarButtons, Anag filterAnag) {
       
       this.navigation = navigation;
+      ShowToolbarButtons = showToolbarButtons;
 
       //filtri
       ChiamataBrowserFilterViewModel = new ChiamataBrowserFilterViewModel(navigation);

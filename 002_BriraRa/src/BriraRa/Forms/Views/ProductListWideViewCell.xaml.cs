@@ -1,3 +1,4 @@
+using System;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -30,6 +31,14 @@ namespace BriraRa.Forms.Views
                 imageGesMatr.Source = "BadgeMatr.png";
                 imagePromo.Source = "Promo.png";
             }
+        }
+
+        /// <summary>
+        /// The base class raises PreferredClicked for this tap; the cell itself selects its product.
+        /// </summary>
+        void OnPreferredBadgeClicked(object sender, EventArgs e)
+        {
+            tapGestureRecognizerSelectItem_Tapped(sender, e);
         }
 
         protected override Label LabelPlusOne => labelPlusOne;
