@@ -34,8 +34,9 @@ namespace AndroidHost
         readonly List<string> texts = new List<string>();
         string lastLabel;
         string section;
-        /// <summary>The column headings of the list whose row is visited (a grid above the rows), for the row's grid.</summary>
+        /// <summary>The column headings over the list whose row is visited (a grid above the rows).</summary>
         Grid columns;
+        /// <summary>The column headings over the rows of the list being visited.</summary>
         Grid headings;
         bool busy;
 
@@ -310,7 +311,8 @@ namespace AndroidHost
                     return;
                 case Picker picker:
                     var choices = picker.Items.ToList();
-                    var pickerName = picker.Title ?? lastLabel ?? "picker";
+                    var pickerLabel = LabelOf(picker);
+                    var pickerName = picker.Title ?? pickerLabel ?? "picker";
                     var shown = choices.Count <= 10 ? string.Join(" | ", choices) : string.Join(" | ", choices.Take(10)) + $" | ... ({choices.Count})";
                     Line($"{pickerName}: <{(picker.SelectedIndex >= 0 && picker.SelectedIndex < choices.Count ? choices[picker.SelectedIndex] : "")}>  (one of: {shown})");
                     Add(layer, null, value =>
@@ -320,24 +322,24 @@ namespace AndroidHost
                             return $"{pickerName} has no item {value}";
                         picker.SelectedIndex = index;
                         return null;
-                    }, pickerName, picker.Title, lastLabel);
+                    }, pickerName, picker.Title, pickerLabel);
                     return;
                 case DatePicker date:
-                    var dateName = lastLabel ?? "date";
+                    var dateName = LabelOf(date) ?? "date";
                     var dateFormat = string.IsNullOrEmpty(date.Format) ? "d" : date.Format;
                     Line($"{dateName}: <{date.Date.ToString(dateFormat)}>");
                     Add(layer, null, value => Parse(value, dateFormat, out DateTime d) ? Set(() => date.Date = d) : "not a date: " + value, dateName);
                     return;
                 case TimePicker time:
-                    var timeName = lastLabel ?? "time";
+                    var timeName = LabelOf(time) ?? "time";
                     Line($"{timeName}: <{time.Time}>");
                     Add(layer, null, value => TimeSpan.TryParse(value, out var t) ? Set(() => time.Time = t) : "not a time: " + value, timeName);
                     return;
                 case Stepper stepper:
-                    Number(layer, stepper.Value, v => stepper.Value = v);
+                    Number(layer, stepper, stepper.Value, v => stepper.Value = v);
                     return;
                 case Slider slider:
-                    Number(layer, slider.Value, v => slider.Value = v);
+                    Number(layer, slider, slider.Value, v => slider.Value = v);
                     return;
                 case Image image when tappable != null:
                     var file = (image.Source as FileImageSource)?.File ?? "image";
@@ -346,7 +348,7 @@ namespace AndroidHost
                     Add(layer, () => Enabled(owner.IsEnabled, file) ?? Do(() => SendTapped(owner)), null, file);
                     return;
                 case Xamarin.Plugin.Calendar.Controls.Calendar calendar:
-                    var calendarName = lastLabel ?? "calendar";
+                    var calendarName = LabelOf(calendar) ?? "calendar";
                     Line($"{calendarName}: <{calendar.SelectedDate:d}>  (a day from {calendar.MinimumDate:d} to {calendar.MaximumDate:d})");
                     Add(layer, null, value => Parse(value, "d", out DateTime day) ? Set(() => calendar.TapDay(day)) : "not a date: " + value, calendarName, "calendar");
                     return;
@@ -402,20 +404,36 @@ namespace AndroidHost
                     section = null;
                     return;
             }
-            // In a grid a field takes the label beside it in its row, else the one above it in its column (in a list's
-            // row, else the list's column heading above it), else the label met before the grid.
+            // In a grid a field takes the label beside it in its row, else the one above it in its column, else the
+            // label met before the grid.
             var grid = element as Grid;
             var outer = lastLabel;
-            var heading = grid != null ? columns : null;
-            if (grid != null || element is Layout && !(element is ContentView))
-                columns = null;
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
                 if (grid != null && child is View cell)
-                    lastLabel = Beside(grid, cell) ?? (heading != null && heading.ColumnDefinitions.Count == grid.ColumnDefinitions.Count
-                        ? Caption(heading.Children.FirstOrDefault(h => h.IsVisible && Grid.GetColumn(h) == Grid.GetColumn(cell))) : outer);
+                    lastLabel = Beside(grid, cell) ?? outer;
                 Visit(child, layer, tappable);
             }
+        }
+
+        /// <summary>A control's label: in a list's row under column headings, the heading over it; else the label met last.</summary>
+        string LabelOf(View control)
+        {
+            if (columns == null || control.Width <= 0)
+                return lastLabel;
+            var middle = Left(control) + control.Width / 2;
+            return columns.Children.Where(h => h.IsVisible && h.Width > 0 && Left(h) <= middle && middle < Left(h) + h.Width).Select(Caption).LastOrDefault(c => c != null)
+                ?? lastLabel;
+        }
+
+        /// <summary>Where a view stands from the left of the screen.</summary>
+        static double Left(Element element)
+        {
+            double x = 0;
+            for (; element != null; element = element.Parent)
+                if (element is VisualElement visual)
+                    x += visual.X;
+            return x;
         }
 
         /// <summary>The caption of the nearest view on the left of a grid's cell, on its rows; else of the nearest above it, on its columns.</summary>
@@ -687,7 +705,8 @@ namespace AndroidHost
         /// <summary>A row made of a view: one line of its texts; what it holds can be touched, and the rest of it taps the row.</summary>
         void RowOf(List<Target> layer, View view, Func<string> tap, bool enabled = true, string note = "")
         {
-            var inner = new Screen { lastLabel = lastLabel, section = section, columns = headings };
+            // Under column headings a row's controls are named by them and its own labels, not by the headings' last.
+            var inner = headings != null && headings.Width > 0 ? new Screen { section = section, columns = headings } : new Screen { lastLabel = lastLabel, section = section };
             var first = layer.Count;
             inner.Visit(view, layer, null);
             busy |= inner.busy;
@@ -729,7 +748,7 @@ namespace AndroidHost
 
         void Field(List<Target> layer, InputView input, string placeholder, string value, bool password, Action complete)
         {
-            var label = lastLabel;
+            var label = LabelOf(input);
             var shown = password && !string.IsNullOrEmpty(value) ? new string('*', value.Length) : value;
             Line($"{placeholder ?? label ?? "field"}: \"{shown}\"" + (input.IsEnabled && !input.IsReadOnly ? "" : " (read only)"));
             Add(layer, null, typed =>
@@ -747,14 +766,14 @@ namespace AndroidHost
 
         void Toggle(List<Target> layer, View view, bool on, Action flip)
         {
-            var label = lastLabel ?? "switch";
+            var label = LabelOf(view) ?? "switch";
             Line($"{label}: [{(on ? "on" : "off")}]");
             Add(layer, () => Enabled(view.IsEnabled, label) ?? Do(flip), null, label);
         }
 
-        void Number(List<Target> layer, double value, Action<double> set)
+        void Number(List<Target> layer, View view, double value, Action<double> set)
         {
-            var label = lastLabel ?? "value";
+            var label = LabelOf(view) ?? "value";
             Line($"{label}: <{value}>");
             Add(layer, null, typed => double.TryParse(typed, NumberStyles.Float, CultureInfo.CurrentCulture, out var v) || double.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
                 ? Set(() => set(v)) : "not a number: " + typed, label);
