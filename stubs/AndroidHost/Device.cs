@@ -3,11 +3,15 @@
 // DATA/cache; shared preferences in DATA/shared_prefs), makes this thread the main looper, creates the activity
 // and lets it create, start and resume itself; then it shows the screen as text after every touch and reads
 // the touches from standard input, one per line:
-//   tap TEXT          a button, toolbar item, menu entry, list row or tappable label whose text is TEXT (an
-//                     entry of the closed drawer too: the drawer opens and the entry is tapped)
+//   tap TEXT          a button, toolbar item, menu entry, list row or group header, or tappable label whose
+//                     text is TEXT (an entry of the closed drawer too: the drawer opens and the entry is tapped;
+//                     what a list's row holds also after the row's first text: tap "CAFM25 switch")
 //   type LABEL TEXT   put TEXT into the field whose placeholder or label is LABEL, then complete it
 //                     (LABEL may be quoted: type "Codice agente" 5; under a section heading it may be
-//                     preceded by the section's title: type "Connessione WAN Indirizzo server" 127.0.0.1)
+//                     preceded by the section's title: type "Connessione WAN Indirizzo server" 127.0.0.1).
+//                     A field's label is the one beside it, else the one above it (in a list's row under
+//                     column headings, the heading above it); a date is typed as the screen shows it, or as
+//                     2026-12-01
 //   back              the hardware back button (the activity's OnBackPressed)
 //   quit              the activity stops and the program ends (so does the end of the input)
 // An empty line shows the screen again.

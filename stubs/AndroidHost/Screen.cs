@@ -1,8 +1,9 @@
 // The device's screen as text: what is on it (the page title, toolbar, the closed drawer's entries, the visible
 // labels, fields, buttons, switches, pickers, list rows with their context actions, the current card or carousel
 // item, a chart's points, a map's pins, a calendar, a drawing area; then open popups, toasts and dialogs above the
-// page) and what can be touched on it. A screen is taken on the main thread, and a touch acts on the screen it
-// was taken from.
+// page) and what can be touched on it. A screen is taken on the main thread, after it is laid out as Android's
+// renderers would (the device's screen size, a list's rows at its width), and a touch acts on the screen it was
+// taken from.
 using System;
 using System.Collections;
 using System.Collections.Generic;
