@@ -2,15 +2,12 @@ namespace LorleTec.Reports
 {
     class GroupFooter : Section
     {
-        protected Group group;
-
         /// <summary>
         /// Printed after the last record of its group, with that record current.
         /// </summary>
         public GroupFooter(Report report, Group group)
             : base(report)
         {
-            this.group = group;
         }
     }
 }

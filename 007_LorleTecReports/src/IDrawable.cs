@@ -5,7 +5,6 @@ namespace LorleTec.Reports
     /// </summary>
     public interface IDrawable
     {
-        DrawableOmit Omit { get; set; }
         bool IsVisible(IStorage storage);
         bool Render(IRender engine, IStorage storage);
     }

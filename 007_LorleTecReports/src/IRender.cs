@@ -10,6 +10,5 @@ namespace LorleTec.Reports
         void DrawLine(float width, Color color, Point pt1, Point pt2);
         void DrawRectangle(float width, Color color, Rectangle rect);
         void DrawImage(string filename, Rectangle destrect);
-        void DrawImage(byte[] data, Rectangle destrect);
     }
 }

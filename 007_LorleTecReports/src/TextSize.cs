@@ -5,15 +5,13 @@ namespace LorleTec.Reports
     /// </summary>
     public struct TextSize
     {
-        public static readonly TextSize Empty = new TextSize(0, 0);
+        public static readonly TextSize Empty = new TextSize(0);
 
         public double Width { get; set; }
-        public double Height { get; set; }
 
-        public TextSize(double width, double height)
+        public TextSize(double width)
         {
             Width = width;
-            Height = height;
         }
     }
 }

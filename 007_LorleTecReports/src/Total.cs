@@ -10,13 +10,11 @@ namespace LorleTec.Reports
     /// </summary>
     public class Total : IPersistable
     {
-        protected Report report;
         private string formula = "";
         private int count;
 
         public Total(Report report)
         {
-            this.report = report;
         }
 
         public string Name { get; private set; }

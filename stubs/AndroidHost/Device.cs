@@ -5,7 +5,9 @@
 // the touches from standard input, one per line:
 //   tap TEXT          a button, toolbar item, menu entry, list row or group header, or tappable label whose
 //                     text is TEXT (an entry of the closed drawer too: the drawer opens and the entry is tapped;
-//                     what a list's row holds also after the row's first text: tap "CAFM25 switch")
+//                     what a list's row holds also after the row's first text: tap "CAFM25 switch"); a tappable
+//                     picture or image button by its file, also after the text beside it, so that two alike can
+//                     be told apart: tap "Tutti i raggruppamenti FilterSettings.png"
 //   type LABEL TEXT   put TEXT into the field whose placeholder or label is LABEL, then complete it
 //                     (LABEL may be quoted: type "Codice agente" 5; under a section heading it may be
 //                     preceded by the section's title: type "Connessione WAN Indirizzo server" 127.0.0.1).
@@ -16,6 +18,7 @@
 //   quit              the activity stops and the program ends (so does the end of the input)
 // An empty line shows the screen again.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -56,6 +59,7 @@ namespace AndroidHost
             foreach (var xdg in new[] { "XDG_DATA_HOME", "XDG_CONFIG_HOME", "XDG_CACHE_HOME" })
                 System.Environment.SetEnvironmentVariable(xdg, null);
             Console.OutputEncoding = Encoding.UTF8;
+            Italian();
 
             timersAtRest = Timer.ActiveCount;
             new Android.App.Application(packageName, data);
@@ -75,6 +79,18 @@ namespace AndroidHost
                 Console.Error.WriteLine(ex);
                 return 1;
             }
+        }
+
+        /// <summary>
+        /// The device's locale is Italian, as on the devices the app is made for: like Xamarin.Android, which gives
+        /// the process the device's locale, the host sets the culture of every thread (numbers, dates), whatever the
+        /// machine's own locale is. .NET takes the culture's data from ICU, not from the machine's locales.
+        /// </summary>
+        static void Italian()
+        {
+            var italian = CultureInfo.GetCultureInfo("it-IT");
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = italian;
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = italian;
         }
 
         void Drive()

@@ -131,13 +131,7 @@ namespace AndroidHost
                 text.AppendLine("=== popup ===");
                 Cover(popup);
             }
-            var dialogs = Acr.UserDialogs.UserDialogs.Instance;
-            if (dialogs.LoadingTitle != null)
-            {
-                busy = true;
-                text.AppendLine($"(loading {dialogs.LoadingTitle})".Replace(" )", ")"));
-            }
-            var toasts = Xamarin.CommunityToolkit.Extensions.ToastExtensions.ShownToasts.Select(t => t.MessageOptions?.Message).Append(dialogs.ErrorMessage);
+            var toasts = Xamarin.CommunityToolkit.Extensions.ToastExtensions.ShownToasts.Select(t => t.MessageOptions?.Message);
             foreach (var toast in toasts.Where(t => t != null))
                 text.AppendLine("toast: " + toast);
 
@@ -286,14 +280,15 @@ namespace AndroidHost
                     }
                     return;
                 case Button button:
-                    var buttonName = string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File ?? "button" : button.Text;
+                    var buttonName = string.IsNullOrEmpty(button.Text) ? FileOf(button.ImageSource) ?? "button" : button.Text;
                     Line(Bracket(buttonName, button.IsEnabled));
-                    Add(layer, () => Enabled(button.IsEnabled, buttonName) ?? Do(button.SendClicked), null, buttonName);
+                    Add(layer, () => Enabled(button.IsEnabled, buttonName) ?? Do(button.SendClicked), null,
+                        string.IsNullOrEmpty(button.Text) ? Pictured(button, buttonName) : new[] { buttonName });
                     return;
                 case ImageButton imageButton:
-                    var name = (imageButton.Source as FileImageSource)?.File ?? "image";
+                    var name = FileOf(imageButton.Source) ?? "image";
                     Line(Bracket(name, imageButton.IsEnabled));
-                    Add(layer, () => Enabled(imageButton.IsEnabled, name) ?? Do(imageButton.SendClicked), null, name);
+                    Add(layer, () => Enabled(imageButton.IsEnabled, name) ?? Do(imageButton.SendClicked), null, Pictured(imageButton, name));
                     return;
                 case SearchBar search:
                     Field(layer, search, search.Placeholder, search.Text, false, () => search.OnSearchButtonPressed());
@@ -343,10 +338,10 @@ namespace AndroidHost
                     Number(layer, slider, slider.Value, v => slider.Value = v);
                     return;
                 case Image image when tappable != null:
-                    var file = (image.Source as FileImageSource)?.File ?? "image";
-                    var owner = tappable;
-                    Line(Bracket(file, owner.IsEnabled));
-                    Add(layer, () => Enabled(owner.IsEnabled, file) ?? Do(() => SendTapped(owner)), null, file);
+                    Picture(layer, image, image.Source, tappable);
+                    return;
+                case FFImageLoading.Forms.CachedImage cached when tappable != null:
+                    Picture(layer, cached, cached.Source, tappable);
                     return;
                 case Xamarin.Plugin.Calendar.Controls.Calendar calendar:
                     var calendarName = LabelOf(calendar) ?? "calendar";
@@ -763,6 +758,60 @@ namespace AndroidHost
                 controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
                 return null;
             }, placeholder, label);
+        }
+
+        /// <summary>A picture that takes a tap (an Image, or FFImageLoading's CachedImage): named by its file.</summary>
+        void Picture(List<Target> layer, View picture, ImageSource source, View owner)
+        {
+            var file = FileOf(source) ?? "image";
+            Line(Bracket(file, owner.IsEnabled));
+            Add(layer, () => Enabled(owner.IsEnabled, file) ?? Do(() => SendTapped(owner)), null, Pictured(picture, file));
+        }
+
+        /// <summary>A picture's file, without the folder (a catalogue's picture lies in the data folder).</summary>
+        static string FileOf(ImageSource source) =>
+            source is FileImageSource picture && !string.IsNullOrEmpty(picture.File) ? System.IO.Path.GetFileName(picture.File) : null;
+
+        /// <summary>
+        /// A picture's names: its file, and the text beside it followed by its file, so that two alike on one screen
+        /// can be told apart (tap "Tutti i raggruppamenti FilterSettings.png").
+        /// </summary>
+        static string[] Pictured(View picture, string file)
+        {
+            var beside = TextBeside(picture);
+            return beside == null ? new[] { file } : new[] { file, beside + " " + file };
+        }
+
+        /// <summary>
+        /// The text beside a view: the first label of the nearest view before it, among the views it stands with, that
+        /// shows one, else after it; a view alone in its frame stands where its frame does.
+        /// </summary>
+        static string TextBeside(View view)
+        {
+            for (; view.Parent is Layout holder; view = holder)
+            {
+                var others = ((IElementController)holder).LogicalChildren.OfType<View>().Where(v => v.IsVisible).ToList();
+                var at = others.IndexOf(view);
+                var beside = others.Take(at).Reverse().Concat(others.Skip(at + 1)).Select(FirstText).FirstOrDefault(t => t != null);
+                if (beside != null || others.Count > 1)
+                    return beside;
+            }
+            return null;
+        }
+
+        /// <summary>The first line of the first visible label in a view.</summary>
+        static string FirstText(View view)
+        {
+            switch (view)
+            {
+                case Label label when label.IsVisible:
+                    var caption = label.FormattedText?.ToString() ?? label.Text;
+                    return string.IsNullOrWhiteSpace(caption) ? null : caption.Split('\n')[0].Trim();
+                case Layout layout when layout.IsVisible:
+                    return ((IElementController)layout).LogicalChildren.OfType<View>().Select(FirstText).FirstOrDefault(t => t != null);
+                default:
+                    return null;
+            }
         }
 
         void Toggle(List<Target> layer, View view, bool on, Action flip)

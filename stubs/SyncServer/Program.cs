@@ -3,6 +3,7 @@
 // refuses: sync-open says licensed false with no modules.
 //   dotnet run --project stubs/SyncServer -- PORT [DATA_FOLDER]
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 
@@ -17,6 +18,8 @@ namespace SyncServer
                 Console.Error.WriteLine("usage: SyncServer PORT [DATA_FOLDER]");
                 return 2;
             }
+            // The company is an Italian one, as its devices: numbers in the replies are written as they read them.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("it-IT");
             string folder = args.Length > 1 ? args[1] : Path.Combine(Directory.GetCurrentDirectory(), "syncserver-data");
             using (var server = new Server(folder))
             {

@@ -158,7 +158,7 @@ public class DocumentTests
         Assert.Contains("ZUCC05", text);
         Assert.Matches(@"IVA % 22\s+imponibile", text);
         Assert.Matches(@"IVA % 10\s+imponibile", text);
-        Assert.Contains($"Totale EUR {doc.Totale.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)}", text);
+        Assert.Contains($"Totale EUR {doc.Totale:0.00}", text);
     }
 
     [Fact]

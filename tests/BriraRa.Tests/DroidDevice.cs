@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Runtime.CompilerServices;
 using Android.OS;
 
 namespace BriraRa.Tests;
@@ -7,6 +9,15 @@ namespace BriraRa.Tests;
 /// </summary>
 static class DroidDevice
 {
+    /// <summary>The device's locale is Italian, as the host makes it: every test runs in it, whatever the machine's is.</summary>
+    [ModuleInitializer]
+    internal static void Italian()
+    {
+        var italian = CultureInfo.GetCultureInfo("it-IT");
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = italian;
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = italian;
+    }
+
     static readonly Lazy<string> data = new(() =>
     {
         var folder = Directory.CreateTempSubdirectory("brirara-device").FullName;

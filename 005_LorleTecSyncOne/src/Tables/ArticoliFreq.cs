@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Android.Content;
+using Android.Runtime;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data.Virtual;

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Android.Content;
+using Android.Runtime;
 using LorleTec.Internal.Core.Data;
 using LorleTec.Sync.Common;
 using LorleTec.Internal.Core.Data.Virtual;

@@ -1,7 +1,7 @@
 namespace BriraRa.Constants
 {
     /// <summary>
-    /// Kind of reordering proposal; only the disabled state is named by the code.
+    /// Kind of reordering proposal.
     /// </summary>
     public enum OpzRiordTipo
     {

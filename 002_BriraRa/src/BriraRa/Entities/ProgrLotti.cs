@@ -1,7 +1,7 @@
 using One.Common.Entities;
 using One.Core.Data;
-using BriraRa.Repositories;
 using One.Repositories;
+using BriraRa.Repositories;
 using System;
 
 namespace BriraRa.Entities

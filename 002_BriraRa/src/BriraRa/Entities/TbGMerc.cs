@@ -21,10 +21,5 @@ namespace BriraRa.Entities
 
         [DataProperty]
         public string Des { get; set; }
-
-        public override string ToString()
-        {
-            return Des;
-        }
     }
 }

@@ -10,13 +10,11 @@ namespace BriraRa.Forms
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CrmScheduleEventEditPage : ContentPage
     {
-        private CrmScheduleEventEditPageViewModel viewModel;
-
         internal CrmScheduleEventEditPage(CrmScheduleEventEditPageViewModel viewModel)
         {
             InitializeComponent();
 
-            BindingContext = this.viewModel = viewModel;
+            BindingContext = viewModel;
 
             // A read-only activity offers no save, and one not stored yet no delete.
             if (!viewModel.CanEdit)

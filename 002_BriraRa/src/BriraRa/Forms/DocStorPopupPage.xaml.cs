@@ -4,6 +4,7 @@ using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using Sync;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -52,7 +52,7 @@ namespace BriraRa.Forms
                 await Task.Delay(100);
                 await cell.View.FadeTo(1, 150);
                 // The fade plays on every tap, but the calendar opens only when the edit-date
-                // option is not DontEdit.
+                // option is not Disabilitata.
                 if (Application.Current.Options.EditDataDoc != BriraRa.Constants.EditField.Disabilitata)
                 {
                     BriraRa.Forms.Views.PopupCalendarPage popupCalendar = new BriraRa.Forms.Views.PopupCalendarPage(headerViewModel.DocViewModel.Doc.Data);

@@ -5,7 +5,5 @@ namespace BriraRa.Zebra
     /// </summary>
     public interface ISpooler
     {
-        void OpenConnection();
-        void SendData(byte[] buffer);
     }
 }

@@ -11,8 +11,6 @@ namespace One.Repositories
     {
         public OneStorage(DataProvider provider, string filename) : base(provider, filename) { }
 
-        public OneStorage(DataProvider provider, string filename, string temppath) : base(provider, filename, temppath) { }
-
         public short CodAz { get; set; }
     }
 }

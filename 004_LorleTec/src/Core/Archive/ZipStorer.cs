@@ -18,9 +18,6 @@ namespace LorleTec.Core.Archive
         public class ZipFileEntry
         {
             public string FilenameInZip;
-            public string Comment;
-            public long FileSize;
-            public DateTime ModifyTime;
         }
 
         private static readonly Encoding NamesEncoding;
@@ -59,7 +56,7 @@ namespace LorleTec.Core.Archive
 
         public List<ZipFileEntry> ReadCentralDir()
         {
-            return archive.Entries.Select(e => new ZipFileEntry { FilenameInZip = e.FullName, Comment = e.Comment, FileSize = e.Length, ModifyTime = e.LastWriteTime.DateTime }).ToList();
+            return archive.Entries.Select(e => new ZipFileEntry { FilenameInZip = e.FullName }).ToList();
         }
 
         public void ExtractFile(ZipFileEntry entry, string filename)

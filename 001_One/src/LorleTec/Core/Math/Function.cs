@@ -8,8 +8,7 @@ namespace LorleTec.Core.Math
     /// Infix formula evaluator. Parse splits the text into symbols, Infix2Postfix puts them in
     /// postfix order and EvaluatePostfix computes the result from the values set in Variables.
     /// Numbers use the dot as decimal separator; text goes between single or double quotes.
-    /// Operators: + - * / % ^, the comparisons = == &lt;&gt; != &lt; &gt; &lt;= &gt;= (1 or 0), unary + and -;
-    /// name(arg, ...) calls DefaultFunctionEvaluation.
+    /// Operators: + - * / % ^, the comparisons = == &lt;&gt; != &lt; &gt; &lt;= &gt;= (1 or 0), unary + and -.
     /// </summary>
     public class Function
     {
@@ -22,11 +21,6 @@ namespace LorleTec.Core.Math
         /// m_name for text) and assigns the list back before EvaluatePostfix.
         /// </summary>
         public List<Symbol> Variables { get; set; } = new List<Symbol>();
-
-        /// <summary>
-        /// Evaluates the functions named in the formula.
-        /// </summary>
-        public EvaluateFunctionDelegate DefaultFunctionEvaluation { get; set; }
 
         public Symbol Result { get; private set; }
 
@@ -60,19 +54,8 @@ namespace LorleTec.Core.Math
                     int start = i;
                     while (i < expression.Length && (char.IsLetterOrDigit(expression[i]) || expression[i] == '_' || expression[i] == '.'))
                         i++;
-                    string name = expression.Substring(start, i - start);
-                    int next = i;
-                    while (next < expression.Length && char.IsWhiteSpace(expression[next]))
-                        next++;
-                    if (next < expression.Length && expression[next] == '(')
-                    {
-                        Add(name, Type.Function, 0);
-                    }
-                    else
-                    {
-                        Add(name, Type.Variable, 0);
-                        Variables.Add(infix[infix.Count - 1]);
-                    }
+                    Add(expression.Substring(start, i - start), Type.Variable, 0);
+                    Variables.Add(infix[infix.Count - 1]);
                 }
                 else if (c == '\'' || c == '"')
                 {
@@ -88,11 +71,6 @@ namespace LorleTec.Core.Math
                     Add(c.ToString(), Type.Bracket, 0);
                     i++;
                 }
-                else if (c == ',')
-                {
-                    Add(",", Type.Comma, 0);
-                    i++;
-                }
                 else
                 {
                     string op = i + 1 < expression.Length ? expression.Substring(i, 2) : "";
@@ -100,7 +78,7 @@ namespace LorleTec.Core.Math
                         op = c.ToString();
                     if ("+-*/%^=<>".IndexOf(op[0]) < 0 && op != "!=")
                         throw new FormatException(string.Format("Carattere '{0}' non valido nella formula '{1}'", c, expression));
-                    // A sign is unary at the start, after an operator, an open bracket or a comma.
+                    // A sign is unary at the start, after an operator or an open bracket.
                     bool unary = (op == "+" || op == "-") && (infix.Count == 0 || IsOperatorOrOpen(infix[infix.Count - 1]));
                     Add(op, unary ? Type.UnaryOperator : Type.Operator, 0);
                     i += op.Length;
@@ -110,14 +88,12 @@ namespace LorleTec.Core.Math
 
         /// <summary>
         /// Shunting-yard: operands keep their order, so the n-th variable of the postfix list is the
-        /// n-th of Variables. A function symbol carries its argument count in m_value.
+        /// n-th of Variables.
         /// </summary>
         public void Infix2Postfix()
         {
             postfix = new List<Symbol>();
             Stack<Symbol> ops = new Stack<Symbol>();
-            Stack<int> args = new Stack<int>();
-            Symbol prev = new Symbol() { m_type = Type.Empty };
             foreach (Symbol s in infix)
             {
                 switch (s.m_type)
@@ -125,9 +101,6 @@ namespace LorleTec.Core.Math
                     case Type.Value:
                     case Type.Variable:
                         postfix.Add(s);
-                        break;
-                    case Type.Function:
-                        ops.Push(s);
                         break;
                     case Type.UnaryOperator:
                         ops.Push(s);
@@ -138,34 +111,18 @@ namespace LorleTec.Core.Math
                             postfix.Add(ops.Pop());
                         ops.Push(s);
                         break;
-                    case Type.Comma:
-                        PopUntilOpenBracket(ops);
-                        if (args.Count == 0)
-                            throw new FormatException("Virgola fuori da una funzione");
-                        args.Push(args.Pop() + 1);
-                        break;
                     case Type.Bracket:
                         if (s.m_name == "(")
                         {
                             ops.Push(s);
-                            if (prev.m_type == Type.Function)
-                                args.Push(1);
                         }
                         else
                         {
                             PopUntilOpenBracket(ops);
                             ops.Pop();
-                            if (ops.Count > 0 && ops.Peek().m_type == Type.Function)
-                            {
-                                Symbol f = ops.Pop();
-                                int n = args.Pop();
-                                f.m_value = prev.m_type == Type.Bracket && prev.m_name == "(" ? 0 : n;
-                                postfix.Add(f);
-                            }
                         }
                         break;
                 }
-                prev = s;
             }
             while (ops.Count > 0)
             {
@@ -199,17 +156,6 @@ namespace LorleTec.Core.Math
                         Symbol left = Pop(stack);
                         stack.Push(Apply(s.m_name, left, right));
                         break;
-                    case Type.Function:
-                        if (DefaultFunctionEvaluation == null)
-                            throw new InvalidOperationException(string.Format("Funzione '{0}' non definita", s.m_name));
-                        object[] values = new object[(int)s.m_value];
-                        for (int i = values.Length - 1; i >= 0; i--)
-                        {
-                            Symbol v = Pop(stack);
-                            values[i] = v.isStringValue ? v.m_name : (object)v.m_value;
-                        }
-                        stack.Push(DefaultFunctionEvaluation(s.m_name, values));
-                        break;
                 }
             }
             if (stack.Count != 1)
@@ -226,7 +172,7 @@ namespace LorleTec.Core.Math
 
         private static bool IsOperatorOrOpen(Symbol s)
         {
-            return s.m_type == Type.Operator || s.m_type == Type.UnaryOperator || s.m_type == Type.Comma || (s.m_type == Type.Bracket && s.m_name == "(");
+            return s.m_type == Type.Operator || s.m_type == Type.UnaryOperator || (s.m_type == Type.Bracket && s.m_name == "(");
         }
 
         private static int Precedence(Symbol s)

@@ -30,8 +30,6 @@ namespace LorleTec.Core.Utils
 
 		public string Description { get; private set; }
 
-		public override string ToString() => Description;
-
 		/// <summary>
 		/// One item for each member of the enum, in declaration order: the value converted to T
 		/// and the member's description.

@@ -3,13 +3,10 @@ using System;
 namespace One.Core.Data
 {
     /// <summary>
-    /// Base of the errors raised while reading or writing an entity; Entity may be null when only
-    /// the type is known.
+    /// Base of the errors raised while reading or writing an entity.
     /// </summary>
     public class EntityException : Exception
     {
-        public Entity Entity { get; private set; }
-
         public EntityException(Entity entity, string message) : this(entity, message, null)
         {
         }
@@ -17,7 +14,6 @@ namespace One.Core.Data
         public EntityException(Entity entity, string message, Exception innerException)
             : base(message, innerException)
         {
-            Entity = entity;
         }
     }
 
@@ -35,10 +31,6 @@ namespace One.Core.Data
 
     public class DeleteEntityException : EntityException
     {
-        public DeleteEntityException(Entity entity) : this(entity, null)
-        {
-        }
-
         public DeleteEntityException(Entity entity, Exception innerException)
             : base(entity, string.Format("Errore nella cancellazione dell'entity {0}", entity), innerException)
         {

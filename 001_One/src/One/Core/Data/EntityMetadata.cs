@@ -78,7 +78,7 @@ namespace One.Core.Data
                 }
                 else if (attributes.FirstOrDefault() is DataPropertyAttribute data && CurrentSchemaRevision >= data.FromSchemaVersion)
                 {
-                    Fields.Add(new FieldMetadata { FieldName = data.FieldName ?? property.Name, PropertyInfo = property, FromSchemaVersion = data.FromSchemaVersion });
+                    Fields.Add(new FieldMetadata { FieldName = data.FieldName ?? property.Name, PropertyInfo = property });
                     if (data.IsCompanyField)
                         CompanyKeyProperty = property;
                 }

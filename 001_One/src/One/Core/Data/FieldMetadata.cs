@@ -39,23 +39,11 @@ namespace One.Core.Data
 
         public PropertyInfo PropertyInfo { get; set; }
 
-        public int FromSchemaVersion { get; set; }
-
-        public object GetValue(object target)
-        {
-            return PropertyInfo.GetValue(target);
-        }
-
         public void SetValue(object target, object value)
         {
             if (setter == null)
                 setter = PropertySetOptimizerFactory(PropertyInfo);
             setter(target, value);
-        }
-
-        public override string ToString()
-        {
-            return FieldName;
         }
     }
 }

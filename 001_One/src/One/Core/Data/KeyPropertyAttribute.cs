@@ -9,8 +9,5 @@ namespace One.Core.Data
     [AttributeUsage(AttributeTargets.Property)]
     public class KeyPropertyAttribute : DataPropertyAttribute
     {
-        public KeyPropertyAttribute() { }
-
-        public KeyPropertyAttribute(string fieldName) : base(fieldName) { }
     }
 }

@@ -26,11 +26,6 @@ namespace BriraRa.Forms.Commands
                 : new string[0];
         }
 
-        public override bool CanExecute(ExportReportArgs parameter)
-        {
-            return DependencyService.Get<BriraRa.Services.IPrintService>() != null && base.CanExecute(parameter) && availableReports.Length > 0;
-        }
-
         public override async Task Execute(ExportReportArgs parameter)
         {
             var printService = DependencyService.Get<BriraRa.Services.IPrintService>();

@@ -68,7 +68,7 @@ namespace BriraRa.Forms.Commands
 
         /// <summary>
         /// Subclasses override this to open the editor differently. The default opens it with
-        /// editMode false.
+        /// copyRig false.
         /// </summary>
         protected virtual DocumentRowEditPage CreateDocumentEditPage(DocRig docRig)
         {

@@ -260,7 +260,7 @@ namespace BriraRa.Forms.ViewModels
                     var question = "Eliminare l'attività?";
                     if (await Application.Current.Messages.Query(question, "Elimina", "No", () => { }, null))
                     {
-                        // Delete runs synchronously before the popup is closed and the parent list
+                        // Delete runs synchronously before the page is closed and the parent list
                         // refreshed, so the refresh sees the removal.
                         this.Delete();
                         await navigation.PopAsync();

@@ -17,14 +17,10 @@ namespace BriraRa.Forms.ViewModels
     /// </summary>
     public class FilterTbAgentiViewModel : ViewModel
     {
-        private INavigation navigation;
-
         public event EventHandler FilterChanged;
 
         public FilterTbAgentiViewModel(INavigation navigation)
         {
-            this.navigation = navigation;
-
             var removeCommand = new Command(item =>
             {
                 if (SelectedTbAgenti.Remove((FilterTbAgentiItemViewModel)item))

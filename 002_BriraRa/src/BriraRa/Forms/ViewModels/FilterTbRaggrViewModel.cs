@@ -13,7 +13,7 @@ using Xamarin.Forms;
 namespace BriraRa.Forms.ViewModels
 {
     /// <summary>
-    /// Filter item for one grouping; equal items hold the same grouping.
+    /// Filter item for one grouping.
     /// </summary>
     public class FilterTbRaggrItemViewModel
     {
@@ -26,10 +26,6 @@ namespace BriraRa.Forms.ViewModels
         public TbRaggr TbRaggr { get; private set; }
 
         public Command RemoveCommand { get; private set; }
-
-        public override bool Equals(object obj) => obj is FilterTbRaggrItemViewModel item && item.TbRaggr.Equals(TbRaggr);
-
-        public override int GetHashCode() => TbRaggr.GetHashCode();
     }
 
     /// <summary>
@@ -39,14 +35,11 @@ namespace BriraRa.Forms.ViewModels
     public class FilterTbRaggrViewModel : ViewModel
     {
         private const byte TipoRaggr = 1;
-        private INavigation navigation;
 
         public event EventHandler FilterChanged;
 
         public FilterTbRaggrViewModel(INavigation navigation)
         {
-            this.navigation = navigation;
-
             var removeCommand = new Command(item =>
             {
                 if (SelectedTbRaggr.Remove((FilterTbRaggrItemViewModel)item))

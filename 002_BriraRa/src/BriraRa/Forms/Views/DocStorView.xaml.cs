@@ -1,10 +1,15 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using One.Forms;
 using One.Forms.Converters;
+using Xamarin.Essentials;
 using FFImageLoading.Forms;
+using Rg.Plugins.Popup.Services;
+using BriraRa.Forms;
 using BriraRa.Forms.Converters;
 using BriraRa.Forms.ViewModels;
 

@@ -10,15 +10,12 @@ namespace XLabs.Forms.Controls
     public class GridView : View
     {
         /// <summary>
-        /// Raised on each scroll with the vertical delta; ScrollOffset is the new vertical offset.
+        /// Raised on each scroll with the vertical delta.
         /// </summary>
         public event EventHandler<GridEventArgs<int>> Scrolled;
 
-        public int ScrollOffset { get; private set; }
-
         public void RaiseOnScroll(int delta, int offset)
         {
-            ScrollOffset = offset;
             Scrolled?.Invoke(this, new GridEventArgs<int>(delta));
         }
     }

@@ -1,6 +1,5 @@
 using LorleTec.Core;
 using LorleTec.Core.Extensions;
-using One.Core.Extensions;
 
 namespace LorleTec.Sync.Common.Commands
 {

@@ -18,6 +18,41 @@ namespace LorleTec.Core.Data.DatabaseSchema
 		/// on any table.
 		/// </summary>
 		private static readonly List<string> defaultNoUpdateFields = new List<string> { "Guid", "VerRec", "UidIns", "DataIns" };        
+        /// <summary>
+        /// Primary key fields are added first, so they come first in Columns and in the generated
+        /// INSERT column list.
+        /// </summary>
+        public static TableSchema FromEntity(Type entityType, string name)
+        {
+            TableSchema tableSchema = new TableSchema() { Name = name };
+            EntityMetadata metadata = EntityMetadata.GetMetadata(entityType);
+
+            if (metadata.PrimaryKeyFields.Count > 0)
+            {
+                foreach (FieldMetadata fieldMetadata in metadata.PrimaryKeyFields)
+                {
+                    // Enum properties map through their underlying integer type and nullable
+                    // properties through their inner type; any other unmapped type throws
+                    // NotSupportedException.
+                    Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
+                    IndexColumn indexColumn = new IndexColumn(column);
+
+                    tableSchema.Columns.Add(column);
+                    tableSchema.PrimaryKey.Columns.Add(indexColumn);
+                }
+            }
+
+            // If a key field is also listed in Fields, the second Add throws on the duplicate
+            // name.
+            foreach (FieldMetadata fieldMetadata in metadata.Fields)
+            {
+                Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
+                tableSchema.Columns.Add(column);
+            }
+
+            return tableSchema; 
+
+        }
         public int Version { get; internal set; }
 
         public string Name { get; internal set; }

@@ -99,9 +99,9 @@ namespace BriraRa.Forms.Controls.Schedule
             set => SetValue(SelectedDateProperty, value);
         }
 
-        public TimeSpan StartWorkDayTime { get; set; } = TimeSpan.FromHours(8);
+        public TimeSpan StartWorkDayTime { get; set; }
 
-        public TimeSpan EndWorkDayTime { get; set; } = TimeSpan.FromHours(18);
+        public TimeSpan EndWorkDayTime { get; set; }
 
         public DateTime MinVisibleDate
         {

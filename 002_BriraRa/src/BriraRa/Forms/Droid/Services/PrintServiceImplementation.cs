@@ -132,7 +132,7 @@ namespace BriraRa.Forms.Droid.Services
                     | ((font.Style & FontStyle.Italic) != 0 ? Android.Graphics.TypefaceStyle.Italic : Android.Graphics.TypefaceStyle.Normal);
                 paint.SetTypeface(Android.Graphics.Typeface.Create(font.Name, style));
                 // The text size is in points, so the width is too.
-                return new TextSize(paint.MeasureText(text) * 25.4 / 72, font.Size * 25.4 / 72);
+                return new TextSize(paint.MeasureText(text) * 25.4 / 72);
             }
         }
 

@@ -45,8 +45,8 @@ namespace LorleTec.Core.Net.SocketServer
             }
             catch (SocketException ex)
             {
-                // Callers tell the errors apart by their Windows Sockets numbers (10061 refused ...), which is what
-                // ErrorCode holds on the device; here it would hold the system's own number.
+                // Callers tell the errors apart by the Windows Sockets numbers (10061 refused ...) that ErrorCode holds
+                // on the device.
                 throw new SocketException((int)ex.SocketErrorCode);
             }
         }

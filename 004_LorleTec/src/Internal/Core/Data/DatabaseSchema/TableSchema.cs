@@ -4,6 +4,7 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 	using System.Data;
 	using System.Collections.Generic;
 	using System.Data.Common;
+	using One.Core.Data;
 
 	/// <summary>
 	/// Describes one table, with its columns, primary key and indexes, and builds parameterised
@@ -20,31 +21,41 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 			
 		static readonly List<string> defaultNoUpdateFields = new List<string>(new string[] { "Guid", "VerRec", "UidIns", "DataIns" });
 
-		/// <summary>
-		/// The table an entity maps to: its key fields first (they also form the primary key),
-		/// then its data fields. Enum properties map through their underlying integer type and
-		/// nullable ones through their inner type; any other unmapped type throws
-		/// NotSupportedException.
-		/// </summary>
-		public static TableSchema FromEntity(Type entityType, string name)
-		{
-			TableSchema tableSchema = new TableSchema() { Name = name };
-			One.Core.Data.EntityMetadata metadata = One.Core.Data.EntityMetadata.GetMetadata(entityType);
+        /// <summary>
+        /// Primary key fields are added first, so they come first in Columns and in the generated
+        /// INSERT column list.
+        /// </summary>
+        public static TableSchema FromEntity(Type entityType, string name)
+        {
+            TableSchema tableSchema = new TableSchema() { Name = name };
+            EntityMetadata metadata = EntityMetadata.GetMetadata(entityType);
 
-			foreach (One.Core.Data.FieldMetadata fieldMetadata in metadata.PrimaryKeyFields)
-			{
-				Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
-				tableSchema.Columns.Add(column);
-				tableSchema.PrimaryKey.Columns.Add(new IndexColumn(column));
-			}
+            if (metadata.PrimaryKeyFields.Count > 0)
+            {
+                foreach (FieldMetadata fieldMetadata in metadata.PrimaryKeyFields)
+                {
+                    // Enum properties map through their underlying integer type and nullable
+                    // properties through their inner type; any other unmapped type throws
+                    // NotSupportedException.
+                    Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
+                    IndexColumn indexColumn = new IndexColumn(column);
 
-			foreach (One.Core.Data.FieldMetadata fieldMetadata in metadata.Fields)
-			{
-				tableSchema.Columns.Add(new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType)));
-			}
+                    tableSchema.Columns.Add(column);
+                    tableSchema.PrimaryKey.Columns.Add(indexColumn);
+                }
+            }
 
-			return tableSchema;
-		}
+            // If a key field is also listed in Fields, the second Add throws on the duplicate
+            // name.
+            foreach (FieldMetadata fieldMetadata in metadata.Fields)
+            {
+                Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
+                tableSchema.Columns.Add(column);
+            }
+
+            return tableSchema; 
+
+        }
 
 		internal TableSchema ()
 		{
