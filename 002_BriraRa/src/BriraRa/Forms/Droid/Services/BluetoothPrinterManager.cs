@@ -1,61 +1,67 @@
-// Stand-in for the Zebra printer's Bluetooth link (the device's paired printers and their serial port): the
-// device has one paired Zebra printer, and what is sent to it is appended to the file zebra.prn of the
-// device's Documents folder.
 using System;
-using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using Android.Bluetooth;
 using BriraRa.Zebra;
 
 namespace BriraRa.Forms.Droid.Services
 {
+    /// <summary>
+    /// The printers paired with the device over Bluetooth; a spooler talks to one of them through the
+    /// serial port profile.
+    /// </summary>
     class BluetoothPrinterManager : PrinterManager
     {
         public override Task<PrinterInfo[]> DiscoverPrinters()
         {
-            return Task.FromResult(new[] { new PrinterInfo("00:07:4D:00:00:01") { Description = "Zebra" } });
+            var adapter = BluetoothAdapter.DefaultAdapter;
+            if (adapter == null || !adapter.IsEnabled)
+                return Task.FromResult(new PrinterInfo[0]);
+            return Task.FromResult(adapter.BondedDevices.Select(d => new PrinterInfo(d.Address) { Description = d.Name }).ToArray());
         }
 
         public override Task<Spooler> CreateSpooler(PrinterInfo printerId)
         {
-            return Task.FromResult<Spooler>(new BluetoothSpooler(printerId));
+            var device = BluetoothAdapter.DefaultAdapter.BondedDevices.First(d => d.Address == printerId.Id);
+            return Task.FromResult<Spooler>(new BluetoothSpooler(device));
         }
     }
 
     class BluetoothSpooler : Spooler
     {
-        PrinterInfo printer;
-        Stream stream;
-        long sent;
+        static readonly Java.Util.UUID SerialPortProfile = Java.Util.UUID.FromString("00001101-0000-1000-8000-00805F9B34FB");
 
-        public BluetoothSpooler(PrinterInfo printer)
+        BluetoothDevice device;
+        BluetoothSocket socket;
+
+        public BluetoothSpooler(BluetoothDevice device)
         {
-            this.printer = printer;
+            this.device = device;
         }
 
         public override void OpenConnection()
         {
             if (disposed)
                 throw new ObjectDisposedException("BluetoothSpooler");
-            string folder = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments).AbsolutePath;
-            Directory.CreateDirectory(folder);
-            stream = stream ?? new FileStream(Path.Combine(folder, "zebra.prn"), FileMode.Append);
+            if (socket == null)
+            {
+                socket = device.CreateRfcommSocketToServiceRecord(SerialPortProfile);
+                socket.Connect();
+            }
         }
 
         public override void SendData(byte[] buffer)
         {
             if (disposed)
                 throw new ObjectDisposedException("BluetoothSpooler");
-            stream.Write(buffer, 0, buffer.Length);
-            sent += buffer.Length;
+            socket.OutputStream.Write(buffer, 0, buffer.Length);
+            socket.OutputStream.Flush();
         }
 
         protected override void Dispose(bool disposing)
         {
-            if (!disposed && stream != null)
-            {
-                stream.Dispose();
-                Console.WriteLine($"[device] sent {sent} bytes to {printer} over Bluetooth");
-            }
+            if (!disposed)
+                socket?.Close();
             base.Dispose(disposing);
         }
     }
