@@ -35,9 +35,6 @@ namespace LorleTec.Sync.One.Commands
             }
         }
 
-        /// <summary>
-        /// Init rows carry their own Guid and VerRec; the others name their record in the Sync* columns.
-        /// </summary>
         private void ElabTransact(List<ReconcileDocs.DataRowIndex> transactRows)
         {
             foreach (ReconcileDocs.DataRowIndex dataRowIndex in transactRows)
@@ -46,21 +43,7 @@ namespace LorleTec.Sync.One.Commands
 
                 var row = dataRowIndex.Row;
                 var oper = row.Field<byte>("SyncOper");
-                Guid guid;
-                long? verRec;
-                long? precVerRec;
-                if (oper == (byte)ReconcileDataOperation.Init)
-                {
-                    guid = row.Field<Guid>("Guid");
-                    verRec = row.Field<long?>("VerRec");
-                    precVerRec = verRec;
-                }
-                else
-                {
-                    guid = row.Field<Guid>("SyncGuidRec");
-                    verRec = row.Field<long?>("SyncVerRec");
-                    precVerRec = row.Field<long?>("SyncPrecVerRec");
-                }
+                GetRowVersions(row, oper, out Guid guid, out long? verRec, out long? precVerRec);
 
                 var dataSelect = tableFile.DataHolder.DataSelects[dataRowIndex.TableName];
                 var context = new ReconcileRowContext(dataSelect, dataRowIndex.Columns, row, guid, precVerRec, verRec);

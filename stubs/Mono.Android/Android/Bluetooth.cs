@@ -42,8 +42,6 @@ namespace Android.Bluetooth
             this.device = device;
         }
 
-        public bool IsConnected => stream != null;
-
         public Stream OutputStream => stream ?? throw new Java.IO.IOException("socket not connected");
 
         public void Connect()

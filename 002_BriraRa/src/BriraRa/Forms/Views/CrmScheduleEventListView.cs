@@ -14,31 +14,14 @@ namespace BriraRa.Forms.Views
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CrmScheduleEventListView), null,
             propertyChanged: (bindable, oldValue, newValue) => ((CrmScheduleEventListView)bindable).listViewEvents.ItemsSource = (IEnumerable)newValue);
 
-        private readonly ListView listViewEvents;
+        private readonly ScheduleEventList listViewEvents;
 
         public event EventHandler<ScheduleEventTappedEventArgs> ScheduleEventTapped;
 
         public CrmScheduleEventListView()
         {
-            listViewEvents = new ListView
-            {
-                IsGroupingEnabled = true,
-                GroupDisplayBinding = new Binding("Text"),
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    var cell = new TextCell();
-                    cell.SetBinding(TextCell.TextProperty, nameof(ScheduleEvent.Subject));
-                    cell.SetBinding(TextCell.DetailProperty, nameof(ScheduleEvent.TimeText));
-                    cell.SetBinding(TextCell.TextColorProperty, nameof(ScheduleEvent.Color));
-                    return cell;
-                })
-            };
-            listViewEvents.ItemTapped += (s, e) =>
-            {
-                listViewEvents.SelectedItem = null;
-                if (e.Item is ScheduleEvent scheduleEvent)
-                    ScheduleEventTapped?.Invoke(this, new ScheduleEventTappedEventArgs(scheduleEvent));
-            };
+            listViewEvents = new ScheduleEventList { IsGroupingEnabled = true, GroupDisplayBinding = new Binding("Text") };
+            listViewEvents.ScheduleEventTapped += (s, e) => ScheduleEventTapped?.Invoke(this, e);
             Content = listViewEvents;
         }
 

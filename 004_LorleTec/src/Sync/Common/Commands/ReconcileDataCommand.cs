@@ -136,27 +136,7 @@ namespace LorleTec.Sync.Common.Commands
 
                         var operation = row.Field<byte>("SyncOper");
 
-                        Guid whereGuid;
-                        long? verRec;
-                        long? precVerRec;
-                        // Init rows carry their own Guid and VerRec. Both the new and the
-                        // preceding version are set to that VerRec, because there is no earlier
-                        // local version to check against.
-                        if (operation == (byte)ReconcileDataOperation.Init)
-                        {
-                            whereGuid = row.Field<Guid>("Guid");
-                            var v = row.Field<long?>("VerRec");
-                            verRec = v;
-                            precVerRec = v;
-                        }
-                        else
-                        {
-                            // For non-init rows the target record and version pair come from the
-                            // Sync* columns, not the row's own Guid and VerRec.
-                            whereGuid = row.Field<Guid>("SyncGuidRec");
-                            verRec = row.Field<long?>("SyncVerRec");
-                            precVerRec = row.Field<long?>("SyncPrecVerRec");
-                        }
+                        GetRowVersions(row, operation, out Guid whereGuid, out long? verRec, out long? precVerRec);
 
                         context.DataSelect = dataSelect;
                         context.Row = row;
@@ -189,6 +169,31 @@ namespace LorleTec.Sync.Common.Commands
             catch (Exception ex)
             {
                 throw new SyncCommandException(ex.Message, ex);
+            }
+        }
+
+        /// <summary>
+        /// The record a received row names and its version pair.
+        /// </summary>
+        protected static void GetRowVersions(Row row, byte operation, out Guid whereGuid, out long? verRec, out long? precVerRec)
+        {
+            // Init rows carry their own Guid and VerRec. Both the new and the
+            // preceding version are set to that VerRec, because there is no earlier
+            // local version to check against.
+            if (operation == (byte)ReconcileDataOperation.Init)
+            {
+                whereGuid = row.Field<Guid>("Guid");
+                var v = row.Field<long?>("VerRec");
+                verRec = v;
+                precVerRec = v;
+            }
+            else
+            {
+                // For non-init rows the target record and version pair come from the
+                // Sync* columns, not the row's own Guid and VerRec.
+                whereGuid = row.Field<Guid>("SyncGuidRec");
+                verRec = row.Field<long?>("SyncVerRec");
+                precVerRec = row.Field<long?>("SyncPrecVerRec");
             }
         }
 

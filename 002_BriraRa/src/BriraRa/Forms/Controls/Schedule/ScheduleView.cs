@@ -28,7 +28,7 @@ namespace BriraRa.Forms.Controls.Schedule
 
         private readonly Label labelDates;
         private readonly Button buttonNew;
-        private readonly ListView listViewEvents;
+        private readonly ScheduleEventList listViewEvents;
         private Element observedAncestor;
         private Page page;
         private bool appeared;
@@ -47,21 +47,8 @@ namespace BriraRa.Forms.Controls.Schedule
             buttonNew = new Button { Text = "Nuovo" };
             buttonNew.Clicked += (s, e) => AddNewEvent?.Invoke(this, EventArgs.Empty);
 
-            var template = new DataTemplate(() =>
-            {
-                var cell = new TextCell();
-                cell.SetBinding(TextCell.TextProperty, nameof(ScheduleEvent.Subject));
-                cell.SetBinding(TextCell.DetailProperty, nameof(ScheduleEvent.TimeText));
-                cell.SetBinding(TextCell.TextColorProperty, nameof(ScheduleEvent.Color));
-                return cell;
-            });
-            listViewEvents = new ListView { ItemTemplate = template, VerticalOptions = LayoutOptions.FillAndExpand };
-            listViewEvents.ItemTapped += (s, e) =>
-            {
-                listViewEvents.SelectedItem = null;
-                if (e.Item is ScheduleEvent scheduleEvent)
-                    ScheduleEventTapped?.Invoke(this, new ScheduleEventTappedEventArgs(scheduleEvent));
-            };
+            listViewEvents = new ScheduleEventList { VerticalOptions = LayoutOptions.FillAndExpand };
+            listViewEvents.ScheduleEventTapped += (s, e) => ScheduleEventTapped?.Invoke(this, e);
 
             Content = new StackLayout
             {
