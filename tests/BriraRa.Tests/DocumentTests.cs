@@ -65,6 +65,8 @@ static class DemoApp
 
 /// <summary>
 /// The sales documents (J5, J6, J7, J16, J18) through DocumentViewModel and the repositories, on the demo data.
+/// Documents are edited on the main thread, as the app does: changes raised elsewhere reach their handlers later,
+/// on the main thread.
 /// </summary>
 [Collection("Device")]
 public class DocumentTests
@@ -74,14 +76,12 @@ public class DocumentTests
     // Another test of the device may have started an app of its own since.
     public DocumentTests() => Xamarin.Forms.Application.Current = app;
 
-    // Documents are edited on the main thread, as the app does: changes raised elsewhere reach their
-    // handlers later, on the main thread.
-    static void OnMain(Action work) => DroidDevice.OnMain(() => { work(); return 0; });
-
-    DocumentViewModel NewDocument(string tipo, AnagKey anagKey)
+    /// <summary>A new document of the demo app, of this type and counterpart.</summary>
+    internal static DocumentViewModel NewDocument(string tipo, AnagKey anagKey, Xamarin.Forms.INavigation navigation = null)
     {
+        var app = DemoApp.App;
         var options = new DocumentoOptions { DocKey = DocTesKey.Next(1, app.AnnoFiscaleCorrente, tipo), AnagKey = anagKey, DefaultQtyNrDec = app.QtyNumberOfDecimals };
-        return new DocumentViewModel(null, Documento.New(options));
+        return new DocumentViewModel(navigation, Documento.New(options));
     }
 
     static DocRig Row(DocumentViewModel document, string codArt, decimal qta, string codLotto = null)
@@ -102,7 +102,7 @@ public class DocumentTests
     [Fact]
     public void J5_AnOrderIsSavedWithItsRowsItsLotAndItsTotalsPerVatRate()
     {
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             var document = NewDocument("OC", new AnagKey(1, "C", 1));
             var totals = new BriraRa.Forms.DocumentPage(document).Children.OfType<BriraRa.Forms.DocumentTotalsPage>().Single();
@@ -135,7 +135,7 @@ public class DocumentTests
     public async Task J8_AnOrderIsPrintedToAPdfWithItsRowsAndItsTotalsPerVatRate()
     {
         Documento doc = null;
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             var document = NewDocument("OC", new AnagKey(1, "C", 3));
             document.AddRow(Row(document, "CAFFE1", 2));
@@ -149,9 +149,7 @@ public class DocumentTests
         var before = Directory.Exists(printed) ? Directory.GetFiles(printed) : Array.Empty<string>();
         await DroidDevice.OnMain(() => BriraRa.Forms.DocumentUtils.PrintDocument(null, doc));
         var pdf = Assert.Single(Directory.GetFiles(printed).Except(before));
-        var pdftotext = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", $"-layout \"{pdf}\" -") { RedirectStandardOutput = true });
-        var text = pdftotext.StandardOutput.ReadToEnd();
-        pdftotext.WaitForExit();
+        var text = ReportTests.PdfText(pdf).Text;
 
         Assert.Contains($"Nr. {doc.Key.Nr}", text);
         Assert.Contains("CAFFE1", text);
@@ -164,7 +162,7 @@ public class DocumentTests
     [Fact]
     public void AQuantityOverTheAvailabilityIsReportedWhenTheCheckWarnsAndRefusedWhenItBlocks()
     {
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             var doc = NewDocument("OC", new AnagKey(1, "C", 2)).Doc;
             var check = app.Options.CheckDisp;
@@ -188,7 +186,7 @@ public class DocumentTests
     [Fact]
     public void J6_ASuspendedDocumentIsResumedChangedConfirmedAndDeleted()
     {
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             var document = NewDocument("OC", new AnagKey(1, "C", 2));
             document.AddRow(Row(document, "CAFM25", 5));
@@ -218,7 +216,7 @@ public class DocumentTests
     {
         DocumentBrowserViewModel browser = null;
         DocTesKey key = null;
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             var document = NewDocument("OC", new AnagKey(1, "C", 4));
             document.AddRow(Row(document, "ACQ05", 48));
@@ -235,7 +233,7 @@ public class DocumentTests
         await browser.DocumentList.Read();
 
         var order = Assert.Single(browser.DocumentList.Items, item => item.DocTes.Key.Equals(key));
-        OnMain(() => browser.DocumentList.SelectedItem = order);
+        DroidDevice.OnMain(() => browser.DocumentList.SelectedItem = order);
         await browser.DocumentPreviewViewModel.Read();
         Assert.Equal(new[] { "ACQ05", "BISC01" }, browser.DocumentPreviewViewModel.Items.Select(item => ((DocumentBrowserDocRigItemViewModel)item).DocRig.CodArt));
     }
@@ -243,7 +241,7 @@ public class DocumentTests
     [Fact]
     public async Task J16_TheVanIsReintegratedAndItsReturnsAreUnloaded()
     {
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             // The document type and counterpart that the menu's "Carico merce" takes.
             var tipoDoc = new TbDocTipoRepository(app.One).GetAll()
@@ -258,20 +256,16 @@ public class DocumentTests
             Assert.Equal(("TRA", "TRA", 900, "TRA", 10m), (read.Key.Tipo, read.CodDocPro, read.AnaCod, row.CodCau, row.QtaMag));
         });
 
-        var navigation = DroidDevice.OnMain(() => BriraRa.Forms.App.Navigation);
+        var navigation = JobsApp.Navigation();
         var returns = new ScaricoResiViewModel(navigation);
         await returns.Initialize();
         Assert.Equal(new[] { "CAFM25", "ZUCC05" }, returns.Items.Select(item => item.ProgrSta.Key.CodArt).OrderBy(codArt => codArt));
 
         // The returns are unloaded into the head office's warehouse: the van's unsaleable goods are gone.
         await DroidDevice.OnMain(() => navigation.PushModalAsync(new BriraRa.Forms.ScaricoResiPage(returns)));
-        OnMain(() => returns.CreateDocumentsCommand.Execute(null));
-        foreach (var button in new[] { "Crea", "OK" })
-        {
-            for (var until = DateTime.Now.AddSeconds(10); DroidDevice.OnMain(() => Xamarin.Forms.Platform.Android.FormsDialog.Open.Count) == 0; Thread.Sleep(50))
-                Assert.True(DateTime.Now < until);
-            OnMain(() => Xamarin.Forms.Platform.Android.FormsDialog.Open.Last().Press(button));
-        }
+        DroidDevice.OnMain(() => returns.CreateDocumentsCommand.Execute(null));
+        JobsApp.Dialog("Crea");
+        JobsApp.Dialog("OK");
         var left = new ScaricoResiViewModel(null);
         await left.Initialize();
         Assert.Empty(left.Items);
@@ -284,7 +278,7 @@ public class DocumentTests
         await stats.RefreshData();
         var before = stats.DayActivity.DocumentiEmessi;
 
-        OnMain(() =>
+        DroidDevice.OnMain(() =>
         {
             var document = NewDocument("DDT", new AnagKey(1, "C", 3));
             document.AddRow(Row(document, "ACQ05", 24));

@@ -51,4 +51,7 @@ static class DroidDevice
         });
         return done.Task.GetAwaiter().GetResult();
     }
+
+    /// <summary>Runs the work on the main thread and hands back its exception.</summary>
+    public static void OnMain(Action work) => OnMain(() => { work(); return 0; });
 }

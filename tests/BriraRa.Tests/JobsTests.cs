@@ -20,14 +20,14 @@ static class JobsApp
 
     /// <summary>Taps the toolbar item of the page that has this text.</summary>
     public static void Tap(Page page, string text) =>
-        DroidDevice.OnMain(() => { ((IMenuItemController)page.ToolbarItems.Single(item => item.Text == text)).Activate(); return 0; });
+        DroidDevice.OnMain(() => ((IMenuItemController)page.ToolbarItems.Single(item => item.Text == text)).Activate());
 
     /// <summary>The message of the dialog the app shows, closed with its button.</summary>
     public static string Dialog(string button)
     {
         Eventually(() => FormsDialog.Open.Count > 0);
         var dialog = FormsDialog.Open.Last();
-        DroidDevice.OnMain(() => { dialog.Press(button); return 0; });
+        DroidDevice.OnMain(() => dialog.Press(button));
         return dialog.Message ?? dialog.Title;
     }
 
@@ -138,8 +138,7 @@ public class CatalogueJobsTests
     public void J10_ANetPricePromotionIsAddedToAnOrderFromItsMinimumQuantity()
     {
         var navigation = JobsApp.Navigation();
-        var order = DroidDevice.OnMain(() => new DocumentViewModel(navigation, Documento.New(new DocumentoOptions
-            { DocKey = DocTesKey.Next(1, app.AnnoFiscaleCorrente, "OC"), AnagKey = new AnagKey(1, "C", 1), DefaultQtyNrDec = app.QtyNumberOfDecimals })));
+        var order = DroidDevice.OnMain(() => DocumentTests.NewDocument("OC", new AnagKey(1, "C", 1), navigation));
         var catalogue = DroidDevice.OnMain(() => new ProductListPageViewModel(navigation, order));
         DroidDevice.OnMain(() => catalogue.ReadAllArticoliBySearchText("CAFFE1")).Wait();
         var caffe = Assert.Single(catalogue.Articoli);
@@ -148,9 +147,9 @@ public class CatalogueJobsTests
         var promo = (PromoPageViewModel)((PromoPage)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last()).BindingContext;
         Assert.Equal(15.9m, ((PromoPrezzoNettoViewModel)promo.SelectedPromo).PrzPromo);
 
-        DroidDevice.OnMain(() => { promo.QtaPromo = 2; promo.AddPromoCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => { promo.QtaPromo = 2; promo.AddPromoCommand.Execute(null); });
         Assert.Equal("Promo non applicabile per quantità inferiori a 6", JobsApp.Dialog("Ok"));
-        DroidDevice.OnMain(() => { promo.QtaPromo = 6; promo.AddPromoCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => { promo.QtaPromo = 6; promo.AddPromoCommand.Execute(null); });
 
         var row = order.Doc.Rows.Single(item => item.CodArt == "CAFFE1");
         Assert.Equal((15.9m, 6m, "INV01"), (row.Prz, row.Qta, row.PromoCod));
@@ -178,20 +177,20 @@ public class CustomerCareJobsTests
         var summary = DroidDevice.OnMain(() => new BriraRa.ViewModels.ScadenSummaryViewModel(anag));
         DroidDevice.OnMain(() => summary.Read()).Wait();
         var list = DroidDevice.OnMain(() => new ScadenListViewModel(navigation, ScadenType.Tutte, summary, anag, null));
-        DroidDevice.OnMain(() => { list.RegistraToolbarCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => list.RegistraToolbarCommand.Execute(null));
         var due = Assert.Single(list.DeadlineGroups.SelectMany(group => group));
 
-        DroidDevice.OnMain(() => { due.IncassoCommand.Execute(due); return 0; });
+        DroidDevice.OnMain(() => due.IncassoCommand.Execute(due));
         var collection = (PagRowPopupControllerViewModel)Popup<BriraRa.Forms.Views.PagRowPopupController>().BindingContext;
-        DroidDevice.OnMain(() => { collection.Pag = (due.Imp + 10).ToString(); collection.DoneCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => { collection.Pag = (due.Imp + 10).ToString(); collection.DoneCommand.Execute(null); });
         Assert.StartsWith("L'importo massimo che è possible incassare è pari a", JobsApp.Dialog("OK"));
         Assert.Equal(0m, due.EditedImpPag);
 
-        DroidDevice.OnMain(() => { collection.Pag = "100"; collection.DoneCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => { collection.Pag = "100"; collection.DoneCommand.Execute(null); });
         JobsApp.Eventually(() => due.EditedImpPag == 100m);
 
         // Saved ("Salva"): the payment is stored against its instalment.
-        DroidDevice.OnMain(() => { list.ChiusoToolbarCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => list.ChiusoToolbarCommand.Execute(null));
         JobsApp.Eventually(() => new ScadenPagRepository(app.One).GetAll(due.Scaden).Any(item => item.ImpPag == 100m));
     }
 
@@ -207,7 +206,7 @@ public class CustomerCareJobsTests
         DroidDevice.OnMain(() => new EventNewCommand(navigation, agenda, day.AddHours(15)).Execute(null)).Wait();
         var page = (CrmScheduleEventEditPage)navigation.NavigationStack.Last();
         var activity = (CrmScheduleEventEditPageViewModel)page.BindingContext;
-        DroidDevice.OnMain(() => { activity.SelectedAttiv.Des = "Degustazione"; activity.SaveCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => { activity.SelectedAttiv.Des = "Degustazione"; activity.SaveCommand.Execute(null); });
         JobsApp.Eventually(() => !(navigation.NavigationStack.Last() is CrmScheduleEventEditPage));
 
         DroidDevice.OnMain(() => agenda.UpdateView(day, day.AddDays(7))).Wait();
@@ -224,11 +223,11 @@ public class CustomerCareJobsTests
         JobsApp.Eventually(() => navigation.NavigationStack.LastOrDefault() is ChiamataPage);
         var call = (ChiamataPageViewModel)navigation.NavigationStack.Last().BindingContext;
 
-        DroidDevice.OnMain(() => { call.Chiamata.Motivo = "Frigorifero rumoroso"; call.SaveCommand.Execute(null); return 0; });
+        DroidDevice.OnMain(() => { call.Chiamata.Motivo = "Frigorifero rumoroso"; call.SaveCommand.Execute(null); });
         JobsApp.Dialog("Salva");
         JobsApp.Eventually(() => !(navigation.NavigationStack.Last() is ChiamataPage));
 
-        DroidDevice.OnMain(() => { calls.RefreshView(); return 0; });
+        DroidDevice.OnMain(() => calls.RefreshView());
         JobsApp.Eventually(() => calls.Chiamate.Any(item => item.Chiamata.Motivo == "Frigorifero rumoroso"));
 
         // Its report prints this call, not the server's call of the same number.
@@ -268,7 +267,6 @@ public class StatisticJobsTests
         {
             statistics.FilterTbAgentiViewModel.SelectTbAgente(statistics.FilterTbAgentiViewModel.TbAgenti.Single(item => item.TbAgente.Des == "Mario Rossi"));
             statistics.FilterTbRaggrViewModel.SelectTbRaggr(statistics.FilterTbRaggrViewModel.TbRaggr.Single(item => item.TbRaggr.Des == "Linea hotel"));
-            return 0;
         });
         JobsApp.Eventually(() => statistics.Series.Values.SelectMany(values => values).Select(value => (value.Label, value.Value))
             .SequenceEqual(new (string, decimal?)[] { ("Acqua minerale naturale 0,5 l", 252m), ("Biscotti al burro 500 g", 48m) }));

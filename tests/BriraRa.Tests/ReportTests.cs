@@ -29,6 +29,16 @@ public class ReportTests
         return ds;
     }
 
+    /// <summary>The text of a PDF as pdftotext lays it out, pages split by \f, and what pdftotext wrote to its error output.</summary>
+    internal static (string Text, string Errors) PdfText(string pdf)
+    {
+        var p = Process.Start(new ProcessStartInfo("pdftotext", $"-layout \"{pdf}\" -") { RedirectStandardOutput = true, RedirectStandardError = true });
+        string text = p.StandardOutput.ReadToEnd();
+        string errors = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        return (text, errors);
+    }
+
     // Prints every copy to PDF with the engine and returns the text of each copy's file, pages split by \f.
     static string[] Print(string template, DataSet ds, int copies = 1)
     {
@@ -37,10 +47,8 @@ public class ReportTests
         return Enumerable.Range(0, copies).Select(copy =>
         {
             var pdf = Assert.Single(job.GetOutputFiles(copy));
-            var p = Process.Start(new ProcessStartInfo("pdftotext", $"-layout \"{pdf}\" -") { RedirectStandardOutput = true, RedirectStandardError = true });
-            string text = p.StandardOutput.ReadToEnd();
-            Assert.Equal("", p.StandardError.ReadToEnd());
-            p.WaitForExit();
+            var (text, errors) = PdfText(pdf);
+            Assert.Equal("", errors);
             File.Delete(pdf);
             return text;
         }).ToArray();

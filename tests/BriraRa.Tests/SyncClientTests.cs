@@ -29,12 +29,12 @@ public class SyncClientTests : IDisposable
 
     string Resources => Path.Combine(root, "ResourceFiles");
 
-    SyncBriraRaClient Client(int subscriberSchemaVer, SyncMode direction, bool init = false)
+    SyncBriraRaClient Client(int subscriberSchemaVer, SyncMode direction, bool init = false, string password = "demo")
     {
         var ticks = DateTime.Now.Ticks.ToString();
         return new SyncBriraRaClient(new SyncOptions(storage, "mobile", "dev1", "1", "OneMob01", "dev1", 1, subscriberSchemaVer, new LorleTec.Sync.One.PublicationMetadata())
         {
-            Credentials = $"SHA256:{ticks}:1:{Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(ticks + "demo")))}:1",
+            Credentials = $"SHA256:{ticks}:1:{Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(ticks + password)))}:1",
             ServerAddress = "127.0.0.1:" + server.Port,
             SyncTmpPath = Path.Combine(root, "tmp"),
             SyncDirection = direction,
@@ -69,14 +69,20 @@ public class SyncClientTests : IDisposable
         SyncAll(27, SyncMode.Download);
         Assert.Equal("Alimentari Verdi & Figli", storage.ExecuteScalarString("SELECT RagSoc FROM Anag WHERE Cod = 2"));
 
-        storage.ExecuteNonQuery("INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, VerRec, AnaTipo, AnaCod, Data, CodAge, ReplUid, SyncSta) " +
-            "VALUES (1, 'OC', 2026, 'A', 99, '6f9619ff-8b86-d011-b42d-00c04fc964ff', 1, 'C', 1, '2026-12-13 10:00:00', '1', '1', 1)");
+        storage.ExecuteNonQuery(SyncEngineTests.NewDocument);
         SyncAll(27, SyncMode.Both);
         using var server_ = new Mono.Data.Sqlite.SqliteConnection(server.ConnectionString);
         server_.Open();
         using var count = server_.CreateCommand();
         count.CommandText = "SELECT count(*) FROM DocTes WHERE Nr = 99";
         Assert.Equal(1L, count.ExecuteScalar());
+    }
+
+    [Fact]
+    public void AWrongPasswordIsRefused()
+    {
+        var refused = Assert.Throws<One.Core.WarningException>(() => Client(0, SyncMode.Download, password: "wrong").SyncAll());
+        Assert.Equal("Nome utente o password non validi", refused.Message);
     }
 
     [Fact]

@@ -46,13 +46,16 @@ public class SyncEngineTests : IDisposable
             "<deviceid>dev1</deviceid><productline>mobile</productline><subscriberschemaver>27</subscriberschemaver><useragent>test</useragent><subscriberpartid>dev1</subscriberpartid>"), "session-id");
     }
 
+    SyncSession NewSession(string sessionId) =>
+        new SyncSession(2, sessionId, Path.Combine(root, "tmp"), Device, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
+        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "1", PublisherSchemaVer = 27 };
+
     /// <summary>One download of the main group; returns the number of rows received.</summary>
     int Download()
     {
         using var client = new MessageClient("127.0.0.1", server.Port);
         string sessionId = Open(client);
-        using var session = new SyncSession(2, sessionId, Path.Combine(root, "tmp"), Device, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
-        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "1", PublisherSchemaVer = 27 };
+        using var session = NewSession(sessionId);
         var subscriber = new SyncSubscriber(session);
         var group = new MobileDownloadGroup(session);
         var transaction = subscriber.PrepareReceive(group);
@@ -87,8 +90,7 @@ public class SyncEngineTests : IDisposable
     {
         using var client = new MessageClient("127.0.0.1", server.Port);
         string sessionId = Open(client);
-        using var session = new SyncSession(2, sessionId, Path.Combine(root, "tmp"), Device, new LorleTec.Sync.One.PublicationMetadata(), new LorleTec.Sync.One.NamesResolver())
-        { Az = 1, SubscriberPartId = "dev1", SubscriberSchemaVer = 27, DataPartId = "1", PublisherSchemaVer = 27 };
+        using var session = NewSession(sessionId);
         var subscriber = new SyncSubscriber(session);
         var group = new MobileUploadGroup(session);
         var transaction = subscriber.PrepareSend(group);
@@ -109,7 +111,8 @@ public class SyncEngineTests : IDisposable
         return received;
     }
 
-    const string NewDocument = "INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, VerRec, AnaTipo, AnaCod, Data, CodAge, ReplUid, SyncSta) " +
+    /// <summary>An order made on the device, not yet sent.</summary>
+    internal const string NewDocument = "INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, VerRec, AnaTipo, AnaCod, Data, CodAge, ReplUid, SyncSta) " +
         "VALUES (1, 'OC', 2026, 'A', 99, '6f9619ff-8b86-d011-b42d-00c04fc964ff', 1, 'C', 1, '2026-12-13 10:00:00', '1', '1', 1)";
 
     [Fact]
@@ -150,13 +153,5 @@ public class SyncEngineTests : IDisposable
         Assert.Equal(1, Download());
         Assert.Equal("Alimentari Verdi & Figli", Scalar(Device, "SELECT RagSoc FROM Anag WHERE Cod = 2"));
         Assert.Equal(5L, Scalar(Device, "SELECT count(*) FROM Anag"));
-    }
-
-    [Fact]
-    public void AWrongPasswordIsRefused()
-    {
-        using var client = new MessageClient("127.0.0.1", server.Port);
-        var reply = Encoding.Unicode.GetString(client.Send("<action><name>sync-open</name><data encoding=\"none\"><parameters><credential>SHA256:1:1:00:1</credential><az>1</az><partid>1</partid></parameters></data></action>", 30000));
-        Assert.Contains("Username o Password non validi", reply);
     }
 }
