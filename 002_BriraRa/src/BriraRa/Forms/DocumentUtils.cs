@@ -136,5 +136,26 @@ namespace BriraRa.Forms
                 throw;
             }
         }
+        /// <summary>
+        /// Mails the document to its customer as a PDF attachment named from the type description,
+        /// number, series and date as dd-MM-yy; the exported PDF is temporary and removed whether or
+        /// not sending succeeded.
+        /// </summary>
+        public static async Task SendDocumentEmail(INavigation navigation, Documento doc, Repositories.DocumentiRepository docRepos = null)
+        {
+            var fileName = await ExportDocument(navigation, doc, docRepos);
+            try
+            {
+                var subject = StandardStringTagsProvider.ReplaceEmailTags(Application.Current.Options.DocEmailSubject, doc);
+                var body = StandardStringTagsProvider.ReplaceEmailTags(Application.Current.Options.DocEmailBody, doc);
+                var name = string.Format("{0} {1}-{2} del {3:dd-MM-yy}.pdf", doc.TbDocTipo.Des, doc.Key.Nr, doc.Key.Serie, doc.Data);
+                await One.Forms.Net.Email.SendMessage(doc.Anag.Email, Application.Current.Options.EmailCc, null, subject, body, One.Forms.Net.Email.Attachment.From(fileName, "application/pdf", name));
+            }
+            finally
+            {
+                if (System.IO.File.Exists(fileName ?? ""))
+                    System.IO.File.Delete(fileName);
+            }
+        }
     }
 }

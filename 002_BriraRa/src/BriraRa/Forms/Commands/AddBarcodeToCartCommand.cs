@@ -56,13 +56,9 @@ namespace BriraRa.Forms.Commands
                 {
                     try
                     {
-                        var check = docViewModel.CheckAddItem(row.Articolo, out List<string> messages);
-                        if (check)
-                        {
-                            check = DocumentViewModel.ValidateQta(docViewModel.Doc, codArt, row.Qta, out string message);
-                            if (!string.IsNullOrEmpty(message))
-                                messages.Add(message);
-                        }
+                        // Only the scanned quantity is checked against the stock, not what the
+                        // document already holds of the article.
+                        var check = docViewModel.CanAddItem(row.Articolo, codArt, row.Qta, out List<string> messages);
                         if (messages.Count > 0)
                         {
                             Services.Messages.Info(this, new DisplayMessage { Message = String.Join(Environment.NewLine, messages) });

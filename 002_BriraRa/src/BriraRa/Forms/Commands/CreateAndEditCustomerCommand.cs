@@ -1,7 +1,6 @@
 using One.Forms.Commands;
 using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
-using BriraRa.Repositories;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -50,11 +49,7 @@ namespace BriraRa.Forms.Commands
                     {
                         try
                         {
-                            if (viewModel.Anag.Exists)
-                                new AnagRepository(Application.Current.One).Update(viewModel.Anag);
-                            else
-                                new AnagRepository(Application.Current.One).Create(viewModel.Anag);
-                            viewModel.SaveAnag();
+                            viewModel.WriteAnag();
 
                             await page.Navigation.PopModalAsync();
                             Confirmed?.Invoke(this, viewModel.Anag);

@@ -1,7 +1,5 @@
 using One.Forms.Commands;
 using System;
-using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -21,9 +19,7 @@ namespace BriraRa.Forms.Commands
         {
             this.printTemplatePrefix = printTemplatePrefix;
             this.prepareReportData = prepareReportData;
-            availableReports = Directory.Exists(Application.Current.CurrentProfile.ResourceFilesPath)
-                ? Directory.GetFiles(Application.Current.CurrentProfile.ResourceFilesPath, printTemplatePrefix + "*.xml")
-                : new string[0];
+            availableReports = PrintReportCommand.GetAvailableReports(printTemplatePrefix);
         }
 
         public override async Task Execute(ExportReportArgs parameter)
@@ -35,16 +31,15 @@ namespace BriraRa.Forms.Commands
             string reportTemplate = availableReports.Length == 1 ? availableReports[0] : null;
             if (reportTemplate == null)
             {
-                var names = availableReports.Select(item => Path.GetFileNameWithoutExtension(item).Substring(printTemplatePrefix.Length)).ToArray();
+                var names = PrintReportCommand.GetReportNames(availableReports, printTemplatePrefix);
                 var action = await App.CurrentPage.DisplayActionSheet("Esporta", "Annulla", null, names);
-                reportTemplate = availableReports.Where((item, i) => names[i] == action).FirstOrDefault();
+                reportTemplate = PrintReportCommand.FindReport(availableReports, names, action);
             }
             if (reportTemplate == null)
                 return;
 
             var data = prepareReportData(reportTemplate.Substring(Application.Current.CurrentProfile.ResourceFilesPath.Length));
-            // As for printing, the name keeps the text after the last underscore, with the date.
-            var displayFilename = Path.GetFileNameWithoutExtension(reportTemplate).Split('_').Last() + " del " + DateTime.Now.ToString("dd-MM-yy");
+            var displayFilename = PrintReportCommand.GetDisplayFilename(reportTemplate);
             string file = await printService.ExportToPdf(reportTemplate, displayFilename, data, 1);
             if (parameter != null)
                 parameter.ExportedFilename = file;

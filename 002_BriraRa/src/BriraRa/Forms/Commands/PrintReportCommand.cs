@@ -29,10 +29,10 @@ namespace BriraRa.Forms.Commands
             this.prepareReportData = prepareReportData;
             // Printing is only possible when a print service is registered on this platform.
             deviceCanPrint = Xamarin.Forms.DependencyService.Get<BriraRa.Services.IPrintService>() != null;
-            availableReports = GetAvailableReports();
+            availableReports = GetAvailableReports(printTemplatePrefix);
         }
 
-        private string[] GetAvailableReports()
+        internal static string[] GetAvailableReports(string printTemplatePrefix)
         {
             List<string> list = new List<string>();
             // A missing resource folder gives an empty list, which keeps CanExecute false.
@@ -40,6 +40,39 @@ namespace BriraRa.Forms.Commands
                 foreach (string path in System.IO.Directory.GetFiles(Application.Current.CurrentProfile.ResourceFilesPath, printTemplatePrefix + "*.xml"))
                     list.Add(path);
             return list.ToArray();
+        }
+
+        /// <summary>
+        /// The names the templates are offered under: the file name without the prefix.
+        /// </summary>
+        internal static string[] GetReportNames(string[] availableReports, string printTemplatePrefix)
+        {
+            string[] buttons = new string[availableReports.Length];
+            for (int i = 0; i < availableReports.Length; i++)
+                buttons[i] = System.IO.Path.GetFileNameWithoutExtension(availableReports[i]).Substring(printTemplatePrefix.Length);
+            return buttons;
+        }
+
+        /// <summary>
+        /// The template offered under the button chosen; null when the answer matches no button.
+        /// </summary>
+        internal static string FindReport(string[] availableReports, string[] buttons, string action)
+        {
+            for (int i = 0; i < availableReports.Length; i++)
+                if (buttons[i] == action)
+                    return availableReports[i];
+            return null;
+        }
+
+        /// <summary>
+        /// Keeps only the text after the last underscore of the template's name, for example
+        /// "Ord_A_Copia" becomes "Copia", and adds today's date.
+        /// </summary>
+        internal static string GetDisplayFilename(string reportTemplate)
+        {
+            var displayFilename = Path.GetFileNameWithoutExtension(reportTemplate);
+            for (; displayFilename.IndexOf('_') > -1; displayFilename = displayFilename.Split(new[] { '_' }, 2)[1]) ;
+            return displayFilename + " del " + DateTime.Now.ToString("dd-MM-yy");
         }
 
         public override bool CanExecute(object parameter)
@@ -106,9 +139,7 @@ namespace BriraRa.Forms.Commands
                     }
                     else
                     {
-                        string[] buttons = new string[availableReports.Length];
-                        for (int i = 0; i < availableReports.Length; i++)
-                            buttons[i] = System.IO.Path.GetFileNameWithoutExtension(availableReports[i]).Substring(printTemplatePrefix.Length);
+                        string[] buttons = GetReportNames(availableReports, printTemplatePrefix);
                         var tsc = new TaskCompletionSource<string>();
                         Application.Current.InvokeOnMainThread(async () =>
                         {
@@ -124,12 +155,7 @@ namespace BriraRa.Forms.Commands
                         });
                         // Cancel or dismissing the sheet matches no button, so reportTemplate
                         // stays null and nothing is printed.
-                        for (int i = 0; i < availableReports.Length; i++)
-                            if (buttons[i] == tsc.Task.Result)
-                            {
-                                reportTemplate = availableReports[i];
-                                break;
-                            }
+                        reportTemplate = FindReport(availableReports, buttons, tsc.Task.Result);
                     }
                     if (reportTemplate != null)
                     {
@@ -140,11 +166,7 @@ namespace BriraRa.Forms.Commands
                         // The data provider gets the template path relative to the resource
                         // folder.
                         var data = prepareReportData(reportTemplate.Substring(Application.Current.CurrentProfile.ResourceFilesPath.Length));
-                        var displayFilename = Path.GetFileNameWithoutExtension(reportTemplate);
-                        // Keeps only the text after the last underscore, for example "Ord_A_Copia"
-                        // becomes "Copia".
-                        for (; displayFilename.IndexOf('_') > -1; displayFilename = displayFilename.Split(new[] { '_' }, 2)[1]) ;
-                        displayFilename = displayFilename + " del " + DateTime.Now.ToString("dd-MM-yy");
+                        var displayFilename = GetDisplayFilename(reportTemplate);
 
                         PrintReport(App.CurrentPage.Navigation, printService, reportTemplate, displayFilename, data);
                     }

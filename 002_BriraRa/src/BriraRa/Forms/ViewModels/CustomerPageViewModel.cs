@@ -186,6 +186,18 @@ namespace BriraRa.Forms.ViewModels
 		}
 
 		/// <summary>
+		/// Writes Anag, updating or creating the record, and makes it the new baseline.
+		/// </summary>
+		public void WriteAnag()
+		{
+			if (Anag.Exists)
+				new AnagRepository(Application.Current.One).Update(Anag);
+			else
+				new AnagRepository(Application.Current.One).Create(Anag);
+			SaveAnag();
+		}
+
+		/// <summary>
 		/// The count is deferred: the repository is queried only on the first read of
 		/// CountShippingAddreses after each refresh.
 		/// </summary>
@@ -248,14 +260,9 @@ namespace BriraRa.Forms.ViewModels
 
 				if (!IsFullyEditable)
 				{
-					if (Anag.Exists)
-						new AnagRepository(Application.Current.One).Update(Anag);
-					else
-						new AnagRepository(Application.Current.One).Create(Anag);
-
-					// Makes the record just written the new baseline, so a later RestoreAnag does
-					// not bring back the old position.
-					SaveAnag();
+					// The record written is the new baseline, so a later RestoreAnag does not
+					// bring back the old position.
+					WriteAnag();
 				}
 			}
 		}

@@ -8,7 +8,6 @@ using BriraRa.Forms.Commands;
 using BriraRa.Messaging;
 using One.Forms.Commands;
 using One.Core;
-using System.IO;
 
 namespace BriraRa.Forms.ViewModels
 {
@@ -150,24 +149,14 @@ namespace BriraRa.Forms.ViewModels
 					{
 						EmailDocument = new ViewModelCommandProxy(this, new DelegateCommand<DocTesKey>(async (command, docTesKey) =>
 						{
-							string pathDocumento = "";
 							try
 							{
 								var repository = new DocumentiRepository(Application.Current.One);
 								var doc = repository.Read(docTesKey);
 
-								pathDocumento = await DocumentUtils.ExportDocument(navigation, doc, repository);
-
-								// Attachment name built from type description, number, series and
-								// date as dd-MM-yy.
-								var path = string.Format("{0} {1}-{2} del {3:dd-MM-yy}.pdf", doc.TbDocTipo.Des, doc.Key.Nr, doc.Key.Serie, doc.Data);
-
 								if (One.Forms.Net.Email.AreAttachmentsSupported)
 								{
-									var subject = StandardStringTagsProvider.ReplaceEmailTags(App.Current.Options.DocEmailSubject, doc);
-									var body = StandardStringTagsProvider.ReplaceEmailTags(App.Current.Options.DocEmailBody, doc);
-
-									await One.Forms.Net.Email.SendMessage(doc.Anag.Email, App.Current.Options.EmailCc, null, subject, body, One.Forms.Net.Email.Attachment.From(pathDocumento, "application/pdf", path));
+									await DocumentUtils.SendDocumentEmail(navigation, doc, repository);
 								}
 								else
 								{
@@ -178,13 +167,6 @@ namespace BriraRa.Forms.ViewModels
 							catch (Exception ex)
 							{
 								App.Current.Messages.Error(ex);
-							}
-							finally
-							{
-								// The exported PDF is temporary and removed whether or not sending
-								// succeeded.
-								if (File.Exists(pathDocumento ?? ""))
-									File.Delete(pathDocumento);
 							}
 
 						}));

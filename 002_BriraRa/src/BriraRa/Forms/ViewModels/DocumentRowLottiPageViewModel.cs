@@ -23,6 +23,7 @@ namespace BriraRa.Forms.ViewModels
     public class DocumentRowLottiPageViewModel : ViewModel
     {
         private DocRig docRig;
+        private Lazy<ProgrLotto[]> progrLotti;
         private Dictionary<string, ArticoloLottoViewModel> lotti = new Dictionary<string, ArticoloLottoViewModel>(StringComparer.OrdinalIgnoreCase);
         private ObservableCollection<ArticoloLottoViewModel> articoliLotti = new ObservableCollection<ArticoloLottoViewModel>();
         private CancellationTokenSource cancellationTokenSource;
@@ -31,6 +32,10 @@ namespace BriraRa.Forms.ViewModels
         public DocumentRowLottiPageViewModel(DocRig docRig, List<DocRigDetViewModel> docRigDets)
         {
             this.docRig = docRig;
+            // The row's stock by lot and warehouse is read once, by the first search, for every
+            // search of the page; a failed read is tried again by the next search.
+            progrLotti = new Lazy<ProgrLotto[]>(() => new ProgrLottiRepository(Application.Current.One).GetEsisOrDispEffettiva(
+                docRig.Key.Az, docRig.DocTipo, docRig.CodArt, App.Current.GetDispCodMags(docRig.Documento)), LazyThreadSafetyMode.PublicationOnly);
             foreach (var docRigDet in docRigDets.Where(item => !string.IsNullOrEmpty(item.DocRigDet.CodLotto)))
             {
                 AddLotto(new ArticoloLottoViewModel(docRigDet.DocRigDet.CodLotto, "", docRigDet.DocRigDet.CodUm, docRigDet.DataScadLotto, docRigDet.EsisLotto, docRigDet.DocRigDet.Qta));
@@ -103,8 +108,7 @@ namespace BriraRa.Forms.ViewModels
                 {
                     var result = await Task.Run(() =>
                     {
-                        var progrLotti = new ProgrLottiRepository(Application.Current.One).GetEsisOrDispEffettiva(
-                            docRig.Key.Az, docRig.DocTipo, docRig.CodArt, App.Current.GetDispCodMags(docRig.Documento));
+                        var progrLotti = this.progrLotti.Value;
                         var options = new SearchArticoliLottiOptions
                         {
                             OnlyAvailable = onlyAvailable,

@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -303,16 +302,25 @@ namespace BriraRa.Forms.ViewModels
         }
 
         /// <summary>
-        /// The article checks, then the stock check of the quantity the document would hold. The
-        /// messages are warnings when the result is true and the reason when it is false.
+        /// The checks below with the quantity the document would hold: its rows of the article plus
+        /// the new quantity.
         /// </summary>
         public bool CanAddItem(ArticoloViewModel articolo, decimal qta, out List<string> messages)
         {
-            if (!CheckAddItem(articolo.Articolo, out messages))
+            var qtaDoc = Doc.Rows.Where(row => row.CodArt == articolo.Articolo.CodArt).Sum(row => row.Qta) + qta;
+            return CanAddItem(articolo.Articolo, articolo.Articolo.CodArt, qtaDoc, out messages);
+        }
+
+        /// <summary>
+        /// The article checks, then the stock check of the quantity given for the code. The
+        /// messages are warnings when the result is true and the reason when it is false.
+        /// </summary>
+        public bool CanAddItem(Articolo articolo, string codArt, decimal qta, out List<string> messages)
+        {
+            if (!CheckAddItem(articolo, out messages))
                 return false;
 
-            var qtaDoc = Doc.Rows.Where(row => row.CodArt == articolo.Articolo.CodArt).Sum(row => row.Qta) + qta;
-            bool valid = ValidateQta(Doc, articolo.Articolo.CodArt, qtaDoc, out string message);
+            bool valid = ValidateQta(Doc, codArt, qta, out string message);
             if (!string.IsNullOrEmpty(message))
                 messages.Add(message);
             return valid;
@@ -472,7 +480,7 @@ namespace BriraRa.Forms.ViewModels
                 if (print)
                     await DocumentUtils.PrintDocument(navigation, Doc);
                 if (email)
-                    await SendEmail();
+                    await DocumentUtils.SendDocumentEmail(navigation, Doc);
                 if (exit)
                     await ClosePage(false);
             }
@@ -521,23 +529,6 @@ namespace BriraRa.Forms.ViewModels
             {
                 Application.Current.Messages.Error(ex);
                 return false;
-            }
-        }
-
-        private async Task SendEmail()
-        {
-            var fileName = await DocumentUtils.ExportDocument(navigation, Doc);
-            try
-            {
-                var subject = StandardStringTagsProvider.ReplaceEmailTags(Application.Current.Options.DocEmailSubject, Doc);
-                var body = StandardStringTagsProvider.ReplaceEmailTags(Application.Current.Options.DocEmailBody, Doc);
-                var name = string.Format("{0} {1}-{2} del {3:dd-MM-yy}.pdf", Doc.TbDocTipo.Des, Doc.Key.Nr, Doc.Key.Serie, Doc.Data);
-                await Email.SendMessage(Doc.Anag.Email, Application.Current.Options.EmailCc, null, subject, body, Email.Attachment.From(fileName, "application/pdf", name));
-            }
-            finally
-            {
-                if (File.Exists(fileName ?? ""))
-                    File.Delete(fileName);
             }
         }
 
