@@ -104,8 +104,7 @@ namespace AndroidHost
                 activity.PerformResume();
                 return 0;
             });
-            Settle();
-            Show();
+            Show(Settle());
 
             string line;
             while (!finished && (line = Console.ReadLine()) != null)
@@ -123,9 +122,9 @@ namespace AndroidHost
                 var answer = OnMain(() => Execute(line));
                 if (answer != null)
                     Console.WriteLine("(" + answer + ")");
-                Settle();
+                var settled = Settle();
                 if (!finished)
-                    Show();
+                    Show(settled);
             }
             if (finished)
                 Console.WriteLine("(the app has closed)");
@@ -168,9 +167,10 @@ namespace AndroidHost
             }
         }
 
-        void Show()
+        /// <summary>Prints the screen: the one taken when the app settled, else (on a redraw, or when it did not settle) a new one.</summary>
+        void Show(Screen screen = null)
         {
-            var text = OnMain(() => Screen.Take().Text);
+            var text = screen?.Text ?? OnMain(() => Screen.Take().Text);
             Console.Write(text);
             Console.Out.Flush();
         }
@@ -197,9 +197,9 @@ namespace AndroidHost
         /// Waits until the app is quiet: the main thread and the thread pool idle for 300 ms (the pool's threads
         /// may be held while an alert is open), no wait of the app's still to end (a timer that stays for 2 s
         /// counts as one that runs at rest), and no page busy or activity indicator running, also for a while after
-        /// the screen was taken; 15 s at most.
+        /// the screen was taken; 15 s at most. Answers the screen taken last, or null when the app did not settle.
         /// </summary>
-        static void Settle()
+        static Screen Settle()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             int quiet = 0;
@@ -214,17 +214,18 @@ namespace AndroidHost
                 // While an alert waits for the user, work that waits for its answer may hold a thread.
                 var idle = !Looper.MainLooper.IsBusy && ThreadPool.PendingWorkItemCount == 0 && (available == max || FormsDialog.Open.Count > 0);
                 quiet = idle ? quiet + 1 : 0;
-                if ((quiet >= 6 && timers <= timersAtRest || quiet >= 40) && !OnMain(() => Screen.Take().Busy))
+                if ((quiet >= 6 && timers <= timersAtRest || quiet >= 40) && OnMain(Screen.Take) is var screen && !screen.Busy)
                 {
                     timersAtRest = timers;
                     if (taken)
-                        return;
+                        return screen;
                     // Taking the screen may start work of the app (a list's rows made, a value read for the first
                     // time): the app is quiet when it stays so a little longer.
                     taken = true;
                     quiet = Math.Min(quiet, 4);
                 }
             }
+            return null;
         }
     }
 }

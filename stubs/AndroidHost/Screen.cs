@@ -31,8 +31,10 @@ namespace AndroidHost
 
         readonly StringBuilder text = new StringBuilder();
         readonly List<Target> targets = new List<Target>();
-        /// <summary>The texts of the labels shown, in order.</summary>
-        readonly List<string> texts = new List<string>();
+        /// <summary>The text of the first label shown.</summary>
+        string firstText;
+        /// <summary>The line written last.</summary>
+        string lastLine;
         string lastLabel;
         string section;
         /// <summary>The column headings over the list whose row is visited (a grid above the rows).</summary>
@@ -122,7 +124,6 @@ namespace AndroidHost
             targets.AddRange(layer);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
             {
-                popup.IsPlatformEnabled = true;
                 text.AppendLine($"=== popup {popup.Title} ===".Replace("  ", " "));
                 Cover(popup);
             }
@@ -266,7 +267,7 @@ namespace AndroidHost
                     var caption = label.FormattedText?.ToString() ?? label.Text;
                     if (string.IsNullOrWhiteSpace(caption))
                         return;
-                    texts.Add(caption);
+                    firstText ??= caption;
                     if (tappable != null)
                     {
                         Line(Bracket(caption, tappable.IsEnabled));
@@ -324,12 +325,12 @@ namespace AndroidHost
                     var dateName = LabelOf(date) ?? "date";
                     var dateFormat = string.IsNullOrEmpty(date.Format) ? "d" : date.Format;
                     Line($"{dateName}: <{date.Date.ToString(dateFormat)}>");
-                    Add(layer, null, value => Parse(value, dateFormat, out DateTime d) ? Set(() => date.Date = d) : "not a date: " + value, dateName);
+                    Add(layer, null, value => Parse(value, dateFormat, out DateTime d) ? Do(() => date.Date = d) : "not a date: " + value, dateName);
                     return;
                 case TimePicker time:
                     var timeName = LabelOf(time) ?? "time";
                     Line($"{timeName}: <{time.Time}>");
-                    Add(layer, null, value => TimeSpan.TryParse(value, out var t) ? Set(() => time.Time = t) : "not a time: " + value, timeName);
+                    Add(layer, null, value => TimeSpan.TryParse(value, out var t) ? Do(() => time.Time = t) : "not a time: " + value, timeName);
                     return;
                 case Stepper stepper:
                     Number(layer, stepper, stepper.Value, v => stepper.Value = v);
@@ -346,7 +347,7 @@ namespace AndroidHost
                 case Xamarin.Plugin.Calendar.Controls.Calendar calendar:
                     var calendarName = LabelOf(calendar) ?? "calendar";
                     Line($"{calendarName}: <{calendar.SelectedDate:d}>  (a day from {calendar.MinimumDate:d} to {calendar.MaximumDate:d})");
-                    Add(layer, null, value => Parse(value, "d", out DateTime day) ? Set(() => calendar.TapDay(day)) : "not a date: " + value, calendarName, "calendar");
+                    Add(layer, null, value => Parse(value, "d", out DateTime day) ? Do(() => calendar.TapDay(day)) : "not a date: " + value, calendarName, "calendar");
                     return;
                 case SkiaSharp.Views.Forms.SKCanvasView canvas when canvas.EnableTouchEvents:
                     Line("[drawing area]");
@@ -690,7 +691,7 @@ namespace AndroidHost
             // The cell's context actions (a long press shows them): named by their text, also after the row's first text.
             if (cell.ContextActions.Count > 0)
             {
-                var shown = text.ToString().TrimEnd().Split(Environment.NewLine).Last();
+                var shown = lastLine?.TrimEnd() ?? "";
                 var head = shown.StartsWith("- ") ? shown.Substring(2).Split(" | ")[0].Trim('[', ']') : "";
                 Line("  actions: " + string.Join(" ", cell.ContextActions.Select(a => Bracket(a.Text, a.IsEnabled))));
                 foreach (var action in cell.ContextActions.ToList())
@@ -712,7 +713,7 @@ namespace AndroidHost
                 return;
             // What the row holds is also named after the row's first text (a label's, else the first thing shown):
             // tap "Cellulare Phone.png", tap "CAFM25 switch".
-            var head = inner.texts.Count > 0 ? inner.texts[0].Split('\n')[0].Trim()
+            var head = inner.firstText != null ? inner.firstText.Split('\n')[0].Trim()
                 : parts[0].StartsWith("[") && parts[0].Contains(']') ? parts[0].Substring(1, parts[0].IndexOf(']') - 1) : parts[0];
             foreach (var held in layer.Skip(first))
                 held.Names = held.Names.Concat(held.Names.Where(n => !Same(n, head)).Select(n => head + " " + n)).ToArray();
@@ -727,9 +728,7 @@ namespace AndroidHost
                 case TextCell textCell:
                     return string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " | " + textCell.Detail;
                 case ViewCell viewCell when viewCell.View != null:
-                    var inner = new Screen();
-                    inner.Visit(viewCell.View, layer, null);
-                    return string.Join(" | ", inner.Text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+                    return CellText(viewCell.View, layer);
                 default:
                     return cell.ToString();
             }
@@ -826,10 +825,14 @@ namespace AndroidHost
             var label = LabelOf(view) ?? "value";
             Line($"{label}: <{value}>");
             Add(layer, null, typed => double.TryParse(typed, NumberStyles.Float, CultureInfo.CurrentCulture, out var v) || double.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
-                ? Set(() => set(v)) : "not a number: " + typed, label);
+                ? Do(() => set(v)) : "not a number: " + typed, label);
         }
 
-        void Line(string line) => text.AppendLine(line);
+        void Line(string line)
+        {
+            text.AppendLine(line);
+            lastLine = line;
+        }
 
         /// <summary>Under a section heading (a table section or a list group) a target is also named "SECTION NAME".</summary>
         void Add(List<Target> layer, Func<string> tap, Func<string, string> type, params string[] names)
@@ -849,8 +852,6 @@ namespace AndroidHost
             action();
             return null;
         }
-
-        static string Set(Action action) => Do(action);
 
         /// <summary>A view that takes a tap: it has a tap gesture or a touch effect's command.</summary>
         static bool Tappable(View view) =>

@@ -31,7 +31,8 @@ namespace SyncServer
 {
     public class Server : MessageNetwork, IDisposable
     {
-        public const int SchemaVer = 27;
+        /// <summary>The schema version of the publication (005).</summary>
+        public static readonly int SchemaVer = new LorleTec.Sync.One.PublicationMetadata().SchemaVer;
 
         readonly string folder;
         readonly object dbLock = new object();
@@ -77,7 +78,7 @@ namespace SyncServer
                 while (true)
                 {
                     var socket = listener.AcceptSocket();
-                    new Thread(() => Serve(new TcpSessionInfo(socket))) { IsBackground = true }.Start();
+                    new Thread(() => Serve(socket)) { IsBackground = true }.Start();
                 }
             }
             catch (SocketException) { }
@@ -141,44 +142,25 @@ namespace SyncServer
 
         #region framing
 
-        void Serve(TcpSessionInfo connection)
+        /// <summary>Answers the requests of a connection until the device closes it (or sends a bad header).</summary>
+        void Serve(Socket socket)
         {
-            using (var stream = new NetworkStream(connection.Socket, true))
+            using (var stream = new NetworkStream(socket, true))
             {
-                var reader = new BinaryReader(stream);
-                var writer = new BinaryWriter(stream);
                 var link = new Link();
                 try
                 {
                     while (true)
                     {
-                        byte[] request = ReadFrame(reader);
-                        if (request == null)
-                            return;
+                        byte[] request = ReadMessage(stream, null);
                         var raw = link.NextRaw;
                         link.NextRaw = null;
                         byte[] reply = raw != null ? Encoding.Unicode.GetBytes(raw(request)) : Dispatch(request, link);
-                        SendProtocolHeader(writer, new MessageHeader(reply.Length));
-                        writer.Write(reply);
-                        writer.Flush();
+                        SendMessage(stream, reply);
                     }
                 }
                 catch (IOException) { }
             }
-        }
-
-        byte[] ReadFrame(BinaryReader reader)
-        {
-            byte[] raw = reader.ReadBytes(8);
-            if (raw.Length < 8)
-                return null;
-            if (!DecodeHeader(raw, raw.Length, out MessageHeader header))
-                throw new IOException("bad header");
-            header.DecodeHeader(raw);
-            byte[] data = reader.ReadBytes(header.DataLength);
-            if (data.Length < header.DataLength)
-                return null;
-            return data;
         }
 
         static string Reply(string action, string data)
@@ -306,6 +288,15 @@ namespace SyncServer
                 $"<publisherschemaver>{SchemaVer}</publisherschemaver><license-modules></license-modules>";
         }
 
+        /// <summary>A new transaction of the device, with its folder.</summary>
+        string NewTransaction(DeviceSession device)
+        {
+            string transactionId = Guid.NewGuid().ToString("N");
+            device.Transactions.Add(transactionId);
+            Directory.CreateDirectory(TransactionPath(device, transactionId));
+            return transactionId;
+        }
+
         string TransactionPath(DeviceSession device, string transactionId)
         {
             if (!device.Transactions.Contains(transactionId))
@@ -328,10 +319,8 @@ namespace SyncServer
         {
             long from = long.Parse(p.GetValueOrDefault("from-sync-data-id") ?? "0", CultureInfo.InvariantCulture);
             bool isInit = bool.Parse(p.GetValueOrDefault("is-init") ?? "false");
-            string transactionId = Guid.NewGuid().ToString("N");
-            device.Transactions.Add(transactionId);
-            string path = Path.Combine(folder, "transactions", transactionId);
-            Directory.CreateDirectory(path);
+            string transactionId = NewTransaction(device);
+            string path = TransactionPath(device, transactionId);
             var files = new StringBuilder();
             long to;
             lock (dbLock)
@@ -343,14 +332,14 @@ namespace SyncServer
                     // On an init the device makes the tables of this publication's schema (from 005's definitions).
                     if (isInit)
                         session.SubscriberSchemaVer = SchemaVer;
-                    session.PrecSyncDataId = from;
-                    session.MaxSyncDataId = to;
-                    var resolver = new NamesResolver();
+                    var resolver = session.PublicationNamesResolver;
                     string groupName = p.GetValueOrDefault("group-name");
                     var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"]))
                         : groupName == "FilesGroup" ? new CatalogueGroup(session, Path.Combine(AppContext.BaseDirectory, "catalogue")) : resolver.ResolveTableFilesGroup(session, groupName);
                     var packer = new SyncSubscriber(session);
                     var transaction = packer.PrepareSend(group);
+                    // PrepareSend has read the bounds of an upload of the server's own; the download goes from the
+                    // device's last change to the server's last.
                     session.PrecSyncDataId = from;
                     session.MaxSyncDataId = to;
                     packer.BeginSend(transaction, group);
@@ -377,10 +366,8 @@ namespace SyncServer
 
         string BeginUpload(DeviceSession device)
         {
-            string transactionId = Guid.NewGuid().ToString("N");
-            device.Transactions.Add(transactionId);
+            string transactionId = NewTransaction(device);
             device.Uploads.Add(transactionId);
-            Directory.CreateDirectory(Path.Combine(folder, "transactions", transactionId));
             return $"<transaction-id>{transactionId}</transaction-id><from-sync-data-id>0</from-sync-data-id>";
         }
 
@@ -484,7 +471,7 @@ namespace SyncServer
                 using (var stream = new MemoryStream())
                 using (var writer = new StreamWriter(stream))
                 {
-                    var columns = new NamesResolver().ResolveTableFile(session, query.Table).DataHolder.DataSelects[query.Table].PublishedColumns;
+                    var columns = session.PublicationNamesResolver.ResolveTableFile(session, query.Table).DataHolder.DataSelects[query.Table].PublishedColumns;
                     var cursor = new CursorDataProvider(columns.ToTableSchema(), writer);
                     var table = new DataTable(cursor);
                     while (reader.Read())

@@ -88,43 +88,14 @@ namespace LorleTec.Core.Net.SocketServer
             tcpClient.ReceiveTimeout = timeoutMs;
             tcpClient.SendTimeout = timeoutMs;
             var network = tcpClient.GetStream();
-            var writer = new BinaryWriter(network);
-            SendProtocolHeader(writer, new MessageHeader(data.Length));
-            writer.Write(data);
-            writer.Flush();
+            SendMessage(network, data);
             try
             {
-                return ReadMessage(network);
+                return ReadMessage(network, (count, received) => Progress?.Invoke(this, new ProgressEventArgs(count, received)));
             }
             catch (IOException ex) when (ex.InnerException is SocketException se && se.SocketErrorCode == SocketError.TimedOut)
             {
                 throw new TimeoutException(string.Format("Nessuna risposta dal server entro {0} ms", timeoutMs), ex);
-            }
-        }
-
-        private byte[] ReadMessage(Stream network)
-        {
-            var rawHeader = new byte[8];
-            ReadFully(network, rawHeader, rawHeader.Length, null);
-            MessageHeader header;
-            if (!DecodeHeader(rawHeader, rawHeader.Length, out header))
-                throw new IOException("Intestazione del messaggio non valida");
-            header.DecodeHeader(rawHeader);
-            var data = new byte[header.DataLength];
-            ReadFully(network, data, data.Length, received => Progress?.Invoke(this, new ProgressEventArgs(data.Length, received)));
-            return data;
-        }
-
-        private static void ReadFully(Stream network, byte[] buffer, int length, Action<long> progress)
-        {
-            int offset = 0;
-            while (offset < length)
-            {
-                int read = network.Read(buffer, offset, System.Math.Min(length - offset, 65536));
-                if (read == 0)
-                    throw new IOException("Connessione chiusa dal server", new SocketException((int)SocketError.ConnectionReset));
-                offset += read;
-                progress?.Invoke(offset);
             }
         }
 

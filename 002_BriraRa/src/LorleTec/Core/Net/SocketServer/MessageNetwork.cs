@@ -75,6 +75,48 @@ namespace LorleTec.Core.Net.SocketServer
         }
 
         /// <summary>
+        /// Sends one framed message: the header, then the data.
+        /// </summary>
+        protected void SendMessage(Stream network, byte[] data)
+        {
+            var writer = new BinaryWriter(network);
+            SendProtocolHeader(writer, new MessageHeader(data.Length));
+            writer.Write(data);
+            writer.Flush();
+        }
+
+        /// <summary>
+        /// Reads one framed message and returns its data; IOException when the header is not valid or the
+        /// connection closes before the message ends. Progress, when given, gets the data's length and the
+        /// bytes of it read so far.
+        /// </summary>
+        protected byte[] ReadMessage(Stream network, Action<long, long> progress)
+        {
+            var rawHeader = new byte[8];
+            ReadFully(network, rawHeader, rawHeader.Length, null);
+            MessageHeader header;
+            if (!DecodeHeader(rawHeader, rawHeader.Length, out header))
+                throw new IOException("Intestazione del messaggio non valida");
+            header.DecodeHeader(rawHeader);
+            var data = new byte[header.DataLength];
+            ReadFully(network, data, data.Length, received => progress?.Invoke(data.Length, received));
+            return data;
+        }
+
+        private static void ReadFully(Stream network, byte[] buffer, int length, Action<long> progress)
+        {
+            int offset = 0;
+            while (offset < length)
+            {
+                int read = network.Read(buffer, offset, System.Math.Min(length - offset, 65536));
+                if (read == 0)
+                    throw new IOException("Connessione chiusa dal server", new SocketException((int)SocketError.ConnectionReset));
+                offset += read;
+                progress?.Invoke(offset);
+            }
+        }
+
+        /// <summary>
         /// Determines whether the Socket is connected.
         /// </summary>
         /// <param name="socket">The socket to check </param>
