@@ -1,6 +1,6 @@
-// Stand-in for FFImageLoading's ImageService and Configuration: the service keeps the configuration that the app
-// starts it with. Images are not decoded here (CachedImage only holds its source), so the memory cache that
-// InvalidateMemoryCache empties holds nothing.
+// Stand-in for FFImageLoading's ImageService and Configuration: images are not decoded here (CachedImage only
+// holds its source), so the configuration that the app starts the service with has nothing to set, and the
+// memory cache that InvalidateMemoryCache empties holds nothing.
 namespace FFImageLoading.Config
 {
     public class Configuration
@@ -23,11 +23,8 @@ namespace FFImageLoading
     {
         public static ImageService Instance { get; } = new ImageService();
 
-        public Configuration Config { get; private set; } = new Configuration();
-
         public void Initialize(Configuration configuration)
         {
-            Config = configuration ?? new Configuration();
         }
 
         public void InvalidateMemoryCache()

@@ -54,8 +54,6 @@ namespace Mono.Data.Sqlite
 
         string tempDirectory;
 
-        public SqliteConnection() { }
-
         public SqliteConnection(string connectionString)
         {
             ConnectionString = connectionString;
@@ -168,10 +166,6 @@ namespace Mono.Data.Sqlite
                 throw SqliteException.From(e);
             }
         }
-
-        public new SqliteDataReader ExecuteReader() => ExecuteReader(CommandBehavior.Default);
-
-        public new SqliteDataReader ExecuteReader(CommandBehavior behavior) => (SqliteDataReader)ExecuteDbDataReader(behavior);
 
         public override int ExecuteNonQuery()
         {

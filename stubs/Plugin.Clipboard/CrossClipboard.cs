@@ -1,5 +1,5 @@
-// Stand-in for Plugin.Clipboard's CrossClipboard: the device's clipboard, a text kept in memory for the run; the
-// host program reads it back with GetText.
+// Stand-in for Plugin.Clipboard's CrossClipboard: the device's clipboard, which takes the app's text; no other app
+// runs on this device to paste it, so the device prints what was copied.
 namespace Plugin.Clipboard
 {
     public static class CrossClipboard
@@ -10,22 +10,13 @@ namespace Plugin.Clipboard
     public interface IClipboard
     {
         void SetText(string text);
-
-        string GetText();
     }
 
     class Clipboard : IClipboard
     {
-        volatile string text;
-
         public void SetText(string text)
         {
-            this.text = text;
-        }
-
-        public string GetText()
-        {
-            return text;
+            System.Console.WriteLine($"[device] copied to the clipboard: {text}");
         }
     }
 }

@@ -1,16 +1,12 @@
-// Stand-in for Plugin.CurrentActivity: the activity the app is running in, set by the activity's Init call.
+// Stand-in for Plugin.CurrentActivity: the Init call that the activity makes; nothing asks for the current
+// activity afterwards, so it is not kept.
 using Android.App;
-using Android.Content;
 using Android.OS;
 
 namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        Activity Activity { get; set; }
-
-        Context AppContext { get; }
-
         void Init(Activity activity, Bundle bundle);
     }
 
@@ -20,11 +16,9 @@ namespace Plugin.CurrentActivity
 
         sealed class CurrentActivityImplementation : ICurrentActivity
         {
-            public Activity Activity { get; set; }
-
-            public Context AppContext => Application.Context;
-
-            public void Init(Activity activity, Bundle bundle) => Activity = activity;
+            public void Init(Activity activity, Bundle bundle)
+            {
+            }
         }
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for Rg.Plugins.Popup's PopupPage: a ContentPage that PopupNavigation shows above the app's page.
-// The host program draws the pages of PopupNavigation.Instance.PopupStack and hands a tap outside a popup's
-// content to SendBackgroundClicked, the hardware back button to Popup.SendBackPressed.
-using System.Threading.Tasks;
-using Rg.Plugins.Popup.Services;
+// The host program draws the pages of PopupNavigation.Instance.PopupStack and hands the hardware back button to
+// Popup.SendBackPressed; it makes no tap outside a popup's content, so OnBackgroundClicked is only overridden.
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
@@ -19,17 +17,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
-        }
-
-        /// <summary>
-        /// A tap on the background: the popup is taken off the popup stack when OnBackgroundClicked says so.
-        /// </summary>
-        public async Task SendBackgroundClicked()
-        {
-            if (OnBackgroundClicked())
-            {
-                await PopupNavigation.Instance.RemovePageAsync(this);
-            }
         }
 
         /// <summary>

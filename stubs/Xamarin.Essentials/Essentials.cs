@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials (Android): Platform, DeviceInfo, MainThread and Permissions answered by this
-// device, and the calls that hand over to another app (Launcher, Email, Map, PhoneDialer) or to a location or
-// geocoding service, which the device prints on standard output. It has no GPS fix and no geocoder, so those
+// device, and the calls that hand over to another app (Launcher, Email, Map) or to a location or geocoding
+// service, which the device prints on standard output. It has no GPS fix and no geocoder, so those
 // answer with nothing found.
 using System;
 using System.Collections.Generic;
@@ -15,11 +15,8 @@ namespace Xamarin.Essentials
 {
     public static class Platform
     {
-        public static Activity CurrentActivity { get; private set; }
-
         public static void Init(Activity activity, Bundle bundle)
         {
-            CurrentActivity = activity;
         }
 
         /// <summary>The answers to permission requests; this device grants every permission before it is asked.</summary>
@@ -32,19 +29,14 @@ namespace Xamarin.Essentials
 
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException() { }
-        public FeatureNotSupportedException(string message) : base(message) { }
     }
 
     public class FeatureNotEnabledException : InvalidOperationException
     {
-        public FeatureNotEnabledException() { }
-        public FeatureNotEnabledException(string message) : base(message) { }
     }
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message) { }
     }
 
     public enum DeviceType
@@ -69,8 +61,6 @@ namespace Xamarin.Essentials
         public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
         public override string ToString() => name ?? string.Empty;
-        public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
-        public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
     }
 
     public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
@@ -82,15 +72,12 @@ namespace Xamarin.Essentials
             this.name = name;
         }
 
-        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
         public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
 
         public bool Equals(DeviceIdiom other) => name == other.name;
         public override bool Equals(object obj) => obj is DeviceIdiom other && Equals(other);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
         public override string ToString() => name ?? string.Empty;
-        public static bool operator ==(DeviceIdiom left, DeviceIdiom right) => left.Equals(right);
-        public static bool operator !=(DeviceIdiom left, DeviceIdiom right) => !left.Equals(right);
     }
 
     /// <summary>This device: the host machine, an Android tablet that says it is virtual.</summary>
@@ -109,14 +96,6 @@ namespace Xamarin.Essentials
     public static class MainThread
     {
         public static bool IsMainThread => Looper.MainLooper?.IsCurrentThread ?? false;
-
-        public static void BeginInvokeOnMainThread(Action action)
-        {
-            if (IsMainThread)
-                action();
-            else
-                new Handler(Looper.MainLooper ?? throw new InvalidOperationException("No main looper.")).Post(action);
-        }
     }
 
     public enum PermissionStatus
@@ -134,14 +113,10 @@ namespace Xamarin.Essentials
 
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
 
-        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission, new() => new TPermission().ShouldShowRationale();
-
         public abstract class BasePermission
         {
             public abstract Task<PermissionStatus> CheckStatusAsync();
             public abstract Task<PermissionStatus> RequestAsync();
-            public abstract void EnsureDeclared();
-            public abstract bool ShouldShowRationale();
         }
 
         /// <summary>A permission made of Android permissions, granted when the device grants each of them.</summary>
@@ -158,10 +133,6 @@ namespace Xamarin.Essentials
 
             /// <summary>The device asks nothing of the user for a permission it already grants.</summary>
             public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
-
-            public override void EnsureDeclared() { }
-
-            public override bool ShouldShowRationale() => false;
         }
 
         public class LocationWhenInUse : BasePlatformPermission
@@ -203,20 +174,14 @@ namespace Xamarin.Essentials
     {
         const double EarthRadiusKm = 6371;
 
-        public Location() { }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public double? Altitude { get; set; }
-        public double? Accuracy { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
 
         public double CalculateDistance(Location locationEnd, DistanceUnits units) => CalculateDistance(this, locationEnd, units);
 
@@ -246,11 +211,6 @@ namespace Xamarin.Essentials
 
     public class GeolocationRequest
     {
-        public GeolocationRequest()
-        {
-            Timeout = TimeSpan.Zero;
-        }
-
         public GeolocationRequest(GeolocationAccuracy accuracy)
         {
             DesiredAccuracy = accuracy;
@@ -288,33 +248,16 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum NavigationMode
-    {
-        None = 0,
-        Default = 1,
-        Bicycling = 2,
-        Driving = 3,
-        Transit = 4,
-        Walking = 5,
-    }
-
     public class MapLaunchOptions
     {
         public string Name { get; set; }
-        public NavigationMode NavigationMode { get; set; } = NavigationMode.None;
     }
 
     public static class Map
     {
-        public static Task OpenAsync(Location location) => OpenAsync(location, new MapLaunchOptions());
-
-        public static Task OpenAsync(Location location, MapLaunchOptions options) => OpenAsync(location.Latitude, location.Longitude, options);
-
-        public static Task OpenAsync(double latitude, double longitude, MapLaunchOptions options)
+        public static Task OpenAsync(Location location, MapLaunchOptions options)
         {
-            var at = new Location(latitude, longitude);
-            Platform.Tell($"maps opened at {at}" + (string.IsNullOrEmpty(options?.Name) ? "" : $" \"{options.Name}\"")
-                + (options == null || options.NavigationMode == NavigationMode.None ? "" : $", navigation {options.NavigationMode}"));
+            Platform.Tell($"maps opened at {location}" + (string.IsNullOrEmpty(options?.Name) ? "" : $" \"{options.Name}\""));
             return Task.CompletedTask;
         }
     }
@@ -347,26 +290,11 @@ namespace Xamarin.Essentials
 
     public class OpenFileRequest
     {
-        public OpenFileRequest() { }
-
-        public OpenFileRequest(string title, ReadOnlyFile file)
-        {
-            Title = title;
-            File = file;
-        }
-
-        public string Title { get; set; }
         public ReadOnlyFile File { get; set; }
     }
 
     public static class Launcher
     {
-        public static Task<bool> CanOpenAsync(string uri) => Task.FromResult(true);
-
-        public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
-
-        public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
-
         public static Task OpenAsync(Uri uri)
         {
             Platform.Tell("opened " + uri);
@@ -375,14 +303,8 @@ namespace Xamarin.Essentials
 
         public static Task OpenAsync(OpenFileRequest request)
         {
-            Platform.Tell("opened file " + request.File.Describe() + (string.IsNullOrEmpty(request.Title) ? "" : $" \"{request.Title}\""));
+            Platform.Tell("opened file " + request.File.Describe());
             return Task.CompletedTask;
-        }
-
-        public static async Task<bool> TryOpenAsync(string uri)
-        {
-            await OpenAsync(uri);
-            return true;
         }
 
         public static async Task<bool> TryOpenAsync(Uri uri)
@@ -405,15 +327,6 @@ namespace Xamarin.Essentials
 
     public class EmailMessage
     {
-        public EmailMessage() { }
-
-        public EmailMessage(string subject, string body, params string[] to)
-        {
-            Subject = subject;
-            Body = body;
-            To = to?.ToList() ?? new List<string>();
-        }
-
         public string Subject { get; set; }
         public string Body { get; set; }
         public EmailBodyFormat BodyFormat { get; set; }
@@ -425,10 +338,6 @@ namespace Xamarin.Essentials
 
     public static class Email
     {
-        public static Task ComposeAsync() => ComposeAsync(new EmailMessage());
-
-        public static Task ComposeAsync(string subject, string body, params string[] to) => ComposeAsync(new EmailMessage(subject, body, to));
-
         /// <summary>The mail app opens with the message ready; the device prints it, with its attachments' paths.</summary>
         public static Task ComposeAsync(EmailMessage message)
         {
@@ -448,15 +357,5 @@ namespace Xamarin.Essentials
     /// <summary>The device's contacts; present so that the files' using alias resolves (no member is called).</summary>
     public static class Contacts
     {
-    }
-
-    public static class PhoneDialer
-    {
-        public static void Open(string number)
-        {
-            if (string.IsNullOrWhiteSpace(number))
-                throw new ArgumentNullException(nameof(number));
-            Platform.Tell("dialler opened with " + number);
-        }
     }
 }

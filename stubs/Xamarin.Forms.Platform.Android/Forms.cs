@@ -22,8 +22,6 @@ namespace Xamarin.Forms
     {
         public static bool IsInitialized { get; private set; }
 
-        public static Context Context { get; private set; }
-
         /// <summary>Flags that turn on experimental features; Device.SetFlags takes them at Init.</summary>
         public static void SetFlags(params string[] flags) => pendingFlags = flags;
 
@@ -31,7 +29,6 @@ namespace Xamarin.Forms
 
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             if (IsInitialized)
                 return;
             Device.SetFlags(pendingFlags);
@@ -145,7 +142,7 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
         {
-            double fontSize = view.GetType().GetProperty("FontSize")?.GetValue(view) is double f && f > 0 ? f : 14;
+            double fontSize = view is IFontElement fe && fe.FontSize > 0 ? fe.FontSize : 14;
             Size Text(string text, bool wrap, double padWidth, double padHeight, double minHeight)
             {
                 var lines = (text ?? "").Split('\n');

@@ -23,11 +23,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public static int ToolbarResource { get; set; }
 
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
-
         protected void LoadApplication(Application application)
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
@@ -116,11 +111,6 @@ namespace Xamarin.Forms.Platform.Android
             pages.Add(page);
             switch (page)
             {
-                case MasterDetailPage mdp:
-                    if (mdp.IsPresented || ((IMasterDetailPageController)mdp).ShouldShowSplitMode)
-                        Add(pages, mdp.Master);
-                    Add(pages, mdp.Detail);
-                    break;
                 case FlyoutPage fp:
                     if (fp.IsPresented || ((IFlyoutPageController)fp).ShouldShowSplitMode)
                         Add(pages, fp.Flyout);

@@ -11,10 +11,10 @@ namespace Xamarin.Forms.Platform.Android
     public sealed class FormsDialog
     {
         static readonly List<FormsDialog> open = new List<FormsDialog>();
-        readonly Func<string, bool> press;
+        readonly Action<string> press;
         readonly Action cancel;
 
-        FormsDialog(string title, string message, IEnumerable<string> buttons, Func<string, bool> press, Action cancel)
+        FormsDialog(string title, string message, IEnumerable<string> buttons, Action<string> press, Action cancel)
         {
             Title = title;
             Message = message;
@@ -50,19 +50,19 @@ namespace Xamarin.Forms.Platform.Android
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, args) =>
                 Show(new FormsDialog(args.Title, args.Message, new[] { args.Accept, args.Cancel },
-                    button => { args.SetResult(button == args.Accept && args.Accept != null); return true; },
+                    button => args.SetResult(button == args.Accept && args.Accept != null),
                     () => args.SetResult(false))));
 
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, args) =>
                 Show(new FormsDialog(args.Title, null, new[] { args.Destruction }.Concat(args.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { args.Cancel }),
-                    button => { args.SetResult(button); return true; },
+                    button => args.SetResult(button),
                     () => args.SetResult(null))));
 
             MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, args) =>
             {
                 FormsDialog dialog = null;
                 dialog = new FormsDialog(args.Title, args.Message, new[] { args.Accept, args.Cancel },
-                    button => { args.SetResult(button == args.Accept ? dialog.Input ?? "" : null); return true; },
+                    button => args.SetResult(button == args.Accept ? dialog.Input ?? "" : null),
                     () => args.SetResult(null))
                 {
                     HasInput = true,

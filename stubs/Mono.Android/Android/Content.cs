@@ -92,7 +92,6 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionCall = "android.intent.action.CALL";
 
         public Intent(string action)
@@ -140,7 +139,6 @@ namespace Android.Content
     public interface ISharedPreferences
     {
         string GetString(string key, string defValue);
-        bool Contains(string key);
         ISharedPreferencesEditor Edit();
     }
 
@@ -148,9 +146,7 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     /// <summary>One preferences file, read once and written whole on every commit.</summary>
@@ -175,20 +171,12 @@ namespace Android.Content
                 return values.TryGetValue(key, out var value) ? value : defValue;
         }
 
-        public bool Contains(string key)
-        {
-            lock (values)
-                return values.ContainsKey(key);
-        }
-
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         bool Commit(Editor editor)
         {
             lock (values)
             {
-                if (editor.Clearing)
-                    values.Clear();
                 foreach (var change in editor.Changes)
                 {
                     if (change.Value == null)
@@ -214,8 +202,6 @@ namespace Android.Content
                 this.owner = owner;
             }
 
-            public bool Clearing { get; private set; }
-
             public Dictionary<string, string> Changes { get; } = new Dictionary<string, string>();
 
             /// <summary>As on Android, a null value removes the key.</summary>
@@ -231,15 +217,7 @@ namespace Android.Content
                 return this;
             }
 
-            public ISharedPreferencesEditor Clear()
-            {
-                Clearing = true;
-                return this;
-            }
-
             public bool Commit() => owner.Commit(this);
-
-            public void Apply() => owner.Commit(this);
         }
     }
 }

@@ -25,18 +25,9 @@ namespace Android.Graphics
         internal SKColor ToSK() => new SKColor(R, G, B, A);
     }
 
+    /// <summary>Present so that the files' using alias resolves.</summary>
     public class PointF : Java.Lang.Object
     {
-        public PointF() { }
-
-        public PointF(float x, float y)
-        {
-            X = x;
-            Y = y;
-        }
-
-        public float X { get; set; }
-        public float Y { get; set; }
     }
 
     public class Rect : Java.Lang.Object
@@ -57,8 +48,6 @@ namespace Android.Graphics
         public int Bottom { get; set; }
 
         public int Width() => Right - Left;
-
-        public int Height() => Bottom - Top;
 
         internal SKRect ToSK() => new SKRect(Left, Top, Right, Bottom);
     }
@@ -106,13 +95,6 @@ namespace Android.Graphics
         internal readonly SKPaint SK = new SKPaint { Color = SKColors.Black, TextSize = 12, Style = SKPaintStyle.Fill };
         PaintFlags flags;
 
-        public Paint() { }
-
-        public Paint(PaintFlags flags)
-        {
-            Flags = flags;
-        }
-
         public enum Align
         {
             Left = 0,
@@ -129,10 +111,8 @@ namespace Android.Graphics
 
         public sealed class FontMetricsInt : Java.Lang.Object
         {
-            public int Top { get; set; }
             public int Ascent { get; set; }
             public int Descent { get; set; }
-            public int Bottom { get; set; }
             public int Leading { get; set; }
         }
 
@@ -197,10 +177,8 @@ namespace Android.Graphics
             SK.GetFontMetrics(out var m);
             return new FontMetricsInt
             {
-                Top = (int)Math.Floor(m.Top),
                 Ascent = (int)Math.Round(m.Ascent),
                 Descent = (int)Math.Round(m.Descent),
-                Bottom = (int)Math.Ceiling(m.Bottom),
                 Leading = (int)Math.Round(m.Leading),
             };
         }
@@ -358,19 +336,16 @@ namespace Android.Graphics.Pdf
 
         public sealed class Page : Java.Lang.Object
         {
-            internal Page(Canvas canvas, int number)
+            internal Page(Canvas canvas)
             {
                 Canvas = canvas;
-                Number = number;
             }
 
             public Canvas Canvas { get; }
-
-            internal int Number { get; }
         }
 
         /// <summary>Starts a page of the size in points, drawn within the content rectangle.</summary>
-        internal Page StartPage(int pageNumber, int width, int height, Rect content)
+        internal Page StartPage(int width, int height, Rect content)
         {
             var sk = document.BeginPage(width, height);
             if (content != null)
@@ -378,7 +353,7 @@ namespace Android.Graphics.Pdf
                 sk.ClipRect(content.ToSK());
                 sk.Translate(content.Left, content.Top);
             }
-            return new Page(new Canvas(sk, width, height, false), pageNumber);
+            return new Page(new Canvas(sk, width, height, false));
         }
 
         public void FinishPage(Page page) => document.EndPage();
@@ -406,8 +381,5 @@ namespace Android.Text
 {
     public class TextPaint : Android.Graphics.Paint
     {
-        public TextPaint() { }
-
-        public TextPaint(Android.Graphics.PaintFlags flags) : base(flags) { }
     }
 }

@@ -135,8 +135,6 @@ namespace Android.Net
 
         internal string FilePath { get; }
 
-        public string Scheme => text.IndexOf(':') is int i && i > 0 ? text.Substring(0, i) : null;
-
         public static Uri Parse(string uriString) => new Uri(uriString);
 
         public static Uri FromParts(string scheme, string ssp, string fragment) =>

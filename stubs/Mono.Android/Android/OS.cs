@@ -55,11 +55,10 @@ namespace Android.OS
         }
     }
 
+    /// <summary>Nothing cancels a print job on this device.</summary>
     public class CancellationSignal : Java.Lang.Object
     {
-        public bool IsCanceled { get; private set; }
-
-        public void Cancel() => IsCanceled = true;
+        public bool IsCanceled { get; }
     }
 
     /// <summary>A file opened for a reader or writer on the other side (the print spooler's output file).</summary>
@@ -102,8 +101,6 @@ namespace Android.OS
             {
                 this.tag = tag;
             }
-
-            public bool IsHeld => count > 0;
 
             public void Acquire()
             {

@@ -26,17 +26,15 @@ namespace Android.Print
     public sealed class PrintAttributes : Java.Lang.Object
     {
         internal MediaSize Media;
-        internal Resolution Dpi;
         internal Margins MinMargins;
-        internal PrintColorMode ColorMode;
 
         public sealed class Builder : Java.Lang.Object
         {
             readonly PrintAttributes attributes = new PrintAttributes();
 
-            public Builder SetColorMode(PrintColorMode colorMode) { attributes.ColorMode = colorMode; return this; }
+            public Builder SetColorMode(PrintColorMode colorMode) => this;
             public Builder SetMediaSize(MediaSize mediaSize) { attributes.Media = mediaSize; return this; }
-            public Builder SetResolution(Resolution resolution) { attributes.Dpi = resolution; return this; }
+            public Builder SetResolution(Resolution resolution) => this;
             public Builder SetMinMargins(Margins margins) { attributes.MinMargins = margins; return this; }
             public PrintAttributes Build() => attributes;
         }
@@ -46,14 +44,10 @@ namespace Android.Print
         {
             public MediaSize(string id, string label, int widthMils, int heightMils)
             {
-                Id = id;
-                Label = label;
                 WidthMils = widthMils;
                 HeightMils = heightMils;
             }
 
-            public string Id { get; }
-            public string Label { get; }
             public int WidthMils { get; }
             public int HeightMils { get; }
 
@@ -105,18 +99,7 @@ namespace Android.Print
 
         public sealed class Resolution : Java.Lang.Object
         {
-            public Resolution(string id, string label, int horizontalDpi, int verticalDpi)
-            {
-                Id = id;
-                Label = label;
-                HorizontalDpi = horizontalDpi;
-                VerticalDpi = verticalDpi;
-            }
-
-            public string Id { get; }
-            public string Label { get; }
-            public int HorizontalDpi { get; }
-            public int VerticalDpi { get; }
+            public Resolution(string id, string label, int horizontalDpi, int verticalDpi) { }
         }
 
         /// <summary>Margins in mils.</summary>
@@ -139,45 +122,21 @@ namespace Android.Print
 
     public sealed class PageRange : Java.Lang.Object
     {
-        public static readonly PageRange AllPages = new PageRange(0, int.MaxValue);
+        public static readonly PageRange AllPages = new PageRange();
 
-        public PageRange(int start, int end)
-        {
-            Start = start;
-            End = end;
-        }
-
-        public int Start { get; }
-        public int End { get; }
+        PageRange() { }
     }
 
     public sealed class PrintDocumentInfo : Java.Lang.Object
     {
-        PrintDocumentInfo(string name, PrintContentType contentType, int pageCount)
-        {
-            Name = name;
-            ContentType = contentType;
-            PageCount = pageCount;
-        }
-
-        public string Name { get; }
-        public PrintContentType ContentType { get; }
-        public int PageCount { get; }
+        PrintDocumentInfo() { }
 
         public sealed class Builder : Java.Lang.Object
         {
-            readonly string name;
-            PrintContentType contentType = PrintContentType.Unknown;
-            int pageCount = -1;
+            public Builder(string name) { }
 
-            public Builder(string name)
-            {
-                this.name = name;
-            }
-
-            public Builder SetContentType(PrintContentType type) { contentType = type; return this; }
-            public Builder SetPageCount(int count) { pageCount = count; return this; }
-            public PrintDocumentInfo Build() => new PrintDocumentInfo(name, contentType, pageCount);
+            public Builder SetContentType(PrintContentType type) => this;
+            public PrintDocumentInfo Build() => new PrintDocumentInfo();
         }
     }
 
@@ -197,8 +156,6 @@ namespace Android.Print
             internal LayoutResultCallback() { }
 
             public virtual void OnLayoutFinished(PrintDocumentInfo info, bool changed) { }
-            public virtual void OnLayoutFailed(string error) { }
-            public virtual void OnLayoutCancelled() { }
         }
 
         public class WriteResultCallback : Java.Lang.Object
@@ -213,20 +170,7 @@ namespace Android.Print
 
     public class PrintJob : Java.Lang.Object
     {
-        internal PrintJob(string name, string file, string error)
-        {
-            Name = name;
-            File = file;
-            Error = error;
-        }
-
-        internal string Name { get; }
-        internal string File { get; }
-        internal string Error { get; }
-
-        public bool IsCompleted => Error == null;
-        public bool IsFailed => Error != null;
-        public bool IsCancelled => false;
+        internal PrintJob() { }
     }
 
     public class PrintManager : Java.Lang.Object
@@ -268,29 +212,20 @@ namespace Android.Print
             {
                 File.Delete(file);
                 Console.WriteLine($"[device] print job \"{printJobName}\" failed: {error}");
-                return new PrintJob(printJobName, null, error);
+                return new PrintJob();
             }
             Console.WriteLine($"[device] printed \"{printJobName}\" to {file} ({new FileInfo(file).Length} bytes)");
-            return new PrintJob(printJobName, file, null);
+            return new PrintJob();
         }
 
         /// <summary>The spooler's side of the layout step; the adapter may answer later, from another thread.</summary>
         sealed class Result : PrintDocumentAdapter.LayoutResultCallback
         {
             readonly ManualResetEventSlim done = new ManualResetEventSlim();
-            string error;
 
-            public override void OnLayoutFinished(PrintDocumentInfo info, bool changed) => Finish(null);
-            public override void OnLayoutFailed(string error) => Finish(error ?? "layout failed");
-            public override void OnLayoutCancelled() => Finish("cancelled");
+            public override void OnLayoutFinished(PrintDocumentInfo info, bool changed) => done.Set();
 
-            void Finish(string error)
-            {
-                this.error = error;
-                done.Set();
-            }
-
-            public string Wait() => done.Wait(TimeSpan.FromMinutes(1)) ? error : "the app did not lay out the document";
+            public string Wait() => done.Wait(TimeSpan.FromMinutes(1)) ? null : "the app did not lay out the document";
         }
 
         sealed class WriteResult : PrintDocumentAdapter.WriteResultCallback
@@ -333,6 +268,6 @@ namespace Android.Print.Pdf
 
         static int Points(int mils) => (int)Math.Round(mils * 72 / 1000.0);
 
-        public Page StartPage(int pageNumber) => StartPage(pageNumber, width, height, content);
+        public Page StartPage(int pageNumber) => StartPage(width, height, content);
     }
 }

@@ -30,12 +30,6 @@ namespace Java.IO
 
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
 
-        public bool Mkdirs()
-        {
-            Directory.CreateDirectory(Path);
-            return true;
-        }
-
         public override string ToString() => Path;
     }
 

@@ -11,7 +11,6 @@ namespace Java.Lang
 
     public class Exception : System.Exception
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, System.Exception inner) : base(message, inner) { }
     }
