@@ -271,4 +271,19 @@ public class StatisticJobsTests
         JobsApp.Eventually(() => statistics.Series.Values.SelectMany(values => values).Select(value => (value.Label, value.Value))
             .SequenceEqual(new (string, decimal?)[] { ("Acqua minerale naturale 0,5 l", 252m), ("Biscotti al burro 500 g", 48m) }));
     }
+
+    [Fact]
+    public void J17_ACustomersAndAnArticlesSheetsShowTheirOwnSales()
+    {
+        var navigation = JobsApp.Navigation();
+        var customer = DroidDevice.OnMain(() => new StatisticPageViewModel(navigation, new AnagRepository(app.One).Read(new AnagKey(1, "C", 1))));
+        DroidDevice.OnMain(() => customer.CurrentStatItem = customer.StatItems.Single(item => !item.IsTablular));
+        JobsApp.Eventually(() => customer.Series.Values.SelectMany(values => values).Select(value => value.Value)
+            .SequenceEqual(new decimal?[] { 370.2m, 222m, 106.8m }));
+
+        var article = DroidDevice.OnMain(() => new StatisticPageViewModel(navigation, new ArticoliRepository(app.One).Read(new ArticoloKey(1, "CAFFE1"))));
+        DroidDevice.OnMain(() => article.CurrentStatItem = article.StatItems.Single(item => item.IsTablular));
+        JobsApp.Eventually(() => article.Series.Values.SelectMany(values => values).Select(value => value.Value)
+            .SequenceEqual(new decimal?[] { 661.8m }));
+    }
 }

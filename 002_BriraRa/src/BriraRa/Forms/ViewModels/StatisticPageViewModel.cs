@@ -436,7 +436,7 @@ namespace BriraRa.Forms.ViewModels
                             filter.WhereClauses.Add(new WhereClause("anag.cod", this.currentAnag.Key.Cod));
 
                         if (this.currentArticolo != null)
-                            filter.WhereClauses.Add(new WhereClause("articolo.cod", this.currentArticolo.Key.Cod));
+                            filter.WhereClauses.Add(new WhereClause("articoli.cod", this.currentArticolo.Key.Cod));
 
                         // The selected agent codes are formatted with ToSql and joined into one IN
                         // list. For example, two agents give "in ('A1', 'A2')". The clause is
