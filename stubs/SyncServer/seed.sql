@@ -85,7 +85,7 @@ INSERT INTO Contatti (Az, AnaTipo, AnaCod, Cod, Guid, StaRec, VerRec, Contatto, 
   (1, 'C', 4, 2, lower(hex(randomblob(16))), 0, 1, 'Sara Neri', '051 556677', '', 'sara.neri@bellavista.example', 'L', 1, 'Hotel Bellavista', 'Viale dei Mille 20', '40121', 'Bologna', 'BO', '55667788990', '1', 0);
 
 -- Articles with units, barcodes, lots, serial numbers, prices (a customer's own price has no list code),
--- discounts and a promotion.
+-- discounts and promotions: a net price, an extra discount (on top of the customer's own) and a kit.
 INSERT INTO Articoli (Az, Cod, Guid, StaRec, VerRec, Tipo, Des, DesEcr, CodUm, CodUmVen, CodUmPrzVen, QtaConf, CodIva, CodGMerc, CodSGMerc, CodRagr1, GesLotti, GesKit, GesMatr, QtaMinOrd, Esaur, VisMob) VALUES
   (1, 'CAFFE1', lower(hex(randomblob(16))), 0, 1, 0, 'Caffè in grani miscela bar 1 kg', 'CAFFE GRANI 1KG', 'KG', 'KG', 'KG', 6, '22', 'CAF', 'GRA', 'BAR', 0, 0, 0, 1, 0, 1),
   (1, 'CAFM25', lower(hex(randomblob(16))), 0, 1, 0, 'Caffè macinato moka 250 g', 'CAFFE MACIN 250G', 'PZ', 'PZ', 'PZ', 20, '22', 'CAF', 'MAC', 'BAR', 0, 0, 0, 1, 0, 1),
@@ -118,10 +118,15 @@ INSERT INTO Sconti (Az, CodArt, AnaTipo, AnaCod, Cod, CodPromo, CodClsAna, CodCl
   (1, 'CAFFE1', 'C', 2, '', '', '', '', '2000-01-01 00:00:00', '2099-12-31 00:00:00', 999999, lower(hex(randomblob(16))), 0, 1, 5, 0, 0, 0, 0, 0),
   (1, 'ZUCC05', '', 0, '', '', '', '', '2000-01-01 00:00:00', '2099-12-31 00:00:00', 999999, lower(hex(randomblob(16))), 0, 1, 3, 0, 0, 0, 0, 0);
 INSERT INTO PromoTes (Az, Cod, Guid, StaRec, VerRec, Des, Tipo, DaData, AData, VisMob, Note) VALUES
-  (1, 'INV01', lower(hex(randomblob(16))), 0, 1, 'Promo inverno: caffè a prezzo netto', 8, datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1, 'Prezzo netto sul caffè, con omaggio lo zucchero');
+  (1, 'INV01', lower(hex(randomblob(16))), 0, 1, 'Promo inverno: caffè a prezzo netto', 8, datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1, 'Prezzo netto sul caffè, con omaggio lo zucchero'),
+  (1, 'EXT01', lower(hex(randomblob(16))), 0, 1, 'Extra sconto zucchero', 9, datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1, 'Un 10 % in più sullo sconto del cliente, da 10 confezioni'),
+  (1, 'KIT01', lower(hex(randomblob(16))), 0, 1, 'Kit moka: caffè macinato e zucchero', 2, datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1, 'Quattro caffè macinati al 10 % e lo zucchero al 5 % di sconto');
 INSERT INTO PromoRig (Az, Cod, Riga, Guid, StaRec, VerRec, CodArt, QtaMag, Prz, Sco1, Sco2, Sco3, Sco4, Sco5, Sco6, TipoOmag, CodIva, DaData, AData, Ord) VALUES
   (1, 'INV01', 1, lower(hex(randomblob(16))), 0, 1, 'CAFFE1', 6, 15.9, 0, 0, 0, 0, 0, 0, 0, '22', datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1),
-  (1, 'INV01', 2, lower(hex(randomblob(16))), 0, 1, 'ZUCC05', 1, 0, 0, 0, 0, 0, 0, 0, 1, '10', datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 2);
+  (1, 'INV01', 2, lower(hex(randomblob(16))), 0, 1, 'ZUCC05', 1, 0, 0, 0, 0, 0, 0, 0, 1, '10', datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 2),
+  (1, 'EXT01', 1, lower(hex(randomblob(16))), 0, 1, 'ZUCC05', 10, 0, 0, 10, 0, 0, 0, 0, 0, '10', datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1),
+  (1, 'KIT01', 1, lower(hex(randomblob(16))), 0, 1, 'CAFM25', 4, 3.9, 10, 0, 0, 0, 0, 0, 0, '22', datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 1),
+  (1, 'KIT01', 2, lower(hex(randomblob(16))), 0, 1, 'ZUCC05', 1, 6.2, 5, 0, 0, 0, 0, 0, 0, '10', datetime('now', 'localtime', 'start of day', '-10 days'), datetime('now', 'localtime', 'start of day', '+50 days'), 2);
 INSERT INTO ArticoliFreq (Az, AnaTipo, AnaCod, CodDest, CodArt, Guid, StaRec, VerRec, Qta, UltDocTipo, UltDocAnno, UltDocSerie, UltDocNr, UltDocRiga, UltDocData, UltDocQtaMag, UltDocPrz, UltDocPrzNetto, TotQtaVen) VALUES
   (1, 'C', 1, '', 'CAFFE1', lower(hex(randomblob(16))), 0, 1, 6, 'OC', CAST(strftime('%Y', 'now', 'localtime', '-20 days') AS INT), 'A', 1, 1, datetime('now', 'localtime', 'start of day', '-20 days'), 6, 17.8, 17.8, 48),
   (1, 'C', 1, '', 'ZUCC05', lower(hex(randomblob(16))), 0, 1, 2, 'OC', CAST(strftime('%Y', 'now', 'localtime', '-20 days') AS INT), 'A', 1, 2, datetime('now', 'localtime', 'start of day', '-20 days'), 2, 6.2, 6.01, 14);

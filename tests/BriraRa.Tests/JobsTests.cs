@@ -154,6 +154,31 @@ public class CatalogueJobsTests
         var row = order.Doc.Rows.Single(item => item.CodArt == "CAFFE1");
         Assert.Equal((15.9m, 6m, "INV01"), (row.Prz, row.Qta, row.PromoCod));
     }
+
+    [Fact]
+    public void J10_AnExtraDiscountIsChargedOnceAndAKitAddsItsRowsForEachKit()
+    {
+        var navigation = JobsApp.Navigation();
+        var order = DroidDevice.OnMain(() => DocumentTests.NewDocument("OC", new AnagKey(1, "C", 1), navigation));
+        var catalogue = DroidDevice.OnMain(() => new ProductListPageViewModel(navigation, order));
+        PromoPageViewModel Promo(string codArt, decimal qta)
+        {
+            DroidDevice.OnMain(() => catalogue.ReadAllArticoliBySearchText(codArt)).Wait();
+            var articolo = Assert.Single(catalogue.Articoli);
+            DroidDevice.OnMain(() => ((One.Forms.Commands.AsyncCommand<ArticoloViewModel>)articolo.ShowPromoDetailsCommand).Execute(articolo)).Wait();
+            var promo = (PromoPageViewModel)((PromoPage)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last()).BindingContext;
+            DroidDevice.OnMain(() => { promo.QtaPromo = qta; promo.AddPromoCommand.Execute(null); });
+            return promo;
+        }
+
+        // The sugar's list price 6,20 less the customer's 3 % and the promotion's extra 10 %.
+        Assert.IsType<PromoExtraScontoViewModel>(Promo("ZUCC05", 10).SelectedPromo);
+        Assert.Equal(5.41m, order.Doc.Rows.Single(item => item.PromoCod == "EXT01" && item.CodArt == "ZUCC05").PrzNetto);
+
+        Assert.IsType<PromoKitViewModel>(Promo("CAFM25", 2).SelectedPromo);
+        Assert.Equal(new[] { ("CAFM25", 8m, 3.9m, 10m), ("ZUCC05", 2m, 6.2m, 5m) }, order.Doc.Rows
+            .Where(item => item.PromoCod == "KIT01" && item.RigaCol > 0).Select(item => (item.CodArt, item.Qta, item.Prz, item.Sco1)));
+    }
 }
 
 [Collection("Device")]

@@ -133,14 +133,9 @@ namespace BriraRa.Forms.ViewModels
             newRow.CodUm = newRow.CodUmMag = PromoRig.Articolo.CodUm;
             newRow.Qta = newRow.QtaMag = qta;
 
-            // A nonzero PrzPromo becomes the row price with all discounts cleared, but nonzero
-            // promo discounts are then applied on top of it again. A zero PrzPromo leaves the new
-            // row's own price and discounts as NewRow set them.
-            if (PrzPromo != 0)
-            {
-                newRow.Prz = PrzPromo;
-                newRow.Sco1 = newRow.Sco2 = newRow.Sco3 = newRow.Sco4 = newRow.Sco5 = newRow.Sco6 = 0;
-            }
+            // Nonzero promo discounts replace the row's own. A nonzero PrzPromo, a net price that
+            // already carries them, then becomes the row price with all discounts cleared, so
+            // they are not applied twice.
             if (PromoRig.Sco1 != Decimal.Zero)
             {
                 newRow.Sco1 = PromoRig.Sco1;
@@ -164,6 +159,11 @@ namespace BriraRa.Forms.ViewModels
             if (PromoRig.Sco6 != Decimal.Zero)
             {
                 newRow.Sco6 = PromoRig.Sco6;
+            }
+            if (PrzPromo != 0)
+            {
+                newRow.Prz = PrzPromo;
+                newRow.Sco1 = newRow.Sco2 = newRow.Sco3 = newRow.Sco4 = newRow.Sco5 = newRow.Sco6 = 0;
             }
             newRow.TipoOmag = PromoRig.TipoOmag;
 
