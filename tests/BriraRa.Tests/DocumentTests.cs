@@ -160,6 +160,52 @@ public class DocumentTests
     }
 
     [Fact]
+    public void J8_WithTheZebraDriverSaveAndPrintShowsThePreviewPrintsThePageWithItsTextThenClosesTheDocument()
+    {
+        var navigation = JobsApp.Navigation();
+        var backend = app.Options.PrintBackend;
+        // The device's paired printer gets what the app sends it at the end of this file.
+        var printer = Path.Combine(DroidDevice.DataFolder, "bluetooth", "AC-3F-A4-52-0E-17.prn");
+        long sent = File.Exists(printer) ? new FileInfo(printer).Length : 0;
+        int modals = DroidDevice.OnMain(() => navigation.ModalStack.Count);
+        try
+        {
+            app.Options.PrintBackend = BriraRa.Constants.PrintBackend.ZebraBluetooth;
+            var document = DroidDevice.OnMain(() => NewDocument("OC", new AnagKey(1, "C", 3), navigation));
+            DroidDevice.OnMain(() =>
+            {
+                document.AddRow(Row(document, "CAFFE1", 2));
+                return navigation.PushModalAsync(new Xamarin.Forms.NavigationPage(new BriraRa.Forms.DocumentPage(document)));
+            }).Wait();
+
+            DroidDevice.OnMain(() => document.SaveCommand.Execute(null));
+            JobsApp.Eventually(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is BriraRa.Forms.Views.SaveOptionsPopup);
+            DroidDevice.OnMain(() => ((SaveOptionsViewModel)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last().BindingContext).PrintCommand.Execute(null));
+            JobsApp.Eventually(() => navigation.ModalStack.LastOrDefault() is Xamarin.Forms.NavigationPage { CurrentPage: BriraRa.Forms.PrintPreviewPage });
+            var preview = DroidDevice.OnMain(() => ((Xamarin.Forms.NavigationPage)navigation.ModalStack.Last()).CurrentPage);
+            JobsApp.Tap(preview, "Stampa");
+            Assert.Equal("Ristampare?", JobsApp.Dialog("Chiudi"));
+            JobsApp.Eventually(() => navigation.ModalStack.Count == modals);
+        }
+        finally
+        {
+            app.Options.PrintBackend = backend;
+        }
+
+        // One CPCL page: "CG" with its width in bytes and its height, then a bit a dot, 1 for black.
+        var data = File.ReadAllBytes(printer).Skip((int)sent).ToArray();
+        var header = System.Text.RegularExpressions.Regex.Match(System.Text.Encoding.ASCII.GetString(data), @"CG (\d+) (\d+) 0 0 ");
+        int bytes = int.Parse(header.Groups[1].Value), height = int.Parse(header.Groups[2].Value);
+        var inked = Enumerable.Range(0, height).Select(row => new ArraySegment<byte>(data, header.Index + header.Length + row * bytes, bytes).Sum(b => System.Numerics.BitOperations.PopCount(b))).ToArray();
+        // The template's two rules are drawn across the page; its text stands above, between and below them.
+        var rules = Enumerable.Range(0, height).Where(row => inked[row] > bytes * 8 * 3 / 4).ToArray();
+        Assert.NotEmpty(rules);
+        Assert.Contains(inked.Take(rules.First()), dots => dots > 0);
+        Assert.Contains(inked.Skip(rules.First()).Take(rules.Last() - rules.First()), dots => dots > 0 && dots < bytes * 8 / 2);
+        Assert.Contains(inked.Skip(rules.Last() + 1), dots => dots > 0);
+    }
+
+    [Fact]
     public void AQuantityOverTheAvailabilityIsReportedWhenTheCheckWarnsAndRefusedWhenItBlocks()
     {
         DroidDevice.OnMain(() =>

@@ -83,10 +83,7 @@ namespace LorleTec.Reports.Renders
 
             var textRect = new global::LorleTec.Core.TextRect(textPaint);
 
-            // The box size goes through millimetersToPixels, while positions go through
-            // millimetersToPoints and the axis scale. The two do not change together when the
-            // canvas size changes.
-            textRect.Prepare(s, millimetersToPixels(rect.Width), millimetersToPixels(rect.Height));
+            textRect.Prepare(s, (int)ToXNativePoint(rect.Width), (int)ToYNativePoint(rect.Height));
             textRect.Draw(canvas, (int)ToXNativePoint(refX), (int)ToYNativePoint(rect.Y));
         }
 
@@ -158,11 +155,6 @@ namespace LorleTec.Reports.Renders
         private float millimetersToPoints(float value)
         {
             return 0.352778f * value;
-        }
-
-        private int millimetersToPixels(int value)
-        {
-            return (int) (3.779527559 * value);
         }
 
         private float ToYNativePoint(int p)

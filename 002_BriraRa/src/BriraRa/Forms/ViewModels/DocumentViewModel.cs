@@ -477,8 +477,13 @@ namespace BriraRa.Forms.ViewModels
 
                 if (IsDocumentModifiable && !Save(suspend))
                     return;
-                if (print)
-                    await DocumentUtils.PrintDocument(navigation, Doc);
+                var job = print ? await DocumentUtils.PrintDocument(navigation, Doc) : null;
+                // The Zebra driver's preview is a modal page above the document: the document closes after it.
+                if (exit && job != null && Application.Current.Options.PrintBackend == PrintBackend.ZebraBluetooth)
+                {
+                    job.PreviewClosed += (s, e) => Device.BeginInvokeOnMainThread(async () => await ClosePage(false));
+                    return;
+                }
                 if (email)
                     await DocumentUtils.SendDocumentEmail(navigation, Doc);
                 if (exit)
