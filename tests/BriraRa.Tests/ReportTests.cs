@@ -39,10 +39,10 @@ public class ReportTests
         return (text, errors);
     }
 
-    // Prints every copy to PDF with the engine and returns the text of each copy's file, pages split by \f.
+    // Prints every copy to PDF with the OS driver's engine and returns the text of each copy's file, pages split by \f.
     static string[] Print(string template, DataSet ds, int copies = 1)
     {
-        var engine = new PdfPrintEngine(new Report(template), new DataSetStorage(ds, "DocRig"));
+        var engine = new LorleTec.Reports.Droid.PdfPrintEngineDroid(new Report(template), new DataSetStorage(ds, "DocRig"));
         PrintJob job = engine.Print(new PrintOptions { Copie = copies });
         return Enumerable.Range(0, copies).Select(copy =>
         {
@@ -117,7 +117,7 @@ public class ReportTests
         doc.Save(file);
         try
         {
-            var ex = Assert.ThrowsAny<Exception>(() => new PdfPrintEngine(new Report(file), null));
+            var ex = Assert.ThrowsAny<Exception>(() => new LorleTec.Reports.Droid.PdfPrintEngineDroid(new Report(file), null));
             while (ex is not FieldLoadException)
                 ex = ex.InnerException;
             Assert.Equal("logo", ((FieldLoadException)ex).Field.Name);

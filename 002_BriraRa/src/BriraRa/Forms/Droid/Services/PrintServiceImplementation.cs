@@ -64,8 +64,7 @@ namespace BriraRa.Forms.Droid.Services
             return Task.Run(() =>
             {
                 OnProgress("Preparazione stampa...");
-                PrintEngine engine = backend == PrintBackend.ZebraBluetooth ? new PngPrintEngineDroid() : (PrintEngine)new PdfPrintEngine();
-                engine.MeasureTextFunc = MeasureText;
+                PrintEngine engine = backend == PrintBackend.ZebraBluetooth ? new PngPrintEngineDroid() : (PrintEngine)new PdfPrintEngineDroid();
                 engine.Report = new Report(templateFile);
                 engine.Storage = storage;
                 var job = engine.Print(new PrintOptions() { Copie = copies });
@@ -118,21 +117,6 @@ namespace BriraRa.Forms.Droid.Services
                         await zebraPrinter.Print(height, await Utils.ImageToCompressedGraphic(width, height, channels, pixels));
                     }
                 }
-            }
-        }
-
-        /// <summary>
-        /// Width of a text in millimetres, so that the PDF aligns it right or centred.
-        /// </summary>
-        private static TextSize MeasureText(string text, LorleTec.Reports.Font font)
-        {
-            using (var paint = new Android.Text.TextPaint() { TextSize = font.Size })
-            {
-                var style = ((font.Style & FontStyle.Bold) != 0 ? Android.Graphics.TypefaceStyle.Bold : Android.Graphics.TypefaceStyle.Normal)
-                    | ((font.Style & FontStyle.Italic) != 0 ? Android.Graphics.TypefaceStyle.Italic : Android.Graphics.TypefaceStyle.Normal);
-                paint.SetTypeface(Android.Graphics.Typeface.Create(font.Name, style));
-                // The text size is in points, so the width is too.
-                return new TextSize(paint.MeasureText(text) * 25.4 / 72);
             }
         }
 
