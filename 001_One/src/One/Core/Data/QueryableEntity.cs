@@ -9,7 +9,7 @@ namespace One.Core.Data
 {
     /// <summary>
     /// The rows of an entity's table. Enumerating reads them all; Where reads the rows that match a
-    /// condition, which is turned into SQL (see ToSql) and run by the database.
+    /// condition, which is turned into SQL (see ToSql) with its values bound as parameters, and run by the database.
     /// </summary>
     public class QueryableEntity<TEntity> : IEnumerable<TEntity> where TEntity : Entity
     {
@@ -24,17 +24,19 @@ namespace One.Core.Data
 
         public IEnumerable<TEntity> Where(Expression<Func<TEntity, bool>> predicate)
         {
-            return Read(ToSql(predicate));
+            var values = new List<object>();
+            return Read(ToSql(predicate, values), values.ToArray());
         }
 
         /// <summary>
-        /// The condition as SQL text: columns are written Table.Column, values as literals,
+        /// The condition as SQL text: columns are written Table.Column, values as literals (or, given a
+        /// list of values, as its parameters @p0, @p1, ... as ILocalStorage.CreateCommand names them),
         /// Contains/StartsWith/EndsWith as LIKE, comparisons with null as IS [NOT] NULL and the
         /// constants true/false as 1=1/1=0. Parts that do not use the entity are evaluated first.
         /// </summary>
-        public string ToSql(Expression<Func<TEntity, bool>> predicate)
+        public string ToSql(Expression<Func<TEntity, bool>> predicate, List<object> values = null)
         {
-            return new SqlTranslator(queryBuilder.GetEntityMetadata(typeof(TEntity)), predicate.Parameters[0]).Condition(predicate.Body);
+            return new SqlTranslator(queryBuilder.GetEntityMetadata(typeof(TEntity)), predicate.Parameters[0], values).Condition(predicate.Body);
         }
 
         public IEnumerator<TEntity> GetEnumerator()
@@ -47,7 +49,7 @@ namespace One.Core.Data
             return GetEnumerator();
         }
 
-        private List<TEntity> Read(string where)
+        private List<TEntity> Read(string where, params object[] values)
         {
             var sql = queryBuilder.GetSelectCommandText(typeof(TEntity), WhereClauseTypes.None);
             if (!string.IsNullOrEmpty(where))
@@ -55,7 +57,7 @@ namespace One.Core.Data
 
             var entities = new List<TEntity>();
             LoadEntityContext context = null;
-            using (var command = storage.CreateCommand(sql))
+            using (var command = storage.CreateCommand(sql, values))
             {
                 storage.ExecuteReader(command,
                     reader =>
@@ -73,11 +75,13 @@ namespace One.Core.Data
         {
             private readonly EntityMetadata meta;
             private readonly ParameterExpression parameter;
+            private readonly List<object> values;
 
-            public SqlTranslator(EntityMetadata meta, ParameterExpression parameter)
+            public SqlTranslator(EntityMetadata meta, ParameterExpression parameter, List<object> values)
             {
                 this.meta = meta;
                 this.parameter = parameter;
+                this.values = values;
             }
 
             public string Condition(Expression expression)
@@ -120,7 +124,7 @@ namespace One.Core.Data
 
             private string Like(Expression column, string pattern)
             {
-                return string.Format("{0} LIKE {1}", Column(column), Conversions.ToSql(pattern));
+                return string.Format("{0} LIKE {1}", Column(column), Value(pattern));
             }
 
             private string Comparison(BinaryExpression binary)
@@ -157,7 +161,16 @@ namespace One.Core.Data
                 var value = Evaluate(expression);
                 if (value is Enum)
                     value = Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType()));
-                return Conversions.ToSql(value, "NULL", false);
+                return Value(value);
+            }
+
+            /// <summary>A value as a literal, or as the next parameter where the values are bound.</summary>
+            private string Value(object value)
+            {
+                if (values == null || value == null)
+                    return Conversions.ToSql(value, "NULL", false);
+                values.Add(value);
+                return "@p" + (values.Count - 1);
             }
 
             /// <summary>
