@@ -272,3 +272,91 @@ public class StatisticJobsTests
             .SequenceEqual(new (string, decimal?)[] { ("Acqua minerale naturale 0,5 l", 252m), ("Biscotti al burro 500 g", 48m) }));
     }
 }
+
+[Collection("Device")]
+public class PickerHomeAndInfoJobsTests
+{
+    readonly BriraRa.Forms.App app = DemoApp.App;
+
+    public PickerHomeAndInfoJobsTests() => Xamarin.Forms.Application.Current = app;
+
+    [Fact]
+    public void J2_ThePaymentTermOfACustomerBeingEditedIsChosenFromASearch()
+    {
+        var navigation = JobsApp.Navigation();
+        var page = DroidDevice.OnMain(() => new CustomerPage(new CustomerPageViewModel(navigation, new AnagRepository(app.One).Read(new AnagKey(1, "C", 1))), allowEdit: true));
+        DroidDevice.OnMain(() => page.ViewModel.ChangeCodPagCommand.Execute(null));
+        JobsApp.Eventually(() => navigation.ModalStack.Count == 1);
+        var search = (One.Forms.ViewModels.SearchListViewModel)((NavigationPage)navigation.ModalStack[0]).CurrentPage.BindingContext;
+
+        DroidDevice.OnMain(() => search.Search("rimessa")).Wait();
+        Assert.Equal(new[] { "nessuno", "Rimessa diretta 60 gg" }, search.Results.Cast<TbPaga>().Select(item => item.Des));
+        DroidDevice.OnMain(() => search.SelectedItem = search.Results.Cast<TbPaga>().Last());
+
+        JobsApp.Eventually(() => navigation.ModalStack.Count == 0);
+        Assert.Equal(("RIM", "Rimessa diretta 60 gg"), (page.ViewModel.Anag.CodPag, page.ViewModel.Anag.TbPaga.Des));
+    }
+
+    [Fact]
+    public void J19_AWidgetSwitchedOffInTheSettingsIsGoneFromTheHomePage()
+    {
+        var home = (MainPage)JobsApp.Navigation().NavigationStack[0];
+        void Settings(bool stats, bool schedule)
+        {
+            JobsApp.Tap(home, "Impostazioni");
+            JobsApp.Eventually(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is WidgetSettingsPage);
+            var popup = (WidgetSettingsPage)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last();
+            var switches = ((TableView)((Grid)((AbsoluteLayout)popup.Content).Children[0]).Children[0]).Root[0].Cast<SwitchCell>().ToArray();
+            DroidDevice.OnMain(() => { switches[0].On = stats; switches[1].On = schedule; });
+            DroidDevice.OnMain(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync()).Wait();
+        }
+        View[] Widgets() => DroidDevice.OnMain(() => home.FindByName<StackLayout>("layoutMain").Children.ToArray());
+
+        Settings(true, true);
+        Assert.Equal(new[] { typeof(BriraRa.Forms.Views.Widgets.TodayStatsView), typeof(BriraRa.Forms.Views.Widgets.TodayScheduleView) }, Widgets().Select(widget => widget.GetType()));
+        Settings(true, false);
+        Assert.IsType<BriraRa.Forms.Views.Widgets.TodayStatsView>(Assert.Single(Widgets()));
+    }
+
+    [Fact]
+    public void J20_WithNoInternetTheHelpSaysItNeedsIt()
+    {
+        JobsApp.Tap(JobsApp.Navigation().NavigationStack[0], "Guida");
+
+        Assert.Equal("Internet sembra non funzionare, l'help online è disponibile solo quando si è connessi ad internet.", JobsApp.Dialog("OK"));
+    }
+
+    [Fact]
+    public void J24_InfoShowsTheDemoLicenceAndABackupUndoesTheChangesMadeSince()
+    {
+        var navigation = JobsApp.Navigation();
+        DroidDevice.OnMain(() => app.ActivateMenu(app.MainMenu.GetMenuItem("Info"))).Wait();
+        var about = (One.Forms.AboutPage)navigation.NavigationStack.Last();
+        Assert.Equal("Licenza: Demo", about.CustomInfo);
+        JobsApp.Tap(about, "Più informazioni");
+        JobsApp.Eventually(() => navigation.NavigationStack.Last() is One.Forms.DiagnosticPage);
+        var diagnostic = navigation.NavigationStack.Last();
+
+        JobsApp.Tap(diagnostic, "Backup / Restore");
+        JobsApp.Dialog("Backup dati e catalogo");
+        Assert.StartsWith("Backup eseguito in", JobsApp.Dialog("OK"));
+        var customers = new AnagRepository(app.One);
+        var customer = customers.Read(new AnagKey(1, "C", 1));
+        var tel = customer.Tel;
+        customer.Tel = "02 7654321";
+        customers.Update(customer);
+
+        // The backup holds the database alone, while the restore empties the profile's folder: the print
+        // templates are put aside for the other tests.
+        var templates = Path.Combine(DroidDevice.DataFolder, "templates");
+        Directory.Move(app.CurrentProfile.ResourceFilesPath, templates);
+        JobsApp.Tap(diagnostic, "Backup / Restore");
+        JobsApp.Dialog("Restore dati e catalogo");
+        JobsApp.Eventually(() => FormsDialog.Open.Any(dialog => dialog.Title == "Seleziona un file di backup"));
+        JobsApp.Dialog(FormsDialog.Open.Last().Buttons[0]);
+        Assert.Equal("Restore eseguito", JobsApp.Dialog("OK"));
+        Assert.Equal(tel, new AnagRepository(app.One).Read(customer.Key).Tel);
+        Directory.Move(templates, app.CurrentProfile.ResourceFilesPath);
+        DroidDevice.OnMain(() => navigation.PopToRootAsync()).Wait();
+    }
+}
