@@ -116,8 +116,10 @@ public class DocumentTests
             var cells = ((Xamarin.Forms.TableView)totals.Content).Root.SelectMany(section => section).Select(cell => (BriraRa.Forms.Views.TextCellView)((Xamarin.Forms.ViewCell)cell).View);
             Assert.Equal("€ " + document.Doc.Totale.ToString(app.MoneyDisplayFormat, System.Globalization.CultureInfo.CurrentUICulture), cells.First(cell => cell.Label == "Totale Documento").Text);
 
-            // The row editor refuses a quantity of 0.
-            var editor = new DocumentRowEditPageViewModel(document, document.Doc.Rows[0]);
+            // The row editor shows the discounted row's discount and refuses a quantity of 0.
+            var editor = new DocumentRowEditPageViewModel(document, document.Doc.Rows[1]);
+            var view = new BriraRa.Forms.Views.RowEditDataView { BindingContext = editor };
+            Assert.Equal("3", ((Xamarin.Forms.Entry)view.FindByName("entrySco1")).Text);
             editor.DocRig.Qta = 0;
             editor.ValidateData();
             Assert.True(editor.HasErrors);

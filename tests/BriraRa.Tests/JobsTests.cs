@@ -87,6 +87,16 @@ public class CustomerJobsTests
         JobsApp.Tap(edit, "Salva");
         JobsApp.Eventually(() => navigation.ModalStack.Count == 0);
         Assert.Equal("0471 123456", new AnagRepository(app.One).Read(saved.Key).Tel);
+
+        // A second "Modifica" starts from the customer as saved, so its save keeps the first edit.
+        JobsApp.Tap(details, "Modifica");
+        JobsApp.Eventually(() => navigation.ModalStack.Count == 1);
+        edit = (CustomerPage)((NavigationPage)navigation.ModalStack[0]).CurrentPage;
+        DroidDevice.OnMain(() => edit.ViewModel.Anag.Fax = "0471 654321");
+        JobsApp.Tap(edit, "Salva");
+        JobsApp.Eventually(() => navigation.ModalStack.Count == 0);
+        var read = new AnagRepository(app.One).Read(saved.Key);
+        Assert.Equal(("0471 123456", "0471 654321"), (read.Tel, read.Fax));
         DroidDevice.OnMain(() => navigation.PopAsync()).Wait();
     }
 

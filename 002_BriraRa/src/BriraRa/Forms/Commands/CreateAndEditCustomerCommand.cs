@@ -50,6 +50,8 @@ namespace BriraRa.Forms.Commands
                         try
                         {
                             viewModel.WriteAnag();
+                            // The next edit starts from the customer as saved here.
+                            customer = viewModel;
 
                             await page.Navigation.PopModalAsync();
                             Confirmed?.Invoke(this, viewModel.Anag);
