@@ -396,17 +396,14 @@ public class PickerHomeAndInfoJobsTests
         customer.Tel = "02 7654321";
         customers.Update(customer);
 
-        // The backup holds the database alone, while the restore empties the profile's folder: the print
-        // templates are put aside for the other tests.
-        var templates = Path.Combine(DroidDevice.DataFolder, "templates");
-        Directory.Move(app.CurrentProfile.ResourceFilesPath, templates);
+        var templates = Directory.GetFiles(app.CurrentProfile.ResourceFilesPath);
         JobsApp.Tap(diagnostic, "Backup / Restore");
         JobsApp.Dialog("Restore dati e catalogo");
         JobsApp.Eventually(() => FormsDialog.Open.Any(dialog => dialog.Title == "Seleziona un file di backup"));
         JobsApp.Dialog(FormsDialog.Open.Last().Buttons[0]);
         Assert.Equal("Restore eseguito", JobsApp.Dialog("OK"));
         Assert.Equal(tel, new AnagRepository(app.One).Read(customer.Key).Tel);
-        Directory.Move(templates, app.CurrentProfile.ResourceFilesPath);
+        Assert.Equivalent(templates, Directory.GetFiles(app.CurrentProfile.ResourceFilesPath));
         DroidDevice.OnMain(() => navigation.PopToRootAsync()).Wait();
     }
 }

@@ -239,12 +239,12 @@ namespace One.Forms
                             if (folderName.StartsWith(".") || folderName.StartsWith("_"))
                                 continue;
 
-                            foreach (var fileName in Directory.GetFiles(userFolder))
+                            foreach (var fileName in Directory.GetFiles(userFolder, "*", SearchOption.AllDirectories))
                             {
-                                // The entry name keeps one folder level plus the file name, for
-                                // example "Mario/notes.txt". Files in deeper subfolders are not
-                                // included.
-                                string asName = Path.Combine(folderName, Path.GetFileName(fileName));
+                                // The entry name is the file's path under the user data folder, for
+                                // example "Mario/Catalogo/a.png", so the catalogue and the print
+                                // templates come back with the data.
+                                string asName = Path.Combine(folderName, Path.GetRelativePath(userFolder, fileName));
                                 zip.AddFile(Compression.Deflate, fileName, asName, null);
                             }
                         }
