@@ -17,6 +17,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using BriraRa.Data;
+using BriraRa.Sync;
 using LorleTec.Core.Archive;
 using LorleTec.Core.Net.SocketServer;
 using LorleTec.Internal.Core.Data.Virtual;
@@ -26,6 +28,7 @@ using LorleTec.Sync.Common.Commands;
 using LorleTec.Sync.One;
 using LorleTec.Sync.One.Groups;
 using LorleTec.Sync.SQLite.Subscriber;
+using One.Common.Data;
 
 namespace SyncServer
 {
@@ -101,7 +104,7 @@ namespace SyncServer
             return session;
         }
 
-        /// <summary>The company's tables as the device has them (005's DDL), the sync tables, and the seed.</summary>
+        /// <summary>The company's tables as the device has them (005's DDL), its sync tables, and the seed.</summary>
         void CreateDatabase()
         {
             using (var session = NewSession("setup", null))
@@ -109,6 +112,9 @@ namespace SyncServer
                 var subscriber = new SyncSubscriber(session);
                 subscriber.CreateSchema(new MobileDownloadGroup(session), new FilesGroup(session), new StatisticsGroup(session), new ProgrGroup(session));
                 subscriber.CreateSchema(new LorleTec.Sync.One.Tables.DocStor(session));
+                var storage = new LocalStorage(new DataProviderSQLite(), DatabaseFile);
+                SystemTables.Create(storage);
+                storage.Close();
                 string seed = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql"));
                 using (var cmd = session.CreateCommand(seed))
                     cmd.ExecuteNonQuery();
@@ -543,6 +549,14 @@ namespace SyncServer
                     .Select(row => row.Field<string>("Url")).Distinct().ToArray();
                 return new ArchiveFilesCommand(Path.Combine(session.SessionTmpPathOut, transactionId, Name + ".Files-[blank].archive"), folder, urls, true);
             }
+        }
+
+        /// <summary>Makes the sync bookkeeping tables of a database as the app's sync client makes them on the device.</summary>
+        class SystemTables : SyncOneClient
+        {
+            SystemTables(LocalStorage storage) : base(new SyncOptions(storage, "", "", "", "", "", 0, SchemaVer, null) { ServerAddress = "127.0.0.1" }) { }
+
+            public static void Create(LocalStorage storage) => new SystemTables(storage).CreateSytemTables(storage);
         }
 
         /// <summary>Applies an upload with the publisher's rules.</summary>

@@ -1,11 +1,6 @@
 -- Demo data of the sync server replacement: one company (Az 1), agent 1 (password "demo") with a van, warehouses,
 -- the options the app reads, customers, articles, prices, promotions, documents, payments due, statistics, CRM and
 -- service calls. Dates are set relative to the day the database is made.
--- The sync bookkeeping tables (as the device makes them).
-CREATE TABLE [SysSyncConflict]([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, [SessionId] varchar(50) NOT NULL COLLATE NOCASE, [SyncDataId] bigint NOT NULL, [PartId] varchar(32) NULL COLLATE NOCASE, [Tabella] varchar(20) NULL COLLATE NOCASE, [DataIns] datetime NULL, [ErrCod] int NULL, [ErrMes] varchar(100) NULL COLLATE NOCASE, [Dati] text NULL);
-CREATE TABLE [SysSyncData]([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, [PubId] smallint NOT NULL, [Tabella] varchar(20) NOT NULL COLLATE NOCASE, [GuidRec] uniqueidentifier NOT NULL, [VerRec] bigint NULL, [PrecVerRec] bigint NULL, [DataIns] datetime NOT NULL, [Oper] tinyint NOT NULL, [Transact] int NULL, [ConflictId] bigint NULL, [Data] varchar(512) NULL COLLATE NOCASE);
-CREATE TABLE [SysSyncSub]([PartId] varchar(32) NOT NULL PRIMARY KEY COLLATE NOCASE, [Guid] uniqueidentifier NOT NULL, [StaRec] tinyint NULL, [DataIns] datetime NULL, [DataMod] datetime NULL, [UidIns] varchar(20) NULL COLLATE NOCASE, [UidMod] varchar(20) NULL COLLATE NOCASE, [PubId] smallint NULL, [DataScad] datetime NULL);
-CREATE TABLE [SysSyncSubState]([PartId] varchar(32) NOT NULL COLLATE NOCASE, [Tabella] varchar(20) NOT NULL COLLATE NOCASE, [Guid] uniqueidentifier NOT NULL, [StaRec] tinyint NULL, [DataIns] datetime NULL, [DataMod] datetime NULL, [UidIns] varchar(20) NULL COLLATE NOCASE, [UidMod] varchar(20) NULL COLLATE NOCASE, [UltSyncDataId] bigint NULL, [UltDataSync] datetime NULL, CONSTRAINT PK_SysSyncSubState PRIMARY KEY([PartId], [Tabella]));
 -- Columns of the company's database that the publication's filters read and the device does not keep.
 ALTER TABLE Anag ADD COLUMN VisMob tinyint NULL;
 -- The device keeps TbCauTra.VisMob as text; the company's database has the number that the filter compares.

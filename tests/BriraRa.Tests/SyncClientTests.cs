@@ -50,6 +50,10 @@ public class SyncClientTests : IDisposable
 
     void SyncAll(int subscriberSchemaVer, SyncMode direction, bool init = false) => Client(subscriberSchemaVer, direction, init).SyncAll();
 
+    /// <summary>An order made on the device, not yet sent.</summary>
+    const string NewDocument = "INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, VerRec, AnaTipo, AnaCod, Data, CodAge, ReplUid, SyncSta) " +
+        "VALUES (1, 'OC', 2026, 'A', 99, '6f9619ff-8b86-d011-b42d-00c04fc964ff', 1, 'C', 1, '2026-12-13 10:00:00', '1', '1', 1)";
+
     [Fact]
     public void InitThenOnlyChangesComeDownAndAnUploadReachesTheServer()
     {
@@ -69,7 +73,7 @@ public class SyncClientTests : IDisposable
         SyncAll(27, SyncMode.Download);
         Assert.Equal("Alimentari Verdi & Figli", storage.ExecuteScalarString("SELECT RagSoc FROM Anag WHERE Cod = 2"));
 
-        storage.ExecuteNonQuery(SyncEngineTests.NewDocument);
+        storage.ExecuteNonQuery(NewDocument);
         SyncAll(27, SyncMode.Both);
         using var server_ = new Mono.Data.Sqlite.SqliteConnection(server.ConnectionString);
         server_.Open();
