@@ -17,10 +17,13 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using System.Xml.Linq;
+using BriraRa.Constants;
 using BriraRa.Data;
 using BriraRa.Sync;
 using LorleTec.Core.Archive;
 using LorleTec.Core.Net.SocketServer;
+using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Data.Virtual;
 using LorleTec.Internal.Core.Extensions;
 using LorleTec.Sync.Common;
@@ -129,6 +132,33 @@ namespace SyncServer
                 var value = cmd.ExecuteScalar();
                 return value == DBNull.Value ? null : value;
             }
+        }
+
+        static int Execute(SyncSession session, string sql, params object[] values)
+        {
+            using (var cmd = Command(session, sql, values))
+                return cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>Does the work in one transaction of the company's database.</summary>
+        T InTransaction<T>(string name, Func<SyncSession, T> work)
+        {
+            lock (dbLock)
+                using (var session = NewSession(name, null))
+                {
+                    session.BeginTransaction();
+                    try
+                    {
+                        T result = work(session);
+                        session.CommitTransaction();
+                        return result;
+                    }
+                    catch
+                    {
+                        session.RollbackTransaction();
+                        throw;
+                    }
+                }
         }
 
         static System.Data.Common.DbCommand Command(SyncSession session, string sql, params object[] values)
@@ -241,19 +271,18 @@ namespace SyncServer
                 case "sync-open": return SyncOpen(p);
                 case "sync-begin-download": return BeginDownload(Device(p), p);
                 case "sync-download-file": return File.ReadAllBytes(PartPath(Device(p), p["transaction-id"], p["file-name"]));
-                case "sync-begin-upload": return BeginUpload(Device(p));
+                case "sync-begin-upload": return BeginUpload(Device(p), p);
                 case "sync-upload-file": return UploadFile(Device(p), p, link);
                 case "sync-commit": return Commit(Device(p), p["transaction-id"]);
                 case "sync-close":
                     sessions.TryRemove(p["session-id"], out _);
                     return "";
-                case "keep-alive":
-                case "close-work-shift":
-                    return "";
+                case "keep-alive": return "";
+                case "close-work-shift": return CloseWorkShift(p);
                 case "echo": return data;
                 case "query-sync-queue": return "<count>0</count>";
-                case "create-xedocument": return $"<anno>{DateTime.Today.Year}</anno><nr>{Interlocked.Increment(ref xeNumber)}</nr><serie>XE</serie>";
-                case "create-contacts": return "<contacts></contacts>";
+                case "create-xedocument": return CreateXEDocument(p);
+                case "create-contacts": return CreateContacts(p);
                 case "log-message":
                     File.AppendAllText(Path.Combine(folder, "log.txt"), $"{DateTime.Now:s} {p.GetValueOrDefault("level")} {p.GetValueOrDefault("message")}{Environment.NewLine}");
                     return "";
@@ -265,10 +294,8 @@ namespace SyncServer
             }
         }
 
-        static int xeNumber;
-
-        /// <summary>Checks the credential against the agent's password; always unlicensed (demo).</summary>
-        string SyncOpen(Dictionary<string, string> p)
+        /// <summary>Checks the credential against the agent's password; answers the company.</summary>
+        short Authenticate(Dictionary<string, string> p)
         {
             short az = short.Parse(p["az"], CultureInfo.InvariantCulture);
             string partId = p["partid"];
@@ -280,11 +307,17 @@ namespace SyncServer
             if (credential.Length != 5 || credential[0] != "SHA256" || credential[2] != partId || password == null
                 || !string.Equals(credential[3], Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(credential[1] + password))), StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("Username o Password non validi");
+            return az;
+        }
+
+        /// <summary>Opens a session of the agent's device; always unlicensed (demo).</summary>
+        string SyncOpen(Dictionary<string, string> p)
+        {
             var device = new DeviceSession
             {
                 Id = "S" + Guid.NewGuid().ToString("N"),
-                Az = az,
-                PartId = partId,
+                Az = Authenticate(p),
+                PartId = p["partid"],
                 SubscriberPartId = p.GetValueOrDefault("subscriberpartid") ?? "",
                 SubscriberSchemaVer = int.TryParse(p.GetValueOrDefault("subscriberschemaver"), out int ver) ? ver : 0,
                 UserAgent = p.GetValueOrDefault("useragent"),
@@ -342,6 +375,9 @@ namespace SyncServer
                     string groupName = p.GetValueOrDefault("group-name");
                     var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"]))
                         : groupName == "FilesGroup" ? new CatalogueGroup(session, Path.Combine(AppContext.BaseDirectory, "catalogue")) : resolver.ResolveTableFilesGroup(session, groupName);
+                    // The device's database is made anew: its changes are counted again from the start.
+                    if (isInit)
+                        Execute(session, "DELETE FROM SysSyncSubState WHERE PartId = @p0 AND Tabella = @p1", device.SubscriberPartId, group.SyncSubTabella);
                     var packer = new SyncSubscriber(session);
                     var transaction = packer.PrepareSend(group);
                     // PrepareSend has read the bounds of an upload of the server's own; the download goes from the
@@ -370,11 +406,23 @@ namespace SyncServer
                 $"<files>{files}</files><to-sync-data-id>{to}</to-sync-data-id>";
         }
 
-        string BeginUpload(DeviceSession device)
+        /// <summary>
+        /// The upload goes from the last change of the device that the server has loaded (kept in its SysSyncSubState
+        /// when an upload is committed) to the device's last change.
+        /// </summary>
+        string BeginUpload(DeviceSession device, Dictionary<string, string> p)
         {
             string transactionId = NewTransaction(device);
-            device.Uploads.Add(transactionId);
-            return $"<transaction-id>{transactionId}</transaction-id><from-sync-data-id>0</from-sync-data-id>";
+            device.Uploads[transactionId] = long.Parse(p["to-sync-data-id"], CultureInfo.InvariantCulture);
+            long from;
+            lock (dbLock)
+                using (var session = NewSession(transactionId, device))
+                using (var read = new ReadSubscriberSyncSubCommand(session, transactionId, new MobileUploadGroup(session)))
+                {
+                    read.Execute();
+                    from = session.PrecSyncDataId;
+                }
+            return $"<transaction-id>{transactionId}</transaction-id><from-sync-data-id>{from}</from-sync-data-id>";
         }
 
         /// <summary>
@@ -401,10 +449,11 @@ namespace SyncServer
         string Commit(DeviceSession device, string transactionId)
         {
             string path = TransactionPath(device, transactionId);
-            if (device.Uploads.Remove(transactionId) && Directory.GetFiles(path, "*.compress_??").Length > 0)
+            if (device.Uploads.Remove(transactionId, out long to) && Directory.GetFiles(path, "*.compress_??").Length > 0)
                 lock (dbLock)
                     using (var session = NewSession(transactionId, device))
                     {
+                        session.MaxSyncDataId = to;
                         var receiver = new Publisher(session);
                         var group = new MobileUploadGroup(session);
                         var transaction = receiver.PrepareReceive(group);
@@ -425,6 +474,109 @@ namespace SyncServer
             Directory.Delete(path, true);
             device.Transactions.Remove(transactionId);
             return "";
+        }
+
+        /// <summary>
+        /// Closes the agent's shift where the app reads it back: TbAgenti.DataFineTurno (the device's hour) and a new
+        /// IdUltTurno, tracked for the next download as the triggers of the other tables track theirs (TbAgenti has
+        /// none: no device changes it).
+        /// </summary>
+        string CloseWorkShift(Dictionary<string, string> p)
+        {
+            short az = Authenticate(p);
+            var end = DateTime.ParseExact(p["orapalmare"], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return InTransaction("close-work-shift", session =>
+            {
+                Execute(session, "INSERT INTO SysSyncData (PubId, Tabella, GuidRec, VerRec, PrecVerRec, DataIns, Oper) " +
+                    "SELECT Az, 'TbAgenti', Guid, coalesce(VerRec, 0) + 1, VerRec, datetime('now'), 2 FROM TbAgenti WHERE Az = @p0 AND Cod = @p1", az, p["codage"]);
+                if (Execute(session, "UPDATE TbAgenti SET DataFineTurno = @p2, IdUltTurno = coalesce(IdUltTurno, 0) + 1, VerRec = coalesce(VerRec, 0) + 1 WHERE Az = @p0 AND Cod = @p1",
+                    az, p["codage"], end) == 0)
+                    throw new ArgumentException("Agente inesistente: " + p["codage"]);
+                return "";
+            });
+        }
+
+        /// <summary>
+        /// Makes the van's load (tipo 0: what the agent's sales of that date took out of the warehouse, the quantities
+        /// that the app's own reload proposes) or unload (tipo 1: the stock the warehouse holds), as a document of the
+        /// type the app loads the van with (Carico merce), numbered from the server's numbering; answers its year,
+        /// number and series.
+        /// </summary>
+        string CreateXEDocument(Dictionary<string, string> p)
+        {
+            short az = Authenticate(p);
+            bool load = p["tipo"] == "0";
+            int codMag = int.Parse(p["codmag"], CultureInfo.InvariantCulture);
+            string codAge = p["codage"];
+            var data = DateTime.ParseExact(p["data"], "yyyyMMdd", CultureInfo.InvariantCulture);
+            return InTransaction("create-xedocument", session =>
+            {
+                string tipo = (string)Scalar(session, "SELECT Cod FROM TbDocTipo WHERE Az = @p0 AND DocTipo = 'MM' AND IdIcona <> 0 AND AnaCod <> 0 ORDER BY IdIcona LIMIT 1", az)
+                    ?? throw new ArgumentException("Nessun tipo documento per il carico del furgone");
+                string serie = (string)Scalar(session, "SELECT coalesce(nullif(d.PropSerie, ''), a.PropSerie, '') FROM TbDocTipo d JOIN TbAgenti a ON a.Az = d.Az AND a.Cod = @p2 WHERE d.Az = @p0 AND d.Cod = @p1", az, tipo, codAge)
+                    ?? throw new ArgumentException("Agente inesistente: " + codAge);
+                if (Execute(session, "UPDATE TbNume SET Nr = coalesce(Nr, 0) + 1, Data = @p4 WHERE Az = @p0 AND Cod = (SELECT CodNume FROM TbDocTipo WHERE Az = @p0 AND Cod = @p1) AND Anno = @p2 AND Serie = @p3",
+                    az, tipo, data.Year, serie, data) == 0)
+                    throw new ArgumentException($"Numeratore inesistente: tipo={tipo} anno={data.Year} serie={serie}");
+                var guid = Guid.NewGuid();
+                Execute(session, "INSERT INTO DocTes (Az, Tipo, Anno, Serie, Nr, Guid, StaRec, VerRec, DocTipo, AnaTipo, AnaCod, Data, CodAge, ReplUid, CodDocPro, SyncSta, SyncDis, Bozza, IdTurno) " +
+                    "SELECT d.Az, d.Cod, n.Anno, n.Serie, n.Nr, @p4, 0, 1, d.DocTipo, d.AnaTipo, d.AnaCod, @p5, a.Cod, a.Cod, d.CodDocPro, 0, 0, 0, a.IdUltTurno FROM TbDocTipo d " +
+                    "JOIN TbAgenti a ON a.Az = d.Az AND a.Cod = @p3 JOIN TbNume n ON n.Az = d.Az AND n.Cod = d.CodNume AND n.Anno = @p2 AND n.Serie = @p6 WHERE d.Az = @p0 AND d.Cod = @p1",
+                    az, tipo, data.Year, codAge, guid, data, serie);
+                string quantities = load
+                    ? "SELECT r.CodArt, sum(r.QtaMag) AS Qta FROM DocRig r JOIN DocTes s ON s.Az = r.Az AND s.Tipo = r.Tipo AND s.Anno = r.Anno AND s.Serie = r.Serie AND s.Nr = r.Nr " +
+                      "WHERE s.Az = @p1 AND s.ReplUid = @p3 AND date(s.Data) = @p4 AND s.DocTipo IN ('OV', 'BV', 'FV') AND r.CodMag = @p2 GROUP BY r.CodArt"
+                    : "SELECT CodArt, Esis AS Qta FROM ProgrSta WHERE Az = @p1 AND CodMag = @p2 AND Esis > 0";
+                // A load goes from the document type's warehouse to the van, an unload back.
+                Execute(session, "INSERT INTO DocRig (Az, Tipo, Anno, Serie, Nr, Riga, Guid, StaRec, VerRec, DocTipo, CodArt, DesArt, CodUm, Qta, CodUmMag, QtaMag, CodMag, CodCau, CodMagContr, CodCauContr, CodAge1, Ord) " +
+                    "SELECT t.Az, t.Tipo, t.Anno, t.Serie, t.Nr, q.Riga, lower(hex(randomblob(16))), 0, 1, t.DocTipo, a.Cod, a.Des, a.CodUm, q.Qta, a.CodUm, q.Qta, " +
+                    "CASE WHEN @p5 THEN d.CodMag ELSE @p2 END, d.CodCau, CASE WHEN @p5 THEN @p2 ELSE d.CodMag END, c.CodCauContr, t.CodAge, q.Riga " +
+                    $"FROM (SELECT row_number() OVER (ORDER BY CodArt) AS Riga, CodArt, Qta FROM ({quantities})) q JOIN Articoli a ON a.Az = @p1 AND a.Cod = q.CodArt " +
+                    "JOIN DocTes t ON t.Guid = @p0 JOIN TbDocTipo d ON d.Az = t.Az AND d.Cod = t.Tipo LEFT JOIN TbCauMag c ON c.Az = d.Az AND c.Cod = d.CodCau",
+                    guid, az, codMag, codAge, data.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), load);
+                using (var cmd = Command(session, "SELECT Anno, Nr, Serie FROM DocTes WHERE Guid = @p0", guid))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    reader.Read();
+                    return $"<anno>{reader.GetInt32(0)}</anno><nr>{reader.GetInt32(1)}</nr><serie>{SecurityElement.Escape(reader.GetString(2))}</serie>";
+                }
+            });
+        }
+
+        /// <summary>
+        /// Gives the leads made on the device codes of the server's own numbering: each goes into Contatti as a lead,
+        /// with the device's Guid and fields and its device code in CodMobile, and is answered with both codes, one
+        /// contacts element each, as the app reads them.
+        /// </summary>
+        string CreateContacts(Dictionary<string, string> p)
+        {
+            short az = Authenticate(p);
+            return InTransaction("create-contacts", session =>
+            {
+                var columns = session.PublicationNamesResolver.ResolveTableFile(session, "Contatti").DataHolder.DataSelects["Contatti"].PublishedColumns.Columns.Values
+                    .Where(column => !new[] { "Az", "Cod", "VerRec", "Tipo" }.Contains(column.NameWithoutTable)).ToList();
+                var reply = new StringBuilder();
+                foreach (var contact in XElement.Parse("<contacts>" + p["contacts"] + "</contacts>").Elements("contact"))
+                {
+                    int cod = Convert.ToInt32(Scalar(session, "SELECT coalesce(max(Cod), 0) + 1 FROM Contatti WHERE Az = @p0", az));
+                    string codMobile = contact.Element("cod").Value;
+                    var names = new List<string> { "Az", "Cod", "VerRec", "Tipo", "CodMobile" };
+                    var values = new List<object> { az, cod, 1, TipiContatto.Leads.GetDbCod(), int.Parse(codMobile, CultureInfo.InvariantCulture) };
+                    foreach (var column in columns)
+                    {
+                        var field = contact.Element(column.NameWithoutTable.ToLowerInvariant());
+                        if (field == null)
+                            continue;
+                        names.Add(column.NameWithoutTable);
+                        // The device writes its values as its culture does, dates as yyyy/MM/dd HH:mm:ss.
+                        Type type = column.Type.ToNetType();
+                        values.Add(type == typeof(Guid) ? Guid.Parse(field.Value) : Convert.ChangeType(field.Value, type, CultureInfo.CurrentCulture));
+                    }
+                    Execute(session, $"INSERT INTO Contatti ({string.Join(", ", names)}) VALUES ({string.Join(", ", names.Select((name, i) => "@p" + i))})", values.ToArray());
+                    reply.Append($"<contacts><az>{az}</az><cod>{cod}</cod><codmobile>{codMobile}</codmobile></contacts>");
+                }
+                return reply.ToString();
+            });
         }
 
         /// <summary>The report templates and other files of the folder resources/, in a zip.</summary>
@@ -500,7 +652,8 @@ namespace SyncServer
             public int SubscriberSchemaVer;
             public string UserAgent;
             public readonly HashSet<string> Transactions = new HashSet<string>();
-            public readonly HashSet<string> Uploads = new HashSet<string>();
+            /// <summary>The device's last change (to-sync-data-id) of each upload begun.</summary>
+            public readonly Dictionary<string, long> Uploads = new Dictionary<string, long>();
         }
 
         /// <summary>A connection's state: after sync-upload-file its next frame is the raw part.</summary>

@@ -27,7 +27,7 @@ namespace LorleTec.Sync.SQLite.Subscriber
         #region send
 
         /// <summary>
-        /// Prepares the folders and reads up to which change (MaxSyncDataId) the upload goes.
+        /// Prepares the folders and reads up to which change (MaxSyncDataId) the upload goes: the device's last one.
         /// </summary>
         public SyncTransaction PrepareSend(TableFilesGroup group)
         {
@@ -35,6 +35,8 @@ namespace LorleTec.Sync.SQLite.Subscriber
             Execute(new PrepareFolderOutCommand(session, transaction.Id));
             if (session.ExistsTable("SysSyncSub"))
                 Execute(new ReadSubscriberSyncSubCommand(session, transaction.Id, group));
+            // The subscription gives the last change received from the server; where the upload starts the server says.
+            session.PrecSyncDataId = 0;
             Execute(new ReadSyncMaxIDCommand(session, transaction.Id, group));
             return transaction;
         }
