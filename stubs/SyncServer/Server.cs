@@ -183,17 +183,10 @@ namespace SyncServer
         {
             using (var stream = new NetworkStream(socket, true))
             {
-                var link = new Link();
                 try
                 {
                     while (true)
-                    {
-                        byte[] request = ReadMessage(stream, null);
-                        var raw = link.NextRaw;
-                        link.NextRaw = null;
-                        byte[] reply = raw != null ? Encoding.Unicode.GetBytes(raw(request)) : Dispatch(request, link);
-                        SendMessage(stream, reply);
-                    }
+                        SendMessage(stream, Dispatch(ReadMessage(stream, null), stream));
                 }
                 catch (IOException) { }
             }
@@ -215,22 +208,19 @@ namespace SyncServer
         #region actions
 
         /// <summary>Answers one request of a connection.</summary>
-        byte[] Dispatch(byte[] request, Link link)
+        byte[] Dispatch(byte[] request, Stream stream)
         {
-            // Requests come in UTF-16LE, or in UTF-8 (no NUL bytes).
-            string text = request.Contains((byte)0) ? Encoding.Unicode.GetString(request) : Encoding.UTF8.GetString(request);
             string action = "";
             try
             {
                 var doc = new XmlDocument();
-                doc.LoadXml(text);
-                action = doc.SelectSingleNode("/action/name")?.InnerText ?? "";
-                var dataNode = doc.SelectSingleNode("/action/data");
-                string data = dataNode?.InnerXml ?? "";
-                if (dataNode?.Attributes?["encoding"]?.Value == "base64")
-                    data = Encoding.UTF8.GetString(Convert.FromBase64String(dataNode.InnerText));
-                var p = Parameters(data);
-                object result = Run(action, data, p, link);
+                doc.LoadXml(Encoding.Unicode.GetString(request));
+                action = doc.SelectSingleNode("/action/name").InnerText;
+                // The parameters' elements by name; one holding elements (the contacts) as its markup.
+                var p = new Dictionary<string, string>();
+                foreach (XmlElement element in doc.SelectNodes("/action/data/parameters/*"))
+                    p[element.Name] = element.FirstChild is XmlElement ? element.InnerXml : element.InnerText;
+                object result = Run(action, p, stream);
                 return result as byte[] ?? Encoding.Unicode.GetBytes(Reply(action, (string)result));
             }
             catch (ArgumentException ex)
@@ -244,19 +234,6 @@ namespace SyncServer
             }
         }
 
-        static Dictionary<string, string> Parameters(string data)
-        {
-            var result = new Dictionary<string, string>();
-            if (!data.TrimStart().StartsWith("<parameters"))
-                return result;
-            var doc = new XmlDocument();
-            doc.LoadXml(data);
-            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
-                if (node is XmlElement element)
-                    result[element.Name] = element.HasChildNodes && element.FirstChild is XmlElement ? element.InnerXml : element.InnerText;
-            return result;
-        }
-
         DeviceSession Device(Dictionary<string, string> p)
         {
             if (p.TryGetValue("session-id", out string id) && sessions.TryGetValue(id, out DeviceSession device))
@@ -264,7 +241,7 @@ namespace SyncServer
             throw new InvalidOperationException("Session not found");
         }
 
-        object Run(string action, string data, Dictionary<string, string> p, Link link)
+        object Run(string action, Dictionary<string, string> p, Stream stream)
         {
             switch (action)
             {
@@ -272,14 +249,13 @@ namespace SyncServer
                 case "sync-begin-download": return BeginDownload(Device(p), p);
                 case "sync-download-file": return File.ReadAllBytes(PartPath(Device(p), p["transaction-id"], p["file-name"]));
                 case "sync-begin-upload": return BeginUpload(Device(p), p);
-                case "sync-upload-file": return UploadFile(Device(p), p, link);
+                case "sync-upload-file": return UploadFile(Device(p), p, stream);
                 case "sync-commit": return Commit(Device(p), p["transaction-id"]);
                 case "sync-close":
                     sessions.TryRemove(p["session-id"], out _);
                     return "";
                 case "keep-alive": return "";
                 case "close-work-shift": return CloseWorkShift(p);
-                case "echo": return data;
                 case "query-sync-queue": return "<count>0</count>";
                 case "create-xedocument": return CreateXEDocument(p);
                 case "create-contacts": return CreateContacts(p);
@@ -426,23 +402,16 @@ namespace SyncServer
         }
 
         /// <summary>
-        /// Answers "start now" and takes the part in the next frame of the connection; the part is refused
-        /// when its length or the MD5 in its name is wrong.
+        /// Answers "start now" and takes the part from the next frame of the connection (its MD5 is checked when
+        /// the upload is committed, as the device checks a download's).
         /// </summary>
-        string UploadFile(DeviceSession device, Dictionary<string, string> p, Link link)
+        string UploadFile(DeviceSession device, Dictionary<string, string> p, Stream stream)
         {
-            string name = p["file-name"];
-            string target = PartPath(device, p["transaction-id"], name);
-            long length = long.Parse(p["file-length"], CultureInfo.InvariantCulture);
-            link.NextRaw = part =>
-            {
-                string md5 = Path.GetFileNameWithoutExtension(name);
-                if (part.Length != length || !string.Equals(md5, Convert.ToHexString(MD5.HashData(part)), StringComparison.OrdinalIgnoreCase))
-                    return Error("sync-upload-file", "error", "File corrotto: " + name);
-                File.WriteAllBytes(target, part);
-                return Reply("sync-upload-file", $"<received>{part.Length}</received>");
-            };
-            return "<startnow />";
+            string target = PartPath(device, p["transaction-id"], p["file-name"]);
+            SendMessage(stream, Encoding.Unicode.GetBytes(Reply("sync-upload-file", "<startnow />")));
+            byte[] part = ReadMessage(stream, null);
+            File.WriteAllBytes(target, part);
+            return $"<received>{part.Length}</received>";
         }
 
         /// <summary>An upload's parts are joined, unpacked and applied to the company's data.</summary>
@@ -654,12 +623,6 @@ namespace SyncServer
             public readonly HashSet<string> Transactions = new HashSet<string>();
             /// <summary>The device's last change (to-sync-data-id) of each upload begun.</summary>
             public readonly Dictionary<string, long> Uploads = new Dictionary<string, long>();
-        }
-
-        /// <summary>A connection's state: after sync-upload-file its next frame is the raw part.</summary>
-        class Link
-        {
-            public Func<byte[], string> NextRaw;
         }
 
         /// <summary>A group holding one table, to pack a table asked for by name (DocStor).</summary>
