@@ -44,7 +44,6 @@ namespace SyncServer
         readonly object dbLock = new object();
         readonly ConcurrentDictionary<string, DeviceSession> sessions = new ConcurrentDictionary<string, DeviceSession>();
         TcpListener listener;
-        Thread acceptThread;
 
         public Server(string folder)
         {
@@ -68,8 +67,7 @@ namespace SyncServer
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            acceptThread = new Thread(AcceptLoop) { IsBackground = true };
-            acceptThread.Start();
+            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
         public void Dispose()
@@ -247,9 +245,9 @@ namespace SyncServer
             {
                 case "sync-open": return SyncOpen(p);
                 case "sync-begin-download": return BeginDownload(Device(p), p);
-                case "sync-download-file": return File.ReadAllBytes(PartPath(Device(p), p["transaction-id"], p["file-name"]));
+                case "sync-download-file": return File.ReadAllBytes(Path.Combine(TransactionPath(p["transaction-id"]), p["file-name"]));
                 case "sync-begin-upload": return BeginUpload(Device(p), p);
-                case "sync-upload-file": return UploadFile(Device(p), p, stream);
+                case "sync-upload-file": return UploadFile(p, stream);
                 case "sync-commit": return Commit(Device(p), p["transaction-id"]);
                 case "sync-close":
                     sessions.TryRemove(p["session-id"], out _);
@@ -260,7 +258,7 @@ namespace SyncServer
                 case "create-xedocument": return CreateXEDocument(p);
                 case "create-contacts": return CreateContacts(p);
                 case "log-message":
-                    File.AppendAllText(Path.Combine(folder, "log.txt"), $"{DateTime.Now:s} {p.GetValueOrDefault("level")} {p.GetValueOrDefault("message")}{Environment.NewLine}");
+                    File.AppendAllText(Path.Combine(folder, "log.txt"), $"{DateTime.Now:s} {p["level"]} {p["message"]}{Environment.NewLine}");
                     return "";
                 case "license-info": return "<active>false</active>";
                 case "download-resource-files": return ResourceFiles();
@@ -275,7 +273,7 @@ namespace SyncServer
         {
             short az = short.Parse(p["az"], CultureInfo.InvariantCulture);
             string partId = p["partid"];
-            string[] credential = (p.GetValueOrDefault("credential") ?? "").Split(':');
+            string[] credential = p["credential"].Split(':');
             string password;
             lock (dbLock)
                 using (var session = NewSession("open", null))
@@ -294,37 +292,24 @@ namespace SyncServer
                 Id = "S" + Guid.NewGuid().ToString("N"),
                 Az = Authenticate(p),
                 PartId = p["partid"],
-                SubscriberPartId = p.GetValueOrDefault("subscriberpartid") ?? "",
-                SubscriberSchemaVer = int.TryParse(p.GetValueOrDefault("subscriberschemaver"), out int ver) ? ver : 0,
-                UserAgent = p.GetValueOrDefault("useragent"),
+                SubscriberPartId = p["subscriberpartid"],
+                SubscriberSchemaVer = int.Parse(p["subscriberschemaver"], CultureInfo.InvariantCulture),
+                UserAgent = p["useragent"],
             };
             sessions[device.Id] = device;
             return $"<session-id>{device.Id}</session-id><licensed>false</licensed><read-only>false</read-only><message></message>" +
                 $"<publisherschemaver>{SchemaVer}</publisherschemaver><license-modules></license-modules>";
         }
 
-        /// <summary>A new transaction of the device, with its folder.</summary>
-        string NewTransaction(DeviceSession device)
+        /// <summary>A new transaction, with its folder.</summary>
+        string NewTransaction()
         {
             string transactionId = Guid.NewGuid().ToString("N");
-            device.Transactions.Add(transactionId);
-            Directory.CreateDirectory(TransactionPath(device, transactionId));
+            Directory.CreateDirectory(TransactionPath(transactionId));
             return transactionId;
         }
 
-        string TransactionPath(DeviceSession device, string transactionId)
-        {
-            if (!device.Transactions.Contains(transactionId))
-                throw new ArgumentException("Transazione sconosciuta: " + transactionId);
-            return Path.Combine(folder, "transactions", transactionId);
-        }
-
-        string PartPath(DeviceSession device, string transactionId, string fileName)
-        {
-            if (fileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-                throw new ArgumentException("Nome file non valido: " + fileName);
-            return Path.Combine(TransactionPath(device, transactionId), fileName);
-        }
+        string TransactionPath(string transactionId) => Path.Combine(folder, "transactions", transactionId);
 
         /// <summary>
         /// Packs the group (or table) for the device: all its rows on an init, else the changes after
@@ -332,23 +317,23 @@ namespace SyncServer
         /// </summary>
         string BeginDownload(DeviceSession device, Dictionary<string, string> p)
         {
-            long from = long.Parse(p.GetValueOrDefault("from-sync-data-id") ?? "0", CultureInfo.InvariantCulture);
-            bool isInit = bool.Parse(p.GetValueOrDefault("is-init") ?? "false");
-            string transactionId = NewTransaction(device);
-            string path = TransactionPath(device, transactionId);
+            long from = long.Parse(p["from-sync-data-id"], CultureInfo.InvariantCulture);
+            bool isInit = bool.Parse(p["is-init"]);
+            string transactionId = NewTransaction();
+            string path = TransactionPath(transactionId);
             var files = new StringBuilder();
             long to;
             lock (dbLock)
                 using (var session = NewSession(transactionId, device))
                 {
-                    to = Convert.ToInt64(Scalar(session, "SELECT coalesce(max(Id), 0) FROM SysSyncData") ?? 0L);
+                    to = Convert.ToInt64(Scalar(session, "SELECT coalesce(max(Id), 0) FROM SysSyncData"));
                     session.Subscribed = !isInit;
                     session.ForceInit = isInit;
                     // On an init the device makes the tables of this publication's schema (from 005's definitions).
                     if (isInit)
                         session.SubscriberSchemaVer = SchemaVer;
                     var resolver = session.PublicationNamesResolver;
-                    string groupName = p.GetValueOrDefault("group-name");
+                    string groupName = p["group-name"];
                     var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"]))
                         : groupName == "FilesGroup" ? new CatalogueGroup(session, Path.Combine(AppContext.BaseDirectory, "catalogue")) : resolver.ResolveTableFilesGroup(session, groupName);
                     // The device's database is made anew: its changes are counted again from the start.
@@ -388,7 +373,7 @@ namespace SyncServer
         /// </summary>
         string BeginUpload(DeviceSession device, Dictionary<string, string> p)
         {
-            string transactionId = NewTransaction(device);
+            string transactionId = NewTransaction();
             device.Uploads[transactionId] = long.Parse(p["to-sync-data-id"], CultureInfo.InvariantCulture);
             long from;
             lock (dbLock)
@@ -405,9 +390,9 @@ namespace SyncServer
         /// Answers "start now" and takes the part from the next frame of the connection (its MD5 is checked when
         /// the upload is committed, as the device checks a download's).
         /// </summary>
-        string UploadFile(DeviceSession device, Dictionary<string, string> p, Stream stream)
+        string UploadFile(Dictionary<string, string> p, Stream stream)
         {
-            string target = PartPath(device, p["transaction-id"], p["file-name"]);
+            string target = Path.Combine(TransactionPath(p["transaction-id"]), p["file-name"]);
             SendMessage(stream, Encoding.Unicode.GetBytes(Reply("sync-upload-file", "<startnow />")));
             byte[] part = ReadMessage(stream, null);
             File.WriteAllBytes(target, part);
@@ -417,8 +402,8 @@ namespace SyncServer
         /// <summary>An upload's parts are joined, unpacked and applied to the company's data.</summary>
         string Commit(DeviceSession device, string transactionId)
         {
-            string path = TransactionPath(device, transactionId);
-            if (device.Uploads.Remove(transactionId, out long to) && Directory.GetFiles(path, "*.compress_??").Length > 0)
+            string path = TransactionPath(transactionId);
+            if (device.Uploads.Remove(transactionId, out long to))
                 lock (dbLock)
                     using (var session = NewSession(transactionId, device))
                     {
@@ -441,7 +426,6 @@ namespace SyncServer
                         }
                     }
             Directory.Delete(path, true);
-            device.Transactions.Remove(transactionId);
             return "";
         }
 
@@ -568,7 +552,7 @@ namespace SyncServer
                 {
                     var value = Scalar(session, "SELECT coalesce(sum(ArtEsisDisp), 0) FROM ProgrSta WHERE Az = @p0 AND CodMag = @p1 AND CodArt = @p2",
                         short.Parse(p["az"], CultureInfo.InvariantCulture), int.Parse(p["codmag"], CultureInfo.InvariantCulture), p["codart"]);
-                    return $"<value>{Convert.ToDecimal(value ?? 0m).ToString(CultureInfo.CurrentCulture)}</value>";
+                    return $"<value>{Convert.ToDecimal(value).ToString(CultureInfo.CurrentCulture)}</value>";
                 }
         }
 
@@ -620,7 +604,6 @@ namespace SyncServer
             public string SubscriberPartId;
             public int SubscriberSchemaVer;
             public string UserAgent;
-            public readonly HashSet<string> Transactions = new HashSet<string>();
             /// <summary>The device's last change (to-sync-data-id) of each upload begun.</summary>
             public readonly Dictionary<string, long> Uploads = new Dictionary<string, long>();
         }
