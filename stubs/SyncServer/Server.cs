@@ -442,9 +442,8 @@ namespace SyncServer
             {
                 Execute(session, "INSERT INTO SysSyncData (PubId, Tabella, GuidRec, VerRec, PrecVerRec, DataIns, Oper) " +
                     "SELECT Az, 'TbAgenti', Guid, coalesce(VerRec, 0) + 1, VerRec, datetime('now'), 2 FROM TbAgenti WHERE Az = @p0 AND Cod = @p1", az, p["codage"]);
-                if (Execute(session, "UPDATE TbAgenti SET DataFineTurno = @p2, IdUltTurno = coalesce(IdUltTurno, 0) + 1, VerRec = coalesce(VerRec, 0) + 1 WHERE Az = @p0 AND Cod = @p1",
-                    az, p["codage"], end) == 0)
-                    throw new ArgumentException("Agente inesistente: " + p["codage"]);
+                Execute(session, "UPDATE TbAgenti SET DataFineTurno = @p2, IdUltTurno = coalesce(IdUltTurno, 0) + 1, VerRec = coalesce(VerRec, 0) + 1 WHERE Az = @p0 AND Cod = @p1",
+                    az, p["codage"], end);
                 return "";
             });
         }
@@ -466,8 +465,7 @@ namespace SyncServer
             {
                 string tipo = (string)Scalar(session, "SELECT Cod FROM TbDocTipo WHERE Az = @p0 AND DocTipo = 'MM' AND IdIcona <> 0 AND AnaCod <> 0 ORDER BY IdIcona LIMIT 1", az)
                     ?? throw new ArgumentException("Nessun tipo documento per il carico del furgone");
-                string serie = (string)Scalar(session, "SELECT coalesce(nullif(d.PropSerie, ''), a.PropSerie, '') FROM TbDocTipo d JOIN TbAgenti a ON a.Az = d.Az AND a.Cod = @p2 WHERE d.Az = @p0 AND d.Cod = @p1", az, tipo, codAge)
-                    ?? throw new ArgumentException("Agente inesistente: " + codAge);
+                string serie = (string)Scalar(session, "SELECT coalesce(nullif(d.PropSerie, ''), a.PropSerie, '') FROM TbDocTipo d JOIN TbAgenti a ON a.Az = d.Az AND a.Cod = @p2 WHERE d.Az = @p0 AND d.Cod = @p1", az, tipo, codAge);
                 if (Execute(session, "UPDATE TbNume SET Nr = coalesce(Nr, 0) + 1, Data = @p4 WHERE Az = @p0 AND Cod = (SELECT CodNume FROM TbDocTipo WHERE Az = @p0 AND Cod = @p1) AND Anno = @p2 AND Serie = @p3",
                     az, tipo, data.Year, serie, data) == 0)
                     throw new ArgumentException($"Numeratore inesistente: tipo={tipo} anno={data.Year} serie={serie}");
@@ -487,12 +485,7 @@ namespace SyncServer
                     $"FROM (SELECT row_number() OVER (ORDER BY CodArt) AS Riga, CodArt, Qta FROM ({quantities})) q JOIN Articoli a ON a.Az = @p1 AND a.Cod = q.CodArt " +
                     "JOIN DocTes t ON t.Guid = @p0 JOIN TbDocTipo d ON d.Az = t.Az AND d.Cod = t.Tipo LEFT JOIN TbCauMag c ON c.Az = d.Az AND c.Cod = d.CodCau",
                     guid, az, codMag, codAge, data.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), load);
-                using (var cmd = Command(session, "SELECT Anno, Nr, Serie FROM DocTes WHERE Guid = @p0", guid))
-                using (var reader = cmd.ExecuteReader())
-                {
-                    reader.Read();
-                    return $"<anno>{reader.GetInt32(0)}</anno><nr>{reader.GetInt32(1)}</nr><serie>{SecurityElement.Escape(reader.GetString(2))}</serie>";
-                }
+                return $"<anno>{data.Year}</anno><nr>{Scalar(session, "SELECT Nr FROM DocTes WHERE Guid = @p0", guid)}</nr><serie>{SecurityElement.Escape(serie)}</serie>";
             });
         }
 
@@ -535,12 +528,10 @@ namespace SyncServer
         /// <summary>The report templates and other files of the folder resources/, in a zip.</summary>
         byte[] ResourceFiles()
         {
-            string source = Path.Combine(AppContext.BaseDirectory, "resources");
             string zip = Path.Combine(folder, "resources.zip");
             using (var storer = ZipStorer.Create(zip, ""))
-                if (Directory.Exists(source))
-                    foreach (string file in Directory.GetFiles(source))
-                        storer.AddFile(ZipStorer.Compression.Deflate, file, Path.GetFileName(file), "");
+                foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "resources")))
+                    storer.AddFile(ZipStorer.Compression.Deflate, file, Path.GetFileName(file), "");
             return File.ReadAllBytes(zip);
         }
 
@@ -569,12 +560,10 @@ namespace SyncServer
         /// </summary>
         string GetNamedData(Dictionary<string, string> p)
         {
-            string name = p.GetValueOrDefault("named-query") ?? "";
-            if (!NamedQueries.TryGetValue(name, out var query))
-                throw new ArgumentException("Named query non supportata: " + name);
+            var query = NamedQueries[p["named-query"]];
             var parameters = new XmlDocument();
-            parameters.LoadXml("<query-parameters>" + p.GetValueOrDefault("query-parameters") + "</query-parameters>");
-            var values = query.Keys.Select(key => (object)(parameters.DocumentElement[key]?.InnerText ?? throw new ArgumentException("Parametro mancante: " + key))).ToArray();
+            parameters.LoadXml("<query-parameters>" + p["query-parameters"] + "</query-parameters>");
+            var values = query.Keys.Select(key => (object)parameters.DocumentElement[key].InnerText).ToArray();
             lock (dbLock)
                 using (var session = NewSession("get-data", null))
                 using (var cmd = Command(session, $"SELECT * FROM {query.Table} WHERE " + string.Join(" AND ", query.Keys.Select((key, i) => $"{key} = @p{i}")), values))
