@@ -1,5 +1,5 @@
 // Replacement for the company's sync server, which is not in the tree: it listens on 127.0.0.1 only and
-// answers the app's sync client (see SyncServer.cs). It also stands in for the licence server, which always
+// answers the app's sync client (see Server.cs). It also stands in for the licence server, which always
 // refuses: sync-open says licensed false with no modules.
 //   dotnet run --project stubs/SyncServer -- PORT [DATA_FOLDER]
 using System;

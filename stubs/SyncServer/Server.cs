@@ -234,9 +234,7 @@ namespace SyncServer
 
         DeviceSession Device(Dictionary<string, string> p)
         {
-            if (p.TryGetValue("session-id", out string id) && sessions.TryGetValue(id, out DeviceSession device))
-                return device;
-            throw new InvalidOperationException("Session not found");
+            return sessions.TryGetValue(p["session-id"], out DeviceSession device) ? device : throw new InvalidOperationException("Session not found");
         }
 
         object Run(string action, Dictionary<string, string> p, Stream stream)
