@@ -260,7 +260,6 @@ namespace SyncServer
                     return "";
                 case "license-info": return "<active>false</active>";
                 case "download-resource-files": return ResourceFiles();
-                case "disp-art": return DispArt(p);
                 case "brirara-get-data": return GetNamedData(p);
                 default: throw new ArgumentException("Azione non supportata: " + action);
             }
@@ -272,10 +271,7 @@ namespace SyncServer
             short az = short.Parse(p["az"], CultureInfo.InvariantCulture);
             string partId = p["partid"];
             string[] credential = p["credential"].Split(':');
-            string password;
-            lock (dbLock)
-                using (var session = NewSession("open", null))
-                    password = (string)Scalar(session, "SELECT Password FROM TbAgenti WHERE Az = @p0 AND Cod = @p1", az, partId);
+            string password = InTransaction("open", session => (string)Scalar(session, "SELECT Password FROM TbAgenti WHERE Az = @p0 AND Cod = @p1", az, partId));
             if (credential.Length != 5 || credential[0] != "SHA256" || credential[2] != partId || password == null
                 || !string.Equals(credential[3], Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(credential[1] + password))), StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("Username o Password non validi");
@@ -531,18 +527,6 @@ namespace SyncServer
                 foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "resources")))
                     storer.AddFile(ZipStorer.Compression.Deflate, file, Path.GetFileName(file), "");
             return File.ReadAllBytes(zip);
-        }
-
-        /// <summary>The stock available (ProgrSta.ArtEsisDisp) of an article in a warehouse.</summary>
-        string DispArt(Dictionary<string, string> p)
-        {
-            lock (dbLock)
-                using (var session = NewSession("disp", null))
-                {
-                    var value = Scalar(session, "SELECT coalesce(sum(ArtEsisDisp), 0) FROM ProgrSta WHERE Az = @p0 AND CodMag = @p1 AND CodArt = @p2",
-                        short.Parse(p["az"], CultureInfo.InvariantCulture), int.Parse(p["codmag"], CultureInfo.InvariantCulture), p["codart"]);
-                    return $"<value>{Convert.ToDecimal(value).ToString(CultureInfo.CurrentCulture)}</value>";
-                }
         }
 
         /// <summary>The named queries of brirara-get-data: the table they read and the parameters they filter on.</summary>
