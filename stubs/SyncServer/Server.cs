@@ -329,7 +329,7 @@ namespace SyncServer
                     var resolver = session.PublicationNamesResolver;
                     string groupName = p["group-name"];
                     var group = string.IsNullOrEmpty(groupName) ? new TableGroup(session, resolver.ResolveTableFile(session, p["table-name"]))
-                        : groupName == "FilesGroup" ? new CatalogueGroup(session, Path.Combine(AppContext.BaseDirectory, "catalogue")) : resolver.ResolveTableFilesGroup(session, groupName);
+                        : groupName == "FilesGroup" ? new CatalogueGroup(session) : resolver.ResolveTableFilesGroup(session, groupName);
                     // The device's database is made anew: its changes are counted again from the start.
                     if (isInit)
                         Execute(session, "DELETE FROM SysSyncSubState WHERE PartId = @p0 AND Tabella = @p1", device.SubscriberPartId, group.SyncSubTabella);
@@ -595,20 +595,15 @@ namespace SyncServer
         /// </summary>
         class CatalogueGroup : TableFilesGroup
         {
-            public CatalogueGroup(SyncSessionBase session, string folder) : base(session, "FilesGroup", "Files")
+            public CatalogueGroup(SyncSessionBase session) : base(session, "FilesGroup", "Files")
             {
-                AddTableFile(new CatalogueFiles(session, this, folder));
+                AddTableFile(new CatalogueFiles(session, this));
             }
         }
 
         class CatalogueFiles : LorleTec.Sync.One.Units.Files
         {
-            readonly string folder;
-
-            public CatalogueFiles(SyncSessionBase session, TableFilesGroup group, string folder) : base(session, group)
-            {
-                this.folder = folder;
-            }
+            public CatalogueFiles(SyncSessionBase session, TableFilesGroup group) : base(session, group) { }
 
             public override SyncCommandBase SendCommand(SyncSessionBase session, string transactionId, SendPhase phase)
             {
@@ -617,7 +612,7 @@ namespace SyncServer
                 string[] urls = DataHolder.DataSelects["FilesRig"].DataTable.Rows
                     .Where(row => row.Field<byte>("SyncOper") != (byte)ReconcileDataOperation.Delete)
                     .Select(row => row.Field<string>("Url")).Distinct().ToArray();
-                return new ArchiveFilesCommand(Path.Combine(session.SessionTmpPathOut, transactionId, Name + ".Files-[blank].archive"), folder, urls, true);
+                return new ArchiveFilesCommand(Path.Combine(session.SessionTmpPathOut, transactionId, Name + ".Files-[blank].archive"), Path.Combine(AppContext.BaseDirectory, "catalogue"), urls, true);
             }
         }
 
