@@ -82,11 +82,6 @@ namespace One.Core.Extensions
             return AddParameter((DbCommand)command, parameterName, parameterType);
         }
 
-        public static DbParameter AddParameter(this IDbCommand command, string parameterName, object parameterValue, DbType parameterType = DbType.Object)
-        {
-            return AddParameter((DbCommand)command, parameterName, parameterValue, parameterType);
-        }
-
         public static DbParameter AddParameter(this IDbCommand command, string parameterName, DbType parameterType, int size)
         {
             return AddParameter((DbCommand)command, parameterName, parameterType, size);

@@ -4,7 +4,6 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 	using System.Data;
 	using System.Collections.Generic;
 	using System.Data.Common;
-	using One.Core.Data;
 
 	/// <summary>
 	/// Describes one table, with its columns, primary key and indexes, and builds parameterised
@@ -20,42 +19,6 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 		public ColumnCollection<Index> Indexes { get; private set; }
 			
 		static readonly List<string> defaultNoUpdateFields = new List<string>(new string[] { "Guid", "VerRec", "UidIns", "DataIns" });
-
-        /// <summary>
-        /// Primary key fields are added first, so they come first in Columns and in the generated
-        /// INSERT column list.
-        /// </summary>
-        public static TableSchema FromEntity(Type entityType, string name)
-        {
-            TableSchema tableSchema = new TableSchema() { Name = name };
-            EntityMetadata metadata = EntityMetadata.GetMetadata(entityType);
-
-            if (metadata.PrimaryKeyFields.Count > 0)
-            {
-                foreach (FieldMetadata fieldMetadata in metadata.PrimaryKeyFields)
-                {
-                    // Enum properties map through their underlying integer type and nullable
-                    // properties through their inner type; any other unmapped type throws
-                    // NotSupportedException.
-                    Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
-                    IndexColumn indexColumn = new IndexColumn(column);
-
-                    tableSchema.Columns.Add(column);
-                    tableSchema.PrimaryKey.Columns.Add(indexColumn);
-                }
-            }
-
-            // If a key field is also listed in Fields, the second Add throws on the duplicate
-            // name.
-            foreach (FieldMetadata fieldMetadata in metadata.Fields)
-            {
-                Column column = new Column(fieldMetadata.FieldName, StorageTypeFactory.FromNetType(fieldMetadata.PropertyInfo.PropertyType));
-                tableSchema.Columns.Add(column);
-            }
-
-            return tableSchema; 
-
-        }
 
 		internal TableSchema ()
 		{
