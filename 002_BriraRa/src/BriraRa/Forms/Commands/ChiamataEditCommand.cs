@@ -1,7 +1,6 @@
 using One.Forms.Commands;
 using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
-using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -45,23 +44,8 @@ namespace BriraRa.Forms.Commands
 
         public override Task Execute(ChiamataEditCommandParameter parameter)
         {
-            // The page is made and pushed on the main thread; the task ends with the push.
-            var tsc = new TaskCompletionSource<bool>();
-            Application.Current.InvokeOnMainThread(async () =>
-            {
-                try
-                {
-                    var viewModel = new ChiamataPageViewModel(navigation, parameter.ChiamataKey, null, null,
-                        parameter.ParentCrmEventListPageBaseViewModel, parameter.ParentChiamataBrowserPageViewModel);
-                    await navigation.PushAsync(new ChiamataPage(viewModel));
-                    tsc.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    tsc.SetException(e);
-                }
-            });
-            return tsc.Task;
+            return OnMainThread(() => navigation.PushAsync(new ChiamataPage(new ChiamataPageViewModel(navigation, parameter.ChiamataKey, null, null,
+                parameter.ParentCrmEventListPageBaseViewModel, parameter.ParentChiamataBrowserPageViewModel))));
         }
     }
 }

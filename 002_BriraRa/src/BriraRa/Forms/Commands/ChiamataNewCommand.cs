@@ -35,22 +35,8 @@ namespace BriraRa.Forms.Commands
 
         public override Task Execute(object parameter)
         {
-            // The page is made and pushed on the main thread; the task ends with the push.
-            var tsc = new TaskCompletionSource<bool>();
-            Application.Current.InvokeOnMainThread(async () =>
-            {
-                try
-                {
-                    var viewModel = new ChiamataPageViewModel(navigation, null, anagKey, data, parentCrmEventListPageBaseViewModel, parentChiamataBrowserPageViewModel);
-                    await navigation.PushAsync(new ChiamataPage(viewModel));
-                    tsc.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    tsc.SetException(e);
-                }
-            });
-            return tsc.Task;
+            return OnMainThread(() => navigation.PushAsync(new ChiamataPage(
+                new ChiamataPageViewModel(navigation, null, anagKey, data, parentCrmEventListPageBaseViewModel, parentChiamataBrowserPageViewModel))));
         }
     }
 }

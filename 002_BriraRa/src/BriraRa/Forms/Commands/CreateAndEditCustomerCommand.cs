@@ -26,50 +26,39 @@ namespace BriraRa.Forms.Commands
 
         public override Task Execute(object parameter)
         {
-            // The page is made and shown on the main thread; the task ends with the push.
-            var tsc = new TaskCompletionSource<bool>();
-            Application.Current.InvokeOnMainThread(async () =>
+            return OnMainThread(async () =>
             {
-                try
+                var viewModel = new CustomerPageViewModel(navigation, customer.Anag);
+                var page = new CustomerPage(viewModel, allowEdit: true);
+                page.Cancel += async (s, e) =>
                 {
-                    var viewModel = new CustomerPageViewModel(navigation, customer.Anag);
-                    var page = new CustomerPage(viewModel, allowEdit: true);
-                    page.Cancel += async (s, e) =>
+                    try
                     {
-                        try
-                        {
-                            await page.Navigation.PopModalAsync();
-                        }
-                        catch (Exception ex)
-                        {
-                            Application.Current.Messages.Error(ex);
-                        }
-                    };
-                    page.Confirm += async (s, e) =>
+                        await page.Navigation.PopModalAsync();
+                    }
+                    catch (Exception ex)
                     {
-                        try
-                        {
-                            viewModel.WriteAnag();
-                            // The next edit starts from the customer as saved here.
-                            customer = viewModel;
+                        Application.Current.Messages.Error(ex);
+                    }
+                };
+                page.Confirm += async (s, e) =>
+                {
+                    try
+                    {
+                        viewModel.WriteAnag();
+                        // The next edit starts from the customer as saved here.
+                        customer = viewModel;
 
-                            await page.Navigation.PopModalAsync();
-                            Confirmed?.Invoke(this, viewModel.Anag);
-                        }
-                        catch (Exception ex)
-                        {
-                            Application.Current.Messages.Error(ex);
-                        }
-                    };
-                    await navigation.PushModalAsync(new NavigationPage(page));
-                    tsc.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    tsc.SetException(e);
-                }
+                        await page.Navigation.PopModalAsync();
+                        Confirmed?.Invoke(this, viewModel.Anag);
+                    }
+                    catch (Exception ex)
+                    {
+                        Application.Current.Messages.Error(ex);
+                    }
+                };
+                await navigation.PushModalAsync(new NavigationPage(page));
             });
-            return tsc.Task;
         }
     }
 }

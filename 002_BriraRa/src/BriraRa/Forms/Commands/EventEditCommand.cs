@@ -1,7 +1,6 @@
 using One.Forms.Commands;
 using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
-using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -41,22 +40,8 @@ namespace BriraRa.Forms.Commands
 
         public override Task Execute(EventEditCommandParameter parameter)
         {
-            // The page is made and pushed on the main thread; the task ends with the push.
-            var tsc = new TaskCompletionSource<bool>();
-            Application.Current.InvokeOnMainThread(async () =>
-            {
-                try
-                {
-                    var viewModel = new CrmScheduleEventEditPageViewModel(navigation, parameter.ParentViewModel, parameter.AttivKey, parameter.IsReadOnly);
-                    await navigation.PushAsync(new CrmScheduleEventEditPage(viewModel));
-                    tsc.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    tsc.SetException(e);
-                }
-            });
-            return tsc.Task;
+            return OnMainThread(() => navigation.PushAsync(new CrmScheduleEventEditPage(
+                new CrmScheduleEventEditPageViewModel(navigation, parameter.ParentViewModel, parameter.AttivKey, parameter.IsReadOnly))));
         }
     }
 }

@@ -33,24 +33,9 @@ namespace BriraRa.Forms.Commands
 
         public override Task Execute(object parameter)
         {
-            // The page is made and pushed on the main thread; the task ends with the push.
-            var tsc = new TaskCompletionSource<bool>();
-            Application.Current.InvokeOnMainThread(async () =>
-            {
-                try
-                {
-                    var viewModel = contattoKey != null
-                        ? new CrmScheduleEventEditPageViewModel(navigation, parentViewModel, contattoKey)
-                        : new CrmScheduleEventEditPageViewModel(navigation, parentViewModel, dataPre);
-                    await navigation.PushAsync(new CrmScheduleEventEditPage(viewModel));
-                    tsc.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    tsc.SetException(e);
-                }
-            });
-            return tsc.Task;
+            return OnMainThread(() => navigation.PushAsync(new CrmScheduleEventEditPage(contattoKey != null
+                ? new CrmScheduleEventEditPageViewModel(navigation, parentViewModel, contattoKey)
+                : new CrmScheduleEventEditPageViewModel(navigation, parentViewModel, dataPre))));
         }
     }
 }

@@ -69,5 +69,26 @@ namespace One.Forms.Commands
 		{
 			CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 		}
+
+		/// <summary>
+		/// Runs action on the main thread; the task ends with it, or fails with its error.
+		/// </summary>
+		protected static Task OnMainThread(Func<Task> action)
+		{
+			var tsc = new TaskCompletionSource<bool>();
+			OneApp.Current.InvokeOnMainThread(async () =>
+			{
+				try
+				{
+					await action();
+					tsc.SetResult(true);
+				}
+				catch (Exception e)
+				{
+					tsc.SetException(e);
+				}
+			});
+			return tsc.Task;
+		}
 	}
 }
