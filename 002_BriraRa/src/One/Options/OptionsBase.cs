@@ -18,7 +18,6 @@ namespace One.Options
     /// </summary>
     public abstract class OptionsBase
     {
-        private OptionsScope scope;
         private bool reading;
         private readonly Dictionary<PropertyInfo, object> initialValues = new Dictionary<PropertyInfo, object>();
 
@@ -36,11 +35,7 @@ namespace One.Options
 
         public abstract string Fam { get; }
 
-        public virtual OptionsScope Scope
-        {
-            get => scope;
-            set => scope = value;
-        }
+        public virtual OptionsScope Scope { get; set; }
 
         protected virtual OptionsScope WriteScope => Scope;
 

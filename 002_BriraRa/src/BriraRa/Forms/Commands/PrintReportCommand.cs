@@ -47,10 +47,7 @@ namespace BriraRa.Forms.Commands
         /// </summary>
         internal static string[] GetReportNames(string[] availableReports, string printTemplatePrefix)
         {
-            string[] buttons = new string[availableReports.Length];
-            for (int i = 0; i < availableReports.Length; i++)
-                buttons[i] = System.IO.Path.GetFileNameWithoutExtension(availableReports[i]).Substring(printTemplatePrefix.Length);
-            return buttons;
+            return Array.ConvertAll(availableReports, report => Path.GetFileNameWithoutExtension(report).Substring(printTemplatePrefix.Length));
         }
 
         /// <summary>
@@ -58,10 +55,8 @@ namespace BriraRa.Forms.Commands
         /// </summary>
         internal static string FindReport(string[] availableReports, string[] buttons, string action)
         {
-            for (int i = 0; i < availableReports.Length; i++)
-                if (buttons[i] == action)
-                    return availableReports[i];
-            return null;
+            int i = Array.IndexOf(buttons, action);
+            return i < 0 ? null : availableReports[i];
         }
 
         /// <summary>

@@ -153,11 +153,14 @@ namespace BriraRa.Forms.ViewModels
             set
             {
                 if (SetAndNotifyIfChanged(ref qtaPromo, value))
-                {
-                    qtaMagPromo = articolo == null ? value : ArticoloUm.ConvertToUm1(articolo.Key.Az, articolo.Key.Cod, CodUmMag, CodUm, value, value, Application.Current.QtyNumberOfDecimals);
-                    NotifyPropertyChanged(nameof(QtaMagPromo));
-                }
+                    ConvertQtaMagPromo();
             }
+        }
+
+        private void ConvertQtaMagPromo()
+        {
+            qtaMagPromo = articolo == null ? qtaPromo : ArticoloUm.ConvertToUm1(articolo.Key.Az, articolo.Key.Cod, CodUmMag, CodUm, qtaPromo, qtaPromo, Application.Current.QtyNumberOfDecimals);
+            NotifyPropertyChanged(nameof(QtaMagPromo));
         }
 
         /// <summary>
@@ -195,8 +198,7 @@ namespace BriraRa.Forms.ViewModels
                 NotifyPropertyChanged(nameof(ShowUmMag));
                 // The quantity keeps its number in the new unit; the warehouse quantity is
                 // converted again.
-                qtaMagPromo = ArticoloUm.ConvertToUm1(articolo.Key.Az, articolo.Key.Cod, CodUmMag, CodUm, QtaPromo, QtaPromo, Application.Current.QtyNumberOfDecimals);
-                NotifyPropertyChanged(nameof(QtaMagPromo));
+                ConvertQtaMagPromo();
             }
         }
 

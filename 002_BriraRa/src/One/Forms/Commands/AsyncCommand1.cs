@@ -15,6 +15,11 @@ namespace One.Forms.Commands
 	{
 		private bool isRunning;
 
+		/// <summary>
+		/// The message IsRunningChanged carries when a run starts.
+		/// </summary>
+		protected string runningMessage;
+
 		public event EventHandler CanExecuteChanged;
 		public event EventHandler<MessageEventArgs> IsRunningChanged;
 		public event EventHandler<ExecutionCompletedEventArgs> ExecutionCompleted;
@@ -31,7 +36,7 @@ namespace One.Forms.Commands
 		{
 			if (parameter != null && !typeof(T).IsAssignableFrom(parameter.GetType()))
 				throw new ArgumentException(string.Format("Parameter type not supported {0}, expected {1}", parameter.GetType().FullName, typeof(T).FullName));
-			SetIsRunning(true);
+			SetIsRunning(true, runningMessage);
 			try
 			{
 				await Execute(parameter == null ? default : (T)parameter);

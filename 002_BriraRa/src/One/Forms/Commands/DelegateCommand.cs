@@ -11,7 +11,6 @@ namespace One.Forms.Commands
 	{
 		protected Action<DelegateCommand<T>, T> func;
 		protected Func<T, bool> canExecuteFunc;
-		private string runningMessage;
 
 		protected DelegateCommand()
 		{
@@ -43,13 +42,6 @@ namespace One.Forms.Commands
 		{
 			func?.Invoke(this, parameter);
 			return Task.CompletedTask;
-		}
-
-		protected override void SetIsRunning(bool newValue, string message = null)
-		{
-			if (newValue)
-				message = runningMessage;
-			base.SetIsRunning(newValue, message);
 		}
 	}
 }

@@ -12,7 +12,6 @@ namespace One.Forms.Commands
 	{
 		private readonly Action<SingleExecutionAsyncDelegateCommand<T>, T, CancellationTokenSource> action;
 		private readonly Func<T, bool> canExecuteFunc;
-		private readonly string runningMessage;
 		private readonly object lockObject = new object();
 		private CancellationTokenSource currentTokenSource;
 		private Task currentTask = Task.CompletedTask;
@@ -59,13 +58,6 @@ namespace One.Forms.Commands
 				});
 				return currentTask;
 			}
-		}
-
-		protected override void SetIsRunning(bool newValue, string message = null)
-		{
-			if (newValue)
-				message = runningMessage;
-			base.SetIsRunning(newValue, message);
 		}
 	}
 }

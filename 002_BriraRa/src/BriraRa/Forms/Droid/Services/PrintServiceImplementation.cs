@@ -90,12 +90,7 @@ namespace BriraRa.Forms.Droid.Services
         private async Task PrintZebra(PrintJob job)
         {
             OnProgress("Ricerca stampante...");
-            PrinterInfo printer = null;
-            foreach (var info in await Manager.DiscoverPrinters())
-            {
-                printer = info;
-                break;
-            }
+            var printer = (await Manager.DiscoverPrinters()).FirstOrDefault();
             if (printer == null)
                 throw new WarningException("Nessuna stampante disponibile");
 

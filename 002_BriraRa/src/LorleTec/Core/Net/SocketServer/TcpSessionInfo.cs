@@ -1,5 +1,3 @@
-using System.Net.Sockets;
-
 namespace LorleTec.Core.Net.SocketServer
 {
     /// <summary>
@@ -7,11 +5,5 @@ namespace LorleTec.Core.Net.SocketServer
     /// </summary>
     public class TcpSessionInfo
     {
-        public TcpSessionInfo(Socket socket)
-        {
-            Socket = socket;
-        }
-
-        public Socket Socket { get; private set; }
     }
 }
