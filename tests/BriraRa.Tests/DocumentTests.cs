@@ -63,19 +63,23 @@ static class DemoApp
     public static BriraRa.Forms.App App => started.Value;
 }
 
+/// <summary>A test class on the demo app, which it makes the current application again.</summary>
+public abstract class DemoAppTests
+{
+    protected readonly BriraRa.Forms.App app = DemoApp.App;
+
+    // Another test of the device may have started an app of its own since.
+    protected DemoAppTests() => Xamarin.Forms.Application.Current = app;
+}
+
 /// <summary>
 /// The sales documents (J5, J6, J7, J16, J18) through DocumentViewModel and the repositories, on the demo data.
 /// Documents are edited on the main thread, as the app does: changes raised elsewhere reach their handlers later,
 /// on the main thread.
 /// </summary>
 [Collection("Device")]
-public class DocumentTests
+public class DocumentTests : DemoAppTests
 {
-    readonly BriraRa.Forms.App app = DemoApp.App;
-
-    // Another test of the device may have started an app of its own since.
-    public DocumentTests() => Xamarin.Forms.Application.Current = app;
-
     /// <summary>A new document of the demo app, of this type and counterpart.</summary>
     internal static DocumentViewModel NewDocument(string tipo, AnagKey anagKey, Xamarin.Forms.INavigation navigation = null)
     {

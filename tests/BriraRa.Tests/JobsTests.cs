@@ -44,12 +44,8 @@ static class JobsApp
 }
 
 [Collection("Device")]
-public class CustomerJobsTests
+public class CustomerJobsTests : DemoAppTests
 {
-    readonly BriraRa.Forms.App app = DemoApp.App;
-
-    public CustomerJobsTests() => Xamarin.Forms.Application.Current = app;
-
     [Fact]
     public void J1_SearchingCustomersByNameListsTheMatchingOnes()
     {
@@ -121,12 +117,8 @@ public class CustomerJobsTests
 }
 
 [Collection("Device")]
-public class CatalogueJobsTests
+public class CatalogueJobsTests : DemoAppTests
 {
-    readonly BriraRa.Forms.App app = DemoApp.App;
-
-    public CatalogueJobsTests() => Xamarin.Forms.Application.Current = app;
-
     [Fact]
     public void J9_ArticlesAreFoundByTextAndByBarcodeAndAnUnknownBarcodeFindsNone()
     {
@@ -192,12 +184,8 @@ public class CatalogueJobsTests
 }
 
 [Collection("Device")]
-public class CustomerCareJobsTests
+public class CustomerCareJobsTests : DemoAppTests
 {
-    readonly BriraRa.Forms.App app = DemoApp.App;
-
-    public CustomerCareJobsTests() => Xamarin.Forms.Application.Current = app;
-
     static T Popup<T>() where T : Rg.Plugins.Popup.Pages.PopupPage
     {
         JobsApp.Eventually(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is T);
@@ -281,12 +269,8 @@ public class CustomerCareJobsTests
 }
 
 [Collection("Device")]
-public class StatisticJobsTests
+public class StatisticJobsTests : DemoAppTests
 {
-    readonly BriraRa.Forms.App app = DemoApp.App;
-
-    public StatisticJobsTests() => Xamarin.Forms.Application.Current = app;
-
     [Fact]
     public void J17_AStatisticShowsItsValuesAlsoForAnAgentAndAGrouping()
     {
@@ -324,12 +308,8 @@ public class StatisticJobsTests
 }
 
 [Collection("Device")]
-public class PickerHomeAndInfoJobsTests
+public class PickerHomeAndInfoJobsTests : DemoAppTests
 {
-    readonly BriraRa.Forms.App app = DemoApp.App;
-
-    public PickerHomeAndInfoJobsTests() => Xamarin.Forms.Application.Current = app;
-
     [Fact]
     public void J2_ThePaymentTermOfACustomerBeingEditedIsChosenFromASearch()
     {

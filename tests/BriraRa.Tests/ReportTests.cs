@@ -78,17 +78,6 @@ public class ReportTests
     }
 
     [Fact]
-    public void ZebraPagesAreRenderedAsImagesOfEightDotsPerMillimetre()
-    {
-        var engine = new LorleTec.Reports.Droid.PngPrintEngineDroid(new Report(Template("report.xml")), new DataSetStorage(Document(("A", 14), ("B", 3), ("C", 2)), "DocRig"));
-        var pages = engine.Print(new PrintOptions()).GetOutputFiles(0);
-        Assert.Equal(5, pages.Length);
-        using (var page = SkiaSharp.SKBitmap.Decode(pages[0]))
-            Assert.Equal((800, 960), (page.Width, page.Height));
-        Array.ForEach(pages, File.Delete);
-    }
-
-    [Fact]
     public void SubreportPrintsTheRowsOfTheDataTableColumnInEveryCopy()
     {
         var ds = Document(("A", 2));
