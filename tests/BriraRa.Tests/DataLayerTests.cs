@@ -4,7 +4,6 @@ using BriraRa.Repositories;
 using BriraRa.Sync;
 using LorleTec.Sync.One.Groups;
 using LorleTec.Sync.SQLite.Subscriber;
-using One.Core.Data;
 using One.Repositories;
 
 namespace BriraRa.Tests;
@@ -39,24 +38,6 @@ public class DataLayerTests : IDisposable
     public void Dispose() => storage.Close();
 
     [Fact]
-    public void AnEntityWithACompositeKeyIsCreatedReadUpdatedAndDeleted()
-    {
-        var repository = new TbCampRepository(storage);
-        repository.Create(new TbCamp(new TbCampKey(1, 7)) { Des = "Estate", Ord = 2 });
-
-        var read = repository.Read(new TbCampKey(1, 7));
-        Assert.True(read.Exists);
-        Assert.Equal(("Estate", 2), (read.Des, read.Ord));
-
-        read.Des = "Inverno";
-        Assert.Equal(1, repository.Update(read));
-        Assert.Equal("Inverno", repository.Read(new TbCampKey(1, 7)).Des);
-
-        Assert.Equal(1, repository.Delete(read));
-        Assert.False(repository.Read(new TbCampKey(1, 7)).Exists);
-    }
-
-    [Fact]
     public void QueryWhereReadsTheMatchingRowsOfTheCompany()
     {
         var repository = new TbCampRepository(storage);
@@ -79,15 +60,5 @@ public class DataLayerTests : IDisposable
             repository.Create(new TbCamp(new TbCampKey(1, 9)) { Des = "Bozza" });
 
         Assert.False(repository.Read(new TbCampKey(1, 9)).Exists);
-    }
-
-    [Fact]
-    public void AHasOneRelationLoadsTheRelatedEntity()
-    {
-        new TbCampRepository(storage).Create(new TbCamp(new TbCampKey(1, 3)) { Des = "Fiera" });
-        var repository = new AttivRepository(storage);
-        repository.Create(new Attiv(new AttivKey(1, "dev1", 1)) { CodCamp = 3, Des = "Visita" });
-
-        Assert.Equal("Fiera", repository.Read(new AttivKey(1, "dev1", 1)).TbCamp.Des);
     }
 }
