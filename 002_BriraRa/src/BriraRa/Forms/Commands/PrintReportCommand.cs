@@ -47,7 +47,10 @@ namespace BriraRa.Forms.Commands
         /// </summary>
         internal static string[] GetReportNames(string[] availableReports, string printTemplatePrefix)
         {
-            return Array.ConvertAll(availableReports, report => Path.GetFileNameWithoutExtension(report).Substring(printTemplatePrefix.Length));
+            string[] buttons = new string[availableReports.Length];
+            for (int i = 0; i < availableReports.Length; i++)
+                buttons[i] = System.IO.Path.GetFileNameWithoutExtension(availableReports[i]).Substring(printTemplatePrefix.Length);
+            return buttons;
         }
 
         /// <summary>
@@ -55,8 +58,10 @@ namespace BriraRa.Forms.Commands
         /// </summary>
         internal static string FindReport(string[] availableReports, string[] buttons, string action)
         {
-            int i = Array.IndexOf(buttons, action);
-            return i < 0 ? null : availableReports[i];
+            for (int i = 0; i < availableReports.Length; i++)
+                if (buttons[i] == action)
+                    return availableReports[i];
+            return null;
         }
 
         /// <summary>
