@@ -1,8 +1,8 @@
-// Stand-in for the Android device: what Android does for the app and no more. It gives the app a data folder
-// (private files in DATA/files, which is the app's Documents folder; shared storage in DATA/sdcard; cache in
-// DATA/cache; shared preferences in DATA/shared_prefs), makes this thread the main looper, creates the activity
-// and lets it create, start and resume itself; then it shows the screen as text after every touch and reads
-// the touches from standard input, one per line:
+// Stand-in for the Android device: AndroidHost DATA_FOLDER does for BriraRa's MainActivity what Android does and no
+// more. It gives the app a data folder (private files in DATA/files, which is the app's Documents folder; shared
+// storage in DATA/sdcard; cache in DATA/cache; shared preferences in DATA/shared_prefs), makes this thread the main
+// looper, creates the activity and lets it create, start and resume itself; then it shows the screen as text after
+// every touch and reads the touches from standard input, one per line:
 //   tap TEXT          a button, toolbar item, menu entry, list row or group header, or tappable label whose
 //                     text is TEXT (an entry of the closed drawer too: the drawer opens and the entry is tapped;
 //                     what a list's row holds also after the row's first text: tap "CAFM25 switch"); a tappable
@@ -30,16 +30,10 @@ namespace AndroidHost
 {
     public sealed class Device
     {
-        readonly Func<Activity> createActivity;
         Activity activity;
         volatile bool finished;
 
-        Device(Func<Activity> createActivity)
-        {
-            this.createActivity = createActivity;
-        }
-
-        public static int Run(string[] args, string packageName, Func<Activity> createActivity)
+        public static int Main(string[] args)
         {
             if (args.Length != 1)
             {
@@ -62,9 +56,9 @@ namespace AndroidHost
             Italian();
 
             timersAtRest = Timer.ActiveCount;
-            new Android.App.Application(packageName, data);
+            new Android.App.Application("brirara", data);
             Looper.PrepareMainLooper();
-            var device = new Device(createActivity);
+            var device = new Device();
             new Thread(device.Drive) { IsBackground = true, Name = "touches" }.Start();
             try
             {
@@ -97,7 +91,7 @@ namespace AndroidHost
         {
             OnMain(() =>
             {
-                activity = createActivity();
+                activity = new BriraRa.Forms.Droid.MainActivity();
                 activity.Finished += (s, e) => finished = true;
                 activity.PerformCreate(null);
                 activity.PerformStart();

@@ -111,7 +111,7 @@ namespace AndroidHost
                 text.AppendLine("menu ☰: " + menu);
             text.AppendLine(new string('-', 60));
 
-            var contentPages = pages.Where(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage) && !(p is FlyoutPage)).ToList();
+            var contentPages = pages.Where(p => !(p is IPageContainer<Page>) && !(p is FlyoutPage)).ToList();
             foreach (var page in contentPages)
             {
                 if (contentPages.Count > 1 && page != contentPages.Last())
@@ -143,12 +143,6 @@ namespace AndroidHost
                 if (!string.IsNullOrEmpty(dialog.Message))
                     text.AppendLine("    " + dialog.Message.Replace("\n", "\n    "));
                 targets.Clear();
-                if (dialog.HasInput)
-                {
-                    var d = dialog;
-                    text.AppendLine($"    {d.Placeholder ?? "text"}: \"{d.Input}\"");
-                    Add(targets, null, value => { d.Input = value; return null; }, d.Placeholder ?? "text", d.Message, d.Title);
-                }
                 text.AppendLine("    " + string.Join(" ", dialog.Buttons.Select(b => $"[{b}]")));
                 foreach (var button in dialog.Buttons)
                 {
@@ -264,8 +258,8 @@ namespace AndroidHost
             switch (element)
             {
                 case Label label:
-                    var caption = label.FormattedText?.ToString() ?? label.Text;
-                    if (string.IsNullOrWhiteSpace(caption))
+                    var caption = TextOf(label);
+                    if (caption == null)
                         return;
                     firstText ??= caption;
                     if (tappable != null)
@@ -332,11 +326,8 @@ namespace AndroidHost
                     Line($"{timeName}: <{time.Time}>");
                     Add(layer, null, value => TimeSpan.TryParse(value, out var t) ? Do(() => time.Time = t) : "not a time: " + value, timeName);
                     return;
-                case Stepper stepper:
-                    Number(layer, stepper, stepper.Value, v => stepper.Value = v);
-                    return;
                 case Slider slider:
-                    Number(layer, slider, slider.Value, v => slider.Value = v);
+                    Number(layer, slider);
                     return;
                 case Image image when tappable != null:
                     Picture(layer, image, image.Source, tappable);
@@ -375,12 +366,6 @@ namespace AndroidHost
                         busy = true;
                         Line("(working...)");
                     }
-                    return;
-                case ProgressBar progress:
-                    Line($"(progress {progress.Progress:P0})");
-                    return;
-                case WebView web:
-                    Line("(web page " + ((web.Source as UrlWebViewSource)?.Url ?? "") + ")");
                     return;
                 case ListView list:
                     VisitList(list, layer);
@@ -462,13 +447,19 @@ namespace AndroidHost
             switch (view)
             {
                 case Label label:
-                    var caption = label.FormattedText?.ToString() ?? label.Text;
-                    return string.IsNullOrWhiteSpace(caption) ? null : caption;
+                    return TextOf(label);
                 case Layout layout when Plain(layout):
                     return layout.Children.OfType<View>().Select(Caption).LastOrDefault(c => c != null);
                 default:
                     return null;
             }
+        }
+
+        /// <summary>A label's text, its formatted text if it has one; null where it shows none.</summary>
+        static string TextOf(Label label)
+        {
+            var text = label.FormattedText?.ToString() ?? label.Text;
+            return string.IsNullOrWhiteSpace(text) ? null : text;
         }
 
         /// <summary>A view that shows only text and pictures, nothing to touch.</summary>
@@ -477,7 +468,7 @@ namespace AndroidHost
 
         void VisitList(ListView list, List<Target> layer)
         {
-            headings = Headings(list, VisitHeader(list, list.Header, list.HeaderTemplate, layer));
+            headings = Headings(list, VisitHeader(list, layer));
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             int rows = 0;
             if (list.IsGroupingEnabled)
@@ -513,30 +504,15 @@ namespace AndroidHost
             if (rows == MaxRows)
                 Line($"  ... (more rows)");
             headings = null;
-            VisitHeader(list, list.Footer, list.FooterTemplate, layer);
         }
 
-        /// <summary>Shows a list's header or footer; answers its view.</summary>
-        View VisitHeader(ListView list, object header, DataTemplate template, List<Target> layer)
+        /// <summary>Shows a list's header (a view); answers it.</summary>
+        View VisitHeader(ListView list, List<Target> layer)
         {
-            if (header is View view)
-            {
-                Fit(view, list);
-                Visit(view, layer, null);
-            }
-            else if (header != null && template != null && template.CreateContent() is View made)
-            {
-                made.BindingContext = header;
-                made.Parent = list;
-                Fit(made, list);
-                Visit(view = made, layer, null);
-            }
-            else
-            {
-                if (header != null)
-                    Line(header.ToString());
+            if (!(list.Header is View view))
                 return null;
-            }
+            Fit(view, list);
+            Visit(view, layer, null);
             return view;
         }
 
@@ -554,57 +530,25 @@ namespace AndroidHost
         {
             var source = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             if (source.Count == 0)
-            {
-                if (items.EmptyView is View empty)
-                    Visit(empty, layer, null);
-                else if (items.EmptyView != null)
-                    Line(items.EmptyView.ToString());
                 return;
-            }
             // A carousel shows one item at a time: as its renderer does, the host makes the item at Position current.
             if (items is CarouselView carousel && carousel.CurrentItem == null)
                 carousel.CurrentItem = source[Math.Clamp(carousel.Position, 0, source.Count - 1)];
-            var grouped = items is GroupableItemsView g && g.IsGrouped;
             headings = Headings(items, null);
-            int rows = 0;
-            foreach (var entry in source)
-            {
-                if (rows >= MaxRows)
-                {
-                    Line($"  ... (more rows)");
-                    break;
-                }
-                if (grouped)
-                {
-                    var groupHeader = Made(items, ((GroupableItemsView)items).GroupHeaderTemplate, entry);
-                    if (groupHeader != null)
-                        Fit(groupHeader, items);
-                    // A group's header can be tapped where the app gives it a tap.
-                    var groupText = groupHeader != null ? CellText(groupHeader, layer) : null;
-                    if (!string.IsNullOrEmpty(groupText))
-                        Line("# " + groupText);
-                    section = string.IsNullOrEmpty(groupText) ? null : groupText;
-                    foreach (var item in (IEnumerable)entry)
-                    {
-                        ItemRow(items, item, layer);
-                        rows++;
-                    }
-                }
-                else
-                {
-                    ItemRow(items, entry, layer);
-                    rows++;
-                }
-            }
+            foreach (var item in source.Take(MaxRows))
+                ItemRow(items, item, layer);
+            if (source.Count > MaxRows)
+                Line($"  ... (more rows)");
             section = null;
             headings = null;
         }
 
         void ItemRow(ItemsView items, object item, List<Target> layer)
         {
-            var view = Made(items, items.ItemTemplate, item);
-            if (view != null)
-                Fit(view, items);
+            var view = (View)items.ItemTemplate.CreateContent();
+            view.BindingContext = item;
+            view.Parent = items;
+            Fit(view, items);
             Func<string> tap = () =>
             {
                 // A tap on a carousel's other item is a swipe to it.
@@ -614,25 +558,9 @@ namespace AndroidHost
                         carousel.Position = carousel.ItemsSource.Cast<object>().ToList().IndexOf(item);
                         carousel.CurrentItem = item;
                     });
-                if (items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
-                {
-                    if (selectable.SelectionMode == SelectionMode.Single)
-                        selectable.SelectedItem = item;
-                    else if (selectable.SelectedItems.Contains(item))
-                        selectable.SelectedItems.Remove(item);
-                    else
-                        selectable.SelectedItems.Add(item);
-                    return null;
-                }
-                return view != null && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? Do(() => SendTapped(view)) : "this row does nothing when tapped";
+                return view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? Do(() => SendTapped(view)) : "this row does nothing when tapped";
             };
-            if (view == null)
-            {
-                Line("- " + item);
-                Add(layer, tap, null, item?.ToString());
-            }
-            else
-                RowOf(layer, view, tap, true, items is CarouselView c && Equals(c.CurrentItem, item) ? " (current)" : "");
+            RowOf(layer, view, tap, true, items is CarouselView c && Equals(c.CurrentItem, item) ? " (current)" : "");
         }
 
         /// <summary>A cell's height as the list gives it: its own, else the list's for even rows; else what it asks for.</summary>
@@ -649,19 +577,6 @@ namespace AndroidHost
                 default:
                     return -1;
             }
-        }
-
-        static View Made(ItemsView owner, DataTemplate template, object item)
-        {
-            if (template is DataTemplateSelector selector)
-                template = selector.SelectTemplate(item, owner);
-            if (template?.CreateContent() is View view)
-            {
-                view.BindingContext = item;
-                view.Parent = owner;
-                return view;
-            }
-            return null;
         }
 
         void Row(List<Target> layer, Cell cell, Func<string> tap)
@@ -804,8 +719,7 @@ namespace AndroidHost
             switch (view)
             {
                 case Label label when label.IsVisible:
-                    var caption = label.FormattedText?.ToString() ?? label.Text;
-                    return string.IsNullOrWhiteSpace(caption) ? null : caption.Split('\n')[0].Trim();
+                    return TextOf(label)?.Split('\n')[0].Trim();
                 case Layout layout when layout.IsVisible:
                     return ((IElementController)layout).LogicalChildren.OfType<View>().Select(FirstText).FirstOrDefault(t => t != null);
                 default:
@@ -820,12 +734,12 @@ namespace AndroidHost
             Add(layer, () => Enabled(view.IsEnabled, label) ?? Do(flip), null, label);
         }
 
-        void Number(List<Target> layer, View view, double value, Action<double> set)
+        void Number(List<Target> layer, Slider slider)
         {
-            var label = LabelOf(view) ?? "value";
-            Line($"{label}: <{value}>");
+            var label = LabelOf(slider) ?? "value";
+            Line($"{label}: <{slider.Value}>");
             Add(layer, null, typed => double.TryParse(typed, NumberStyles.Float, CultureInfo.CurrentCulture, out var v) || double.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
-                ? Do(() => set(v)) : "not a number: " + typed, label);
+                ? Do(() => slider.Value = v) : "not a number: " + typed, label);
         }
 
         void Line(string line)
@@ -870,8 +784,8 @@ namespace AndroidHost
             var size = canvas.CanvasSize;
             float width = size.Width > 0 ? size.Width : 400, height = size.Height > 0 ? size.Height : 200;
             void Touch(SkiaSharp.Views.Forms.SKTouchAction action, int step) =>
-                canvas.SendTouch(new SkiaSharp.Views.Forms.SKTouchEventArgs(1, action,
-                    new SkiaSharp.SKPoint(width * (0.1f + 0.08f * step), height * (step % 2 == 0 ? 0.6f : 0.4f)), action != SkiaSharp.Views.Forms.SKTouchAction.Released));
+                canvas.SendTouch(new SkiaSharp.Views.Forms.SKTouchEventArgs(action,
+                    new SkiaSharp.SKPoint(width * (0.1f + 0.08f * step), height * (step % 2 == 0 ? 0.6f : 0.4f))));
             Touch(SkiaSharp.Views.Forms.SKTouchAction.Pressed, 0);
             for (int step = 1; step <= 10; step++)
                 Touch(SkiaSharp.Views.Forms.SKTouchAction.Moved, step);

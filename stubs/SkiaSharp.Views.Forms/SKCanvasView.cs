@@ -1,6 +1,6 @@
 // Stand-in for SkiaSharp.Views.Forms' SKCanvasView: InvalidateSurface hands PaintSurface a SkiaSharp raster
 // surface of the view's size (its laid-out size, else its requested size), and touches come in through SendTouch
-// (the host program or a test calls it) to Touch, when EnableTouchEvents is set.
+// (the host program calls it where EnableTouchEvents is set) to Touch.
 using System;
 using Xamarin.Forms;
 
@@ -32,31 +32,11 @@ namespace SkiaSharp.Views.Forms
             var info = new SKImageInfo((int)Math.Ceiling(size.Width), (int)Math.Ceiling(size.Height));
             using (var surface = SKSurface.Create(info))
             {
-                OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+                PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
             }
         }
 
-        /// <summary>
-        /// A touch on the view; returns whether a handler took it.
-        /// </summary>
-        public bool SendTouch(SKTouchEventArgs e)
-        {
-            if (!EnableTouchEvents)
-                return false;
-
-            OnTouch(e);
-            return e.Handled;
-        }
-
-        protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e)
-        {
-            PaintSurface?.Invoke(this, e);
-        }
-
-        protected virtual void OnTouch(SKTouchEventArgs e)
-        {
-            Touch?.Invoke(this, e);
-        }
+        public void SendTouch(SKTouchEventArgs e) => Touch?.Invoke(this, e);
     }
 
     public class SKPaintSurfaceEventArgs : EventArgs
@@ -74,21 +54,15 @@ namespace SkiaSharp.Views.Forms
 
     public class SKTouchEventArgs : EventArgs
     {
-        public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
+        public SKTouchEventArgs(SKTouchAction type, SKPoint location)
         {
-            Id = id;
             ActionType = type;
             Location = location;
-            InContact = inContact;
         }
-
-        public long Id { get; }
 
         public SKTouchAction ActionType { get; }
 
         public SKPoint Location { get; }
-
-        public bool InContact { get; }
 
         public bool Handled { get; set; }
     }

@@ -63,15 +63,12 @@ namespace Xamarin.CommunityToolkit.UI.Views
 
         /// <summary>
         /// A tap outside the content or the back button: closes the popup with a null result when
-        /// IsLightDismissEnabled; returns whether it closed.
+        /// IsLightDismissEnabled.
         /// </summary>
-        public bool LightDismiss()
+        public void LightDismiss()
         {
-            if (!IsLightDismissEnabled)
-                return false;
-
-            Dismiss(null);
-            return true;
+            if (IsLightDismissEnabled)
+                Dismiss(null);
         }
 
         /// <summary>

@@ -192,9 +192,6 @@ namespace Xamarin.Forms.Platform.Android
                 case Image image:
                     size = image.Source == null ? Size.Zero : new Size(24, 24);
                     break;
-                case ProgressBar _:
-                    size = new Size(Math.Min(widthConstraint, 100), 4);
-                    break;
                 default:
                     size = new Size(double.IsInfinity(widthConstraint) ? 300 : widthConstraint, Math.Min(heightConstraint, 300));
                     break;

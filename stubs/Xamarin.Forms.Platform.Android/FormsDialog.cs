@@ -1,5 +1,5 @@
-// Stand-in for the dialogs that Xamarin.Forms' Android platform opens for Page.DisplayAlert,
-// DisplayActionSheet and DisplayPromptAsync: each stays open, above the page, until the host's user presses one
+// Stand-in for the dialogs that Xamarin.Forms' Android platform opens for Page.DisplayAlert and
+// DisplayActionSheet: each stays open, above the page, until the host's user presses one
 // of its buttons or the back button.
 using System;
 using System.Collections.Generic;
@@ -39,13 +39,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public IReadOnlyList<string> Buttons { get; }
 
-        /// <summary>A prompt's text field: its placeholder and its text.</summary>
-        public bool HasInput { get; private set; }
-
-        public string Placeholder { get; private set; }
-
-        public string Input { get; set; }
-
         internal static void Subscribe(object subscriber)
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, args) =>
@@ -57,20 +50,6 @@ namespace Xamarin.Forms.Platform.Android
                 Show(new FormsDialog(args.Title, null, new[] { args.Destruction }.Concat(args.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { args.Cancel }),
                     button => args.SetResult(button),
                     () => args.SetResult(null))));
-
-            MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, args) =>
-            {
-                FormsDialog dialog = null;
-                dialog = new FormsDialog(args.Title, args.Message, new[] { args.Accept, args.Cancel },
-                    button => args.SetResult(button == args.Accept ? dialog.Input ?? "" : null),
-                    () => args.SetResult(null))
-                {
-                    HasInput = true,
-                    Placeholder = args.Placeholder,
-                    Input = args.InitialValue,
-                };
-                Show(dialog);
-            });
         }
 
         static void Show(FormsDialog dialog)
