@@ -44,9 +44,9 @@ namespace Android.App
     /// </summary>
     public class Activity : Context
     {
-        public Android.Views.Window Window { get; } = new Android.Views.Window();
+        bool finishing;
 
-        public bool IsFinishing { get; private set; }
+        public Android.Views.Window Window { get; } = new Android.Views.Window();
 
         public override string PackageName => Application.Context.PackageName;
 
@@ -77,9 +77,9 @@ namespace Android.App
 
         public void Finish()
         {
-            if (IsFinishing)
+            if (finishing)
                 return;
-            IsFinishing = true;
+            finishing = true;
             Finished?.Invoke(this, EventArgs.Empty);
         }
     }

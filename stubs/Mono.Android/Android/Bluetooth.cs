@@ -65,17 +65,11 @@ namespace Android.Bluetooth
 
 namespace Java.Util
 {
+    /// <summary>A service's UUID; the device's one printer takes any serial connection, so nothing reads it.</summary>
     public sealed class UUID : Java.Lang.Object
     {
-        readonly Guid value;
+        UUID() { }
 
-        UUID(Guid value)
-        {
-            this.value = value;
-        }
-
-        public static UUID FromString(string name) => new UUID(Guid.Parse(name));
-
-        public override string ToString() => value.ToString();
+        public static UUID FromString(string name) => new UUID();
     }
 }

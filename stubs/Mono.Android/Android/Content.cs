@@ -15,15 +15,9 @@ namespace Android.Content
         Private = 0,
     }
 
+    /// <summary>The levels of OnTrimMemory; this device never asks the app to trim its memory.</summary>
     public enum TrimMemory
     {
-        Complete = 80,
-        Moderate = 60,
-        Background = 40,
-        UiHidden = 20,
-        RunningCritical = 15,
-        RunningLow = 10,
-        RunningModerate = 5,
     }
 
     [Flags]
@@ -235,7 +229,6 @@ namespace Android.Content.PM
 
     public enum Permission
     {
-        Denied = -1,
         Granted = 0,
     }
 }

@@ -9,20 +9,12 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        public Color(int r, int g, int b, int a = 255)
+        public Color(int r, int g, int b, int a)
         {
-            R = (byte)r;
-            G = (byte)g;
-            B = (byte)b;
-            A = (byte)a;
+            SK = new SKColor((byte)r, (byte)g, (byte)b, (byte)a);
         }
 
-        public byte R { get; set; }
-        public byte G { get; set; }
-        public byte B { get; set; }
-        public byte A { get; set; }
-
-        internal SKColor ToSK() => new SKColor(R, G, B, A);
+        internal SKColor SK { get; }
     }
 
     /// <summary>Present so that the files' using alias resolves.</summary>
@@ -56,12 +48,9 @@ namespace Android.Graphics
     public enum PaintFlags
     {
         AntiAlias = 0x1,
-        FilterBitmap = 0x2,
         Dither = 0x4,
         UnderlineText = 0x8,
         StrikeThruText = 0x10,
-        FakeBoldText = 0x20,
-        LinearText = 0x40,
         SubpixelText = 0x80,
     }
 
@@ -105,8 +94,6 @@ namespace Android.Graphics
         public enum Style
         {
             Fill = 0,
-            Stroke = 1,
-            FillAndStroke = 2,
         }
 
         public sealed class FontMetricsInt : Java.Lang.Object
@@ -118,13 +105,11 @@ namespace Android.Graphics
 
         public Color Color
         {
-            get => new Color(SK.Color.Red, SK.Color.Green, SK.Color.Blue, SK.Color.Alpha);
-            set => SK.Color = value.ToSK();
+            set => SK.Color = value.SK;
         }
 
         public float StrokeWidth
         {
-            get => SK.StrokeWidth;
             set => SK.StrokeWidth = value;
         }
 
@@ -149,16 +134,13 @@ namespace Android.Graphics
                 SK.IsAntialias = value.HasFlag(PaintFlags.AntiAlias);
                 SK.IsDither = value.HasFlag(PaintFlags.Dither);
                 SK.SubpixelText = value.HasFlag(PaintFlags.SubpixelText);
-                SK.FakeBoldText = value.HasFlag(PaintFlags.FakeBoldText);
             }
         }
 
-        public bool AntiAlias { get => Has(PaintFlags.AntiAlias); set => Set(PaintFlags.AntiAlias, value); }
-        public bool Dither { get => Has(PaintFlags.Dither); set => Set(PaintFlags.Dither, value); }
-        public bool SubpixelText { get => Has(PaintFlags.SubpixelText); set => Set(PaintFlags.SubpixelText, value); }
-        public bool UnderlineText { get => Has(PaintFlags.UnderlineText); set => Set(PaintFlags.UnderlineText, value); }
-
-        bool Has(PaintFlags flag) => (flags & flag) != 0;
+        public bool AntiAlias { set => Set(PaintFlags.AntiAlias, value); }
+        public bool Dither { set => Set(PaintFlags.Dither, value); }
+        public bool SubpixelText { set => Set(PaintFlags.SubpixelText, value); }
+        public bool UnderlineText { get => (flags & PaintFlags.UnderlineText) != 0; set => Set(PaintFlags.UnderlineText, value); }
 
         void Set(PaintFlags flag, bool on) => Flags = on ? flags | flag : flags & ~flag;
 
@@ -194,8 +176,6 @@ namespace Android.Graphics
             bounds.Bottom = (int)Math.Ceiling(r.Bottom);
         }
 
-        public float MeasureText(string text) => SK.MeasureText(text);
-
         public override void Dispose() => SK.Dispose();
     }
 
@@ -210,16 +190,12 @@ namespace Android.Graphics
 
         public enum Config
         {
-            Alpha8 = 1,
-            Rgb565 = 3,
             Argb8888 = 5,
         }
 
         public enum CompressFormat
         {
-            Jpeg = 0,
             Png = 1,
-            Webp = 2,
         }
 
         public int Width => SK.Width;
@@ -234,10 +210,10 @@ namespace Android.Graphics
             return new Bitmap(sk);
         }
 
+        /// <summary>Writes the bitmap as PNG, the one format the app asks for.</summary>
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            var skFormat = format == CompressFormat.Png ? SKEncodedImageFormat.Png : format == CompressFormat.Jpeg ? SKEncodedImageFormat.Jpeg : SKEncodedImageFormat.Webp;
-            using (var data = SK.Encode(skFormat, quality))
+            using (var data = SK.Encode(SKEncodedImageFormat.Png, quality))
             {
                 if (data == null)
                     return false;
@@ -292,7 +268,7 @@ namespace Android.Graphics
             sk.DrawText(text, x, y, paint.SK);
             if (paint.UnderlineText || paint.Flags.HasFlag(PaintFlags.StrikeThruText))
             {
-                float width = paint.MeasureText(text);
+                float width = paint.SK.MeasureText(text);
                 float left = paint.TextAlign == Paint.Align.Left ? x : paint.TextAlign == Paint.Align.Center ? x - width / 2 : x - width;
                 using (var line = new SKPaint { Color = paint.SK.Color, StrokeWidth = Math.Max(1, paint.TextSize / 18) })
                 {
@@ -326,8 +302,7 @@ namespace Android.Graphics.Pdf
     public class PdfDocument : Java.Lang.Object
     {
         readonly MemoryStream buffer = new MemoryStream();
-        SKDocument document;
-        bool ended;
+        readonly SKDocument document;
 
         public PdfDocument()
         {
@@ -348,11 +323,8 @@ namespace Android.Graphics.Pdf
         internal Page StartPage(int width, int height, Rect content)
         {
             var sk = document.BeginPage(width, height);
-            if (content != null)
-            {
-                sk.ClipRect(content.ToSK());
-                sk.Translate(content.Left, content.Top);
-            }
+            sk.ClipRect(content.ToSK());
+            sk.Translate(content.Left, content.Top);
             return new Page(new Canvas(sk, width, height, false));
         }
 
@@ -360,20 +332,11 @@ namespace Android.Graphics.Pdf
 
         public void WriteTo(Stream output)
         {
-            if (!ended)
-            {
-                document.Close();
-                ended = true;
-            }
-            buffer.Position = 0;
-            buffer.CopyTo(output);
+            document.Close();
+            buffer.WriteTo(output);
         }
 
-        public void Close()
-        {
-            document?.Dispose();
-            document = null;
-        }
+        public void Close() => document.Dispose();
     }
 }
 

@@ -13,9 +13,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        Q = 29,
-        R = 30,
-        S = 31,
         Tiramisu = 33,
     }
 
@@ -75,12 +72,8 @@ namespace Android.OS
     [Flags]
     public enum WakeLockFlags
     {
-        Partial = 1,
-        ScreenDim = 6,
-        ScreenBright = 10,
         Full = 26,
         AcquireCausesWakeup = 0x10000000,
-        OnAfterRelease = 0x20000000,
     }
 
     public class PowerManager : Java.Lang.Object
@@ -89,7 +82,7 @@ namespace Android.OS
         {
         }
 
-        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(levelAndFlags, tag);
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(tag);
 
         /// <summary>A reference-counted wake lock: each Acquire needs a Release.</summary>
         public class WakeLock : Java.Lang.Object
@@ -97,7 +90,7 @@ namespace Android.OS
             readonly string tag;
             int count;
 
-            internal WakeLock(WakeLockFlags flags, string tag)
+            internal WakeLock(string tag)
             {
                 this.tag = tag;
             }
@@ -134,16 +127,16 @@ namespace Android.OS
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         int busy;
 
+        readonly Thread thread;
+
         Looper(Thread thread)
         {
-            Thread = thread;
+            this.thread = thread;
         }
 
         public static Looper MainLooper => mainLooper;
 
-        public Thread Thread { get; }
-
-        public bool IsCurrentThread => Thread == Thread.CurrentThread;
+        public bool IsCurrentThread => thread == Thread.CurrentThread;
 
         /// <summary>True while a message runs or waits to run.</summary>
         public bool IsBusy => Volatile.Read(ref busy) > 0;

@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Android.Content;
 using Android.OS;
 
@@ -12,15 +11,12 @@ namespace Android.Print
 {
     public enum PrintColorMode
     {
-        Monochrome = 1,
         Color = 2,
     }
 
     public enum PrintContentType
     {
-        Unknown = -1,
         Document = 0,
-        Photo = 1,
     }
 
     public sealed class PrintAttributes : Java.Lang.Object
@@ -143,13 +139,9 @@ namespace Android.Print
     /// <summary>The app's side of a print job: it lays out the document and writes it where the spooler says.</summary>
     public abstract class PrintDocumentAdapter : Java.Lang.Object
     {
-        public virtual void OnStart() { }
-
         public abstract void OnLayout(PrintAttributes oldAttributes, PrintAttributes newAttributes, CancellationSignal cancellationSignal, LayoutResultCallback callback, Bundle extras);
 
         public abstract void OnWrite(PageRange[] pages, ParcelFileDescriptor destination, CancellationSignal cancellationSignal, WriteResultCallback callback);
-
-        public virtual void OnFinish() { }
 
         public class LayoutResultCallback : Java.Lang.Object
         {
@@ -185,65 +177,29 @@ namespace Android.Print
             var safeName = string.Concat((printJobName ?? "document").Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
             var file = Path.Combine(folder, $"{Directory.GetFiles(folder).Length + 1:000}-{safeName}.pdf");
             var signal = new CancellationSignal();
-            string error;
 
-            documentAdapter.OnStart();
-            try
-            {
-                var layout = new Result();
-                documentAdapter.OnLayout(null, attributes ?? new PrintAttributes.Builder().SetMediaSize(PrintAttributes.MediaSize.IsoA4).Build(), signal, layout, new Bundle());
-                error = layout.Wait();
-                if (error == null)
-                {
-                    var write = new WriteResult();
-                    using (var stream = new FileStream(file, FileMode.Create))
-                    {
-                        documentAdapter.OnWrite(new[] { PageRange.AllPages }, new ParcelFileDescriptor(stream), signal, write);
-                        error = write.Wait();
-                    }
-                }
-            }
-            finally
-            {
-                documentAdapter.OnFinish();
-            }
+            // The app's adapter (GenericPrintAdapter) answers each step before it returns.
+            documentAdapter.OnLayout(null, attributes, signal, new PrintDocumentAdapter.LayoutResultCallback(), new Bundle());
+            var write = new WriteResult();
+            using (var stream = new FileStream(file, FileMode.Create))
+                documentAdapter.OnWrite(new[] { PageRange.AllPages }, new ParcelFileDescriptor(stream), signal, write);
 
-            if (error != null)
+            if (write.Error != null)
             {
                 File.Delete(file);
-                Console.WriteLine($"[device] print job \"{printJobName}\" failed: {error}");
+                Console.WriteLine($"[device] print job \"{printJobName}\" failed: {write.Error}");
                 return new PrintJob();
             }
             Console.WriteLine($"[device] printed \"{printJobName}\" to {file} ({new FileInfo(file).Length} bytes)");
             return new PrintJob();
         }
 
-        /// <summary>The spooler's side of the layout step; the adapter may answer later, from another thread.</summary>
-        sealed class Result : PrintDocumentAdapter.LayoutResultCallback
-        {
-            readonly ManualResetEventSlim done = new ManualResetEventSlim();
-
-            public override void OnLayoutFinished(PrintDocumentInfo info, bool changed) => done.Set();
-
-            public string Wait() => done.Wait(TimeSpan.FromMinutes(1)) ? null : "the app did not lay out the document";
-        }
-
         sealed class WriteResult : PrintDocumentAdapter.WriteResultCallback
         {
-            readonly ManualResetEventSlim done = new ManualResetEventSlim();
-            string error;
+            public string Error = "the app did not write the document";
 
-            public override void OnWriteFinished(PageRange[] pages) => Finish(null);
-            public override void OnWriteFailed(string error) => Finish(error ?? "write failed");
-            public override void OnWriteCancelled() => Finish("cancelled");
-
-            void Finish(string error)
-            {
-                this.error = error;
-                done.Set();
-            }
-
-            public string Wait() => done.Wait(TimeSpan.FromMinutes(1)) ? error : "the app did not write the document";
+            public override void OnWriteFinished(PageRange[] pages) => Error = null;
+            public override void OnWriteFailed(string error) => Error = error ?? "write failed";
         }
     }
 }

@@ -26,9 +26,7 @@ namespace Java.IO
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 
         /// <summary>Owner and others may read; the host's file modes are left as they are.</summary>
-        public bool SetReadable(bool readable, bool ownerOnly) => Exists();
-
-        public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
+        public bool SetReadable(bool readable, bool ownerOnly) => System.IO.File.Exists(Path) || Directory.Exists(Path);
 
         public override string ToString() => Path;
     }
