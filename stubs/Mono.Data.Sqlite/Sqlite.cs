@@ -18,8 +18,6 @@ namespace Mono.Data.Sqlite
 
     public enum SQLiteErrorCode
     {
-        Ok = 0,
-        Error = 1,
         Constraint = 19,
     }
 
@@ -90,9 +88,6 @@ namespace Mono.Data.Sqlite
                         break;
                     case "tempfiledirectory":
                         tempDirectory = value;
-                        break;
-                    case "uri":
-                        target.DataSource = value.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? value.Substring(5) : value;
                         break;
                     default:
                         target[key] = source[key];

@@ -98,9 +98,7 @@ namespace PanCardView
             if (item is View view)
                 return view;
 
-            var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
-            var content = template?.CreateContent();
-            var card = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+            var card = ItemTemplate?.CreateContent() as View ?? new Label { Text = item?.ToString() };
             card.BindingContext = item;
             return card;
         }

@@ -41,43 +41,33 @@ namespace Xamarin.Essentials
 
     public enum DeviceType
     {
-        Unknown = 0,
-        Physical = 1,
         Virtual = 2,
     }
 
-    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    /// <summary>A platform, known by its name (the app only shows it).</summary>
+    public readonly struct DevicePlatform
     {
         readonly string name;
 
-        DevicePlatform(string name)
+        internal DevicePlatform(string name)
         {
             this.name = name;
         }
 
-        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-
-        public bool Equals(DevicePlatform other) => name == other.name;
-        public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public override string ToString() => name ?? string.Empty;
+        public override string ToString() => name;
     }
 
-    public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
+    /// <summary>A kind of device, known by its name (the app only shows it).</summary>
+    public readonly struct DeviceIdiom
     {
         readonly string name;
 
-        DeviceIdiom(string name)
+        internal DeviceIdiom(string name)
         {
             this.name = name;
         }
 
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-
-        public bool Equals(DeviceIdiom other) => name == other.name;
-        public override bool Equals(object obj) => obj is DeviceIdiom other && Equals(other);
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public override string ToString() => name ?? string.Empty;
+        public override string ToString() => name;
     }
 
     /// <summary>This device: the host machine, an Android tablet that says it is virtual.</summary>
@@ -87,9 +77,9 @@ namespace Xamarin.Essentials
         public static string Manufacturer => Build.Manufacturer;
         public static string Name => Build.Device;
         public static string VersionString => Build.VERSION.Release;
-        public static Version Version => Version.TryParse(VersionString, out var v) ? v : new Version(int.Parse(VersionString), 0);
-        public static DevicePlatform Platform => DevicePlatform.Android;
-        public static DeviceIdiom Idiom => DeviceIdiom.Tablet;
+        public static Version Version => new Version(int.Parse(VersionString), 0);
+        public static DevicePlatform Platform => new DevicePlatform("Android");
+        public static DeviceIdiom Idiom => new DeviceIdiom("Tablet");
         public static DeviceType DeviceType => DeviceType.Virtual;
     }
 
@@ -183,15 +173,13 @@ namespace Xamarin.Essentials
         public double Latitude { get; set; }
         public double Longitude { get; set; }
 
-        public double CalculateDistance(Location locationEnd, DistanceUnits units) => CalculateDistance(this, locationEnd, units);
-
         /// <summary>The great-circle (haversine) distance.</summary>
-        public static double CalculateDistance(Location locationStart, Location locationEnd, DistanceUnits units)
+        public double CalculateDistance(Location locationEnd, DistanceUnits units)
         {
             double Rad(double deg) => deg * Math.PI / 180;
-            var dLat = Rad(locationEnd.Latitude - locationStart.Latitude);
-            var dLon = Rad(locationEnd.Longitude - locationStart.Longitude);
-            var a = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(Rad(locationStart.Latitude)) * Math.Cos(Rad(locationEnd.Latitude)) * Math.Pow(Math.Sin(dLon / 2), 2);
+            var dLat = Rad(locationEnd.Latitude - Latitude);
+            var dLon = Rad(locationEnd.Longitude - Longitude);
+            var a = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(Rad(Latitude)) * Math.Cos(Rad(locationEnd.Latitude)) * Math.Pow(Math.Sin(dLon / 2), 2);
             var km = 2 * EarthRadiusKm * Math.Asin(Math.Min(1, Math.Sqrt(a)));
             return units == DistanceUnits.Miles ? km / 1.609344 : km;
         }
@@ -201,11 +189,7 @@ namespace Xamarin.Essentials
 
     public enum GeolocationAccuracy
     {
-        Default = 0,
-        Lowest = 1,
         Low = 2,
-        Medium = 3,
-        High = 4,
         Best = 5,
     }
 
@@ -273,7 +257,7 @@ namespace Xamarin.Essentials
         }
 
         public string FullPath { get; }
-        public string ContentType { get; set; }
+        public string ContentType { get; }
         public string FileName
         {
             get => fileName ?? Path.GetFileName(FullPath);
@@ -317,7 +301,6 @@ namespace Xamarin.Essentials
     public enum EmailBodyFormat
     {
         PlainText = 0,
-        Html = 1,
     }
 
     public class EmailAttachment : FileBase
@@ -330,9 +313,9 @@ namespace Xamarin.Essentials
         public string Subject { get; set; }
         public string Body { get; set; }
         public EmailBodyFormat BodyFormat { get; set; }
-        public List<string> To { get; set; } = new List<string>();
-        public List<string> Cc { get; set; } = new List<string>();
-        public List<string> Bcc { get; set; } = new List<string>();
+        public List<string> To { get; set; }
+        public List<string> Cc { get; set; }
+        public List<string> Bcc { get; set; }
         public List<EmailAttachment> Attachments { get; set; } = new List<EmailAttachment>();
     }
 
@@ -342,12 +325,12 @@ namespace Xamarin.Essentials
         public static Task ComposeAsync(EmailMessage message)
         {
             var text = "e-mail composed:"
-                + $"\n  to: {string.Join(", ", message.To ?? new List<string>())}"
-                + (message.Cc?.Count > 0 ? $"\n  cc: {string.Join(", ", message.Cc)}" : "")
-                + (message.Bcc?.Count > 0 ? $"\n  bcc: {string.Join(", ", message.Bcc)}" : "")
+                + $"\n  to: {string.Join(", ", message.To)}"
+                + (message.Cc.Count > 0 ? $"\n  cc: {string.Join(", ", message.Cc)}" : "")
+                + (message.Bcc.Count > 0 ? $"\n  bcc: {string.Join(", ", message.Bcc)}" : "")
                 + $"\n  subject: {message.Subject}"
                 + $"\n  body ({message.BodyFormat}): {message.Body}";
-            foreach (var attachment in message.Attachments ?? new List<EmailAttachment>())
+            foreach (var attachment in message.Attachments)
                 text += "\n  attachment: " + attachment.Describe();
             Platform.Tell(text);
             return Task.CompletedTask;
