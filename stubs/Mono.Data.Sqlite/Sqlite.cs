@@ -31,7 +31,18 @@ namespace Mono.Data.Sqlite
 
         public new SQLiteErrorCode ErrorCode { get; }
 
-        internal static Exception From(Ms.SqliteException e) => new SqliteException(e.SqliteErrorCode, e.Message, e);
+        /// <summary>Runs the work, giving Microsoft.Data.Sqlite's error as Mono's.</summary>
+        internal static T Translated<T>(Func<T> work)
+        {
+            try
+            {
+                return work();
+            }
+            catch (Ms.SqliteException e)
+            {
+                throw new SqliteException(e.SqliteErrorCode, e.Message, e);
+            }
+        }
     }
 
     public class SqliteConnection : Ms.SqliteConnection
@@ -99,14 +110,7 @@ namespace Mono.Data.Sqlite
 
         public override void Open()
         {
-            try
-            {
-                base.Open();
-            }
-            catch (Ms.SqliteException e)
-            {
-                throw SqliteException.From(e);
-            }
+            SqliteException.Translated(() => { base.Open(); return true; });
             if (!string.IsNullOrEmpty(tempDirectory))
                 using (var cmd = CreateCommand())
                 {
@@ -152,27 +156,13 @@ namespace Mono.Data.Sqlite
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
             BindGuids();
-            try
-            {
-                return new SqliteDataReader(base.ExecuteReader(behavior));
-            }
-            catch (Ms.SqliteException e)
-            {
-                throw SqliteException.From(e);
-            }
+            return SqliteException.Translated(() => new SqliteDataReader(base.ExecuteReader(behavior)));
         }
 
         public override int ExecuteNonQuery()
         {
             BindGuids();
-            try
-            {
-                return base.ExecuteNonQuery();
-            }
-            catch (Ms.SqliteException e)
-            {
-                throw SqliteException.From(e);
-            }
+            return SqliteException.Translated(() => base.ExecuteNonQuery());
         }
 
         public override object ExecuteScalar()
@@ -268,17 +258,7 @@ namespace Mono.Data.Sqlite
             return table;
         }
 
-        public override bool Read()
-        {
-            try
-            {
-                return reader.Read();
-            }
-            catch (Ms.SqliteException e)
-            {
-                throw SqliteException.From(e);
-            }
-        }
+        public override bool Read() => SqliteException.Translated(reader.Read);
 
         public override bool NextResult() => reader.NextResult();
         public override int FieldCount => reader.FieldCount;

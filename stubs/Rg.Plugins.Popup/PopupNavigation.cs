@@ -31,9 +31,6 @@ namespace Rg.Plugins.Popup.Services
 
         public Task PushAsync(PopupPage page, bool animate = true)
         {
-            if (page == null)
-                throw new ArgumentNullException(nameof(page));
-
             lock (popupStack)
             {
                 if (popupStack.Contains(page))

@@ -11,9 +11,6 @@ namespace WeakEventListener
 
         public WeakEventListener(TInstance instance)
         {
-            if (instance == null)
-                throw new ArgumentNullException(nameof(instance));
-
             weakInstance = new WeakReference<TInstance>(instance);
         }
 

@@ -37,9 +37,6 @@ namespace Xamarin.CommunityToolkit.Extensions
         /// </summary>
         public static Task<object> ShowPopupAsync(this INavigation navigation, Popup popup)
         {
-            if (popup == null)
-                throw new ArgumentNullException(nameof(popup));
-
             lock (popupStack)
             {
                 if (popupStack.Contains(popup))
@@ -47,9 +44,9 @@ namespace Xamarin.CommunityToolkit.Extensions
                 popupStack.Add(popup);
             }
 
-            var page = navigation?.ModalStack.LastOrDefault()
-                ?? navigation?.NavigationStack.LastOrDefault()
-                ?? Application.Current?.MainPage;
+            var page = navigation.ModalStack.LastOrDefault()
+                ?? navigation.NavigationStack.LastOrDefault()
+                ?? Application.Current.MainPage;
             return popup.Open(page);
         }
 

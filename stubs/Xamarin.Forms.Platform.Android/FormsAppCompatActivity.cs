@@ -25,7 +25,7 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void LoadApplication(Application application)
         {
-            this.application = application ?? throw new ArgumentNullException(nameof(application));
+            this.application = application;
             Application.SetCurrentApplication(application);
             FormsDialog.Subscribe(this);
         }
