@@ -5,7 +5,6 @@
 // renderers would (the device's screen size, a list's rows at its width), and a touch acts on the screen it was
 // taken from.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -165,13 +164,9 @@ namespace AndroidHost
             var screen = new Rectangle(Point.Zero, Xamarin.Forms.Device.Info.ScaledScreenSize);
             foreach (var page in new[] { main }.Concat(main.Navigation.ModalStack).Concat(PopupNavigation.Instance.PopupStack))
                 Frame(page, screen);
+            // A toolkit popup has the size its XAML gives it, in the middle of the screen.
             foreach (var popup in Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack)
-            {
-                Enable(popup);
-                var size = popup.Size.Width > 0 && popup.Size.Height > 0 ? popup.Size : popup.Measure(screen.Width, screen.Height).Request;
-                size = new Size(Math.Min(size.Width, screen.Width), Math.Min(size.Height, screen.Height));
-                Place(popup, new Rectangle(new Point((screen.Width - size.Width) / 2, (screen.Height - size.Height) / 2), size));
-            }
+                Place(popup, new Rectangle(new Point((screen.Width - popup.Size.Width) / 2, (screen.Height - popup.Size.Height) / 2), popup.Size));
         }
 
         /// <summary>
@@ -792,22 +787,8 @@ namespace AndroidHost
             Touch(SkiaSharp.Views.Forms.SKTouchAction.Released, 10);
         }
 
-        /// <summary>The value at a binding path of a chart's item (a property, or a key of a dictionary or a row).</summary>
-        static object Value(object item, string path)
-        {
-            if (string.IsNullOrEmpty(path))
-                return item;
-            foreach (var name in path.Split('.'))
-            {
-                if (item == null)
-                    return null;
-                var property = item.GetType().GetProperty(name);
-                item = property != null ? property.GetValue(item)
-                    : item is IDictionary dictionary ? dictionary[name]
-                    : item.GetType().GetProperty("Item", new[] { typeof(string) })?.GetValue(item, new object[] { name });
-            }
-            return item;
-        }
+        /// <summary>The value at a binding path of a chart's item: the app's series name a property of their items.</summary>
+        static object Value(object item, string path) => item.GetType().GetProperty(path).GetValue(item);
 
         /// <summary>The pin whose marker was tapped last: its info window is open.</summary>
         static Xamarin.Forms.Maps.Pin infoWindow;
