@@ -101,8 +101,7 @@ namespace AndroidHost
             foreach (var item in pages.SelectMany(p => p.ToolbarItems).Distinct())
             {
                 toolbar.Add(Bracket(item.Text, item.IsEnabled));
-                var i = item;
-                Add(layer, () => Enabled(i.IsEnabled, i.Text) ?? Do(() => ((IMenuItemController)i).Activate()), null, item.Text);
+                Add(layer, () => Enabled(item.IsEnabled, item.Text) ?? Do(() => ((IMenuItemController)item).Activate()), null, item.Text);
             }
             if (toolbar.Count > 0)
                 text.AppendLine("toolbar: " + string.Join(" ", toolbar));
@@ -144,11 +143,7 @@ namespace AndroidHost
                 targets.Clear();
                 text.AppendLine("    " + string.Join(" ", dialog.Buttons.Select(b => $"[{b}]")));
                 foreach (var button in dialog.Buttons)
-                {
-                    var d = dialog;
-                    var b = button;
-                    Add(targets, () => Do(() => d.Press(b)), null, button);
-                }
+                    Add(targets, () => Do(() => dialog.Press(button)), null, button);
             }
         }
 
@@ -260,8 +255,7 @@ namespace AndroidHost
                     if (tappable != null)
                     {
                         Line(Bracket(caption, tappable.IsEnabled));
-                        var t = tappable;
-                        Add(layer, () => Enabled(t.IsEnabled, caption) ?? Do(() => SendTapped(t)), null, caption);
+                        Add(layer, () => Enabled(tappable.IsEnabled, caption) ?? Do(() => SendTapped(tappable)), null, caption);
                     }
                     else
                     {
@@ -801,12 +795,11 @@ namespace AndroidHost
             foreach (var pin in map.Pins.ToList())
             {
                 Line($"- pin [{pin.Label}] {pin.Address} ({pin.Position.Latitude:0.####},{pin.Position.Longitude:0.####})");
-                var p = pin;
-                Add(layer, () => Do(() => { infoWindow = p; p.SendMarkerClick(); }), null, pin.Label, "pin " + pin.Label);
+                Add(layer, () => Do(() => { infoWindow = pin; pin.SendMarkerClick(); }), null, pin.Label, "pin " + pin.Label);
                 if (pin == infoWindow)
                 {
                     Line($"  info window: [{pin.Label} - {pin.Address}]");
-                    Add(layer, () => Do(p.SendInfoWindowClick), null, "info window", $"{pin.Label} - {pin.Address}");
+                    Add(layer, () => Do(pin.SendInfoWindowClick), null, "info window", $"{pin.Label} - {pin.Address}");
                 }
             }
         }
