@@ -5,7 +5,6 @@
 // renderers would (the device's screen size, a list's rows at its width), and a touch acts on the screen it was
 // taken from.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -102,8 +101,7 @@ namespace AndroidHost
             foreach (var item in pages.SelectMany(p => p.ToolbarItems).Distinct())
             {
                 toolbar.Add(Bracket(item.Text, item.IsEnabled));
-                var i = item;
-                Add(layer, () => Enabled(i.IsEnabled, i.Text) ?? Do(() => ((IMenuItemController)i).Activate()), null, item.Text);
+                Add(layer, () => Enabled(item.IsEnabled, item.Text) ?? Do(() => ((IMenuItemController)item).Activate()), null, item.Text);
             }
             if (toolbar.Count > 0)
                 text.AppendLine("toolbar: " + string.Join(" ", toolbar));
@@ -111,7 +109,7 @@ namespace AndroidHost
                 text.AppendLine("menu ☰: " + menu);
             text.AppendLine(new string('-', 60));
 
-            var contentPages = pages.Where(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage) && !(p is FlyoutPage)).ToList();
+            var contentPages = pages.Where(p => !(p is IPageContainer<Page>) && !(p is FlyoutPage)).ToList();
             foreach (var page in contentPages)
             {
                 if (contentPages.Count > 1 && page != contentPages.Last())
@@ -143,19 +141,9 @@ namespace AndroidHost
                 if (!string.IsNullOrEmpty(dialog.Message))
                     text.AppendLine("    " + dialog.Message.Replace("\n", "\n    "));
                 targets.Clear();
-                if (dialog.HasInput)
-                {
-                    var d = dialog;
-                    text.AppendLine($"    {d.Placeholder ?? "text"}: \"{d.Input}\"");
-                    Add(targets, null, value => { d.Input = value; return null; }, d.Placeholder ?? "text", d.Message, d.Title);
-                }
                 text.AppendLine("    " + string.Join(" ", dialog.Buttons.Select(b => $"[{b}]")));
                 foreach (var button in dialog.Buttons)
-                {
-                    var d = dialog;
-                    var b = button;
-                    Add(targets, () => Do(() => d.Press(b)), null, button);
-                }
+                    Add(targets, () => Do(() => dialog.Press(button)), null, button);
             }
         }
 
@@ -171,13 +159,9 @@ namespace AndroidHost
             var screen = new Rectangle(Point.Zero, Xamarin.Forms.Device.Info.ScaledScreenSize);
             foreach (var page in new[] { main }.Concat(main.Navigation.ModalStack).Concat(PopupNavigation.Instance.PopupStack))
                 Frame(page, screen);
+            // A toolkit popup has the size its XAML gives it, in the middle of the screen.
             foreach (var popup in Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack)
-            {
-                Enable(popup);
-                var size = popup.Size.Width > 0 && popup.Size.Height > 0 ? popup.Size : popup.Measure(screen.Width, screen.Height).Request;
-                size = new Size(Math.Min(size.Width, screen.Width), Math.Min(size.Height, screen.Height));
-                Place(popup, new Rectangle(new Point((screen.Width - size.Width) / 2, (screen.Height - size.Height) / 2), size));
-            }
+                Place(popup, new Rectangle(new Point((screen.Width - popup.Size.Width) / 2, (screen.Height - popup.Size.Height) / 2), popup.Size));
         }
 
         /// <summary>
@@ -264,15 +248,14 @@ namespace AndroidHost
             switch (element)
             {
                 case Label label:
-                    var caption = label.FormattedText?.ToString() ?? label.Text;
-                    if (string.IsNullOrWhiteSpace(caption))
+                    var caption = TextOf(label);
+                    if (caption == null)
                         return;
                     firstText ??= caption;
                     if (tappable != null)
                     {
                         Line(Bracket(caption, tappable.IsEnabled));
-                        var t = tappable;
-                        Add(layer, () => Enabled(t.IsEnabled, caption) ?? Do(() => SendTapped(t)), null, caption);
+                        Add(layer, () => Enabled(tappable.IsEnabled, caption) ?? Do(() => SendTapped(tappable)), null, caption);
                     }
                     else
                     {
@@ -332,11 +315,8 @@ namespace AndroidHost
                     Line($"{timeName}: <{time.Time}>");
                     Add(layer, null, value => TimeSpan.TryParse(value, out var t) ? Do(() => time.Time = t) : "not a time: " + value, timeName);
                     return;
-                case Stepper stepper:
-                    Number(layer, stepper, stepper.Value, v => stepper.Value = v);
-                    return;
                 case Slider slider:
-                    Number(layer, slider, slider.Value, v => slider.Value = v);
+                    Number(layer, slider);
                     return;
                 case Image image when tappable != null:
                     Picture(layer, image, image.Source, tappable);
@@ -375,12 +355,6 @@ namespace AndroidHost
                         busy = true;
                         Line("(working...)");
                     }
-                    return;
-                case ProgressBar progress:
-                    Line($"(progress {progress.Progress:P0})");
-                    return;
-                case WebView web:
-                    Line("(web page " + ((web.Source as UrlWebViewSource)?.Url ?? "") + ")");
                     return;
                 case ListView list:
                     VisitList(list, layer);
@@ -462,13 +436,19 @@ namespace AndroidHost
             switch (view)
             {
                 case Label label:
-                    var caption = label.FormattedText?.ToString() ?? label.Text;
-                    return string.IsNullOrWhiteSpace(caption) ? null : caption;
+                    return TextOf(label);
                 case Layout layout when Plain(layout):
                     return layout.Children.OfType<View>().Select(Caption).LastOrDefault(c => c != null);
                 default:
                     return null;
             }
+        }
+
+        /// <summary>A label's text, its formatted text if it has one; null where it shows none.</summary>
+        static string TextOf(Label label)
+        {
+            var text = label.FormattedText?.ToString() ?? label.Text;
+            return string.IsNullOrWhiteSpace(text) ? null : text;
         }
 
         /// <summary>A view that shows only text and pictures, nothing to touch.</summary>
@@ -477,7 +457,7 @@ namespace AndroidHost
 
         void VisitList(ListView list, List<Target> layer)
         {
-            headings = Headings(list, VisitHeader(list, list.Header, list.HeaderTemplate, layer));
+            headings = Headings(list, VisitHeader(list, layer));
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             int rows = 0;
             if (list.IsGroupingEnabled)
@@ -513,30 +493,15 @@ namespace AndroidHost
             if (rows == MaxRows)
                 Line($"  ... (more rows)");
             headings = null;
-            VisitHeader(list, list.Footer, list.FooterTemplate, layer);
         }
 
-        /// <summary>Shows a list's header or footer; answers its view.</summary>
-        View VisitHeader(ListView list, object header, DataTemplate template, List<Target> layer)
+        /// <summary>Shows a list's header (a view); answers it.</summary>
+        View VisitHeader(ListView list, List<Target> layer)
         {
-            if (header is View view)
-            {
-                Fit(view, list);
-                Visit(view, layer, null);
-            }
-            else if (header != null && template != null && template.CreateContent() is View made)
-            {
-                made.BindingContext = header;
-                made.Parent = list;
-                Fit(made, list);
-                Visit(view = made, layer, null);
-            }
-            else
-            {
-                if (header != null)
-                    Line(header.ToString());
+            if (!(list.Header is View view))
                 return null;
-            }
+            Fit(view, list);
+            Visit(view, layer, null);
             return view;
         }
 
@@ -554,57 +519,25 @@ namespace AndroidHost
         {
             var source = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             if (source.Count == 0)
-            {
-                if (items.EmptyView is View empty)
-                    Visit(empty, layer, null);
-                else if (items.EmptyView != null)
-                    Line(items.EmptyView.ToString());
                 return;
-            }
             // A carousel shows one item at a time: as its renderer does, the host makes the item at Position current.
             if (items is CarouselView carousel && carousel.CurrentItem == null)
                 carousel.CurrentItem = source[Math.Clamp(carousel.Position, 0, source.Count - 1)];
-            var grouped = items is GroupableItemsView g && g.IsGrouped;
             headings = Headings(items, null);
-            int rows = 0;
-            foreach (var entry in source)
-            {
-                if (rows >= MaxRows)
-                {
-                    Line($"  ... (more rows)");
-                    break;
-                }
-                if (grouped)
-                {
-                    var groupHeader = Made(items, ((GroupableItemsView)items).GroupHeaderTemplate, entry);
-                    if (groupHeader != null)
-                        Fit(groupHeader, items);
-                    // A group's header can be tapped where the app gives it a tap.
-                    var groupText = groupHeader != null ? CellText(groupHeader, layer) : null;
-                    if (!string.IsNullOrEmpty(groupText))
-                        Line("# " + groupText);
-                    section = string.IsNullOrEmpty(groupText) ? null : groupText;
-                    foreach (var item in (IEnumerable)entry)
-                    {
-                        ItemRow(items, item, layer);
-                        rows++;
-                    }
-                }
-                else
-                {
-                    ItemRow(items, entry, layer);
-                    rows++;
-                }
-            }
+            foreach (var item in source.Take(MaxRows))
+                ItemRow(items, item, layer);
+            if (source.Count > MaxRows)
+                Line($"  ... (more rows)");
             section = null;
             headings = null;
         }
 
         void ItemRow(ItemsView items, object item, List<Target> layer)
         {
-            var view = Made(items, items.ItemTemplate, item);
-            if (view != null)
-                Fit(view, items);
+            var view = (View)items.ItemTemplate.CreateContent();
+            view.BindingContext = item;
+            view.Parent = items;
+            Fit(view, items);
             Func<string> tap = () =>
             {
                 // A tap on a carousel's other item is a swipe to it.
@@ -614,25 +547,9 @@ namespace AndroidHost
                         carousel.Position = carousel.ItemsSource.Cast<object>().ToList().IndexOf(item);
                         carousel.CurrentItem = item;
                     });
-                if (items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
-                {
-                    if (selectable.SelectionMode == SelectionMode.Single)
-                        selectable.SelectedItem = item;
-                    else if (selectable.SelectedItems.Contains(item))
-                        selectable.SelectedItems.Remove(item);
-                    else
-                        selectable.SelectedItems.Add(item);
-                    return null;
-                }
-                return view != null && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? Do(() => SendTapped(view)) : "this row does nothing when tapped";
+                return view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? Do(() => SendTapped(view)) : "this row does nothing when tapped";
             };
-            if (view == null)
-            {
-                Line("- " + item);
-                Add(layer, tap, null, item?.ToString());
-            }
-            else
-                RowOf(layer, view, tap, true, items is CarouselView c && Equals(c.CurrentItem, item) ? " (current)" : "");
+            RowOf(layer, view, tap, true, items is CarouselView c && Equals(c.CurrentItem, item) ? " (current)" : "");
         }
 
         /// <summary>A cell's height as the list gives it: its own, else the list's for even rows; else what it asks for.</summary>
@@ -649,19 +566,6 @@ namespace AndroidHost
                 default:
                     return -1;
             }
-        }
-
-        static View Made(ItemsView owner, DataTemplate template, object item)
-        {
-            if (template is DataTemplateSelector selector)
-                template = selector.SelectTemplate(item, owner);
-            if (template?.CreateContent() is View view)
-            {
-                view.BindingContext = item;
-                view.Parent = owner;
-                return view;
-            }
-            return null;
         }
 
         void Row(List<Target> layer, Cell cell, Func<string> tap)
@@ -804,8 +708,7 @@ namespace AndroidHost
             switch (view)
             {
                 case Label label when label.IsVisible:
-                    var caption = label.FormattedText?.ToString() ?? label.Text;
-                    return string.IsNullOrWhiteSpace(caption) ? null : caption.Split('\n')[0].Trim();
+                    return TextOf(label)?.Split('\n')[0].Trim();
                 case Layout layout when layout.IsVisible:
                     return ((IElementController)layout).LogicalChildren.OfType<View>().Select(FirstText).FirstOrDefault(t => t != null);
                 default:
@@ -820,12 +723,12 @@ namespace AndroidHost
             Add(layer, () => Enabled(view.IsEnabled, label) ?? Do(flip), null, label);
         }
 
-        void Number(List<Target> layer, View view, double value, Action<double> set)
+        void Number(List<Target> layer, Slider slider)
         {
-            var label = LabelOf(view) ?? "value";
-            Line($"{label}: <{value}>");
+            var label = LabelOf(slider) ?? "value";
+            Line($"{label}: <{slider.Value}>");
             Add(layer, null, typed => double.TryParse(typed, NumberStyles.Float, CultureInfo.CurrentCulture, out var v) || double.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out v)
-                ? Do(() => set(v)) : "not a number: " + typed, label);
+                ? Do(() => slider.Value = v) : "not a number: " + typed, label);
         }
 
         void Line(string line)
@@ -870,30 +773,16 @@ namespace AndroidHost
             var size = canvas.CanvasSize;
             float width = size.Width > 0 ? size.Width : 400, height = size.Height > 0 ? size.Height : 200;
             void Touch(SkiaSharp.Views.Forms.SKTouchAction action, int step) =>
-                canvas.SendTouch(new SkiaSharp.Views.Forms.SKTouchEventArgs(1, action,
-                    new SkiaSharp.SKPoint(width * (0.1f + 0.08f * step), height * (step % 2 == 0 ? 0.6f : 0.4f)), action != SkiaSharp.Views.Forms.SKTouchAction.Released));
+                canvas.SendTouch(new SkiaSharp.Views.Forms.SKTouchEventArgs(action,
+                    new SkiaSharp.SKPoint(width * (0.1f + 0.08f * step), height * (step % 2 == 0 ? 0.6f : 0.4f))));
             Touch(SkiaSharp.Views.Forms.SKTouchAction.Pressed, 0);
             for (int step = 1; step <= 10; step++)
                 Touch(SkiaSharp.Views.Forms.SKTouchAction.Moved, step);
             Touch(SkiaSharp.Views.Forms.SKTouchAction.Released, 10);
         }
 
-        /// <summary>The value at a binding path of a chart's item (a property, or a key of a dictionary or a row).</summary>
-        static object Value(object item, string path)
-        {
-            if (string.IsNullOrEmpty(path))
-                return item;
-            foreach (var name in path.Split('.'))
-            {
-                if (item == null)
-                    return null;
-                var property = item.GetType().GetProperty(name);
-                item = property != null ? property.GetValue(item)
-                    : item is IDictionary dictionary ? dictionary[name]
-                    : item.GetType().GetProperty("Item", new[] { typeof(string) })?.GetValue(item, new object[] { name });
-            }
-            return item;
-        }
+        /// <summary>The value at a binding path of a chart's item: the app's series name a property of their items.</summary>
+        static object Value(object item, string path) => item.GetType().GetProperty(path).GetValue(item);
 
         /// <summary>The pin whose marker was tapped last: its info window is open.</summary>
         static Xamarin.Forms.Maps.Pin infoWindow;
@@ -906,12 +795,11 @@ namespace AndroidHost
             foreach (var pin in map.Pins.ToList())
             {
                 Line($"- pin [{pin.Label}] {pin.Address} ({pin.Position.Latitude:0.####},{pin.Position.Longitude:0.####})");
-                var p = pin;
-                Add(layer, () => Do(() => { infoWindow = p; p.SendMarkerClick(); }), null, pin.Label, "pin " + pin.Label);
+                Add(layer, () => Do(() => { infoWindow = pin; pin.SendMarkerClick(); }), null, pin.Label, "pin " + pin.Label);
                 if (pin == infoWindow)
                 {
                     Line($"  info window: [{pin.Label} - {pin.Address}]");
-                    Add(layer, () => Do(p.SendInfoWindowClick), null, "info window", $"{pin.Label} - {pin.Address}");
+                    Add(layer, () => Do(pin.SendInfoWindowClick), null, "info window", $"{pin.Label} - {pin.Address}");
                 }
             }
         }
