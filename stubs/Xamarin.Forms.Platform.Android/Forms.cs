@@ -2,7 +2,6 @@
 // platform of Xamarin.Forms (RuntimePlatform "Android", a tablet held upright): main-thread work and timers run
 // on Android's main looper, and the system resources that Application asks for are registered.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;

@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.Graphics (Canvas, Paint, Bitmap, ...), Android.Graphics.Pdf and
 // Android.Text.TextPaint: handed on to SkiaSharp, so a canvas draws for real into a bitmap or a PDF page.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using SkiaSharp;
 
