@@ -203,7 +203,7 @@ namespace BriraRa.Core
         /// Removes characters that are not allowed in XML content; the regex is built once, on
         /// first use.
         /// </summary>
-        static Lazy<Regex> xmlCleanRegEx = new Lazy<Regex>(() => new Regex(@"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\u10000-x10FFFF]", RegexOptions.Compiled));
+        static Lazy<Regex> xmlCleanRegEx = new Lazy<Regex>(() => new Regex(@"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]", RegexOptions.Compiled));
         public static string CleanForCData(this string data) => xmlCleanRegEx.Value.Replace(data, "");
     }
 }
