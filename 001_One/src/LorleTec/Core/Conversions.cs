@@ -900,23 +900,24 @@ namespace LorleTec.Core
 				// Parse failures therefore yield 0, false or MinValue instead of throwing.
 				if (value != null && value != DBNull.Value && value.GetType() == typeof(string) && typeof(T) != typeof(string))
 				{
-					if (typeof(T) == typeof(DateTime))
+					Type st = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+					if (st == typeof(DateTime))
 						op = (T)(Object)Conversions.ToDate(value.ToString());
-					else if (typeof(T) == typeof(bool))
+					else if (st == typeof(bool))
 						op = (T)(Object)(Conversions.ToBool(value.ToString()) || Conversions.ToInt(value.ToString()) != 0);
-					else if (typeof(T) == typeof(decimal))
+					else if (st == typeof(decimal))
 						op = (T)(Object)Conversions.ToDecimal(value.ToString());
-					else if (typeof(T) == typeof(byte))
+					else if (st == typeof(byte))
 						op = (T)(Object)Conversions.ToByte(value.ToString());
-					else if (typeof(T) == typeof(short))
+					else if (st == typeof(short))
 						op = (T)(Object)Conversions.ToShort(value.ToString());
-					else if (typeof(T) == typeof(int))
+					else if (st == typeof(int))
 						op = (T)(Object)Conversions.ToInt(value.ToString());
-					else if (typeof(T) == typeof(long))
+					else if (st == typeof(long))
 						op = (T)(Object)Conversions.ToLong(value.ToString());
-					else if (typeof(T) == typeof(Single))
+					else if (st == typeof(Single))
 						op = (T)(Object)Conversions.ToFloat(value.ToString());
-					else if (typeof(T) == typeof(Double))
+					else if (st == typeof(Double))
 						op = (T)(Object)Conversions.ToDouble(value.ToString());
 					else
 						op = (T)value;
@@ -1431,7 +1432,7 @@ namespace LorleTec.Core
 				{
 					hour = short.Parse(data.Substring(0,2));
 					min = short.Parse(data.Substring(3,2));
-					sec = short.Parse(data.Substring(5,2));
+					sec = short.Parse(data.Substring(6,2));
 				}
 				else if (data.Length == 6)
 				{
@@ -1481,7 +1482,7 @@ namespace LorleTec.Core
 				if (val.Length == 2)
 				{
 					// Integer division truncates: 7.33 gives 33 * 60 / 100 = 19 minutes, not 19.8.
-					mins = (int.Parse(val[1]) * 60) / 100; 
+					mins = (int.Parse(val[1].PadRight(2, '0')) * 60) / 100; 
 				}
 				return new TimeSpan(int.Parse(val[0]),mins,0);
 			}
