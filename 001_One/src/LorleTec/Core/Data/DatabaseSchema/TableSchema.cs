@@ -13,9 +13,8 @@ namespace LorleTec.Core.Data.DatabaseSchema
 	public class TableSchema: IDisposable
 	{
 		/// <summary>
-		/// Shared by every instance and every call: CreateUpdateCommand appends caller fields here
-		/// and never removes them, so exclusions from one call stay in effect for all later updates
-		/// on any table.
+		/// Shared by every instance and every call: CreateUpdateCommand always skips these fields,
+		/// and fields passed by a caller apply to that call only.
 		/// </summary>
 		private static readonly List<string> defaultNoUpdateFields = new List<string> { "Guid", "VerRec", "UidIns", "DataIns" };        
         /// <summary>
@@ -247,9 +246,10 @@ namespace LorleTec.Core.Data.DatabaseSchema
         /// </summary>
         public DbCommand CreateUpdateCommand(DbConnection connection, string[] noUpdateFields, string where)
         {
-            //aggiungo quelli nuovi alla lista di default
+            //aggiungo quelli nuovi a una lista locale
+            List<string> excludedFields = new List<string>();
             if (noUpdateFields != null && noUpdateFields.Length > 0)
-                defaultNoUpdateFields.AddRange(noUpdateFields);
+                excludedFields.AddRange(noUpdateFields);
 
             List<string> paramFields = new List<string>();
             string fields = "";
@@ -257,9 +257,9 @@ namespace LorleTec.Core.Data.DatabaseSchema
             {
                 if (!PrimaryKeyContainsColumn(column))
                 {
-                    // This list holds the defaults, Guid, VerRec, UidIns and DataIns, plus any
-                    // fields passed to earlier calls.
-                    if (IsNoUpdateColumn(column)) continue;
+                    // The defaults, Guid, VerRec, UidIns and DataIns, are skipped, plus any
+                    // fields passed to this call.
+                    if (IsNoUpdateColumn(column) || excludedFields.Exists(f => string.Compare(f, column.Name, true) == 0)) continue;
 
                     if (fields != "") fields += ",";
                     paramFields.Add(column.Name);
@@ -341,10 +341,8 @@ namespace LorleTec.Core.Data.DatabaseSchema
             for (int fieldIndex = 0; fieldIndex < reader.VisibleFieldCount; fieldIndex++)
             {
                 string columnName = reader.GetName(fieldIndex);
-                // The first test is always true inside this loop, so every field is added, and a
-                // repeated name makes ColumnCollection.Add throw.
-                if (fieldIndex < reader.VisibleFieldCount ||
-                    !HasColumn(result.Columns, columnName))
+                // A repeated name is skipped, so only its first occurrence is added.
+                if (!HasColumn(result.Columns, columnName))
                 {
                     Column column = new Column(columnName, StorageTypeFactory.FromNetType(reader.GetFieldType(fieldIndex)));
                     result.Columns.Add(column);
