@@ -133,14 +133,14 @@ namespace LorleTec.Core.Data.Serializer
 			IEnumerable<Column> columns = schema.Columns;
 			if (filterColumns.Length != 0)
 				columns = FilterColumns(columns, filterColumns);
+			int totalColumns = new List<Column>(columns).Count;
 			foreach (LorleTec.Core.Data.DatabaseSchema.Column column in columns)
 			{
 				object value = row[column];
 				Serialize(column, value, ref sb);
 				colCount++;
-				// The comma test uses the full column count, so with a filter the last filtered
-				// column is still followed by a comma.
-				if (colCount < schema.Columns.Count)
+				// The comma test uses the count of the columns actually written.
+				if (colCount < totalColumns)
 					sb.Append(',');
 			}
 			return sb.ToString();
