@@ -441,7 +441,10 @@ namespace LorleTec.Core.Data.Virtual
 						if (nch == -1 || (stringDelimiter != (ushort)nch))
 							isStringDelimited = false;
 						else
+						{
+							this.Read(reader, ref row, ref col, normalizeNewLines: false);
 							buf.Append(stringDelimiter);
+						}
 					}
 					// Counting quotes makes "" return an empty string instead of null, which
 					// separates an empty value from no value.
