@@ -42,17 +42,53 @@ namespace LorleTec.Core.Data.Virtual
 			// corrotto per aver cancellato la riga vuota
 
 			string line;
+			StringBuilder header = new StringBuilder();
+			long startPosition = this.reader.BaseStream.Position;
 			// Skips the header up to and including the first empty line; the data start right
 			// after it.
 			do
 			{
-				line = this.reader.ReadLine();
+				line = ReadHeaderLine(this.reader, header);
 			}
 			while (line != null && line != "");
 
-			// BaseStream.Position counts what StreamReader has buffered, so it can lie past the
-			// true start of the data; Reset seeks to this value.
-			this.dataPosition = this.reader.BaseStream.Position;
+			// The data start is computed from the characters of the header actually consumed,
+			// since BaseStream.Position counts what StreamReader has buffered; Reset seeks to this value.
+			this.dataPosition = startPosition + GetPreambleLength(this.reader.BaseStream, startPosition, this.reader.CurrentEncoding) + this.reader.CurrentEncoding.GetByteCount(header.ToString());
+			this.reader.BaseStream.Seek(this.dataPosition, SeekOrigin.Begin);
+			this.reader.DiscardBufferedData();
+		}
+
+		private static string ReadHeaderLine(StreamReader reader, StringBuilder consumed)
+		{
+			StringBuilder line = new StringBuilder();
+			int ch;
+			while ((ch = reader.Read()) != -1)
+			{
+				consumed.Append((char)ch);
+				if (ch == '\n')
+					return line.ToString();
+				if (ch == '\r')
+				{
+					if (reader.Peek() == '\n')
+						consumed.Append((char)reader.Read());
+					return line.ToString();
+				}
+				line.Append((char)ch);
+			}
+			return line.Length == 0 ? null : line.ToString();
+		}
+
+		private static int GetPreambleLength(Stream stream, long start, Encoding encoding)
+		{
+			byte[] preamble = encoding.GetPreamble();
+			byte[] buffer = new byte[preamble.Length];
+			stream.Seek(start, SeekOrigin.Begin);
+			int read = stream.Read(buffer, 0, buffer.Length);
+			for (int i = 0; i < preamble.Length; i++)
+				if (i >= read || buffer[i] != preamble[i])
+					return 0;
+			return preamble.Length;
 		}
 
 		// Records must be separated by new lines
@@ -80,8 +116,8 @@ namespace LorleTec.Core.Data.Virtual
 			int index = 0;
 			foreach (var column in currentRow.Table.Columns)
 			{
-				// Each call returns how many characters it consumed, including the separator; the
-				// last field returns 0, so any columns after it read the same start again.
+				// Each call returns how many characters it consumed, including the separator; once
+				// the record is exhausted, any columns after it read no value.
 				start += ReadColumnValue(record, out string value, start);
 
 				if (value == null)
@@ -154,6 +190,7 @@ namespace LorleTec.Core.Data.Virtual
 					}
 				}
 			}
+			field1 = i - startIndex;
 			// An unquoted empty field is null, while "" gives an empty string.
 			value = (valueBuffer.Length == 0 && !isQualified) ? null : valueBuffer.ToString();
 			return field1;
@@ -164,11 +201,11 @@ namespace LorleTec.Core.Data.Virtual
 			if (disposed)
 				throw new ObjectDisposedException(typeof(TextReaderEnumerator).Name);
 
-			// The reader's internal buffer is not cleared, so text already buffered can still be
-			// read after the seek.
+			// The reader's internal buffer is cleared, so reading continues from the seeked data.
 			rowCount = 0;
 			this.reader.BaseStream.Seek(dataPosition, SeekOrigin.Begin);
 			this.reader.BaseStream.Position = dataPosition;
+			this.reader.DiscardBufferedData();
 			currentRow = null;
 		}
 
@@ -252,7 +289,7 @@ namespace LorleTec.Core.Data.Virtual
 				}
 			}
 			record = buf.ToString();
-			return !eof;
+			return !eof || buf.Length > 0;
 		}
 	}
 }
