@@ -40,10 +40,10 @@ namespace LorleTec.Core.Extensions
         /// <returns>Il valore del campo attributo</returns>
         public static T Field<T>(this IKeyValuePair row, string columnName, T dbNullValue)
         {
-            // Only a null reference is replaced by the fallback. Any other value, DBNull.Value
-            // included, goes to the conversion as it is.
+            // A null reference or DBNull.Value is replaced by the fallback. Any other value goes
+            // to the conversion as it is.
             object value = row[columnName];
-            if (value == null)
+            if ((value == null) || (value == DBNull.Value))
             {
                 value = dbNullValue;
             }
@@ -79,10 +79,10 @@ namespace LorleTec.Core.Extensions
         /// <returns>Il valore del campo attributo</returns>
         public static T Field<T>(this Row row, Column column, T dbNullValue)
         {
-            // Same as the name-based lookup: only null is swapped for dbNullValue before the
-            // conversion.
+            // Same as the name-based lookup: null or DBNull.Value is swapped for dbNullValue
+            // before the conversion.
             object value = row[column];
-            if (value == null)
+            if ((value == null) || (value == DBNull.Value))
             {
                 value = dbNullValue;
             }
