@@ -52,7 +52,7 @@ namespace LorleTec.Core.Utils
 				// count.
 				separatorOccurenceCount = Barcode.CountChar(structure, separator[0]);
 			}
-			if (type == BarcodeDefinitionTypes.FixedLenghtFields)
+			if (type == BarcodeDefinitionTypes.FixedLength)
 			{
 				// Literal characters stay in the mask and field letters become '_'. Example:
 				// "01AAAAQQ" gives the mask "01______".
@@ -104,7 +104,7 @@ namespace LorleTec.Core.Utils
 			LungSuff = lungSuff;
 			CodBarDefin = codBarDefin;
 			// For fixed layouts the separator argument serves as the padding character.
-			if (type == BarcodeDefinitionTypes.FixedLenghtFields)
+			if (type == BarcodeDefinitionTypes.FixedLength)
 			{
 				if ((separator ?? "").Length > 0)
 				{
