@@ -1,3 +1,4 @@
+using System;
 using System.Linq.Expressions;
 
 namespace One.Core.Data
@@ -32,9 +33,8 @@ namespace One.Core.Data
 
         public override int GetHashCode()
         {
-            // The hash keeps the case of the code, so keys that differ only in case may hash
-            // differently even though Equals calls them equal.
-            return string.Format("{0}-{1}", this.Az, this.Cod).GetHashCode();
+            // The hash ignores the case of the code, so keys that Equals calls equal hash alike.
+            return this.Az.GetHashCode() ^ (this.Cod == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Cod));
         }
 
         public override string ToString()
