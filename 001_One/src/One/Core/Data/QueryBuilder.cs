@@ -236,36 +236,47 @@ namespace One.Core.Data
         {
             var sql = "";
             var subSql = "";
-            // An OrFilter or AndFilter with no children returns "()", and a child that yields an
-            // empty string still adds its joiner, for example "(A AND )".
+            // Children that yield an empty string are skipped, and an OrFilter or AndFilter with no
+            // remaining conditions, or a NotFilter over an empty one, returns an empty string.
             if (filter is OrFilter)
             {
                 foreach (var currentFilter in ((OrFilter)filter).Filters)
                 {
+                    var childSql = BuildWhere(storage, meta, currentFilter);
+                    if (childSql == "")
+                    {
+                        continue;
+                    }
                     if (subSql != "")
                     {
                         subSql += " OR ";
                     }
-                    subSql += BuildWhere(storage, meta, currentFilter);
+                    subSql += childSql;
                 }
-                return $"({subSql})";
+                return subSql == "" ? "" : $"({subSql})";
             }
             if (filter is AndFilter)
             {
                 foreach (var currentFilter in ((AndFilter)filter).Filters)
                 {
+                    var childSql = BuildWhere(storage, meta, currentFilter);
+                    if (childSql == "")
+                    {
+                        continue;
+                    }
                     if (subSql != "")
                     {
                         subSql += " AND ";
                     }
-                    subSql += BuildWhere(storage, meta, currentFilter);
+                    subSql += childSql;
                 }
-                return $"({subSql})";
+                return subSql == "" ? "" : $"({subSql})";
             }
             if (filter is NotFilter)
             {
                 var notFilter = (NotFilter)filter;
-                return $"NOT {BuildWhere(storage, meta, notFilter.InnerFilter)}";
+                var innerSql = BuildWhere(storage, meta, notFilter.InnerFilter);
+                return innerSql == "" ? "" : $"NOT {innerSql}";
             }
 
             if (filter is EqualsFilter)
