@@ -56,9 +56,12 @@ namespace One.Core.Data
             {
                 activeScopes.Value = new Stack<TransactionScope>();
             }
-            else if (activeScopes.Value.Count > 0)
+            else
             {
-                ParentScope = activeScopes.Value.Peek();
+                if (activeScopes.Value.Count > 0)
+                    ParentScope = activeScopes.Value.Peek();
+                // Each flow pushes onto its own copy, so parallel flows never share one stack.
+                activeScopes.Value = new Stack<TransactionScope>(new Stack<TransactionScope>(activeScopes.Value));
             }
 
             activeScopes.Value.Push(this);
@@ -87,7 +90,7 @@ namespace One.Core.Data
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!IsDisposed)
+            if (!IsDisposed && disposing)
             {
                 // Scopes must be disposed in reverse order of creation. Disposing an outer scope
                 // first throws and leaves the stack untouched.
@@ -130,9 +133,10 @@ namespace One.Core.Data
                 try
                 {
                     //   Esegue il commit di tutte le transazioni attive
-                    foreach (DbTransaction transaction in transactions.Values)
+                    foreach (var pair in new List<KeyValuePair<DbConnection, DbTransaction>>(transactions))
                     {
-                        transaction.Commit();
+                        pair.Value.Commit();
+                        transactions.Remove(pair.Key);
                     }
                     // Clearing here keeps Dispose from rolling back transactions that are already
                     // committed.
