@@ -484,7 +484,7 @@ namespace BriraRa
       this.CurrentProfile = profile;
       this.RefreshStatus(false);
 
-      ProfileChanged(this, EventArgs.Empty);
+      ProfileChanged?.Invoke(this, EventArgs.Empty);
     }
 
     void ReadBaseEntities()
