@@ -52,7 +52,7 @@ namespace BriraRa.Controls
         ObservableCollection<AccordionItem> CreateListItemsSource()
         {
             var collection = new ObservableCollection<AccordionItem>();
-            foreach (var accordionItem in accordionItems)
+            foreach (var accordionItem in accordionItems ?? new AccordionItem[0])
             {
                 collection.Add(accordionItem);
             }
