@@ -93,10 +93,9 @@ namespace BriraRa.Entities
         /// <returns>Int with the Hashcode</returns>
         public override int GetHashCode()
         {
-            // The hash is built from the raw string values, so keys that differ only in case hash
-            // differently even though Equals treats them as equal; hash-based lookups can then
-            // miss such a key.
-            return string.Format("{0}-{1}-{2}-{3}-{4}", Az, AnaTipo, AnaCod, CodDest, CodArt).GetHashCode();
+            // The hash is built ignoring case, so keys that differ only in case hash the same,
+            // matching Equals.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}-{3}-{4}", Az, AnaTipo, AnaCod, CodDest, CodArt));
         }
     }
 }
