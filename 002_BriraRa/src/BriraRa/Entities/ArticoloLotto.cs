@@ -102,9 +102,8 @@ namespace BriraRa.Entities
 
 		public override int GetHashCode()
 		{
-			// The hash uses the codes as given, so keys differing only in case compare equal yet
-			// may hash apart.
-			return $"{Az}-{CodArt}-{Cod}".GetHashCode();
+			// The hash ignores case in the codes, matching Equals.
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode($"{Az}-{CodArt}-{Cod}");
 		}
 	}
 	#endregion key
