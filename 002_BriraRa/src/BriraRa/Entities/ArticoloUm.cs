@@ -70,6 +70,7 @@ namespace BriraRa.Entities
                 if (s.Trim() != "")
                 {
                     qtaAnag = ConvertFrom(s, qtaMag);
+                    if (nrDecs >= 0) qtaAnag = System.Math.Round(qtaAnag, nrDecs);
                     return true;
                 }
             }
