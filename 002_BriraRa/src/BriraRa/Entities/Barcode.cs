@@ -16,10 +16,11 @@ namespace BriraRa.Entities
         }
 
         /// <summary>
-        /// The key argument is not stored, so Key stays null unless set by the storage layer.
+        /// The key argument is stored in Key.
         /// </summary>
         public Barcode(BarcodeKey key)
         {
+            Key = key;
         }
 
         /// <summary>
