@@ -141,6 +141,16 @@ namespace BriraRa.Entities
 
                         break;
 
+                    case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
+                        {
+                            var rows = new System.Collections.Generic.List<DocRig>();
+                            foreach (DocRig row in Documento.Rows)
+                                rows.Add(row);
+                            foreach (DocRig row in rows)
+                                Documento.DeleteRow(row);
+                        }
+                        break;
+
                     default:
                         break;
                 }
