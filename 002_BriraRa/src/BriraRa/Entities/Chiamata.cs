@@ -376,6 +376,11 @@ namespace BriraRa.Entities
 				// changes.
 				NotifyPropertyChanged<decimal>(() => OrePag);
 			}
+			else if (e.PropertyName == nameof(CodAge))
+			{
+				agente.Reset();
+				NotifyPropertyChanged<TbAgente>(() => Agente);
+			}
 			else if (e.PropertyName == nameof(CodComm))
 			{
 				commessa.Reset();
@@ -451,7 +456,7 @@ namespace BriraRa.Entities
 
 		public override int GetHashCode()
 		{
-			return $"{Az}-{PartId}-{Nr}".GetHashCode();
+			return $"{Az}-{Nr}".GetHashCode() ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode(PartId ?? "");
 		}
 
 		/// <summary>
