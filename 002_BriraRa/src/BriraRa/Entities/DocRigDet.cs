@@ -52,7 +52,7 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            return string.Format("{0}.{1}.{2}.{3}.{4}.{5}.{6}", SubRiga, Riga, Nr, Serie, Anno, Tipo, Az).GetHashCode();
+            return string.Format("{0}.{1}.{2}.{3}.{4}.{5}.{6}", SubRiga, Riga, Nr, Serie == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Serie), Anno, Tipo == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Tipo), Az).GetHashCode();
         }
     }
 
