@@ -65,9 +65,9 @@ namespace BriraRa.Entities
         // Override
         public override int GetHashCode()
         {
-            // Hash is built from the same six fields as Equals. Case differences in Tipo or Serie
-            // still change the string, so keys that Equals treats as equal can hash apart.
-            return string.Format("{0}.{1}.{2}.{3}.{4}.{5}", Riga, Nr, Serie, Anno, Tipo, Az).GetHashCode();
+            // Hash is built from the same six fields as Equals. The string is hashed without regard
+            // to case, so keys that Equals treats as equal hash alike.
+            return System.StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}.{1}.{2}.{3}.{4}.{5}", Riga, Nr, Serie, Anno, Tipo, Az));
         }
     }
 }
