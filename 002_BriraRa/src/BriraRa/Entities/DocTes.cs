@@ -468,9 +468,9 @@ namespace BriraRa.Entities
                     // the date is left unchanged.
                     if (!(Application.Current.Options.GiorniCons.Contains(dayOfWeek.ToString())))
                     {
-                        // The loop runs at most GiorniCons.Length times, so it always ends. If no
-                        // allowed day is reached in that many steps, the last day tried is used.
-                        for (int i = 0; i < Application.Current.Options.GiorniCons.Length; i++)
+                        // The loop runs at most a full week, so it always ends. If no allowed day
+                        // is reached in that many steps, the last day tried is used.
+                        for (int i = 0; i < (Application.Current.Options.GiorniCons.Length > 0 ? 7 : 0); i++)
                         {
                             targetTime = targetTime.AddDays(1);
                             // Sunday matches either "0" or "7" in GiorniCons. For example, with
@@ -978,7 +978,11 @@ namespace BriraRa.Entities
                                 // bloccante serve x pv & co.
                                 IsClienteValido = ValidateCliente() != FlagValidate.Bloccante;
                                 if (!IsClienteValido)
+                                {
+                                    anag.Reset();
+                                    anagDest.Reset();
                                     base.AnaCod = anaCodPrec;
+                                }
                                 // The warning is skipped for the first customer choice (previous
                                 // code 0).
                                 if (anaCodPrec != 0 && UserMessage != null)
@@ -1048,10 +1052,10 @@ namespace BriraRa.Entities
                 bool fidoOk = (!HasUnlimitedFido && ((Application.Current.Options.BloccoClienteManuale &&
                     Anag.TipoBlocco == FlagTipoBlocco.FuoriFido) && !(StaDoc == FlagStatoDoc.Sospeso)));
 
-                // With the automatic 'F' check, the credit check runs for limited credit, and also
-                // for unlimited credit when the document is already suspended.
+                // With the automatic 'F' check, the credit check runs for limited credit when the
+                // document is not suspended.
                 if (!fidoOk && !Application.Current.Options.BloccoClienteManuale && Application.Current.Options.BloccoCliente.IndexOf('F') != -1)
-                    fidoOk = !HasUnlimitedFido || (StaDoc == FlagStatoDoc.Sospeso);
+                    fidoOk = !HasUnlimitedFido && (StaDoc != FlagStatoDoc.Sospeso);
 
                 if (fidoOk)
                 {
