@@ -462,8 +462,7 @@ namespace BriraRa.Entities
                 return false;
 
             // Lot checks apply only when GestLotti is on and the type is not OV or PV. The
-            // mandatory-field check runs only in the other case, never together with the lot
-            // checks.
+            // mandatory-field check runs afterwards in every case.
             if (Application.Current.Options.GestLotti != 0 && string.Compare(DocTipo, "OV", true) != 0 && string.Compare(DocTipo, "PV", true) != 0)
             {
                 foreach (DocRig docRig in Rows)
@@ -475,7 +474,7 @@ namespace BriraRa.Entities
                     }
                 }
             }
-            else if (Options?.UserMandatoryFields?.Count > 0)
+            if (Options?.UserMandatoryFields?.Count > 0)
             {
                 foreach (string fld in Options?.UserMandatoryFields)
                 {
