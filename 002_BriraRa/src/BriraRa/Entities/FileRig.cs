@@ -1,5 +1,6 @@
 using One.Common.Entities;
 using One.Core.Data;
+using System;
 using System.IO;
 
 namespace BriraRa.Entities
@@ -104,14 +105,13 @@ namespace BriraRa.Entities
                 return false;
             }
 
-            // Cod is compared ignoring case, but GetHashCode hashes it as is, so keys differing
-            // only by case are equal yet may hash differently.
+            // Cod is compared ignoring case, and GetHashCode hashes it ignoring case as well.
             return this.Az == other.Az && this.Id == other.Id && string.Compare(this.Cod, other.Cod, true) == 0;
         }
 
         public override int GetHashCode()
         {
-            return string.Format("{0}-{1}-{2}", Az, Cod, Id).GetHashCode();
+            return string.Format("{0}-{1}", Az, Id).GetHashCode() ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode(Cod ?? "");
         }
     }
 }
