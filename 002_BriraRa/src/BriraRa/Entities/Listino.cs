@@ -123,17 +123,16 @@ namespace BriraRa.Entities
             if (key == null)
                 return false;
 
-            // Text fields are compared without regard to case. CodArt is not compared here, so
-            // keys that differ only in article are equal.
-            return Az == key.Az && AnaCod == key.AnaCod && string.Compare(AnaTipo, key.AnaTipo, true) == 0 && string.Compare(Cod, key.Cod, true) == 0 && string.Compare(CodUm, key.CodUm, true) == 0 && string.Compare(CodClsAna, key.CodClsAna, true) == 0 && string.Compare(CodClsArt, key.CodClsArt, true) == 0
+            // Text fields are compared without regard to case.
+            return Az == key.Az && AnaCod == key.AnaCod && string.Compare(CodArt, key.CodArt, true) == 0 && string.Compare(AnaTipo, key.AnaTipo, true) == 0 && string.Compare(Cod, key.Cod, true) == 0 && string.Compare(CodUm, key.CodUm, true) == 0 && string.Compare(CodClsAna, key.CodClsAna, true) == 0 && string.Compare(CodClsArt, key.CodClsArt, true) == 0
                 && DaData == key.DaData && AData == key.AData && AQta == key.AQta;
         }
 
         public override int GetHashCode()
         {
-            // The hash includes AnaTipo, Cod and the other text fields with their case, so keys
-            // that Equals treats as equal can hash differently.
-            return string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}-{9}", Az, AnaCod, AnaTipo, Cod, CodUm, CodClsAna, CodClsArt, DaData, AData, AQta).GetHashCode();
+            // The hash includes AnaTipo, Cod and the other text fields without regard to case, as
+            // Equals does.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}-{9}", Az, AnaCod, AnaTipo, Cod, CodUm, CodClsAna, CodClsArt, DaData, AData, AQta));
         }
     }
 }
