@@ -49,7 +49,7 @@ namespace BriraRa.Entities
                 // notified only when the value actually changes.
                 if(SetAndNotifyIfChanged(ref rifDocTipo, value))
                 {
-                    tbDocTipo.Reset();
+                    if(tbDocTipo != null) tbDocTipo.Reset();
                     NotifyPropertyChanged(() => TbDocTipo);
                 }
             }
