@@ -29,8 +29,8 @@ namespace BriraRa.Entities
 
 		public override int GetHashCode()
 		{
-			// The hash is case-sensitive, unlike Equals.
-			return $"{Az}-{CodMatr}".GetHashCode();
+			// The hash ignores case, like Equals.
+			return System.StringComparer.CurrentCultureIgnoreCase.GetHashCode($"{Az}-{CodMatr}");
 		}
 	}
 }
