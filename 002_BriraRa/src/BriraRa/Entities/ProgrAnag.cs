@@ -1,3 +1,4 @@
+using System;
 using One.Common.Entities;
 using One.Core.Data;
 
@@ -71,9 +72,8 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            // The hash uses the text exactly as written, so case differences change it even when
-            // Equals treats the keys as equal.
-            return string.Format("{0}.{1}.{2}.{3}", Az, AnaTipo, AnaCod, CodDest).GetHashCode();
+            // The hash ignores case in the text, matching Equals.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}.{1}.{2}.{3}", Az, AnaTipo, AnaCod, CodDest));
         }
     }
 }
