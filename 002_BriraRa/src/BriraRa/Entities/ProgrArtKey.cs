@@ -1,3 +1,4 @@
+using System;
 using One.Core.Data;
 
 namespace BriraRa.Entities
@@ -29,9 +30,8 @@ namespace BriraRa.Entities
 
 		public override int GetHashCode()
 		{
-			// The hash is built from the raw code, so keys that differ only in case are equal but
-			// can hash differently.
-			return $"{Az}-{CodArt}".GetHashCode();
+			// The hash ignores the case of the code, matching Equals.
+			return (Az.GetHashCode() * 397) ^ (CodArt == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(CodArt));
 		}
 
 		public override string ToString()
