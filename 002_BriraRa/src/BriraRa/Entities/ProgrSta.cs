@@ -145,14 +145,13 @@ namespace BriraRa.Entities
                 return false;
             }
 
-            // CodArt is compared ignoring case, yet GetHashCode uses it unchanged, so case-only
-            // differences can break hashed lookups.
+            // CodArt is compared ignoring case, and GetHashCode hashes it the same way.
             return this.Az == other.Az && this.CodMag == other.CodMag && string.Compare(this.CodArt, other.CodArt, true) == 0;
         }
 
         public override int GetHashCode()
         {
-            return string.Format("{0}-{1}-{2}", Az, CodMag, CodArt).GetHashCode();
+            return string.Format("{0}-{1}-{2}", Az, CodMag, StringComparer.CurrentCultureIgnoreCase.GetHashCode(CodArt ?? "")).GetHashCode();
         }
     }
 }
