@@ -104,9 +104,8 @@ namespace BriraRa.Entities
             if (key == null)
                 return false;
 
-            // Text is compared without regard to case. CodArt is left out, so keys for different
-            // articles can be equal.
-            return Az == key.Az && AnaCod == key.AnaCod && string.Compare(AnaTipo, key.AnaTipo, true) == 0 && string.Compare(Cod, key.Cod, true) == 0 && string.Compare(CodPromo, key.CodPromo, true) == 0 && string.Compare(CodClsAna, key.CodClsAna, true) == 0 && string.Compare(CodClsArt, key.CodClsArt, true) == 0
+            // Text is compared without regard to case.
+            return Az == key.Az && string.Compare(CodArt, key.CodArt, true) == 0 && AnaCod == key.AnaCod && string.Compare(AnaTipo, key.AnaTipo, true) == 0 && string.Compare(Cod, key.Cod, true) == 0 && string.Compare(CodPromo, key.CodPromo, true) == 0 && string.Compare(CodClsAna, key.CodClsAna, true) == 0 && string.Compare(CodClsArt, key.CodClsArt, true) == 0
                 && DaData == key.DaData && AData == key.AData && AQta == key.AQta;
         }
 
