@@ -54,9 +54,10 @@ namespace BriraRa.Entities
 
         public override bool Equals(object obj)
         {
-            // This compares the key with the object passed in, not with that object's key, so two
-            // Stat instances are never equal this way.
-            return Key.Equals(obj);
+            // Two Stat instances are equal when their keys are equal; any other object is
+            // compared with the key directly.
+            Stat other = obj as Stat;
+            return other != null ? Key.Equals(other.Key) : Key.Equals(obj);
         }
 
         public override int GetHashCode()
