@@ -80,5 +80,27 @@ namespace BriraRa.Entities
                 );
         }
 
+        public override bool Equals(object obj)
+        {
+            ScadenAgeKey other = obj as ScadenAgeKey;
+            return other != null && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + Az.GetHashCode();
+                hash = hash * 31 + (AnaTipo == null ? 0 : AnaTipo.GetHashCode());
+                hash = hash * 31 + AnaCod.GetHashCode();
+                hash = hash * 31 + Anno.GetHashCode();
+                hash = hash * 31 + (Serie == null ? 0 : Serie.GetHashCode());
+                hash = hash * 31 + Num.GetHashCode();
+                hash = hash * 31 + (CodAge == null ? 0 : CodAge.GetHashCode());
+                return hash;
+            }
+        }
+
     }
 }
