@@ -1,3 +1,4 @@
+using System;
 using One.Common.Entities;
 using One.Core.Data;
 
@@ -40,9 +41,9 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            // The hash uses the strings as they stand, so case-only variants that Equals matches
-            // can land in different hash buckets.
-            return string.Format("{0}-{1}-{2}", Az, Tipo, Cod).GetHashCode();
+            // The hash ignores case, so case-only variants that Equals matches
+            // land in the same hash bucket.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}", Az, Tipo, Cod));
         }
 
         /// <summary>
