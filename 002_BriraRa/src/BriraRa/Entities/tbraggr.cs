@@ -81,9 +81,10 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            // The hash is built from the text form of the fields. It is case-sensitive on Cod,
-            // while Equals is not.
-            return string.Format("{0}-{1}-{2}", Az, Tipo, Cod).GetHashCode();
+            // The hash is built from the text form of Az and Tipo. It ignores case on Cod,
+            // as Equals does.
+            return string.Format("{0}-{1}", Az, Tipo).GetHashCode()
+                ^ (Cod == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Cod));
         }
 
         /// <summary>
