@@ -58,7 +58,7 @@ namespace BriraRa.Forms
             }
             private set
             {
-                isLandscape = true;
+                isLandscape = value;
             }
         }
         #endregion        
