@@ -180,9 +180,9 @@ namespace BriraRa.Forms.Commands
                                 string buttonTipo = "";
                                 // This splits "Des (S)" into the series S and the description Des.
                                 // The Substring to start-1 drops the space before "(".
-                                int start = button.IndexOf('(');
-                                int end = button.IndexOf(')');
-                                if (start != -1 && end != -1)
+                                int start = button.LastIndexOf('(');
+                                int end = button.LastIndexOf(')');
+                                if (start != -1 && end > start && !docTypes.Any(q => q.Des == button))
                                 {
                                     documentSerie = button.Substring(start + 1, end - (start + 1));
                                     buttonTipo = button.Substring(0, start - 1);
