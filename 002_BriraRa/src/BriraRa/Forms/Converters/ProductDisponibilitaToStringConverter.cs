@@ -11,11 +11,11 @@ namespace BriraRa.Forms.Converters
         /// <inheritdoc />
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Null passes this check, but unboxing null below throws NullReferenceException.
+            // Null passes this check and is treated as zero availability below.
             if (value != null && !(value is decimal))
                 throw new ArgumentException(string.Format("ProductDisponibilitaToStringConverter non può essere bindinato con '{0}:{1}' ma ad una istanza di System.decimal", value.GetType(), value));
 
-            decimal dispUm = (decimal)value;
+            decimal dispUm = value == null ? 0m : (decimal)value;
             string resultString;
             // Zero or negative availability is shown as "n.d.".
             if (dispUm <= 0)
