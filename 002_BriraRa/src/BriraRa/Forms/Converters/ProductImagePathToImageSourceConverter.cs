@@ -64,7 +64,7 @@ namespace BriraRa.Forms.Converters
             if (!File.Exists(path) && s.StartsWith(@"Images\", StringComparison.OrdinalIgnoreCase))
             {
                 // Visto che esiste il legame verso una immagine e questa non esiste provo a vedere se è in cartella immagini
-                path = Path.Combine(Application.Current.CurrentProfile.CatalogPath, Path.GetFileName(s));
+                path = Path.Combine(Application.Current.CurrentProfile.CatalogPath, s.Substring(s.LastIndexOfAny(new[] { '\\', '/' }) + 1));
             }
 
             ImageSource imageSource;
