@@ -13,7 +13,7 @@ namespace BriraRa.Forms.Converters
             if (value != null && !(value is decimal))
                 throw new ArgumentException(string.Format("ProductIndisponibilitaToStringConverter non può essere bindinato con '{0}:{1}' ma ad una istanza di System.decimal", value.GetType(), value));
 
-            decimal indispUm = (decimal)value;
+            decimal indispUm = value == null ? 0 : (decimal)value;
             // Zero or negative values show "n.d.". Others use the decimal's default ToString, with
             // no quantity format applied.
             return (indispUm <= 0 ? "n.d." : value.ToString());
