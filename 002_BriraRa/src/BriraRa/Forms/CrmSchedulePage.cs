@@ -29,22 +29,40 @@ namespace BriraRa.Forms
         {
             this.BindingContext = this.viewModel = viewModel;
 
-            // The DataChanged message refreshes the dates the scheduler shows now, not the ones
-            // from when the page was built. Async handler errors are caught here because nothing
-            // awaits this lambda.
-            MessagingCenter.Subscribe<object>(this, (string)BriraRa.Messaging.DataChangedMessage.AttivDataChangedMessage, async sender =>
-            {
-                try
-                {
-                    await viewModel.UpdateView(scheduler.MinVisibleDate, scheduler.MaxVisibleDate);
-                }
-                catch (Exception ex)
-                {
-                    Application.Current.Messages.Error(ex);
-                }
-            });
-
             scheduler.ScheduleVisibleDatesChanged += Scheduler_ScheduleVisibleDatesChanged;
+        }
+
+        private bool hasAppeared;
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            MessagingCenter.Subscribe<object>(this, (string)BriraRa.Messaging.DataChangedMessage.AttivDataChangedMessage, OnDataChanged);
+            // Changes made while the page was hidden are picked up when it shows again.
+            if (hasAppeared)
+                OnDataChanged(this);
+            hasAppeared = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<object>(this, (string)BriraRa.Messaging.DataChangedMessage.AttivDataChangedMessage);
+            base.OnDisappearing();
+        }
+
+        // The DataChanged message refreshes the dates the scheduler shows now, not the ones
+        // from when the page was built. Async handler errors are caught here because nothing
+        // awaits this handler.
+        private async void OnDataChanged(object sender)
+        {
+            try
+            {
+                await viewModel.UpdateView(scheduler.MinVisibleDate, scheduler.MaxVisibleDate);
+            }
+            catch (Exception ex)
+            {
+                Application.Current.Messages.Error(ex);
+            }
         }
 
         /// <summary>
