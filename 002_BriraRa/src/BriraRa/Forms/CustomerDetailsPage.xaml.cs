@@ -18,6 +18,9 @@ using System.Threading.Tasks;
 namespace BriraRa.Forms {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomerDetailsPage : TabbedPage {
+        private Action<object> crmRefresh;
+        private bool crmSubscribed;
+
         private CustomerDetailsPage() {
             InitializeComponent();
             Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, "Indietro");
@@ -35,11 +38,13 @@ namespace BriraRa.Forms {
                 var viewModel = new CrmEventListPageViewModel(Navigation);
                 Children.Add(new CrmEventListPage(viewModel));
                 // Refreshes the CRM tab whenever the activity data changes. The subscription is
-                // tied to this page as subscriber, and no unsubscribe appears here.
-                MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, async (sender) =>
+                // tied to this page as subscriber and is held only while the page is shown.
+                crmRefresh = async (sender) =>
                 {
                     await UpdateView(viewModel, anag.Lead.Key);
-                });
+                };
+                MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, crmRefresh);
+                crmSubscribed = true;
                 // Loads the CRM events on the first appearance instead of in the constructor, so
                 // an awaited load never runs during construction.
                 this.OnFirstAppearing(async (sender) => {
@@ -85,6 +90,23 @@ namespace BriraRa.Forms {
             var invtVM = new AttrezzaturaBrowserPageViewModel(Navigation, anag);
             if (invtVM.HasAttrezzatura) {
                 Children.Add(AttrezzaturaBrowserPage.CreateSelectAttrezzaturaPage(Navigation, invtVM));
+            }
+        }
+
+        protected override void OnAppearing() {
+            base.OnAppearing();
+            if (crmRefresh != null && !crmSubscribed) {
+                MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, crmRefresh);
+                crmSubscribed = true;
+                crmRefresh(this);
+            }
+        }
+
+        protected override void OnDisappearing() {
+            base.OnDisappearing();
+            if (crmSubscribed) {
+                MessagingCenter.Unsubscribe<object>(this, DataChangedMessage.AttivDataChangedMessage);
+                crmSubscribed = false;
             }
         }
 
