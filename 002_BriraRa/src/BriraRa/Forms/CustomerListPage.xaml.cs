@@ -316,6 +316,7 @@ namespace BriraRa.Forms
 
             // The documents pane is hidden first, then the customer list is shown, so the toolbar
             // ends up with the list's items: "Nuovo" at the start and the map toggle at the end.
+            this.viewModel.CustomerListPaneViewModel.PropertyChanged += CustomerListPaneViewModel_PropertyChanged;
             SetDocumentsPaneVisible(false);
             SetCustomerListPaneVisible(true);
         }
@@ -365,7 +366,7 @@ namespace BriraRa.Forms
                             await Task.Delay(500);
                             if (Device.Idiom == TargetIdiom.Desktop)
                             {
-                                App.Current.InvokeOnMainThread(() => (Content as CustomerListPaneView).FocusSearch());
+                                App.Current.InvokeOnMainThread(() => (Content as CustomerListPaneView)?.FocusSearch());
                             }
 
                             break;
@@ -412,6 +413,8 @@ namespace BriraRa.Forms
             {
                 if (App.Current.CanCreateCustomers || App.Current.CanCreateContacts)
                     this.ToolbarItems.Remove(this.toolbarNewCustomerOrContact);
+
+                this.ToolbarItems.Remove(this.toolbarItemChangeMapType);
 
                 if (!App.Current.IsWindows)
                     this.ToolbarItems.Remove(this.toolbarItemShowHideMap);
