@@ -272,8 +272,9 @@ namespace BriraRa.Forms
                 var aData = daData.AddDays(1).AddSeconds(-1);
 
                 var vm = new DocumentBrowserViewModel(Navigation);
-                // Both filter bounds are set to today's date at midnight.
-                vm.DocumentBrowserFilterViewModel.AData = vm.DocumentBrowserFilterViewModel.DaData = DateTime.Now.Date;
+                // The filter bounds cover the whole of today.
+                vm.DocumentBrowserFilterViewModel.DaData = daData;
+                vm.DocumentBrowserFilterViewModel.AData = aData;
                 vm.DocumentBrowserFilterViewModel.Sospesi = true;
 
                 await ShowDocumentsBrowserPage(vm);
@@ -295,7 +296,8 @@ namespace BriraRa.Forms
                 var aData = daData.AddDays(1).AddSeconds(-1);
 
                 var vm = new DocumentBrowserViewModel(Navigation);
-                vm.DocumentBrowserFilterViewModel.AData = vm.DocumentBrowserFilterViewModel.DaData = DateTime.Now.Date;
+                vm.DocumentBrowserFilterViewModel.DaData = daData;
+                vm.DocumentBrowserFilterViewModel.AData = aData;
                 // Preselects the first document type issued today that is not "MM"; an empty
                 // string when there is none.
                 vm.DocumentBrowserFilterViewModel.Tipo = this.GetFirstDocTipo(vm.DocumentBrowserFilterViewModel.DaData, vm.DocumentBrowserFilterViewModel.AData);
