@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Threading.Tasks;
 using One.Forms.Commands;
 using BriraRa.Entities;
 using BriraRa.Forms.ViewModels;
@@ -43,7 +44,7 @@ namespace BriraRa.Forms
                                         break;
                                     }
                                 }
-                            });
+                            }, TaskScheduler.FromCurrentSynchronizationContext());
                     },
                     default(string),
                     args => viewModel.HasPrivSped));
