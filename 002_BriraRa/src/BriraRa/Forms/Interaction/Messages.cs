@@ -140,11 +140,13 @@ namespace BriraRa.Forms.Interaction
                     ? Keyboard.Default
                     : Keyboard.Numeric;
 
-            // The popup edits vm in place. Its Value is read after ShowPopupAsync completes, so a
-            // cancelled popup still returns whatever text was in the field.
+            // The popup edits vm in place. Its Value is read after ShowPopupAsync completes, and a
+            // cancelled popup yields default(T).
             var vm = new PopupInputPageViewModel(Conversions.ToString(value), message, keyboardType, okLabel, cancelLabel) { IsPassword = isPassword };
             var popup = new PopupInputPage(vm);
-            await App.CurrentPage.Navigation.ShowPopupAsync(popup);
+            var popupResult = await App.CurrentPage.Navigation.ShowPopupAsync(popup);
+            if (popupResult == null)
+                return default(T);
 
             try
             {
@@ -179,11 +181,9 @@ namespace BriraRa.Forms.Interaction
             PopupInputPage popup = new PopupInputPage(new PopupInputPageViewModel(Conversions.ToString(value), message, keyboardType, okLabel, cancelLabel) { IsPassword = isPassword });
             popup.Dismissed += async (s, e) =>
             {
-                // A null Result means the popup was cancelled. A modal page is popped before
-                // onCancel runs.
+                // A null Result means the popup was cancelled, and onCancel runs.
                 if (e.Result == null)
                 {
-                    await App.CurrentPage.Navigation.PopModalAsync();
                     onCancel?.Invoke();
                 }
                 else
