@@ -78,6 +78,7 @@ namespace BriraRa.Forms
 
             pickerChangeZoomMode.SelectedIndex = 0;
             UpdateZoomMode(pickerChangeZoomMode.SelectedIndex);
+            scrollImageView.SizeChanged += (s, e) => UpdateZoomMode(pickerChangeZoomMode.SelectedIndex);
         }
 
         void OnClose()
@@ -158,8 +159,8 @@ namespace BriraRa.Forms
             switch (zoomMode)
             {
                 case 1:
-                    imagePagePreview.WidthRequest = (scrollImageView.Width) - (scrollImageView.Padding.Top) - (scrollImageView.Padding.Bottom);
-                    imagePagePreview.HeightRequest = (scrollImageView.Width) - (scrollImageView.Padding.Left) - (scrollImageView.Padding.Right);
+                    imagePagePreview.WidthRequest = (scrollImageView.Width) - (scrollImageView.Padding.Left) - (scrollImageView.Padding.Right);
+                    imagePagePreview.HeightRequest = (scrollImageView.Height) - (scrollImageView.Padding.Top) - (scrollImageView.Padding.Bottom);
                     scrollImageView.Orientation = ScrollOrientation.Vertical;
                     break;
                 case 2:
