@@ -71,7 +71,9 @@ namespace BriraRa.Forms
                 // it from stacking across rebinds.
                 if(productDetails.Articolo.FilesRig != null && productDetails.Articolo.FilesRig.Count > 0)
                 {
-                    imageProduct.GestureRecognizers.Add(imageProductTap);
+                    if(!imageProduct.GestureRecognizers.Contains(imageProductTap))
+                        imageProduct.GestureRecognizers.Add(imageProductTap);
+                    layoutImages.IsVisible = true;
                 }
                 else
                 {
