@@ -62,7 +62,7 @@ namespace BriraRa.Forms
         {
             try
             {
-                await Navigation.PopModalAsync();
+                await PopupNavigation.Instance.PopAsync();
             }
             catch (System.Exception ex)
             {
