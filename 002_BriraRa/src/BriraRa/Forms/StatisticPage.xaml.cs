@@ -534,7 +534,7 @@ namespace BriraRa.Forms
                                 // selected. It is found by a description equal to the row label,
                                 // ignoring case; with no match the filter is left as it is.
                                 this.viewModel.CurrentStatItem = statVista;
-                                if(String.Compare(statLabel.DefDim.Meta, "TbAgenti.Cod", true) == 0 && this.viewModel.FilterTbAgentiViewModel != null)
+                                if(String.Compare(statLabel.DefDim?.Meta, "TbAgenti.Cod", true) == 0 && this.viewModel.FilterTbAgentiViewModel != null)
                                 {
                                     var agente = this.viewModel.FilterTbAgentiViewModel.TbAgenti
                                         .FirstOrDefault(item => String.Compare(item.TbAgente.Des, statLabel.Label, true) == 0);
@@ -545,7 +545,7 @@ namespace BriraRa.Forms
                                     }
                                 }
 
-                                if (String.Compare(statLabel.DefDim.Meta, "TbRaggr.Cod", true) == 0 && this.viewModel.FilterTbRaggrViewModel != null)
+                                if (String.Compare(statLabel.DefDim?.Meta, "TbRaggr.Cod", true) == 0 && this.viewModel.FilterTbRaggrViewModel != null)
                                 {
                                     var raggr = this.viewModel.FilterTbRaggrViewModel.TbRaggr
                                         .FirstOrDefault(item => String.Compare(item.TbRaggr.Des, statLabel.Label, true) == 0);
