@@ -265,12 +265,14 @@ namespace BriraRa.Forms.ViewModels
             // afterwards does not change the warehouses or the article that are queried.
             this.dispEffettive = new Lazy<decimal[]>(() =>
             {
+                if (articolo == null) return null;
                 ProgrMagRepository progrMagRepository = new ProgrMagRepository(Application.Current.One);
                 return progrMagRepository.GetDispEffettiva(articolo.Key.Az, docTipo, articolo.Key.Cod, showDispCodMags);                
             });
 
             esistenza = new Lazy<decimal>(() =>
             {
+                if (articolo == null) return 0;
                 ProgrMagRepository progrMagRepository = new ProgrMagRepository(Application.Current.One);
                 return progrMagRepository.GetEsistenza(articolo.Key.Az, docTipo, articolo.Key.Cod);
             });
@@ -1050,7 +1052,7 @@ namespace BriraRa.Forms.ViewModels
                 // Lot handling needs all three of the following: a plus command, lot management
                 // enabled in the options, and an article flagged for lots. GesMatr applies the
                 // same rule to serial numbers.
-                return this.PlusClickedCommand != null && Application.Current.Options.GestLotti != Constants.FlagGestLotti.NonGestiti && Articolo.GesLotti;
+                return this.PlusClickedCommand != null && Application.Current.Options.GestLotti != Constants.FlagGestLotti.NonGestiti && Articolo?.GesLotti == true;
             }
         }
 
@@ -1058,7 +1060,7 @@ namespace BriraRa.Forms.ViewModels
         {
             get
             {
-                return this.PlusClickedCommand != null && Application.Current.Options.GestMatr != Constants.FlagGestMatr.NonGestiti && Articolo.GesMatr;
+                return this.PlusClickedCommand != null && Application.Current.Options.GestMatr != Constants.FlagGestMatr.NonGestiti && Articolo?.GesMatr == true;
             }
         }        
 
