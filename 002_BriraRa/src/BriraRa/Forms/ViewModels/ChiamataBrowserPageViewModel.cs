@@ -144,7 +144,7 @@ namespace BriraRa.Forms.ViewModels {
             }
             new ChiamateRepository(Application.Current.One).Delete(selectedItem.Chiamata);
             MessagingCenter.Send(Application.Current, new ChiamataDeletedMessage());
-            await Task.Run(() => {
+            await Device.InvokeOnMainThreadAsync(() => {
               UpdateChiamate();
             });
           }
