@@ -223,12 +223,11 @@ namespace BriraRa.Forms.ViewModels
             HasErrors = !Validate();
             if (!HasErrors)
             {
-                await Task.Run(() =>
+                await Task.Run(async () =>
                {
-                   // The repository write is sent to the main thread and is not awaited, so the
-                   // return value reports only whether validation passed, not that the write
-                   // finished.
-                   Application.Current.InvokeOnMainThread(async () =>
+                   // The repository write is sent to the main thread and awaited, so the return
+                   // value is given only after the write has finished.
+                   await Device.InvokeOnMainThreadAsync(async () =>
                   {
                       var repos = new ChiamateRepository(Application.Current.One);
                       if (Chiamata.Exists)
