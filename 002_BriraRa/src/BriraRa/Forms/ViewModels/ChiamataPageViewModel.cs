@@ -29,6 +29,7 @@ namespace BriraRa.Forms.ViewModels
     public class ChiamataPageViewModel : ViewModel
     {
         INavigation navigation;
+        bool lastSaveSucceeded;
 
         public ChiamataEditPageViewModel ChiamataEditPageViewModel { get; private set; }
         public ProductListPageViewModel ProductListPageViewModel { get; private set; }
@@ -128,7 +129,7 @@ namespace BriraRa.Forms.ViewModels
                    else
                    {
                        var options = await App.CurrentPage.DisplayActionSheet("Salvare la chiamata?", "Annulla", null, actions.ToArray());
-                       if (!string.IsNullOrEmpty(options))
+                       if (!string.IsNullOrEmpty(options) && options != "Annulla")
                        {
                            try
                            {
@@ -136,10 +137,10 @@ namespace BriraRa.Forms.ViewModels
                                // index 2 is save and e-mail and exists only when attachments are
                                // supported.
                                await SaveAll(options == actions[1], actions.Count == 3 && options == actions[2]);
-                               // The page closes after every save attempt, including when
-                               // validation failed, because SaveAll reports errors itself instead
-                               // of throwing.
-                               ClosePage(false);
+                               // The page closes only once the call has been saved; after a
+                               // validation or save failure it stays open with the edits.
+                               if (lastSaveSucceeded)
+                                   ClosePage(false);
                            }
                            catch (Exception e)
                            {
@@ -183,6 +184,7 @@ namespace BriraRa.Forms.ViewModels
         /// </summary>
         async Task SaveAll(bool print = false, bool email = false)
         {
+            lastSaveSucceeded = false;
             try
             {
                 // While the call has validation errors nothing is saved, not even the document.
@@ -219,7 +221,7 @@ namespace BriraRa.Forms.ViewModels
                                     MessagingCenter.Send<Application>(Application.Current, (new DocumentUpdatedMessage()));
                                 }
                             }
-                            catch { }
+                            catch { throw; }
                         }
                         else
                         {
@@ -242,7 +244,7 @@ namespace BriraRa.Forms.ViewModels
 
                                 }
                             }
-                            catch { }
+                            catch { throw; }
                         }
 
                     }
@@ -253,6 +255,7 @@ namespace BriraRa.Forms.ViewModels
 
                     if (chiamataMandata)
                     {
+                        lastSaveSucceeded = true;
                         if (print)
                         {
                             try
