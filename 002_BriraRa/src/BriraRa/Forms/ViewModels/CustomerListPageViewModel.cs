@@ -20,6 +20,7 @@ namespace BriraRa.Forms.ViewModels
 		{
 			this.navigation = navigation;
 			customerListPaneViewModel = new CustomerListPaneViewModel(navigation);
+			customerListPaneViewModel.PropertyChanged += CustomerListDocumentsPaneViewModel_PropertyChanged;
 		}
 
 		public CustomerListPaneViewModel CustomerListPaneViewModel
@@ -53,14 +54,14 @@ namespace BriraRa.Forms.ViewModels
 		}
 
 		/// <summary>
-		/// Mirrors a pane's IsBusy into this page's busy operation; the check reads only the
-		/// customer-list pane, whichever pane raised the event.
+		/// Mirrors a pane's IsBusy into this page's busy operation; the check reads the pane
+		/// that raised the event.
 		/// </summary>
 		void CustomerListDocumentsPaneViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "IsBusy")
 			{
-				if (customerListPaneViewModel?.IsBusy == true)
+				if ((sender == customerListPaneViewModel ? customerListPaneViewModel?.IsBusy : customerListDocumentsPaneViewModel?.IsBusy) == true)
 					this.BeginOperation();
 				else
 					this.EndOperation();
