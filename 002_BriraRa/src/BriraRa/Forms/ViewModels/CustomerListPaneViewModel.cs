@@ -757,6 +757,7 @@ namespace BriraRa.Forms.ViewModels
                 MapPins.ReplaceRange(pins);
 
                 ResultsCount = count;
+                UpdateTotScads();
 
                 // After each search the first item of the first group is selected, so stepping
                 // starts from the top.
