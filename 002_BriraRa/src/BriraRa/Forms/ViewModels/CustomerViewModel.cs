@@ -26,17 +26,19 @@ namespace BriraRa.Forms.ViewModels
 
         public bool CanEditCustomers { get { return (Application.Current.CanEditCustomers); } }
 
+		private bool canSave = true;
 		public bool CanSave
 		{
-			get;
-			private set;
-		} = true;
+			get { return this.canSave; }
+			private set { this.SetAndNotifyIfChanged(ref this.canSave, value); }
+		}
 
+		private bool canCancel = true;
 		public bool CanCancel
 		{
-			get;
-			private set;
-		} = true;
+			get { return this.canCancel; }
+			private set { this.SetAndNotifyIfChanged(ref this.canCancel, value); }
+		}
 
 		public CustomerViewModel(INavigation navigation)
 		{
