@@ -72,20 +72,22 @@ namespace BriraRa.Forms.ViewModels
                 var docTesRepository = new DocTesRepository(Application.Current.One);
                 var docTesList = docTesRepository.GetAll(filterViewModel);
 
+                decimal totCol1;
                 if (filterViewModel.IsDocEvadibile)
                 {
                     // TotCol1 comes from a repository aggregate over the whole filter, not from
-                    // the rows, and is set before the cancellation check.
-                    TotCol1 = new DocTesRepository(Application.Current.One).GetTotEvas((SearchDocumentOptions)filterViewModel);
+                    // the rows, and is set only after the cancellation check.
+                    totCol1 = new DocTesRepository(Application.Current.One).GetTotEvas((SearchDocumentOptions)filterViewModel);
                 }
                 else
                 {
-                    TotCol1 = new DocTesRepository(Application.Current.One).GetTotPag(filterViewModel);
+                    totCol1 = new DocTesRepository(Application.Current.One).GetTotPag(filterViewModel);
                 }
 
                 if (cancellationToken.IsCancellationRequested)
                     return null;
 
+                TotCol1 = totCol1;
                 return CreateCollection(docTesList, cancellationToken);
             }, cancellationToken);
         }
@@ -143,6 +145,9 @@ namespace BriraRa.Forms.ViewModels
 
                 contDoc++;
             }
+
+            if (cancel.IsCancellationRequested)
+                return null;
 
             TotImp = totImp;
             // Example: sum 1000 and fulfilled 700 give 300 outstanding; TotCol1 must already be
