@@ -80,6 +80,8 @@ namespace BriraRa.Forms.ViewModels
                 if (this.documentList != null)
                 {
                     this.documentList.PropertyChanged -= DocumentList_PropertyChanged;
+                    if (this.documentList.IsBusy)
+                        EndOperation();
                 }
 
                 if (SetAndNotifyIfChanged(ref this.documentList, value) && this.documentList != null)
