@@ -163,6 +163,7 @@ namespace BriraRa.Forms.ViewModels
             ChangeAnaCodCommand = new ViewModelCommandProxy(this, new SearchAnagCommand(this.navigation, Application.Current.One, new Command<SearchListViewModel>(viewModel =>
             {
                 DocViewModel.Doc.AnaCod = ((Anag)viewModel.SelectedItem).Key.Cod;
+                HasIssues = CheckForAnagIssues();
                 // Title holds "Cliente" from the constructor here, so the document title becomes
                 // "Cliente - <company name> - <number>".
                 DocViewModel.Title = $"{Title} - {DocViewModel.Doc.Anag.RagSoc} - {DocViewModel.NrDoc}";
@@ -250,7 +251,7 @@ namespace BriraRa.Forms.ViewModels
 
             IsInit = false;
             Title = "Cliente";
-            // HasIssues is worked out once here and is not set again anywhere in this class.
+            // HasIssues is worked out here and again whenever the customer is changed.
             HasIssues = CheckForAnagIssues();
         }
 
