@@ -229,9 +229,9 @@ namespace BriraRa.Forms.ViewModels
                 // An entry above the open amount is capped at that amount when computing the
                 // remainder.
                 if (pagValue > maxImpPagAvailable)
-                    scadRes = Math.Abs(scadenViewModel.Imp.GetValueOrDefault()) - Math.Abs(maxImpPagAvailable) - Math.Abs(scadenViewModel.ImpPag.GetValueOrDefault()) - Math.Abs(impPagPendingPags);
+                    scadRes = Math.Abs(scadenViewModel.Imp.GetValueOrDefault()) - Math.Abs(maxImpPagAvailable) - Math.Abs(scadenViewModel.ImpPag.GetValueOrDefault()) - Math.Abs(impPagPendingPags) + Math.Abs(impPagToDeletePags);
                 else
-                    scadRes = Math.Abs(scadenViewModel.Imp.GetValueOrDefault()) - Math.Abs(pagValue) - Math.Abs(scadenViewModel.ImpPag.GetValueOrDefault()) - Math.Abs(impPagPendingPags);
+                    scadRes = Math.Abs(scadenViewModel.Imp.GetValueOrDefault()) - Math.Abs(pagValue) - Math.Abs(scadenViewModel.ImpPag.GetValueOrDefault()) - Math.Abs(impPagPendingPags) + Math.Abs(impPagToDeletePags);
 
                 // The remainder is clamped at zero. A zero remainder shows grey and any other
                 // value light blue.
