@@ -408,8 +408,8 @@ namespace BriraRa.Forms.ViewModels
                         else
                         {
                             App.Current.UserPreferences.ProductCatalogDocLastView = (int)this.selectedLayout;
-                            // The first move away from the cart on an existing document triggers
-                            // the deferred initial load.
+                            // The first move away from the cart on an existing document, other
+                            // than by a search, triggers the deferred initial load.
                             if (this.preloadCatalogo)
                             {
                                 this.preloadCatalogo = false;
@@ -458,12 +458,12 @@ namespace BriraRa.Forms.ViewModels
                 App.Current.UserPreferences.ProductCatalogSortFieldName = value.FieldName;
                 App.Current.UserPreferences.ProductCatalogSortDirection = (int)sortDirection;
 
-                // With no earlier results, all articles are reloaded and the setter blocks on that
-                // work with Wait(). With earlier results, they are re-sorted from lastResults
+                // With no earlier results, all articles are reloaded on the main thread without
+                // blocking the setter. With earlier results, they are re-sorted from lastResults
                 // without a query.
                 if (lastResults == null)
                 {
-                    Task.Run(async delegate
+                    App.Current.InvokeOnMainThread(async () =>
                     {
                         try
                         {
@@ -473,7 +473,7 @@ namespace BriraRa.Forms.ViewModels
                         {
                             App.Current.Messages.Error(ex);
                         }
-                    }).Wait();
+                    });
                 }
                 else
                 {
@@ -510,8 +510,8 @@ namespace BriraRa.Forms.ViewModels
 
         private string filtroCodRaggrArticoli = "";
         /// <summary>
-        /// The setter appends a trailing comma to any non-empty value so ShouldAddArticolo can
-        /// match "CodCls,". Setting "A,B" stores "A,B,". Assigning the stored value again would
+        /// The setter appends a trailing comma to any non-empty value. Setting "A,B" stores
+        /// "A,B,". Assigning the stored value again would
         /// compare unequal and add a second comma.
         /// </summary>
         private string FiltroCodRaggrArticoli
@@ -1156,8 +1156,13 @@ namespace BriraRa.Forms.ViewModels
 
                     var data = await Task.Run(() =>
                     {
-                        // Starts from False, so with no categories selected the filter matches
-                        // nothing and the list becomes empty.
+                        // With no categories selected the current list is kept.
+                        if (!HasSelectedCategories)
+                        {
+                            return null;
+                        }
+
+                        // Starts from False and ORs in each selected category.
                         var filter = PredicateBuilder.False<Articolo>();
 
                         if (HasSelectedCategories)
@@ -1445,6 +1450,7 @@ namespace BriraRa.Forms.ViewModels
             // the results are visible.
             if (this.selectedLayout == ProductListPageViewModel.Layouts.ShoppingCart || this.selectedLayout == ProductListPageViewModel.Layouts.DocumentBrowser)
             {
+                this.preloadCatalogo = false;
                 this.SelectedLayout = this.lastSelectedCatalogLayout;
             }
         }
@@ -1562,9 +1568,8 @@ namespace BriraRa.Forms.ViewModels
 
         /// <summary>
         /// Class filter. An empty filter or an article with no class always passes. Otherwise the
-        /// article's class plus a trailing comma must occur in the comma-terminated filter string.
-        /// For example, with filter "A,B," class "B" matches "B,", but class "A,B" would also match
-        /// by substring.
+        /// article's class must equal one of the entries of the comma-separated filter string.
+        /// For example, with filter "A,B," class "B" matches, but class "AB" does not.
         /// </summary>
         private bool ShouldAddArticolo(Articolo item)
         {
@@ -1578,8 +1583,8 @@ namespace BriraRa.Forms.ViewModels
                 return true;
             }
 
-            // Depends on FiltroCodRaggrArticoli appending "," to every non-empty value it stores.
-            return filtroCodRaggrArticoli.Contains(item.CodCls + ",");
+            // Entries are compared whole, ignoring surrounding spaces.
+            return filtroCodRaggrArticoli.Split(',').Any(cod => cod.Trim() == item.CodCls);
         }
 
         private void articoloViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
