@@ -433,6 +433,7 @@ namespace BriraRa.Forms.ViewModels
                 Anag = new Repositories.AnagRepository(Application.Current.One).Read(AnagKey);
 
                 // se cambio la chiave reposiziono anche la destinazione
+                AnagDestKey = AnagDestKey.Empty;
                 AnagDest = AnagDest.Empty;
                 NotifyPropertyChanged(() => IsResetAnagKeyVisible);
                 NotifyPropertyChanged(() => IsResetAnagDestKeyVisible);
