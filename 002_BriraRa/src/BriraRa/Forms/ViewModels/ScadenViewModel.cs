@@ -70,11 +70,17 @@ public class ScadenViewModel : ViewModel {
     }
 
     /// <summary>
-    /// Only additions are looked at (NewItems); removals leave NewItems null and raise nothing, so
-    /// EditedImpPag is not refreshed when an item leaves the list.
+    /// Both additions (NewItems) and removals (OldItems) are looked at; a reset of the list always
+    /// refreshes EditedImpPag.
     /// </summary>
     private void ScadenPagsToDelete_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
-        var changedScadenPagKeys = e.NewItems?.Cast<ScadenPag>().Select(x => x.Key).ToList();
+        if (e.Action == NotifyCollectionChangedAction.Reset) {
+            NotifyPropertyChanged(() => EditedImpPag);
+            return;
+        }
+        var changedScadenPagKeys = (e.NewItems?.Cast<ScadenPag>() ?? Enumerable.Empty<ScadenPag>())
+            .Concat(e.OldItems?.Cast<ScadenPag>() ?? Enumerable.Empty<ScadenPag>())
+            .Select(x => x.Key).ToList();
         // With no Scaden the test falls back to Doc.ImpPag > 0, which throws if Doc is also null.
         if (changedScadenPagKeys != null && 
             (Scaden?.ScadenPags?.Any(scadenPag => changedScadenPagKeys.Contains(scadenPag.Key)) ??
