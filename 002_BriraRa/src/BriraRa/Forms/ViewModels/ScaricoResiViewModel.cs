@@ -90,9 +90,8 @@ namespace BriraRa.Forms.ViewModels
                                     });
                                     // The source warehouse on each row is the agent's
                                     // unsaleable-goods warehouse, falling back to the agent's own
-                                    // warehouse when it is zero. Initialize reads stock from
-                                    // CodMagInvend without this fallback, so with zero there the
-                                    // list shows stock from warehouse zero.
+                                    // warehouse when it is zero. Initialize reads stock with
+                                    // the same fallback.
                                     var codMagInvendibile = App.Current.CurrentProfile.TbAgente.CodMagInvend;
                                     var codMagSede = App.Current.Options.CodMagSede;
                                     if (codMagInvendibile == 0)
@@ -236,7 +235,12 @@ namespace BriraRa.Forms.ViewModels
                 var items = await Task.Run<IList<ScaricoResiItemViewModel>>(() =>
                 {
                     var list = new List<ScaricoResiItemViewModel>();
-                    var rows = new ProgrStaRepository(App.Current.One).GetAll(App.Current.CurrentProfile.CodAz, App.Current.CurrentProfile.TbAgente.CodMagInvend, true);
+                    var codMagInvend = App.Current.CurrentProfile.TbAgente.CodMagInvend;
+                    if (codMagInvend == 0)
+                    {
+                        codMagInvend = App.Current.CurrentProfile.TbAgente.CodMag;
+                    }
+                    var rows = new ProgrStaRepository(App.Current.One).GetAll(App.Current.CurrentProfile.CodAz, codMagInvend, true);
                     foreach (var row in rows)
                     {
                         // Every row starts selected. Colours alternate starting transparent:
