@@ -305,7 +305,7 @@ namespace BriraRa.Forms.ViewModels
                 if (this.CurrentStatItem != null
                     && !this.CurrentStatItem.IsTablular)
                 {
-                    var labels = new Dictionary<string, string>();
+                    var labels = new List<KeyValuePair<string, string>>();
 
                     foreach (var kvp in series)
                     {
@@ -313,10 +313,10 @@ namespace BriraRa.Forms.ViewModels
                         {
                             // Labels are unique without regard to case. The first value seen with
                             // a label provides its order key. Two different labels that share an
-                            // OrderKey, or that both have a null OrderKey (stored as ""), would
-                            // make Add throw.
+                            // OrderKey, or that both have a null OrderKey (stored as ""), keep
+                            // the order in which they were first seen.
                             if (labels.All(label => String.Compare(value.Label, label.Value, true) != 0))
-                                labels.Add(value.StatVal.OrderKey ?? "", value.Label);
+                                labels.Add(new KeyValuePair<string, string>(value.StatVal.OrderKey ?? "", value.Label));
                         }
                     }
 
