@@ -64,7 +64,7 @@ namespace BriraRa.Forms.ViewModels.Widgets
                                 // The range runs from midnight to one minute before the next
                                 // midnight, so activities starting at the next midnight are left
                                 // out.
-                                var endDateTime = date.AddDays(1);
+                                var endDateTime = date.Date.AddDays(1);
                                 foreach (var attiv in repoAttiv.GetAll(startDateTime, endDateTime.AddMinutes(-1)))
                                 {
                                     events.Add(new ScheduleEvent
@@ -81,6 +81,7 @@ namespace BriraRa.Forms.ViewModels.Widgets
                         return events;
                     }, token);
 
+                    token.ThrowIfCancellationRequested();
                     this.Events = tmpEvents;
                 }
                 catch (OperationCanceledException)
