@@ -1,6 +1,7 @@
 using BriraRa.Forms.ViewModels;
 using System.Collections;
 using System.Collections.Generic;
+using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -19,6 +20,6 @@ namespace BriraRa.Forms.Views
         public static BindableProperty ShowTitleProperty = BindableProperty.Create(nameof(ShowTitle), typeof(bool), typeof(DocStorView), false, BindingMode.TwoWay);
         public static BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(DocStorView), null, BindingMode.TwoWay);
         public static BindableProperty ArticoloProperty = BindableProperty.Create("Articolo", typeof(string), typeof(ArticoloViewModel), null, BindingMode.TwoWay);
-        public static BindableProperty PlusClickedCommandProperty = BindableProperty.Create("PlusClickedCommand", typeof(string), typeof(Command), null, BindingMode.TwoWay);
+        public static BindableProperty PlusClickedCommandProperty = BindableProperty.Create("PlusClickedCommand", typeof(ICommand), typeof(DocStorView), null, BindingMode.TwoWay);
     }
 }
