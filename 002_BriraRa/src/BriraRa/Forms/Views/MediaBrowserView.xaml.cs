@@ -193,6 +193,8 @@ namespace BriraRa.Forms.Views
 			this.imageMedia.TranslationX = 0;
 			this.imageMedia.TranslationY = 0;
 			this.imageMedia.Scale = 1;
+			pinchStatus.CurrentScale = 1;
+			pinchStatus.InitialScale = 1;
 		}
 
         protected override void OnBindingContextChanged()
