@@ -66,11 +66,12 @@ namespace BriraRa.Forms.Views
                 {
                     try
                     {
-                        // Dates before minSelectableDate only show the message and leave the task
-                        // incomplete, so only an accepted date completes it.
+                        // Dates before minSelectableDate show the message and complete the task
+                        // with the old date, since the popup closes either way.
                         if (e.NewDate < minSelectableDate)
                         {
                             Application.Current.Messages.Info("La data selezionata non è valida");
+                            tcs.SetResult(e.OldDate);
                             return;
                         }
 
