@@ -49,6 +49,7 @@ namespace BriraRa.Forms.Views
             if (pag > MaxDaPag)
             {
                 mess = $"L'importo incassato {pag.ToString(Application.Current.MoneyDisplayFormatEuro)} non può superare {MaxDaPag.ToString(Application.Current.MoneyDisplayFormatEuro)}.\r\n\r\nProseguo con l'incasso del massimo possibile {MaxDaPag.ToString(Application.Current.MoneyDisplayFormatEuro)}?";
+                pag = MaxDaPag;
                 // Both branches close the popup before asking, so choosing Annulla does not reopen
                 // it and the typed amount is lost.
                 PopupNavigation.Instance.PopAsync();
