@@ -68,6 +68,10 @@ namespace BriraRa.Forms.Views
         {
             await tipView.FadeTo(0, 250);
 
+            if (tipView.originalView?.Parent is Layout<View> layout)
+            {
+                layout.Children.Remove(tipView.originalView);
+            }
             tipView.parentPage.Content = tipView.originalView;
             tipView.originalView = null;
             tipView.parentPage = null;
@@ -90,8 +94,15 @@ namespace BriraRa.Forms.Views
         {
             try
             {
-                // The continuation runs after RemoveTip finishes, whether or not it faulted.
-                await RemoveTip(this).ContinueWith(t => Closed?.Invoke(this, EventArgs.Empty));
+                // Closed is raised after RemoveTip finishes, whether or not it faulted.
+                try
+                {
+                    await RemoveTip(this);
+                }
+                finally
+                {
+                    Closed?.Invoke(this, EventArgs.Empty);
+                }
 
             }
             catch (Exception ex)
