@@ -106,7 +106,17 @@ namespace BriraRa.Repositories
 			}
 
 			// The predicate is turned into SQL text so that raw clauses can be appended after it.
-			var selectSql = "SELECT * FROM Anag WHERE " + this.Query().ToSql(condizRicerca);
+			var whereSql = this.Query().ToSql(condizRicerca);
+
+			// ORed with the search predicate only, so a match on a delivery-address name returns
+			// the customer while the agent and dues conditions still apply.
+			if (searchOptions.AnagDestRagSoc && !string.IsNullOrEmpty(searchOptions.SearchText))
+			{
+				whereSql += string.Format(" OR EXISTS (SELECT Az FROM AnagDest WHERE Anag.Az = AnagDest.Az AND Anag.Tipo = AnagDest.AnaTipo AND Anag.Cod = AnagDest.AnaCod AND (coalesce(RagSoc,'') like {0}))",
+					Conversions.ToSql("%" + searchOptions.SearchText + "%"));
+			}
+
+			var selectSql = "SELECT * FROM Anag WHERE (" + whereSql + ")";
 
 			// Hides customers with no agent on either the customer or any of its delivery
 			// addresses; the whole test sits in one bracketed group so that it is ANDed as a unit.
@@ -129,14 +139,6 @@ namespace BriraRa.Repositories
 					oneStorage.CodAz, "", 0, SqlLiterals.SqlDateMin, SqlLiterals.SqlDateMax,
 					filtroScadenze, 0, statoPagamento, Array.Empty<TipoScaden>());
 				selectSql = selectSql + " AND EXISTS (SELECT DISTINCT Az, AnaTipo, AnaCod FROM (" + scadenSql + ") Scaden WHERE Scaden.Az = Anag.Az and Scaden.AnaTipo = Anag.Tipo AND Scaden.AnaCod = Anag.Cod)";
-			}
-
-			// Appended after the other filters, and with OR, so a match on a delivery-address name
-			// returns the customer even when the agent and dues conditions fail.
-			if (searchOptions.AnagDestRagSoc && !string.IsNullOrEmpty(searchOptions.SearchText))
-			{
-				selectSql += string.Format(" OR EXISTS (SELECT Az FROM AnagDest WHERE Anag.Az = AnagDest.Az AND Anag.Tipo = AnagDest.AnaTipo AND Anag.Cod = AnagDest.AnaCod AND (coalesce(RagSoc,'') like {0}))",
-					Conversions.ToSql("%" + searchOptions.SearchText + "%"));
 			}
 
 			selectSql += " ORDER BY RagSoc";
