@@ -59,9 +59,9 @@ namespace BriraRa.Repositories
 			if (searchOptions.OnlyValid)
 			{
 				// Validity is checked against today's date; a missing preparation date counts as
-				// 1900-01-01, so a lot with no expiry date never passes.
+				// 1900-01-01, and a lot with no expiry date never expires.
 				whereSql = whereSql + " AND COALESCE(ArticoliLotti.DataPrep, '1900-01-01') <= " + Conversions.ToSqlDateOnly(DateTime.Now.Date) +
-									" AND COALESCE(ArticoliLotti.DataScad, '1900-01-01') >= " + Conversions.ToSqlDateOnly(DateTime.Now.Date);
+									" AND (ArticoliLotti.DataScad IS NULL OR ArticoliLotti.DataScad >= " + Conversions.ToSqlDateOnly(DateTime.Now.Date) + ")";
 			}
 
 			var items = new List<ArticoloLotto>();
