@@ -262,6 +262,7 @@ namespace BriraRa.Repositories
                     COALESCE(ScadenPag.SyncDis, 0) = 0
                     and COALESCE(ScadenPag.ScaNum,0) = 0
                     and COALESCE(ScadenPag.ScaRata,0) = 0";
+                strSql += " AND ScadenPag.Az = @p0";
 
                 if (!string.IsNullOrEmpty(anaTipo))
                     strSql += " AND ScadenPag.AnaTipo = " + Conversions.ToSql(anaTipo);
@@ -275,7 +276,11 @@ namespace BriraRa.Repositories
                 // which matters when anaCod is 0 and several customers match.
                 strSql += $" group by ScadenPag.AnaTipo,ScadenPag.AnaCod,ScadenPag.CodDest";
 
-                decimal extImpatt = storage.ExecuteScalar(strSql, 0M);
+                decimal extImpatt;
+                using (var cmd = storage.CreateCommand(strSql, Application.Current.CurrentProfile.CodAz))
+                {
+                    extImpatt = storage.ExecuteScalar(cmd, 0M);
+                }
 
                 return extRes - extImpatt;
             }
