@@ -171,7 +171,7 @@ namespace BriraRa.Repositories
             // A newer month, or January after December, shifts current totals into the
             // previous-month fields and restarts them with this document; e.g. meseRif 3, doc in
             // month 4: current March totals become previous.
-            if (mese > meseRif || ((mese == 1) && (meseRif == 12)))
+            if ((mese > meseRif && !((mese == 12) && (meseRif == 1))) || ((mese == 1) && (meseRif == 12)))
             {
                 sql = "UPDATE ProgrAnagTmp SET";
                 sql += " ResMeseRif = " + mese.ToSql() + ",";
