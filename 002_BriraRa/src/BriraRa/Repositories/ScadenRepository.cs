@@ -90,7 +90,7 @@ FROM Scaden INNER JOIN Anag ON
         public IEnumerable<Scaden> GetAllOpenScaden(Anag anag, FiltroScadenze filtroScad = FiltroScadenze.SoloAgente,
             int limit = 0, FiltraStatoPagamento filtraStatoPagamento = FiltraStatoPagamento.Tutte)
         {
-            return GetAllOpenScaden(anag.Key.Az, anag.Key.Tipo, anag.Key.Cod, filtroScad, 0, FiltraStatoPagamento.Tutte);
+            return GetAllOpenScaden(anag.Key.Az, anag.Key.Tipo, anag.Key.Cod, filtroScad, limit, filtraStatoPagamento);
         }
 
         public IEnumerable<Scaden> GetAllOpenScaden(short codAz, string anaTipo, int anaCod,
