@@ -34,7 +34,7 @@ namespace BriraRa.Repositories
                 using (DbCommand command = storage.CreateCommand())
                 {
                     command.CommandText = commandText;
-                    var report = storage.Execute(command, "StatVal");
+                    var report = storage.Execute(command, result.Tables.Count == 0 ? "StatVal" : "StatVal" + result.Tables.Count);
                     result.Tables.Add(report);
                 }
             }
