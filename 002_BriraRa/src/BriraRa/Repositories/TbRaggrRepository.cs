@@ -24,7 +24,8 @@ namespace BriraRa.Repositories
 		{
 			using (var cmd = storage.CreateCommand())
 			{
-				cmd.CommandText = " SELECT DISTINCT TbRaggr.* FROM TbRaggr INNER JOIN Articoli ON TbRaggr.Az = Articoli.Az AND TbRaggr.Cod = Articoli.CodRagr1 WHERE TbRaggr.Tipo = 1 order by TbRaggr.Ord asc, TbRaggr.Des asc";
+				cmd.CommandText = " SELECT DISTINCT TbRaggr.* FROM TbRaggr INNER JOIN Articoli ON TbRaggr.Az = Articoli.Az AND TbRaggr.Cod = Articoli.CodRagr1 WHERE TbRaggr.Az = @Az AND TbRaggr.Tipo = 1 order by TbRaggr.Ord asc, TbRaggr.Des asc";
+				cmd.AddParameter("Az", System.Data.DbType.Int16).Value = codAz;
 
 				HashSet<TbRaggr> res = new HashSet<TbRaggr>(GetAll(cmd));
 
