@@ -44,9 +44,9 @@ namespace BriraRa
     string productCatalogDocInit = "";
     string productCatalogInit = "";
 
-    bool isCartTotImpVisible;
-    bool isCartTotIvaVisible;
-    bool isCartTotDocVisible;
+    bool isCartTotImpVisible = true;
+    bool isCartTotIvaVisible = true;
+    bool isCartTotDocVisible = true;
 
     bool isCustListInfoVisible = false;
 
