@@ -158,15 +158,15 @@ namespace LorleTec.Core.Utils
 					byte[] header = new byte[4];
 					cryptoStream.Read(header, 0, 4);
 					int headerLength = (header[0] | (header[1] << 8) | (header[2] << 16) | (header[3] << 24));
-					int bytesRemaining = headerLength;
+					int bytesRemaining = headerLength * 3;
 
 					// Read the plain text contained in the array
-					byte[] plainBytes = new byte[headerLength + 10];
+					byte[] plainBytes = new byte[bytesRemaining + 10];
 					int totalBytesRead = 0;
 					int bytesRead;
 					while (bytesRemaining > 0)
 					{
-						bytesRead = cryptoStream.Read(plainBytes, headerLength - bytesRemaining, bytesRemaining);
+						bytesRead = cryptoStream.Read(plainBytes, totalBytesRead, bytesRemaining);
 						if (bytesRead == 0)
 						{
 							break;
