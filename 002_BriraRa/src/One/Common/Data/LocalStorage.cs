@@ -355,7 +355,12 @@ namespace One.Common.Data
         public string ExecuteScalarString(string sql, DbTransaction trans)
         {
             var result = string.Empty;
-            var val = ExecuteScalar(sql);
+            object val;
+            using (var command = CreateCommand(sql))
+            {
+                if (trans != null) command.Transaction = trans;
+                val = ExecuteScalar(command);
+            }
             if (val != null && val != System.DBNull.Value)
             {
                 if (val.GetType() == typeof(System.Data.SqlTypes.SqlString))
