@@ -52,9 +52,9 @@ namespace One.Common
                 {
                     iptext = ip;
                 }
-                // Plain text prefix test: "172." accepts every 172.x address and "224." multicast
+                // Plain text prefix test: "172." accepts only 172.16 to 172.31 and "224." multicast
                 // counts as local.
-                if (iptext.StartsWith("192.168.") || iptext.StartsWith("10.") || iptext.StartsWith("127.") || iptext.StartsWith("169.254") || iptext.StartsWith("172.") || iptext.StartsWith("224."))
+                if (iptext.StartsWith("192.168.") || iptext.StartsWith("10.") || iptext.StartsWith("127.") || iptext.StartsWith("169.254") || (iptext.StartsWith("172.") && IsPrivate172(iptext)) || iptext.StartsWith("224."))
                 {
                     return Constants.ConnectionTypes.Local;
                 }
@@ -67,6 +67,13 @@ namespace One.Common
             {
                 return Constants.ConnectionTypes.Unknown;
             }
+        }
+
+        private static bool IsPrivate172(string text)
+        {
+            string[] parts = text.Split('.');
+            int second;
+            return parts.Length > 1 && int.TryParse(parts[1], out second) && second >= 16 && second <= 31;
         }
     }
 }
