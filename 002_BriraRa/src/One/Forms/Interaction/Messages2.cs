@@ -27,13 +27,16 @@ namespace One.Forms.Interaction
 
 		public override void Warning(string message, Action onClose = null)
 		{
-			// The continuation runs off the UI thread, after the alert is dismissed; focus returns
-			// to the page so input resumes there.
+			// The continuation may run off the UI thread, so after the alert is dismissed the work
+			// is posted to the main thread; focus returns to the page so input resumes there.
 			OneApp.Current.CurrentPage.DisplayAlert("", message, "Ok").ContinueWith((task) =>
 			{
-				if (OneApp.Current.CurrentPage as IFocusable is IFocusable focusable)
-					focusable.Focus("messages.warning: " + message);
-				onClose?.Invoke();
+				OneApp.Current.InvokeOnMainThread(() =>
+				{
+					if (OneApp.Current.CurrentPage as IFocusable is IFocusable focusable)
+						focusable.Focus("messages.warning: " + message);
+					onClose?.Invoke();
+				});
 			});
 		}
 
