@@ -11,7 +11,6 @@ namespace One.Forms {
 				return value;
 			}
 			set {
-				this.value = value;
 				SetAndNotifyIfChanged(ref this.value, value);
 			}
 		}
