@@ -52,6 +52,7 @@ namespace LorleTec.Reports.Droid
                     // At least one page is always started, even for an empty report. Render
                     // returns whether another page follows.
                     bool morePages = true;
+                    int firstPageNumber = storage.PageNumber;
 
                     //Start creating document
                     while (morePages)
@@ -87,7 +88,7 @@ namespace LorleTec.Reports.Droid
                         doc = null;
                         // This is in finally, so pages is set even when writing the document
                         // fails.
-                        this.pages = storage.PageNumber;
+                        this.pages = storage.PageNumber - firstPageNumber + 1;
                     }
                 }
 
