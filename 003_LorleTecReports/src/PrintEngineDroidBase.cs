@@ -124,7 +124,7 @@ namespace LorleTec.Reports
                     mediaSize = PrintAttributes.MediaSize.NaFoolscap;
                     break;
                 case "Executive":
-                    mediaSize = PrintAttributes.MediaSize.JisExec;
+                    mediaSize = new PrintAttributes.MediaSize("Executive", "Executive 7.25 × 10.5 in", 7250, 10500);
                     break;
                 case "Government-letter":
                     mediaSize = PrintAttributes.MediaSize.NaGovtLetter;
