@@ -27,7 +27,11 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
                 if (columns.TryGetValue(name, out column)) { return column; }
                 else { return default(T); }
             }
-            set { columns[name] = value; }
+            set
+            {
+                if (!columns.ContainsKey(name)) { columnIndexes[name] = columns.Count; }
+                columns[name] = value;
+            }
         }
 
         public bool Contains(string columnName)
