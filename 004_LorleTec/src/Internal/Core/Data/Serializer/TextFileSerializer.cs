@@ -145,10 +145,9 @@ namespace LorleTec.Internal.Core.Data.Serializer
 
 				colCount++;
 
-				// The separator count compares against all schema columns, not the filtered set.
-				// With a filter, the line therefore ends with a trailing comma whenever fewer
-				// columns were kept.
-				if (colCount < schema.Columns.Count)
+				// The separator count compares against the filtered set of columns, so the line
+				// never ends with a trailing comma.
+				if (colCount < columns.Count())
 					buffer.Append(',');
 			}
 
