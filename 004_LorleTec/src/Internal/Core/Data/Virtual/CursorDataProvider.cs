@@ -62,11 +62,12 @@ namespace LorleTec.Internal.Core.Data.Virtual
 			if (writer.BaseStream.CanSeek)
 			{
 				// The position is saved so that writing can continue after the header is patched.
+				writer.Flush();
 				Int64 cursor = writer.BaseStream.Position;
 
 				String buffer = String.Format("ver:1\nname:\"{0}\"\nrows:", schema.Name);
 
-				Int32 rowCntOffset = buffer.Length;
+				Int32 rowCntOffset = writer.Encoding.GetByteCount(buffer);
 				String rc = RowCount.ToString();
 
 				writer.BaseStream.Seek(rowCntOffset, SeekOrigin.Begin);
