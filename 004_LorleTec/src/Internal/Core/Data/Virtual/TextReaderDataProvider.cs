@@ -149,6 +149,7 @@ namespace LorleTec.Internal.Core.Data.Virtual
                             switch (keyword)
                             {
                                 case "ver":
+                                    SkipSpaces(reader, ref row, ref col);
                                     s.Version = ReadInteger(reader, ref row, ref col);
                                     break;
                                 case "name":
@@ -414,6 +415,7 @@ namespace LorleTec.Internal.Core.Data.Virtual
                         }
                         else
                         {
+                            Read(reader, ref row, ref col, false);
                             tokenBuilder.Append(stringDelimiter);
                         }
                     }
