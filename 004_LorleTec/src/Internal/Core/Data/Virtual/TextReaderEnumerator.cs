@@ -37,13 +37,12 @@ namespace LorleTec.Internal.Core.Data.Virtual
         {
             this.reader = reader;
             this.rowCollection = rowCollection;
+            // Reset seeks back to this offset, discards the reader's buffer and skips the schema again.
+            dataPosition = this.reader.BaseStream.Position;
             // Skippiamo la definizione dello schema
-            while (this.reader.ReadLine() != "")
+            while (!string.IsNullOrEmpty(this.reader.ReadLine()))
             {
             }
-            // The StreamReader buffers ahead, so BaseStream.Position can be past the first record.
-            // Reset seeks to this offset without discarding the reader's buffer.
-            dataPosition = this.reader.BaseStream.Position;
         }
 
         #region IEnumerator<Row> Members
@@ -86,13 +85,13 @@ namespace LorleTec.Internal.Core.Data.Virtual
         /// <summary>
         /// Reads one field starting at startIndex and returns how many characters it consumed. An
         /// unquoted empty field gives null, while "" gives an empty string. For the last field,
-        /// which has no trailing comma, 0 is returned.
+        /// which has no trailing comma, the remaining characters of the data are counted.
         /// </summary>
         private static int ReadColumnValue(string data, out string value, int startIndex)
         {
             bool inQuotes = false;
             StringBuilder sb = new StringBuilder();
-            int charsRead = 0;
+            int charsRead = data.Length - startIndex;
             bool insideQuotes = false;
             int length = data.Length;
             for (int i = startIndex; i < length; i++)
@@ -151,6 +150,10 @@ namespace LorleTec.Internal.Core.Data.Virtual
             rowCount = 0;
             this.reader.BaseStream.Seek(this.dataPosition, SeekOrigin.Begin);
             this.reader.BaseStream.Position = this.dataPosition;
+            this.reader.DiscardBufferedData();
+            while (!string.IsNullOrEmpty(this.reader.ReadLine()))
+            {
+            }
             this.currentRow = null;
         }
 
@@ -211,7 +214,7 @@ namespace LorleTec.Internal.Core.Data.Virtual
                 int chint = reader.Read();
                 if (chint == -1)
                 {
-                    recordRead = true;
+                    recordRead = sb.Length == 0;
                     done = true;
                     continue;
                 }
