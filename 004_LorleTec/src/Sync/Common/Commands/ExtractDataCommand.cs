@@ -179,8 +179,8 @@ namespace LorleTec.Sync.Common.Commands
                     case ReconcileDataOperation.Delete:
                         {
                             // A delete is kept only for a record that was in the previous
-                            // partition.
-                            if (status == TableFile.FilterPartitionDataResult.InPrevious)
+                            // partition, or when partitions do not apply.
+                            if (status == TableFile.FilterPartitionDataResult.InPrevious || status == TableFile.FilterPartitionDataResult.NotApplicable)
                             {
                                 dataSelect.DataTable.Rows.Add(row);
                             }
