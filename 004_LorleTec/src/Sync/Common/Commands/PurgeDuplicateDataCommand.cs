@@ -38,6 +38,7 @@ namespace LorleTec.Sync.Common.Commands
                 foreach (var ds in this.tableFile.DataHolder.DataSelects.Values)
                 {
                     string dataFilePath = Path.Combine(basePath, string.Format("{0}.{1}.data", this.tableFile.Name, ds.Name));
+                    double destBefore = totalDest;
                     using (var dataHandler = new StreamWriter(File.Open(dataFilePath, FileMode.Create)))
                     {
                         var cursor = new CursorDataProvider(ds.DataTable.Schema, dataHandler);
@@ -137,7 +138,7 @@ namespace LorleTec.Sync.Common.Commands
                             // The offset assumes that header layout with single-byte characters.
                             string titleLine = string.Format("ver:1\nname:\"{0}\"\nrows:", ds.DataTable.Schema.Name);
                             int seekPos = titleLine.Length;
-                            string newRows = ds.DataTable.Rows.Count.ToString();
+                            string newRows = ((long)(totalDest - destBefore)).ToString();
                             dataHandler.BaseStream.Seek(seekPos, SeekOrigin.Begin);
                             dataHandler.Write(newRows.PadRight(10 - newRows.Length));
                         }
