@@ -44,9 +44,10 @@ namespace LorleTec.Sync.Common.Commands
                     }
                     else
                     {
-                        // When neither Guid nor PK matches, the exception is only built, never
-                        // thrown or logged, so the row is dropped and the sync continues.
+                        // When neither Guid nor PK matches, the exception is thrown and ReconcileRow
+                        // logs it as a conflict.
                         var ex = new SyncReconcileDataException(100, "Insert failed", context.Row);
+                        throw ex;
                     }
                     break;
 
@@ -71,7 +72,7 @@ namespace LorleTec.Sync.Common.Commands
                     else
                     {
                         // The update threw, so the row is retried by primary key; without a PK
-                        // match the exception is built but not raised.
+                        // match the exception is raised and logged as a conflict.
                         if (ExistsRecordByPK(context.DataSelect.Name, context.Row))
                         {
                             LogConflict(new SyncReconcileDataException(1000, "Update forced for existent PK", context.Row));
@@ -80,6 +81,7 @@ namespace LorleTec.Sync.Common.Commands
                         else
                         {
                             var ex = new SyncReconcileDataException(100, "Update failed", context.Row);
+                            throw ex;
                         }
                     }
 
