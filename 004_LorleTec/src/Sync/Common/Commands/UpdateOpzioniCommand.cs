@@ -70,9 +70,9 @@ namespace LorleTec.Sync.Common.Commands
 
                     using (var cmd = session.CreateCommand(sql))
                     {
-                        // The Id comes from string hash codes, so the same Nome gives the same Id
-                        // across Azienda values, and hash codes may differ between runtimes.
-                        cmd.AddParameter("@Id", DbType.Int64).Value = CalculateNewId(null, this.Nome);
+                        // The Id comes from string hash codes of Ambito, Fam, Azienda and Nome,
+                        // and hash codes may differ between runtimes.
+                        cmd.AddParameter("@Id", DbType.Int64).Value = CalculateNewId($"{this.Ambito}|{this.Fam}|{(int)session.Az}", this.Nome);
                         cmd.AddParameter("@Guid", DbType.Guid).Value = Guid.NewGuid();
                         cmd.AddParameter("@DataIns", DbType.DateTime).Value = DateTime.Now;
                         cmd.AddParameter("@DataMod", DbType.DateTime).Value = DateTime.Now;
