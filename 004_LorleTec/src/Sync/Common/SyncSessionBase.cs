@@ -470,11 +470,19 @@ namespace LorleTec.Sync.Common {
 		}
 
 		/// <summary>
-		/// The base only records disposal. disposing is false when called from the finalizer;
+		/// The base releases its transaction and connection when disposing. disposing is false when called from the finalizer;
 		/// subclasses release their own resources.
 		/// </summary>
 		protected virtual void Dispose(bool disposing){
 			if(!disposed){
+				if(disposing){
+					if(dbTransaction != null){
+						try { dbTransaction.Dispose(); }
+						catch { }
+						dbTransaction = null;
+					}
+					CloseConnection();
+				}
 				disposed = true;
 			}
 		}
