@@ -105,10 +105,9 @@ CONSTRAINT PK_DestMerc PRIMARY KEY(
         {
             // A row passes when any of the five agent codes is in the agent's child list, or when
             // all five are empty, null or '0', which makes the address visible to every agent. The
-            // "or" binds looser than the trailing "and", so the Anag condition applies only to the
-            // unassigned branch as written.
-            var sqlWhereInit = "(AnagDest.CodAge in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge2 in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge3 in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge4 in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge5 in <TBAGENTIREL_CODFIGLIO_LIST>)" + 
-                "or ((coalesce(AnagDest.CodAge, '') = '' OR AnagDest.CodAge = '0') AND (coalesce(AnagDest.CodAge2, '') = '' OR AnagDest.CodAge2 = '0') AND (coalesce(AnagDest.CodAge3, '') = '' OR AnagDest.CodAge3 = '0') AND (coalesce(AnagDest.CodAge4, '') = '' OR AnagDest.CodAge4 = '0') AND (coalesce(AnagDest.CodAge5, '') = '' OR AnagDest.CodAge5 = '0')) " +
+            // two branches are grouped together, so the Anag condition applies to both of them.
+            var sqlWhereInit = "((AnagDest.CodAge in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge2 in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge3 in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge4 in <TBAGENTIREL_CODFIGLIO_LIST> OR AnagDest.CodAge5 in <TBAGENTIREL_CODFIGLIO_LIST>)" + 
+                "or ((coalesce(AnagDest.CodAge, '') = '' OR AnagDest.CodAge = '0') AND (coalesce(AnagDest.CodAge2, '') = '' OR AnagDest.CodAge2 = '0') AND (coalesce(AnagDest.CodAge3, '') = '' OR AnagDest.CodAge3 = '0') AND (coalesce(AnagDest.CodAge4, '') = '' OR AnagDest.CodAge4 = '0') AND (coalesce(AnagDest.CodAge5, '') = '' OR AnagDest.CodAge5 = '0'))) " +
                 "and (" + Anag.GetSqlWhereInit(session) + ")";
             // Reads the change log between the previous and the current maximum sync id, in id
             // order. Left joins keep log entries whose row no longer exists, such as deletions.
