@@ -147,11 +147,11 @@ CONSTRAINT PK_Attiv PRIMARY KEY(
             // Contact agent codes are present only if the row carries the joined columns; when
             // absent they count as empty, which makes the contact look unassigned and passes the
             // rule.
-            string codAge1 = row.HasColumn("Contatti_CodAge") ? row.Field<string>("Contatti_CodAge") : "";
-            string codAge2 = row.HasColumn("Contatti_CodAge2") ? row.Field<string>("Contatti_CodAge2") : "";
-            string codAge3 = row.HasColumn("Contatti_CodAge3") ? row.Field<string>("Contatti_CodAge3") : "";
-            string codAge4 = row.HasColumn("Contatti_CodAge4") ? row.Field<string>("Contatti_CodAge4") : "";
-            string codAge5 = row.HasColumn("Contatti_CodAge5") ? row.Field<string>("Contatti_CodAge5") : "";
+            string codAge1 = row.HasColumn("Contatti_CodAge") ? row.Field<string>("Contatti_CodAge").ToUpper() : "";
+            string codAge2 = row.HasColumn("Contatti_CodAge2") ? row.Field<string>("Contatti_CodAge2").ToUpper() : "";
+            string codAge3 = row.HasColumn("Contatti_CodAge3") ? row.Field<string>("Contatti_CodAge3").ToUpper() : "";
+            string codAge4 = row.HasColumn("Contatti_CodAge4") ? row.Field<string>("Contatti_CodAge4").ToUpper() : "";
+            string codAge5 = row.HasColumn("Contatti_CodAge5") ? row.Field<string>("Contatti_CodAge5").ToUpper() : "";
             // The list is the SQL text with each code in single quotes, made upper case so the
             // match below works as text search, e.g. "('A01','B02')" contains "'A01'".
             string tbAgentIrelChildsCodAgeList = this.DataHolder.DataSelects[dataSelectName].RetrieveCustomTagsSqlValue("<TBAGENTIREL_CODFIGLIO_LIST>", session).ToUpper();
