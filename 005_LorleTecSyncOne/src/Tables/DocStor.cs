@@ -195,7 +195,7 @@ CONSTRAINT PK_DocStorico PRIMARY KEY(
             // the table compares them with NOCASE.
             if (doc_tipo != null)
                 doc_tipo = doc_tipo.ToUpper();
-            // The expanded list holds quoted codes, such as 'A1','B2', so the agent id is wrapped
+            // The expanded list holds quoted codes, such as 'A1','B2', so the row's ReplUid is wrapped
             // in quotes below to match whole codes only.
             string cod_figli_entire = ds.RetrieveCustomTagsSqlValue("<TBAGENTIREL_CODFIGLIO_LIST>", session).ToUpper();
             string part_id = session.DataPartId.ToLower();
@@ -203,7 +203,7 @@ CONSTRAINT PK_DocStorico PRIMARY KEY(
             // pass. The types have no longer form that matters here only because DocTipo is
             // char(2).
             return base.InPartitionData(dataSelectName, dataRow, session) &&
-                (!dataRow.Field<bool>(@"SyncDis") && doc_tipo != null && (("OV BV FV".Contains(doc_tipo) && (string.Compare(dataRow.Field<string>(@"ReplUid"), part_id, true) == 0 || cod_figli_entire.Contains("'" + part_id.ToUpper() + "'")))
+                (!dataRow.Field<bool>(@"SyncDis") && doc_tipo != null && (("OV BV FV".Contains(doc_tipo) && (string.Compare(dataRow.Field<string>(@"ReplUid"), part_id, true) == 0 || cod_figli_entire.Contains("'" + dataRow.Field<string>(@"ReplUid").ToUpper() + "'")))
                 || "OA BA FA".Contains(doc_tipo)));
         }
 
@@ -218,10 +218,10 @@ CONSTRAINT PK_DocStorico PRIMARY KEY(
                 session.DiagnosticMessage(this, string.Format("BriraRa User Agent. {0} controllo ottimizzazione init (docstor).", user_agent));
                 if (user_agent.StartsWith("BriraRa/"))
                 {
-                    int space_pos = user_agent.IndexOf(' ', 10);
+                    int space_pos = user_agent.IndexOf(' ', 8);
                     if (space_pos != -1)
                     {
-                        string agent_version = user_agent.Substring(10, space_pos - 10);
+                        string agent_version = user_agent.Substring(8, space_pos - 8);
                         // new Version throws on text that is not a version, such as "3.x", and the
                         // exception escapes this method.
                         if (new Version(agent_version) >= new Version("3.8.0.0"))
