@@ -175,8 +175,8 @@ CONSTRAINT PK_TbAgenti PRIMARY KEY(
             // verifico se slave dipendente o padre
             DataSelect dataSelect = this.DataHolder.DataSelects[dataSelectName];
             // Both lists are turned to upper case so the Contains checks below ignore case the way
-            // the NOCASE columns do. The agent code itself is not changed, so the match only works
-            // when it is stored in upper case.
+            // the NOCASE columns do. The agent code is turned to upper case as well before the
+            // checks.
             string codFigliList = dataSelect.RetrieveCustomTagsSqlValue("<TBAGENTIREL_CODFIGLIO_LIST>", session).ToUpper();
             string codPadriList = dataSelect.RetrieveCustomTagsSqlValue("<TBAGENTIREL_CODPADRI_LIST>", session).ToUpper();
 
@@ -184,8 +184,8 @@ CONSTRAINT PK_TbAgenti PRIMARY KEY(
                 base.InPartitionData(dataSelectName, dataRow, session) &&
                 (
                     string.Compare(agenteCod, session.DataPartId, true) == 0
-                    || codFigliList.Contains("'" + agenteCod + "'")
-                    || codPadriList.Contains("'" + agenteCod + "'")
+                    || codFigliList.Contains(("'" + agenteCod + "'").ToUpper())
+                    || codPadriList.Contains(("'" + agenteCod + "'").ToUpper())
                 );
         }
 
