@@ -620,7 +620,7 @@ CONSTRAINT PK_DocRigDet PRIMARY KEY(
                     // or null ReplUid is always rejected.
                     if (string.IsNullOrEmpty(sReplUid) == false &&
                         ((string.Compare(sReplUid, session.DataPartId, true) == 0) ||
-                            sCodFliList.Contains("'" + sReplUid + "'")) &&
+                            sCodFliList.Contains("'" + sReplUid.ToUpper() + "'")) &&
                         dataRow.Field<byte>("SyncSta") != 5 &&
                         dataRow.Field<bool>("SyncDis") == false)
                     {
