@@ -328,7 +328,7 @@ CONSTRAINT PK_StatVal PRIMARY KEY(
                 .GetColumns("CodAge", "StaRec");
             dataHolder.AddDataSelect(new DataSelectOne("StatViste", joinSysSyncData, joinAll, where) { PublishedColumns = publishedColumns, FilterColumns = filterColumns });
 
-            where = whereCommonStat + " and (coalesce(Stat.StaRec, 0) = 0 and (Stat.codage in <TBAGENTIREL_CODFIGLIO_LIST> or coalesce(Stat.codage, '') = ''))";
+            where = whereCommonStat + " and (coalesce(StatVal.StaRec, 0) = 0 and (StatVal.codage in <TBAGENTIREL_CODFIGLIO_LIST> or coalesce(StatVal.codage, '') = ''))";
             publishedColumns = GetPublishedColumns("StatVal");
             filterColumns = publishedColumns
                 .GetColumns("CodAge", "StaRec");
