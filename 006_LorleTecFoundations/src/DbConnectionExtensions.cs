@@ -149,7 +149,7 @@ namespace LorleTec.Foundations
 
         /// <summary>
         /// A DBNull result gives nullValue; a C# null result, meaning no rows, goes through the
-        /// converter or the cast instead.
+        /// converter, or gives default(T) when there is none.
         /// </summary>
         public static T ExecuteScalar<T>(this DbConnection connection, string sql, object parameters = null, DbTransaction transaction = null, T nullValue = default(T), Func<object, T> valueConverter = null)
         {
@@ -167,7 +167,7 @@ namespace LorleTec.Foundations
                     value = valueConverter(val);
                 }
                 else
-                    value = (T)val;
+                    value = val == null ? default(T) : (T)val;
             }
 
             return value;
