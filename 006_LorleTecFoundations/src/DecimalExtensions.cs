@@ -33,11 +33,10 @@ namespace LorleTec.Foundations
 
             if (nrDec == 0) return "";
             
-            // Works in double, so binary error may add trailing digits beyond the decimal's true
-            // scale.
-            double mantissa = (double)Math.Abs(value) - Math.Floor((double)Math.Abs(value));
+            // Works in decimal, so the digits follow the decimal's own fractional part.
+            decimal mantissa = Math.Abs(value) - Math.Floor(Math.Abs(value));
 
-            while (mantissa > double.Epsilon && (nrDec == -1 || nrDec > 0))
+            while (mantissa > 0m && (nrDec == -1 || nrDec > 0))
             {
                 format += "0";
                 mantissa = mantissa * 10;
