@@ -14,6 +14,10 @@ namespace LorleTec.Foundations
             // Combined flag values and undefined numbers have no matching field, so memberInfo is
             // null there.
             var memberInfo = typeEnum.GetField(@enum.ToString());
+            if (memberInfo == null)
+            {
+                return @enum.ToString();
+            }
             var descAttributes = (DescriptionAttribute[])memberInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (descAttributes != null && descAttributes.Length > 0)
             {
