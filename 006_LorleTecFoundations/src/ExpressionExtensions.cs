@@ -18,8 +18,7 @@ namespace LorleTec.Foundations
         {
             string rc = null;
             MemberExpression memberExpression;
-            // A Convert node wraps value-type members boxed to object; only in that case are
-            // parent members added to the path.
+            // A Convert node wraps value-type members boxed to object.
             if (expression is UnaryExpression unaryExpression)
             {
                 memberExpression = unaryExpression.Operand as MemberExpression;
@@ -33,7 +32,13 @@ namespace LorleTec.Foundations
                     rc = GetPropertyPath(memberExpression.Expression, separator) + separator;
             }
             else
+            {
                 memberExpression = expression as MemberExpression;
+                if (memberExpression?.Member is PropertyInfo && memberExpression.Expression?.NodeType == ExpressionType.MemberAccess)
+                    rc = GetPropertyPath(memberExpression.Expression, separator);
+                if (rc != null)
+                    rc += separator;
+            }
             // A non-property member, or a body that is no member access, leaves the result null.
             if (memberExpression?.Member is PropertyInfo property)
             {
