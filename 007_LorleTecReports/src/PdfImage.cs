@@ -48,9 +48,9 @@ namespace LorleTec.Reports
                 output.AppendLine(string.Format(CultureInfo.InvariantCulture, "/Height {0}", pngr.ImgInfo.Rows));
                 output.AppendLine("/ColorSpace /DeviceRGB");
                 output.AppendLine(string.Format(CultureInfo.InvariantCulture, "/BitsPerComponent {0}", pngr.ImgInfo.BitDepth));
-                // The length is rows times columns times colour channels without alpha, times two
+                // The length is rows times columns times three RGB components, times two
                 // hex digits per byte. For a 10x20 RGBA image that is 10*20*3*2 = 1200.
-                output.AppendLine(string.Format(CultureInfo.InvariantCulture, "/Length {0}", pngr.ImgInfo.Rows * pngr.ImgInfo.Cols * (pngr.ImgInfo.Alpha ? pngr.ImgInfo.Channels - 1 : pngr.ImgInfo.Channels) * 2));
+                output.AppendLine(string.Format(CultureInfo.InvariantCulture, "/Length {0}", pngr.ImgInfo.Rows * pngr.ImgInfo.Cols * 3 * 2));
                 // Hex encoding keeps the binary pixel data as plain text inside the StringBuilder.
                 output.AppendLine("/Filter /ASCIIHexDecode >>");
                 output.AppendLine("stream");
@@ -74,8 +74,8 @@ namespace LorleTec.Reports
                         {
                             // If the alpha byte is missing at the end of a row, the pixel is
                             // treated as opaque.
-                            if (j + 3 < line.Length)
-                                Alpha = line[j + 3] / 255.0;
+                            if (j + pngr.ImgInfo.Channels - 1 < line.Length)
+                                Alpha = line[j + pngr.ImgInfo.Channels - 1] / 255.0;
                             else
                                 Alpha = 1.0;
                         }
@@ -94,6 +94,18 @@ namespace LorleTec.Reports
                             // With alpha 0.5 and red 200, V is 127.5, so red is 127.5 + 100 =
                             // 227.5, which Math.Round turns into 228 by rounding to even. Min caps
                             // the value at 255.
+                            if (pngr.ImgInfo.Channels - (pngr.ImgInfo.Alpha ? 1 : 0) == 1)
+                            {
+                                // One grey or palette byte per pixel gives all three components.
+                                int[] rgb = { line[x], line[x], line[x] };
+                                if (pngr.ImgInfo.Indexed)
+                                    pngr.GetMetadata().GetPLTE().GetEntryRgb(line[x], rgb);
+                                R = Math.Min(255, Math.Round(V + Alpha * rgb[0]));
+                                G = Math.Min(255, Math.Round(V + Alpha * rgb[1]));
+                                B = Math.Min(255, Math.Round(V + Alpha * rgb[2]));
+                            }
+                            else
+                            {
                             R = Math.Min(255, Math.Round(V + Alpha * line[x++]));
                             // A missing green or blue byte counts as 255.
                             if (x < line.Length)
@@ -104,6 +116,7 @@ namespace LorleTec.Reports
                                 B = Math.Min(255, Math.Round(V + Alpha * line[x++]));
                             else
                                 B = Math.Min(255, Math.Round(V + Alpha * 255));
+                            }
                         }
 
 
