@@ -69,8 +69,8 @@ namespace LorleTec.Reports
                     switch (xe.Name.LocalName)
                     {
                         case "width":
-                            // float.Parse uses the current culture's decimal separator.
-                            width = float.Parse(Shared.AttributeValue(xe, "value"));
+                            // The width is parsed with the invariant culture's decimal separator.
+                            width = float.Parse(Shared.AttributeValue(xe, "value"), System.Globalization.CultureInfo.InvariantCulture);
                             break;
 
                         case "color":
