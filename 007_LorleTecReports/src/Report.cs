@@ -307,7 +307,6 @@ namespace LorleTec.Reports
             {
                 // Space for one detail row is kept back so the loop cannot stop with nothing left
                 // for a detail.
-                top += detail.Height;
                 availableHeight -= detail.Height;
                 // Each pass renders sections from one list; when a section does not fit,
                 // availableHeight drops to 0, the loop ends, and the saved index resumes it on the
@@ -450,8 +449,9 @@ namespace LorleTec.Reports
             {
                 var reportFooterSections = sections.Where(section => section.Type == SectionType.Report_Footer);
                 // A report footer that no longer fits (the details filled the page, or the last
-                // section asked for a new page) goes on a page of its own.
-                if (reportFooterSections.Any() && reportFooterSections.Sum(section => section.Height) > availableHeight)
+                // section asked for a new page) goes on a page of its own; while records remain, it
+                // waits for the page that ends them.
+                if (reportFooterSections.Any() && (storage.HasMoreRecords || reportFooterSections.Sum(section => section.Height) > availableHeight))
                     storage.IsLastPage = false;
                 else
                     renderedFooters += this.RenderSectionsDownToTop(reportFooterSections, engine, storage, ref footer_top, ref availableHeight);
