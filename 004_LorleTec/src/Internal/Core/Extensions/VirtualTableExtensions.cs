@@ -27,13 +27,12 @@ namespace LorleTec.Internal.Core.Extensions
 		}
 		
 		/// <summary>
-		/// Only a null value is replaced by dbNullValue. DBNull.Value is passed on to the
-		/// conversion unchanged.
+		/// A null value or DBNull.Value is replaced by dbNullValue.
 		/// </summary>
 		public static T Field<T> (this IKeyValuePair row, string columnName, T dbNullValue)
 		{
 			object value = row[columnName];
-			if (value == null) {
+			if ((value == null) || (value == DBNull.Value)) {
 				value = dbNullValue;
 			}
 			return VC.ChangeType<T>(value);
@@ -47,7 +46,7 @@ namespace LorleTec.Internal.Core.Extensions
 		public static T Field<T> (this Row row, Column column, T dbNullValue)
 		{
 			object value = row[column];
-			if (value == null) {
+			if ((value == null) || (value == DBNull.Value)) {
 				value = dbNullValue;
 			}
 			return VC.ChangeType<T>(value);
