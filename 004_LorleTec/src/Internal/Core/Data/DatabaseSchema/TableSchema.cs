@@ -296,10 +296,8 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 			for (int i = 0; i < reader.VisibleFieldCount; i ++) {
 				string col_name = reader.GetName(i);
 				
-				// This condition can never hold inside the loop, so duplicate names are always
-				// added.
-				if (i >= reader.VisibleFieldCount &&
-					HasColumn(table.Columns, col_name)) {
+				// A repeated name is skipped, so only its first occurrence is added.
+				if (HasColumn(table.Columns, col_name)) {
 					
 					continue;
 				}
