@@ -144,6 +144,7 @@ namespace LorleTec.Core.Data.Virtual
 						switch (keyword)
 						{
 							case "ver":
+								SkipSpaces(reader, ref row, ref col);
 								parsedSchema.Version = ReadInteger(reader, ref row, ref col);
 								break;
 							case "name":
