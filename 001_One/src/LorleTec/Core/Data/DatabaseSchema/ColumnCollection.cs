@@ -20,7 +20,7 @@ namespace LorleTec.Core.Data.DatabaseSchema
 
         /// <summary>
         /// Returns default(T), null for these classes, for an unknown name instead of throwing. The
-        /// setter does not update the stored positions.
+        /// setter gives a new name the next position.
         /// </summary>
         public T this[string name]
         {
@@ -34,6 +34,8 @@ namespace LorleTec.Core.Data.DatabaseSchema
             }
             set
             {
+                if (!this.columns.ContainsKey(name))
+                    this.columnIndexes[name] = this.columns.Count;
                 this.columns[name] = value;
             }
         }
