@@ -135,9 +135,9 @@ namespace LorleTec.Sync.Common.Commands
                         if (dataHandler.BaseStream.CanSeek)
                         {
                             // This rewrites the row count that follows "rows:" in the file header.
-                            // The offset assumes that header layout with single-byte characters.
+                            // The offset is that header layout's length in bytes of the writer's encoding.
                             string titleLine = string.Format("ver:1\nname:\"{0}\"\nrows:", ds.DataTable.Schema.Name);
-                            int seekPos = titleLine.Length;
+                            int seekPos = dataHandler.Encoding.GetByteCount(titleLine);
                             string newRows = ((long)(totalDest - destBefore)).ToString();
                             dataHandler.BaseStream.Seek(seekPos, SeekOrigin.Begin);
                             dataHandler.Write(newRows.PadRight(10 - newRows.Length));
