@@ -751,7 +751,7 @@ namespace LorleTec.Core.Utils
 					code = code.Substring(0, code.Length - UsedDefinition.LungSuff);
 				}
 
-				if (UsedDefinition.Type == BarcodeDefinitionTypes.FixedLenghtFields)
+				if (UsedDefinition.Type == BarcodeDefinitionTypes.FixedLength)
 				{
 					ParseString(code, UsedDefinition.Structure);
 				}
