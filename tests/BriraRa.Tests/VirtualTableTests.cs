@@ -50,5 +50,8 @@ public class VirtualTableTests
                     Assert.Equal(source.Rows[i].IsNull(column) ? null : source.Rows[i][column], rows[i][column.ColumnName]);
         Assert.IsType<short>(rows[0]["Az"]);
         Assert.True(rows[1].IsNull("Logo"));
+
+        File.WriteAllText(path, File.ReadAllText(path).TrimEnd('\n'));   // a last record with no newline after it
+        Assert.Equal(2, new VirtualDataTable(new TextReaderDataProvider(path)).Rows.ToList().Count);
     }
 }
