@@ -111,9 +111,8 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            // The hash keeps the case of the text, so two keys that Equals treats as equal may
-            // hash differently.
-            return string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}-{9}", Az, AnaCod, AnaTipo, Cod, CodPromo, CodClsAna, CodClsArt, DaData, AData, AQta).GetHashCode();
+            // The hash ignores the case of the text, as Equals does.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}-{9}", Az, AnaCod, AnaTipo, Cod, CodPromo, CodClsAna, CodClsArt, DaData, AData, AQta));
         }
     }
 }
