@@ -53,7 +53,7 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            return string.Format("{0}-{1}-{2}", Az, CodMag, CodArt).GetHashCode();
+            return System.StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}", Az, CodMag, CodArt));
         }
     }
 }
