@@ -344,9 +344,8 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            // The hash uses PartId's exact case, but Equals ignores case, so keys differing only
-            // in case can hash differently.
-            return string.Format("{0}-{1}-{2}", this.Az, this.PartId, this.Cod).GetHashCode();
+            // The hash ignores PartId's case, as Equals does.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}", this.Az, this.PartId, this.Cod));
         }
 
         /// <summary>
