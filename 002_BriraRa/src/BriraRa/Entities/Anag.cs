@@ -464,14 +464,13 @@ namespace BriraRa.Entities
             }
 
             // Tipo is compared ignoring case, so GetHashCode must give equal hashes for keys that
-            // differ only in Tipo case. It formats Tipo as written, so such keys can hash
-            // differently.
+            // differ only in Tipo case; it hashes the text ignoring case.
             return Az == group.Az && Cod == group.Cod && string.Compare(Tipo, group.Tipo, true) == 0;
         }
 
         public override int GetHashCode()
         {
-            return string.Format("{0}-{1}-{2}", Az, Tipo, Cod).GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}", Az, Tipo, Cod));
         }
 
         public static AnagKey CreateNewTempKey(short az)
@@ -713,13 +712,13 @@ namespace BriraRa.Entities
                 return false;
             }
 
-            // AnaTipo and Cod compare ignoring case, while GetHashCode uses their exact text.
+            // AnaTipo and Cod compare ignoring case, and GetHashCode ignores their case too.
             return Az == group.Az && AnaCod == group.AnaCod && string.Compare(AnaTipo, group.AnaTipo, true) == 0 && string.Compare(Cod, group.Cod, true) == 0;
         }
 
         public override int GetHashCode()
         {
-            return string.Format("{0}-{1}-{2}-{3}", Az, AnaTipo, AnaCod, Cod).GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}-{3}", Az, AnaTipo, AnaCod, Cod));
         }
 
         public static AnagDestKey CreateNewTempKey(short az, string anaTipo, int anaCod)
