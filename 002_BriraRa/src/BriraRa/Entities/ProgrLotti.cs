@@ -44,7 +44,7 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            return string.Format("{0}-{1}-{2}-{3}", this.Az, this.CodMag, this.CodArt, this.CodLotto).GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}-{3}", this.Az, this.CodMag, this.CodArt, this.CodLotto));
         }
     }
 
