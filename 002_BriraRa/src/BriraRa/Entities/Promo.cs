@@ -229,7 +229,7 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            return string.Format("{0}.{1}.{2}", Az, Cod, Riga).GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}.{1}.{2}", Az, Cod, Riga));
         }
     }
 }
