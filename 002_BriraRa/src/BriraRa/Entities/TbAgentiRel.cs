@@ -40,9 +40,8 @@ namespace BriraRa.Entities
 
         public override int GetHashCode()
         {
-            // This hash is built from the raw strings, so two keys that Equals treats as equal
-            // only through case can still hash differently.
-            return string.Format("{0}-{1}-{2}", Az, CodPadre, CodFiglio).GetHashCode();
+            // This hash ignores the case of the strings, as Equals does.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}-{1}-{2}", Az, CodPadre, CodFiglio));
         }
 
         public override string ToString()
