@@ -134,6 +134,20 @@ public class DocumentTests : DemoAppTests
             Assert.Equal("L2411", Assert.Single(read.Rows[2].DocRigDets).CodLotto);
             Assert.True(read.Totale > read.TotImp && read.TotImp > 0);
             Assert.Equal(document.Doc.Totale, read.Totale);
+
+            // With deliveries on Mondays only, an order dated on a Tuesday is delivered on the next Monday.
+            var giorniCons = app.Options.GiorniCons;
+            app.Options.GiorniCons = "1";
+            try
+            {
+                var order = NewDocument("OC", new AnagKey(1, "C", 1)).Doc;
+                order.Data = new DateTime(2025, 6, 3);
+                Assert.Equal(new DateTime(2025, 6, 9), order.DataCons);
+            }
+            finally
+            {
+                app.Options.GiorniCons = giorniCons;
+            }
         });
     }
 
