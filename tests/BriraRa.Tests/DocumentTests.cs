@@ -349,6 +349,13 @@ public class DocumentTests : DemoAppTests
             var document = NewDocument("DDT", new AnagKey(1, "C", 3));
             document.AddRow(Row(document, "ACQ05", 24));
             Assert.True(document.Save(false));
+
+            // A profile code made mandatory and left empty stops the save, also where lots are managed.
+            document.Doc.Options.UserMandatoryFields.Add("DocTes.CodDocPro");
+            document.Doc.BeginInit();
+            document.Doc.CodDocPro = "";
+            document.Doc.EndInit();
+            Assert.False(document.Doc.Validate());
         });
 
         await stats.RefreshData();
