@@ -318,7 +318,8 @@ namespace BriraRa.Forms
                 var aData = daData.AddDays(1).AddSeconds(-1);
 
                 var vm = new DocumentBrowserViewModel(Navigation);
-                vm.DocumentBrowserFilterViewModel.AData = vm.DocumentBrowserFilterViewModel.DaData = DateTime.Now.Date;
+                vm.DocumentBrowserFilterViewModel.DaData = daData;
+                vm.DocumentBrowserFilterViewModel.AData = aData;
                 // Preselects the first "MM" type issued today; an empty string when there is none.
                 vm.DocumentBrowserFilterViewModel.Tipo = this.GetFirstAltroDocTipo(vm.DocumentBrowserFilterViewModel.DaData, vm.DocumentBrowserFilterViewModel.AData);
 
