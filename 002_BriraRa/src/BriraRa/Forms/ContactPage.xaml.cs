@@ -41,21 +41,39 @@ namespace BriraRa.Forms
                     Application.Current.Messages.Error(ex);
                 }
             });
+        }
 
-            // Any activity data change reloads the view model, so both tabs show the new activity.
-            // Errors are reported rather than thrown, since an async lambda has no caller to catch
-            // them.
-            MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, async sender =>
+        private bool hasAppeared;
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, OnAttivDataChanged);
+            // Changes made while the page was hidden are picked up when it shows again.
+            if (hasAppeared)
+                OnAttivDataChanged(this);
+            hasAppeared = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<object>(this, DataChangedMessage.AttivDataChangedMessage);
+            base.OnDisappearing();
+        }
+
+        // Any activity data change reloads the view model, so both tabs show the new activity.
+        // Errors are reported rather than thrown, since an async handler has no caller to catch
+        // them.
+        private async void OnAttivDataChanged(object sender)
+        {
+            try
             {
-                try
-                {
-                    await viewModel.Update();
-                }
-                catch (Exception ex)
-                {
-                    Application.Current.Messages.Error(ex);
-                }
-            });
+                await viewModel.Update();
+            }
+            catch (Exception ex)
+            {
+                Application.Current.Messages.Error(ex);
+            }
         }
     }
 }
