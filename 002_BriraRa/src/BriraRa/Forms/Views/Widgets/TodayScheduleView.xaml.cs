@@ -112,6 +112,7 @@ namespace BriraRa.Forms.Views.Widgets
             container.ContainerMessage -= this.Container_Message;
 
             MessagingCenter.Unsubscribe<Application>(this, (string)new BriraRa.Messaging.SyncStartMessage());
+            MessagingCenter.Unsubscribe<object>(this, (string)BriraRa.Messaging.DataChangedMessage.AttivDataChangedMessage);
         }
 
 		/// <summary>
