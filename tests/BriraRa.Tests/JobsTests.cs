@@ -349,6 +349,16 @@ public class PickerHomeAndInfoJobsTests : DemoAppTests
     }
 
     [Fact]
+    public void J23_AProfileDescriptionTypedIntoTheInputPopupThenCancelledIsNotTaken()
+    {
+        var input = DroidDevice.OnMain(() => app.Messages.Input<string>("Descrizione profilo", "Salva", "Annulla", "Predefinita"));
+        var popup = (One.Forms.PopupInputPage)Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack.Last();
+        DroidDevice.OnMain(() => ((One.Forms.PopupInputPageViewModel)popup.BindingContext).Value = "Nord");
+        DroidDevice.OnMain(() => ((Label)popup.FindByName("LabelCancel")).GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null));
+        Assert.Null(input.Result);
+    }
+
+    [Fact]
     public void J20_WithNoInternetTheHelpSaysItNeedsIt()
     {
         JobsApp.Tap(JobsApp.Navigation().NavigationStack[0], "Guida");
