@@ -160,6 +160,9 @@ namespace BriraRa.Forms.ViewModels
                     index++;
             }
 
+            if (cancel.IsCancellationRequested)
+                return null;
+
             // Set once after the loop so each total raises a single change notification.
             TotImp = totImp;
             TotCol1 = totPag;
