@@ -389,7 +389,7 @@ namespace BriraRa.Forms
             try
             {
                 var labels = new List<string>();
-                var yLabels = new Dictionary<string, YLabel>(StringComparer.InvariantCultureIgnoreCase);
+                var yLabels = new List<KeyValuePair<string, YLabel>>();
 
                 View view;
 
@@ -412,13 +412,13 @@ namespace BriraRa.Forms
                     foreach (var item in serie.Value)
                     {
                         var label = item.Label;
-                        // Rows are unique by label, ignoring case. Dictionary.Add throws if two
-                        // different labels share an OrderKey; every caller shown catches and
-                        // reports it.
+                        // Rows are unique by label, ignoring case. Two different labels that
+                        // share an OrderKey, or that both have none (stored as ""), keep the
+                        // order in which they were first seen.
                         if (!yLabels.Any(kvp => String.Compare(kvp.Value.Label, label, true) == 0))
                         {
                             // Aggiungo su orderKey per mantenere ordinamento originale
-                            yLabels.Add(item.StatVal.OrderKey, new YLabel { Label = label, DefDim = item.StatVal.LabelStatVistaDefDim });
+                            yLabels.Add(new KeyValuePair<string, YLabel>(item.StatVal.OrderKey ?? "", new YLabel { Label = label, DefDim = item.StatVal.LabelStatVistaDefDim }));
                         }
                     }
                 }
