@@ -109,9 +109,8 @@ namespace BriraRa.Forms.ViewModels
 
 
 		/// <summary>
-		/// Reads activities, then calls, each on a worker thread. If the token is already cancelled
-		/// when a task starts, it returns null and the collection becomes an empty list rather than
-		/// null.
+		/// Reads activities, then calls, each on a worker thread. A read cancelled by a newer update
+		/// stops before it sets a collection.
 		/// </summary>
 		protected virtual async Task Read(DateTime fromDate, DateTime toDate, ContattoKey contattoKey, CancellationToken token)
 		{
@@ -125,6 +124,7 @@ namespace BriraRa.Forms.ViewModels
 					var attivRepo = new AttivRepository(Application.Current.One);
 					return attivRepo.GetAll(fromDate, toDate, contattoKey);
 				}, token);
+			token.ThrowIfCancellationRequested();
 
 			if(attivs != default)
             {
@@ -146,6 +146,7 @@ namespace BriraRa.Forms.ViewModels
 					// Unlike activities, calls are not filtered by contact.
 					return chiamateRepo.GetAll(fromDate, toDate);
 				}, token);
+			token.ThrowIfCancellationRequested();
 
 			if (chiamate != default)
 			{
