@@ -225,6 +225,10 @@ public class CustomerCareJobsTests : DemoAppTests
         var day = DateTime.Today;
         DroidDevice.OnMain(() => agenda.UpdateView(day, day.AddDays(7))).Wait();
         Assert.Contains(agenda.Events, item => item.Subject.Contains("Presentazione nuova miscela"));
+        // Today's schedule, asked at four in the afternoon, holds none of tomorrow's activities.
+        var today = new BriraRa.Forms.ViewModels.Widgets.TodayScheduleViewModel();
+        DroidDevice.OnMain(() => today.Update(day.AddHours(16))).Wait();
+        Assert.DoesNotContain(today.Events, item => item.Subject.Contains("Richiamare per il listino hotel"));
 
         DroidDevice.OnMain(() => new EventNewCommand(navigation, agenda, day.AddHours(15)).Execute(null)).Wait();
         var page = (CrmScheduleEventEditPage)navigation.NavigationStack.Last();
