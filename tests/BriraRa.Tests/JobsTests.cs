@@ -251,6 +251,11 @@ public class CustomerCareJobsTests : DemoAppTests
         var call = (ChiamataPageViewModel)navigation.NavigationStack.Last().BindingContext;
 
         DroidDevice.OnMain(() => { call.Chiamata.Motivo = "Frigorifero rumoroso"; call.SaveCommand.Execute(null); });
+        // Cancelling the save sheet saves nothing.
+        JobsApp.Dialog("Annulla");
+        Thread.Sleep(1000);
+        Assert.False(DroidDevice.OnMain(() => call.Chiamata.Exists));
+        DroidDevice.OnMain(() => call.SaveCommand.Execute(null));
         JobsApp.Dialog("Salva");
         JobsApp.Eventually(() => !(navigation.NavigationStack.Last() is ChiamataPage));
 
