@@ -21,9 +21,8 @@ namespace BriraRa.Repositories
 		{
 			using (var cmd = storage.CreateCommand())
 			{
-				// The query has no company filter, so groups from any Az joined to items of the
-				// same Az are returned.
-				cmd.CommandText = " SELECT DISTINCT TbGMerc.* FROM TbGMerc INNER JOIN Articoli ON TbGMerc.Az = Articoli.Az AND TbGMerc.Cod = Articoli.CodGMerc order by TbGMerc.Des asc";
+				cmd.CommandText = " SELECT DISTINCT TbGMerc.* FROM TbGMerc INNER JOIN Articoli ON TbGMerc.Az = Articoli.Az AND TbGMerc.Cod = Articoli.CodGMerc WHERE TbGMerc.Az = @Az order by TbGMerc.Des asc";
+				cmd.AddParameter("Az", System.Data.DbType.Int16).Value = codAz;
 
 				return GetAll(cmd);
 			}
