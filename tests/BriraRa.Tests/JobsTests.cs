@@ -56,6 +56,10 @@ public class CustomerJobsTests : DemoAppTests
 
         JobsApp.Eventually(() => viewModel.Results.SelectMany(group => group).Any());
         Assert.Equal("Alimentari Verdi S.n.c.", Assert.Single(viewModel.Results.SelectMany(group => group)).Des);
+
+        // A match on a delivery address still obeys the dues filter: Bar Centrale has nothing to collect.
+        var search = new SearchAnagOptions { SearchText = "magazzino", FiltroScad = FiltroScad.SoloDaRiscuotere };
+        Assert.Empty(new AnagRepository(app.One).GetAll(search));
     }
 
     [Fact]
