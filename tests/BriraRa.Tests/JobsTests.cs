@@ -219,6 +219,15 @@ public class CustomerCareJobsTests : DemoAppTests
         // Saved ("Salva"): the payment is stored against its instalment.
         DroidDevice.OnMain(() => list.ChiusoToolbarCommand.Execute(null));
         JobsApp.Eventually(() => new ScadenPagRepository(app.One).GetAll(due.Scaden).Any(item => item.ImpPag == 100m));
+
+        // Payments not tied to an instalment reduce the open amount of their own company only.
+        var documents = new DocTesRepository(app.One);
+        var open = documents.GetTotImportoDocumenti("C", 2, "");
+        using (new One.Core.Data.TransactionScope())
+        {
+            app.One.ExecuteNonQuery("INSERT INTO ScadenPag (Az, Anno, CodAge, Nr, Riga, Guid, AnaTipo, AnaCod, CodDest, ImpPag, ScaNum, ScaRata) VALUES (1, 2025, '1', 901, 1, lower(hex(randomblob(16))), 'C', 2, '', 20, 0, 0), (2, 2025, '1', 901, 1, lower(hex(randomblob(16))), 'C', 2, '', 50, 0, 0)");
+            Assert.Equal(open - 20, documents.GetTotImportoDocumenti("C", 2, ""));
+        }
     }
 
     [Fact]
