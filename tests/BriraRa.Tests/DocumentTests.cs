@@ -149,6 +149,14 @@ public class DocumentTests : DemoAppTests
                 app.Options.GiorniCons = giorniCons;
             }
         });
+
+        // A lot with no expiry date is still valid.
+        using (new One.Core.Data.TransactionScope())
+        {
+            app.One.ExecuteNonQuery("INSERT INTO ArticoliLotti (Az, CodArt, Cod, Guid) VALUES (1, 'BISC01', 'L0000', lower(hex(randomblob(16))))");
+            var lots = new ArticoliLottiRepository(app.One).GetAll(lot => lot.Key.CodArt == "BISC01", CancellationToken.None, new SearchArticoliLottiOptions { OnlyValid = true });
+            Assert.Contains(lots, lot => lot.Key.Cod == "L0000");
+        }
     }
 
     [Fact]
