@@ -157,6 +157,14 @@ public class DocumentTests : DemoAppTests
             var lots = new ArticoliLottiRepository(app.One).GetAll(lot => lot.Key.CodArt == "BISC01", CancellationToken.None, new SearchArticoliLottiOptions { OnlyValid = true });
             Assert.Contains(lots, lot => lot.Key.Cod == "L0000");
         }
+
+        // A December document while the monthly totals stand at January adds to the previous month's.
+        using (new One.Core.Data.TransactionScope())
+        {
+            app.One.ExecuteNonQuery("INSERT INTO ProgrAnagTmp (Az, AnaTipo, AnaCod, CodDest, ResMeseRif, ResTotBVDaFat) VALUES (1, 'C', 4, 'T', 1, 100)");
+            new ProgrAnagRepository(app.One).UpdateMobTotResi(1, "BV", "C", 4, "T", new DateTime(2025, 12, 20), 0, 30);
+            Assert.Equal(100m, app.One.ExecuteScalar("SELECT ResTotBVDaFat FROM ProgrAnagTmp WHERE CodDest = 'T'", 0m));
+        }
     }
 
     [Fact]
