@@ -86,9 +86,8 @@ namespace LorleTec.Reports
                     switch (xe.Name.LocalName)
                     {
                         case "width":
-                            // float.Parse uses the current culture, so the decimal separator
-                            // follows it.
-                            width = float.Parse(Shared.AttributeValue(xe, "value"));
+                            // The width is parsed with the invariant culture's decimal separator.
+                            width = float.Parse(Shared.AttributeValue(xe, "value"), System.Globalization.CultureInfo.InvariantCulture);
                             break;
 
                         case "color":
