@@ -43,17 +43,17 @@ namespace LorleTec.Sync.One.Groups
                 string userAgent = session.UserAgent ?? "";
                 session.DiagnosticMessage(this, string.Format("BriraRa User Agent. {0} controllo ottimizzazione init (progressivi).", userAgent));
                 
-                // The version is read between "BriraRa/" (10 characters) and the first space,
+                // The version is read between "BriraRa/" (8 characters) and the first space,
                 // e.g. "BriraRa/3.4.1 (Android)" gives "3.4.1".
                 if (userAgent.StartsWith("BriraRa/"))
                 {
-                    int indexOf = userAgent.IndexOf(' ', 10);
+                    int indexOf = userAgent.IndexOf(' ', 8);
 
                     // Without a space after the prefix the agent is treated as unrecognised and
                     // the base result stands.
                     if (indexOf != -1)
                     {
-                        string version = userAgent.Substring(10, indexOf - 10);
+                        string version = userAgent.Substring(8, indexOf - 8);
 
                         // A version string that is not a valid Version makes this constructor
                         // throw.
