@@ -94,6 +94,8 @@ public class ReportTests
         {
             var lines = text.Split('\n').Select(l => l.Trim()).Where(l => l != "").ToList();
             Assert.Equal(new[] { "Art01", "LArt01-1", "LArt01-2", "Art02", "LArt02-1", "LArt02-2" }, lines);
+            // A lot stands right under its row, with no empty band between them.
+            Assert.Matches(@"Art01\n *LArt01-1\n", text);
         }
     }
 
