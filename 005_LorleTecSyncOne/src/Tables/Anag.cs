@@ -279,7 +279,7 @@ CONSTRAINT PK_Anagra PRIMARY KEY(
             // The agent list is the same SQL list text substituted in the filter, upper-cased.
             // Matching a code wrapped in quotes, for example "'A1'", prevents "A1" from matching
             // inside "'A12'".
-            string apex = DataHolder.DataSelects[dataSelectName].RetrieveCustomTagsSqlValue("<TBAGENTIREL_CODFIGLIO_LIST>", session).ToUpper();
+            string codFiglioIdList = DataHolder.DataSelects[dataSelectName].RetrieveCustomTagsSqlValue("<TBAGENTIREL_CODFIGLIO_LIST>", session).ToUpper();
             // For schema version 0 uploads the extra agent codes stay "", so below they count as
             // empty and cannot block the "all codes empty" case.
             if (!(RootGroup is Groups.MobileUploadGroup) || session.SubscriberSchemaVer != 0)
@@ -307,11 +307,11 @@ CONSTRAINT PK_Anagra PRIMARY KEY(
             // the SQL, a "0" code is not looked up in the list.
             if (az && (tipo == "C" || tipo == "M" || tipo == "") && staRap != "I" && (ces || (
                 ((codAge == "" || codAge == "0") && (codAge2 == "" || codAge2 == "0") && (codAge3 == "" || codAge3 == "0") && (codAge4 == "" || codAge4 == "0") && (codAge5 == "" || codAge5 == "0")) || 
-                (codAge != "" && apex.Contains("'" + codAge + "'")) ||
-                (codAge2 != "" && apex.Contains("'" + codAge2 + "'")) ||
-                (codAge3 != "" && apex.Contains("'" + codAge3 + "'")) ||
-                (codAge4 != "" && apex.Contains("'" + codAge4 + "'")) ||
-                (codAge5 != "" && apex.Contains("'" + codAge5 + "'"))
+                (codAge != "" && codFiglioIdList.Contains("'" + codAge + "'")) ||
+                (codAge2 != "" && codFiglioIdList.Contains("'" + codAge2 + "'")) ||
+                (codAge3 != "" && codFiglioIdList.Contains("'" + codAge3 + "'")) ||
+                (codAge4 != "" && codFiglioIdList.Contains("'" + codAge4 + "'")) ||
+                (codAge5 != "" && codFiglioIdList.Contains("'" + codAge5 + "'"))
                 )))
             {
                 return true;

@@ -217,8 +217,8 @@ namespace BriraRa.Entities
         private Lazy<bool> isBlocked;
         protected decimal budgetTot;
         protected decimal budgetResiduo;
-        protected int bfe; // IdTurno
-        protected int bff;
+        protected int idTurno;
+        protected int cicloXE;
         protected DocTesKey key;
 
         protected bool IsBloccatoSyncSta
@@ -736,10 +736,10 @@ namespace BriraRa.Entities
         public decimal TotEvas { get; protected set; }
 
         [DataProperty(FromSchemaVersion = 23)]
-        public virtual int IdTurno { get { return this.bfe; } set { SetAndNotifyIfChanged(ref this.bfe, value); } }
+        public virtual int IdTurno { get { return this.idTurno; } set { SetAndNotifyIfChanged(ref this.idTurno, value); } }
 
         [DataProperty(FromSchemaVersion = 23)]
-        public virtual int CicloXE { get { return this.bff; } set { SetAndNotifyIfChanged(ref this.bff, value); } }
+        public virtual int CicloXE { get { return this.cicloXE; } set { SetAndNotifyIfChanged(ref this.cicloXE, value); } }
 
         /// <summary>Indica se il documento è già stato evaso.</summary>
         public virtual bool IsEvas

@@ -30,7 +30,7 @@ namespace BriraRa.Entities
         private decimal fidoCon;
         private decimal maxResoAmmesso;
         private decimal resUti;
-        private bool hasFido = true;
+        private bool hasUnlimitedFido = true;
         private string codGCons = "";
         bool isDirty;
         int idTurno;
@@ -1344,11 +1344,11 @@ namespace BriraRa.Entities
         {
             get
             {
-                return hasFido;
+                return hasUnlimitedFido;
             }
             set
             {
-                SetAndNotifyIfChanged(ref hasFido, value);
+                SetAndNotifyIfChanged(ref hasUnlimitedFido, value);
             }
         }
 

@@ -6,7 +6,7 @@ namespace BriraRa.Forms
 {
     public partial class PromoPage : global::Rg.Plugins.Popup.Pages.PopupPage
     {
-        private sealed partial class nk
+        private sealed partial class PromoRowTemplate
         {
             /// <summary>
             /// Builds one list row as a two-row grid. Row 0 holds the promotion fields and row 1

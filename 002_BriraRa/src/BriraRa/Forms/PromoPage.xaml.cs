@@ -23,7 +23,7 @@ namespace BriraRa.Forms
         {
             InitializeComponent();
             // The rows are built by the promotion row template.
-            listViewPromos.ItemTemplate = new DataTemplate(() => new nk().LoadDataTemplate());
+            listViewPromos.ItemTemplate = new DataTemplate(() => new PromoRowTemplate().LoadDataTemplate());
             if (Device.RuntimePlatform == Device.Android)
             {
                 // Devices whose model name starts with "SM-" get the default keyboard on both

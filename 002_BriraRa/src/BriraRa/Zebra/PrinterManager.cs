@@ -22,18 +22,17 @@ namespace BriraRa.Zebra
         /// </summary>
         protected void WaitFor(Func<bool> testFunc, int timeOut, int checkIntervalMs = 50)
         {
-            // Despite the name this is a count of polls, not seconds: 1000 ms at 50 ms gives 20
-            // polls; anything under one interval still gets 1 poll.
-            var timeOutSeconds = Math.Max(1, timeOut / checkIntervalMs);
+            // 1000 ms at 50 ms gives 20 polls; anything under one interval still gets 1 poll.
+            var pollsLeft = Math.Max(1, timeOut / checkIntervalMs);
 
             using (var wh = new ManualResetEventSlim(false))
             {
                 while (!testFunc())
                 {
-                    if (timeOutSeconds == 0)
+                    if (pollsLeft == 0)
                         throw new TimeoutException();
                     wh.Wait(TimeSpan.FromMilliseconds(checkIntervalMs));
-                    timeOutSeconds--;
+                    pollsLeft--;
                 }
             }
         }

@@ -7,7 +7,6 @@ namespace LorleTec.Core.Utils
         /// </summary>
         FixedLength = 0,
         VariableLength = 1,
-        FixedLenghtFields = FixedLength,
         Arc = FixedLength,
         Cle = VariableLength
     }

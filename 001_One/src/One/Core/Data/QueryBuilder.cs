@@ -158,17 +158,16 @@ namespace One.Core.Data
             var command = storage.CreateCommand();
             var meta = this.GetEntityMetadata(type);
 
-            // Despite the name, this collects the SET list for key and non-key columns alike.
-            var sbPKAssignments = new StringBuilder();
+            var sbAssignments = new StringBuilder();
             var sbPKWhere = new StringBuilder();
             foreach (var prop in meta.PrimaryKeyFields)
             {
-                if (sbPKAssignments.Length > 0)
+                if (sbAssignments.Length > 0)
                 {
-                    sbPKAssignments.Append(',');
+                    sbAssignments.Append(',');
                     sbPKWhere.Append(" AND ");
                 }
-                sbPKAssignments.AppendFormat("{0} = @{0}", prop.FieldName);
+                sbAssignments.AppendFormat("{0} = @{0}", prop.FieldName);
                 // Rows are matched on @Original_ parameters, so the key value used for matching
                 // can differ from the new key value written by SET.
                 sbPKWhere.AppendFormat("{0} = @Original_{0}", prop.FieldName);
@@ -183,18 +182,18 @@ namespace One.Core.Data
             // all would give an empty SET list.
             foreach (var prop in meta.Fields)
             {
-                if (sbPKAssignments.Length > 0)
+                if (sbAssignments.Length > 0)
                 {
-                    sbPKAssignments.Append(',');
+                    sbAssignments.Append(',');
                 }
-                sbPKAssignments.AppendFormat("{0} = @{0}", prop.FieldName);
+                sbAssignments.AppendFormat("{0} = @{0}", prop.FieldName);
                 var parameter = command.AddParameter(prop.FieldName, prop.PropertyInfo.PropertyType.ToDbType());
                 parameter.Direction = ParameterDirection.Input;
             }
 
             command.CommandText = string.Format(
                 "UPDATE [{0}] SET {1} WHERE {2}",
-                meta.TableName, sbPKAssignments.ToString(), sbPKWhere.ToString());
+                meta.TableName, sbAssignments.ToString(), sbPKWhere.ToString());
 
             return command;
         }
