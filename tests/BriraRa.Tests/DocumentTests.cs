@@ -11,7 +11,7 @@ using One.Core.Data;
 namespace BriraRa.Tests;
 
 /// <summary>
-/// The app started on the device stand-in and initialised by a first sync (J22) with the server replacement's
+/// The app started on the device stand-in and initialised by a first sync with the server replacement's
 /// demo data and report templates, as SyncPage runs it; one per process.
 /// </summary>
 static class DemoApp
@@ -73,7 +73,7 @@ public abstract class DemoAppTests
 }
 
 /// <summary>
-/// The sales documents (J5, J6, J7, J16, J18) through DocumentViewModel and the repositories, on the demo data.
+/// The sales documents through DocumentViewModel and the repositories, on the demo data.
 /// Documents are edited on the main thread, as the app does: changes raised elsewhere reach their handlers later,
 /// on the main thread.
 /// </summary>
@@ -104,7 +104,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public void J5_AnOrderIsSavedWithItsRowsItsLotAndItsTotalsPerVatRate()
+    public void AnOrderIsSavedWithItsRowsItsLotAndItsTotalsPerVatRate()
     {
         DroidDevice.OnMain(() =>
         {
@@ -168,7 +168,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public async Task J8_AnOrderIsPrintedToAPdfWithItsRowsAndItsTotalsPerVatRate()
+    public async Task AnOrderIsPrintedToAPdfWithItsRowsAndItsTotalsPerVatRate()
     {
         Documento doc = null;
         DroidDevice.OnMain(() =>
@@ -196,7 +196,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public void J8_WithTheZebraDriverSaveAndPrintShowsThePreviewPrintsThePageWithItsTextThenClosesTheDocument()
+    public void WithTheZebraDriverSaveAndPrintShowsThePreviewPrintsThePageWithItsTextThenClosesTheDocument()
     {
         var navigation = JobsApp.Navigation();
         var backend = app.Options.PrintBackend;
@@ -266,7 +266,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public void J6_ASuspendedDocumentIsResumedChangedConfirmedAndDeleted()
+    public void ASuspendedDocumentIsResumedChangedConfirmedAndDeleted()
     {
         DroidDevice.OnMain(() =>
         {
@@ -294,7 +294,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public async Task J7_TheOrdersOfACustomerInAPeriodAreBrowsedAndOneIsPreviewed()
+    public async Task TheOrdersOfACustomerInAPeriodAreBrowsedAndOneIsPreviewed()
     {
         DocumentBrowserViewModel browser = null;
         DocTesKey key = null;
@@ -321,7 +321,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public async Task J16_TheVanIsReintegratedAndItsReturnsAreUnloaded()
+    public async Task TheVanIsReintegratedAndItsReturnsAreUnloaded()
     {
         DroidDevice.OnMain(() =>
         {
@@ -354,7 +354,7 @@ public class DocumentTests : DemoAppTests
     }
 
     [Fact]
-    public async Task J18_TheDailySummaryCountsADocumentIssuedToday()
+    public async Task TheDailySummaryCountsADocumentIssuedToday()
     {
         var stats = new DailyStatsViewModel();
         await stats.RefreshData();

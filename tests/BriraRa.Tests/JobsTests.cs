@@ -47,7 +47,7 @@ static class JobsApp
 public class CustomerJobsTests : DemoAppTests
 {
     [Fact]
-    public void J1_SearchingCustomersByNameListsTheMatchingOnes()
+    public void SearchingCustomersByNameListsTheMatchingOnes()
     {
         var navigation = JobsApp.Navigation();
         var viewModel = DroidDevice.OnMain(() => new CustomerListPaneViewModel(navigation));
@@ -63,7 +63,7 @@ public class CustomerJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J2_ACustomerWithoutItsRequiredNameIsRefusedThenCreatedAndEdited()
+    public void ACustomerWithoutItsRequiredNameIsRefusedThenCreatedAndEdited()
     {
         var navigation = JobsApp.Navigation();
         var page = DroidDevice.OnMain(() => new CustomerPage(new CustomerPageViewModel(navigation,
@@ -101,7 +101,7 @@ public class CustomerJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J4_ALeadIsCreatedWithItsDescriptionAndFoundAmongTheCustomers()
+    public void ALeadIsCreatedWithItsDescriptionAndFoundAmongTheCustomers()
     {
         var navigation = JobsApp.Navigation();
         var lead = new Contatto(ContattoKey.CreateNewTempKey(app.One.CodAz)) { Tipo = BriraRa.Constants.TipiContatto.Mobile.GetDbCod(), CodAge = "1" };
@@ -124,7 +124,7 @@ public class CustomerJobsTests : DemoAppTests
 public class CatalogueJobsTests : DemoAppTests
 {
     [Fact]
-    public void J9_ArticlesAreFoundByTextAndByBarcodeAndAnUnknownBarcodeFindsNone()
+    public void ArticlesAreFoundByTextAndByBarcodeAndAnUnknownBarcodeFindsNone()
     {
         var navigation = JobsApp.Navigation();
         var catalogue = DroidDevice.OnMain(() => new ProductListPageViewModel(navigation, false));
@@ -141,7 +141,7 @@ public class CatalogueJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J10_ANetPricePromotionIsAddedToAnOrderFromItsMinimumQuantity()
+    public void ANetPricePromotionIsAddedToAnOrderFromItsMinimumQuantity()
     {
         var navigation = JobsApp.Navigation();
         var order = DroidDevice.OnMain(() => DocumentTests.NewDocument("OC", new AnagKey(1, "C", 1), navigation));
@@ -162,7 +162,7 @@ public class CatalogueJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J10_AnExtraDiscountIsChargedOnceAndAKitAddsItsRowsForEachKit()
+    public void AnExtraDiscountIsChargedOnceAndAKitAddsItsRowsForEachKit()
     {
         var navigation = JobsApp.Navigation();
         var order = DroidDevice.OnMain(() => DocumentTests.NewDocument("OC", new AnagKey(1, "C", 1), navigation));
@@ -197,7 +197,7 @@ public class CustomerCareJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J11_ACollectionLargerThanTheOpenAmountIsRefusedAndARightOneIsTaken()
+    public void ACollectionLargerThanTheOpenAmountIsRefusedAndARightOneIsTaken()
     {
         var navigation = JobsApp.Navigation();
         var anag = new AnagRepository(app.One).Read(new AnagKey(1, "C", 1));
@@ -231,7 +231,7 @@ public class CustomerCareJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J13_TheAgendaShowsTheActivitiesAndANewOneIsSavedIntoIt()
+    public void TheAgendaShowsTheActivitiesAndANewOneIsSavedIntoIt()
     {
         var navigation = JobsApp.Navigation();
         var agenda = DroidDevice.OnMain(() => new CrmSchedulePageViewModel(navigation));
@@ -254,7 +254,7 @@ public class CustomerCareJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J14_AServiceCallIsCreatedForACustomerAndListed()
+    public void AServiceCallIsCreatedForACustomerAndListed()
     {
         var navigation = JobsApp.Navigation();
         var anag = new AnagRepository(app.One).Read(new AnagKey(1, "C", 2));
@@ -281,7 +281,7 @@ public class CustomerCareJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J15_TheEquipmentOfACustomerIsListed()
+    public void TheEquipmentOfACustomerIsListed()
     {
         var equipment = new AttrezzaturaBrowserPageViewModel(JobsApp.Navigation(), new AnagRepository(app.One).Read(new AnagKey(1, "C", 3)));
 
@@ -294,7 +294,7 @@ public class CustomerCareJobsTests : DemoAppTests
 public class StatisticJobsTests : DemoAppTests
 {
     [Fact]
-    public void J17_AStatisticShowsItsValuesAlsoForAnAgentAndAGrouping()
+    public void AStatisticShowsItsValuesAlsoForAnAgentAndAGrouping()
     {
         var navigation = JobsApp.Navigation();
         var statistics = DroidDevice.OnMain(() => new StatisticPageViewModel(navigation));
@@ -314,7 +314,7 @@ public class StatisticJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J17_ACustomersAndAnArticlesSheetsShowTheirOwnSales()
+    public void ACustomersAndAnArticlesSheetsShowTheirOwnSales()
     {
         var navigation = JobsApp.Navigation();
         var customer = DroidDevice.OnMain(() => new StatisticPageViewModel(navigation, new AnagRepository(app.One).Read(new AnagKey(1, "C", 1))));
@@ -333,7 +333,7 @@ public class StatisticJobsTests : DemoAppTests
 public class PickerHomeAndInfoJobsTests : DemoAppTests
 {
     [Fact]
-    public void J2_ThePaymentTermOfACustomerBeingEditedIsChosenFromASearch()
+    public void ThePaymentTermOfACustomerBeingEditedIsChosenFromASearch()
     {
         var navigation = JobsApp.Navigation();
         var page = DroidDevice.OnMain(() => new CustomerPage(new CustomerPageViewModel(navigation, new AnagRepository(app.One).Read(new AnagKey(1, "C", 1))), allowEdit: true));
@@ -350,7 +350,7 @@ public class PickerHomeAndInfoJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J19_AWidgetSwitchedOffInTheSettingsIsGoneFromTheHomePage()
+    public void AWidgetSwitchedOffInTheSettingsIsGoneFromTheHomePage()
     {
         var home = (MainPage)JobsApp.Navigation().NavigationStack[0];
         void Settings(bool stats, bool schedule)
@@ -371,7 +371,7 @@ public class PickerHomeAndInfoJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J23_AProfileDescriptionTypedIntoTheInputPopupThenCancelledIsNotTaken()
+    public void AProfileDescriptionTypedIntoTheInputPopupThenCancelledIsNotTaken()
     {
         var input = DroidDevice.OnMain(() => app.Messages.Input<string>("Descrizione profilo", "Salva", "Annulla", "Predefinita"));
         var popup = (One.Forms.PopupInputPage)Xamarin.CommunityToolkit.Extensions.NavigationExtensions.PopupStack.Last();
@@ -381,7 +381,7 @@ public class PickerHomeAndInfoJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J20_WithNoInternetTheHelpSaysItNeedsIt()
+    public void WithNoInternetTheHelpSaysItNeedsIt()
     {
         JobsApp.Tap(JobsApp.Navigation().NavigationStack[0], "Guida");
 
@@ -389,7 +389,7 @@ public class PickerHomeAndInfoJobsTests : DemoAppTests
     }
 
     [Fact]
-    public void J24_InfoShowsTheDemoLicenceAndABackupUndoesTheChangesMadeSince()
+    public void InfoShowsTheDemoLicenceAndABackupUndoesTheChangesMadeSince()
     {
         var navigation = JobsApp.Navigation();
         DroidDevice.OnMain(() => app.ActivateMenu(app.MainMenu.GetMenuItem("Info"))).Wait();

@@ -12,7 +12,7 @@ using One.Repositories;
 namespace BriraRa.Tests;
 
 /// <summary>
-/// The app's sync client (SyncBriraRaClient.SyncAll, J21 and J22) against the server replacement, on the device.
+/// The app's sync client (SyncBriraRaClient.SyncAll: the first sync and the later ones) against the server replacement, on the device.
 /// </summary>
 [Collection("Device")]
 public class SyncClientTests : IDisposable
