@@ -20,7 +20,7 @@ namespace LorleTec.Foundations
         {
             decimal div_loc = (decimal)Math.Pow(10, nrdec);
             // The cast to long overflows when value times 10^nrdec goes past the long range.
-            return ((decimal)(long)(value * div_loc + .5m)) / div_loc;
+            return (long)(value * div_loc + .5m) / div_loc;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace BriraRa
     /// re-points their storage and scope.
     /// </summary>
     protected Application(Config config, Messages messages)
-      : base("BriraRa", (One.Forms.OneAppConfig)config, new Options(null), "One", messages)
+      : base("BriraRa", config, new Options(null), "One", messages)
     {
       this.CurrentProfile = config.Profiles[0];
       this.Options.Storage = this.One;

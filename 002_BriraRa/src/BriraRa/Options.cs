@@ -604,7 +604,7 @@ namespace BriraRa
 		/// </summary>
 		public Byte ReadTipoOmagSdoppiaRiga()
 		{
-			return (Byte)1;
+			return 1;
 		}
 
 		[One.Options.Option("Controllo mar.op.", DefaultValue = OptionGenericCheck.Avverti)]

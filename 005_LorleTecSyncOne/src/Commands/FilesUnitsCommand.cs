@@ -227,7 +227,7 @@ namespace LorleTec.Sync.One.Commands
         /// </summary>
         protected string GetSourcePath(short az, string cod)
         {
-            string sql = string.Format("select coalesce(Path, '') as Path from FilesTes where Az = {0} and Cod = {1}", Conversions.ToSql((int)az), Conversions.ToSql(cod));
+            string sql = string.Format("select coalesce(Path, '') as Path from FilesTes where Az = {0} and Cod = {1}", Conversions.ToSql(az), Conversions.ToSql(cod));
 
             object path = session.CreateCommand(sql).ExecuteScalar();
 

@@ -33,7 +33,7 @@ namespace LorleTec.Sync.One.Commands
                 sql += "WHERE Az = DocTes.Az AND Cod = DocTes.ReplUid AND ";
                 // A null PrivDoc counts as 0, so such agents are never locked.
                 sql += "(coalesce(PrivDoc, 0) = 1 OR coalesce(PrivDoc, 0) = 2))";
-                sql = string.Format(sql, Conversions.ToSql((int)session.Az));
+                sql = string.Format(sql, Conversions.ToSql(session.Az));
 
                 using (IDbCommand cmd = session.CreateCommand(sql))
                 {

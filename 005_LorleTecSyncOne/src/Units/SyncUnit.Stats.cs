@@ -410,7 +410,7 @@ CONSTRAINT PK_StatVal PRIMARY KEY(
             // The select lists the system columns first and then the published columns of the
             // child table, so the rows match the layout of that table's DataTable. Az is widened
             // to int before it is turned into SQL text.
-            sql = String.Format("select {0}, {1} from {2} where az = {3} and codstat = {4}", ((DataColumns)SystemColumns.GetInstance()).ToSqlWithAlias(true), base.DataHolder.DataSelects[dataSelectName].PublishedColumns.ToString(), dataSelectName, LorleTec.Core.Conversions.ToSql((int)az), LorleTec.Core.Conversions.ToSql(cod));
+            sql = String.Format("select {0}, {1} from {2} where az = {3} and codstat = {4}", SystemColumns.GetInstance().ToSqlWithAlias(true), base.DataHolder.DataSelects[dataSelectName].PublishedColumns.ToString(), dataSelectName, LorleTec.Core.Conversions.ToSql(az), LorleTec.Core.Conversions.ToSql(cod));
             using DbCommand dbCommand = session.CreateCommand(sql, dbConnection);
             using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 

@@ -1554,7 +1554,7 @@ namespace LorleTec.Core
 					else if (type == typeof(long))
 						return ToSql((long)data);
 					else if (type == typeof(short))
-						return ToSql((int)(short)data);
+						return ToSql((short)data);
 					else if (type == typeof(byte))
 						return ToSql((byte)data);
 					else if (type == typeof(ushort))

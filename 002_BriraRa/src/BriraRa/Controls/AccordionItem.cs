@@ -35,7 +35,7 @@ namespace BriraRa.Controls
             subItems.Sort();
         }
 
-        public int SubItemCount => (int?)SubItems?.Count ?? 0;
+        public int SubItemCount => SubItems?.Count ?? 0;
 
         /// <summary>
         /// Depth-first order: each child, then all of its descendants, before the next child.

@@ -10,7 +10,7 @@ namespace BriraRa.Data
         /// </summary>
         public static int ReadDecQta()
         {
-            return (int)Application.Current.Options.NrDecQta;
+            return Application.Current.Options.NrDecQta;
         }
     }
 }

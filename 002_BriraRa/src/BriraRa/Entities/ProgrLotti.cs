@@ -87,7 +87,7 @@ namespace BriraRa.Entities
             {
                 return false;
             }
-            return this.Key.Equals((object)pia.Key);
+            return this.Key.Equals(pia.Key);
         }
 
         public override int GetHashCode()

@@ -25,7 +25,7 @@ namespace BriraRa.Entities
         }
 
         public TbStrBarKey()
-            : this((Int16)0, (Int32)0)
+            : this(0, 0)
         {
         }
 

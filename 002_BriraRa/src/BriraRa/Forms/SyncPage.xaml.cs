@@ -62,7 +62,7 @@ namespace BriraRa.Forms
 
                     MessagingCenter.Send(Application.Current, new SyncStartMessage());
 
-                    syncOptions = new BriraRa.Sync.SyncOptions((One.Common.Data.LocalStorage)Application.Current.One, "mobile", Application.Current.SubscriberPartId, codAge, publicationName, Application.Current.Config.DeviceId.ToString("N"), Application.Current.CurrentProfile.CodAz, Application.Current.DevicePreferences.SubscriberSchemaVer, new LorleTec.Sync.One.PublicationMetadata());
+                    syncOptions = new BriraRa.Sync.SyncOptions(Application.Current.One, "mobile", Application.Current.SubscriberPartId, codAge, publicationName, Application.Current.Config.DeviceId.ToString("N"), Application.Current.CurrentProfile.CodAz, Application.Current.DevicePreferences.SubscriberSchemaVer, new LorleTec.Sync.One.PublicationMetadata());
 
                     syncOptions.ServerAddress = connection.Url;
                     syncOptions.Credentials = BriraRa.Sync.SyncBriraRaCredentials.Create();

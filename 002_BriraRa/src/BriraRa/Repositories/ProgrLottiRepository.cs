@@ -263,7 +263,7 @@ namespace BriraRa.Repositories
                 {
                     sql += " Esis = (coalesce(Esis, 0) + " + Conversions.ToSql(qta) + ")";
                 }
-                sql += " WHERE Az = " + Conversions.ToSql((int)codAz);
+                sql += " WHERE Az = " + Conversions.ToSql(codAz);
                 sql += " AND CodMag = " + Conversions.ToSql(codMag);
                 sql += " AND CodArt = " + Conversions.ToSql(codArt);
                 sql += " AND CodLotto = " + Conversions.ToSql(codLotto);
@@ -273,7 +273,7 @@ namespace BriraRa.Repositories
                 if(storage.ExecuteNonQuery(sql) == 0)
                 {
                     sql = "INSERT INTO ProgrLottiTmp (Az, CodMag, CodArt, CodLotto, Esis)";
-                    sql += " VALUES(" + Conversions.ToSql((int)codAz) + ", ";
+                    sql += " VALUES(" + Conversions.ToSql(codAz) + ", ";
                     sql += Conversions.ToSql(codMag) + ", ";
                     sql += Conversions.ToSql(codArt) + ", ";
                     sql += Conversions.ToSql(codLotto) + ", ";

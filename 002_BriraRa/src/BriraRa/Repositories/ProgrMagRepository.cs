@@ -43,7 +43,7 @@ namespace BriraRa.Repositories
 
                     sql += " TotOrdVen = (coalesce(TotOrdVen, 0) + " + Conversions.ToSql(qtaOV) + ")";
                 }
-                sql += " WHERE Az = " + Conversions.ToSql((int)codAz);
+                sql += " WHERE Az = " + Conversions.ToSql(codAz);
                 sql += " AND CodMag = " + Conversions.ToSql(codMag);
                 sql += " AND CodArt = " + Conversions.ToSql(codArt);
 
@@ -52,7 +52,7 @@ namespace BriraRa.Repositories
                 if(storage.ExecuteNonQuery(sql) == 0)
                 {
                     sql = "INSERT INTO ProgrMagTmp (Az, CodMag, CodArt, Esis, TotOrdVen)";
-                    sql += " VALUES(" + Conversions.ToSql((int)codAz) + ", ";
+                    sql += " VALUES(" + Conversions.ToSql(codAz) + ", ";
                     sql += Conversions.ToSql(codMag) + ", ";
                     sql += Conversions.ToSql(codArt) + ", ";
                     sql += Conversions.ToSql(qta) + ", ";
@@ -157,7 +157,7 @@ namespace BriraRa.Repositories
         public void ClearProgrTmp(short codAz)
         {
             string sql = "UPDATE ProgrMagTmp SET Esis = 0, TotOrdVen = 0";
-            sql += " WHERE Az = " + Conversions.ToSql((int)codAz);
+            sql += " WHERE Az = " + Conversions.ToSql(codAz);
 
             storage.ExecuteNonQuery(sql);
         }

@@ -35,7 +35,7 @@ namespace BriraRa.Repositories
             using(var cmd = this.storage.CreateCommand())
             {
                 string sql = " SELECT Az, CodMag, CodArt, Esis FROM ProgrSta WHERE ProgrSta.Az = " +
-                              Conversions.ToSql((int)az) +
+                              Conversions.ToSql(az) +
                               " AND ProgrSta.CodMag = " +
                               Conversions.ToSql(codMag) +
                               " ";
@@ -43,7 +43,7 @@ namespace BriraRa.Repositories
                 sql += " UNION ALL ";
 
                 sql += " SELECT Az, CodMag, CodArt, Esis FROM ProgrMagTmp WHERE ProgrMagTmp.Az = " +
-                      Conversions.ToSql((int)az) +
+                      Conversions.ToSql(az) +
                       " AND ProgrMagTmp.CodMag = " +
                       Conversions.ToSql(codMag);
 

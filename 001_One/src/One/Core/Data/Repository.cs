@@ -495,7 +495,7 @@ namespace One.Core.Data
 
                 // Returns the number of affected rows; 0 means no row matched, and no exception is
                 // raised for it.
-                return (int)ret;
+                return ret;
             }
             catch (Exception ex)
             {
@@ -533,7 +533,7 @@ namespace One.Core.Data
                 if (TransactionScope.Current == null)
                     entity.DeleteCompleted(this.storage);
 
-                return (int)ret;
+                return ret;
             }
             catch (Exception ex)
             {

@@ -23,7 +23,7 @@ namespace One.Core.Extensions
             else if (ex is SocketException)
             {
                 // vedi http://support.microsoft.com/en-us/kb/819739/it
-                int c = (int)((SocketException)ex).ErrorCode;
+                int c = ((SocketException)ex).ErrorCode;
                 result = (c == 10061 /* WSAECONNREFUSED, Connection refused */
                      || c == 10054 /* WSAECONNRESET, Connection reset by peer */
                      || c == 10053 /* WSAECONNABORTED, Software caused connection abort */

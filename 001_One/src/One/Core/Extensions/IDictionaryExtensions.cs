@@ -47,7 +47,7 @@ namespace One.Core.Extensions
                 var element = doc.Descendants(key).FirstOrDefault();
 
                 if (element == null)
-                    throw new ArgumentException(string.Format("Formattazione xml non corretta: chiave '{0}' mancante", (object)key));
+                    throw new ArgumentException(string.Format("Formattazione xml non corretta: chiave '{0}' mancante", key));
 
                 dictionary.Add(key, string.Concat(element.Nodes()));
             }

@@ -54,7 +54,7 @@ namespace BriraRa.Forms.ViewModels
             get
             {
                 // A null call reads as state 0 and so is not closed.
-                return (int)(Chiamata?.Stato ?? 0) == (int)BriraRa.Constants.StatiChiamata.Chiusa;
+                return (Chiamata?.Stato ?? 0) == (int)BriraRa.Constants.StatiChiamata.Chiusa;
             }
         }
 

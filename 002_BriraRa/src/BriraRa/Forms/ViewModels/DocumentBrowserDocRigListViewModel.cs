@@ -106,7 +106,7 @@ namespace BriraRa.Forms.ViewModels
                     {
                         var docRigRepository = new DocRigEntityRepository(Application.Current.One);
 
-                        docTesList = docRigRepository.GetAll((SearchDocumentOptions)filterViewModel);
+                        docTesList = docRigRepository.GetAll(filterViewModel);
                     }
 
                     if (!cancellationToken.IsCancellationRequested)

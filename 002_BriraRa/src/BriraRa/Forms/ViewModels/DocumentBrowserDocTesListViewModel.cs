@@ -77,7 +77,7 @@ namespace BriraRa.Forms.ViewModels
                 {
                     // TotCol1 comes from a repository aggregate over the whole filter, not from
                     // the rows, and is set only after the cancellation check.
-                    totCol1 = new DocTesRepository(Application.Current.One).GetTotEvas((SearchDocumentOptions)filterViewModel);
+                    totCol1 = new DocTesRepository(Application.Current.One).GetTotEvas(filterViewModel);
                 }
                 else
                 {

@@ -53,7 +53,7 @@ namespace BriraRa.Forms.ViewModels
 
 			// Document types are limited to those the current agent profile allows; the default is
 			// the first "OV" type, else the first "BV" or "FV", else the first allowed type.
-			var tbDocTipi = new BriraRa.Repositories.DocTesRepository( ( App.Current as BriraRa.Forms.App ).One ).GetDistinctTbDocTipi( SqlLiterals.SqlDateMin, SqlLiterals.SqlDateMax, null );
+			var tbDocTipi = new BriraRa.Repositories.DocTesRepository( App.Current.One ).GetDistinctTbDocTipi( SqlLiterals.SqlDateMin, SqlLiterals.SqlDateMax, null );
 			DocumentTypes = new List<LookupItem>();
 			LookupItem documentTypeDefault = null;
 			foreach( var tbDocTipo in tbDocTipi )
@@ -80,12 +80,12 @@ namespace BriraRa.Forms.ViewModels
 				}
 			CanChangeTipo= DocumentTypes.Count > 1;
 
-			ChangeAnagKeyCommand = new SearchAnagCommand( navigation, ( App.Current as BriraRa.Forms.App ).One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
+			ChangeAnagKeyCommand = new SearchAnagCommand( navigation, App.Current.One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
 			{
 				this.AnagKey = ( (BriraRa.Entities.Anag) viewModel.SelectedItem ).Key;
 			} ), this.Anag );
 
-			ChangeAnagDestKeyCommand = new SearchAnagDestCommand( navigation, ( App.Current as BriraRa.Forms.App ).One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
+			ChangeAnagDestKeyCommand = new SearchAnagDestCommand( navigation, App.Current.One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
 			{
 				this.AnagDestKey = ( (BriraRa.Entities.AnagDest) viewModel.SelectedItem ).Key;
 			} ), this.AnagDest );
@@ -102,7 +102,7 @@ namespace BriraRa.Forms.ViewModels
 
 			// The item search hides this page before opening and raises ShowPage from its callback
 			// so the filter page comes back after the search.
-			searchArticoliCommand = new SearchArticoliCommand( navigation, ( App.Current as App ).One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
+			searchArticoliCommand = new SearchArticoliCommand( navigation, App.Current.One, new Xamarin.Forms.Command<SearchListViewModel>( viewModel =>
 			{
 				this.ArticoloKey = ( (BriraRa.Entities.Articolo) viewModel.SelectedItem ).Key;
 			} ), this.Articolo, () =>
@@ -414,7 +414,7 @@ namespace BriraRa.Forms.ViewModels
 				{
 				// A new customer clears the destination, since a destination belongs to one
 				// customer.
-				this.Anag = new BriraRa.Repositories.AnagRepository( ( App.Current as App ).One ).Read( this.AnagKey );
+				this.Anag = new BriraRa.Repositories.AnagRepository( App.Current.One ).Read( this.AnagKey );
 				this.AnagDest = BriraRa.Entities.AnagDest.Empty;
 				NotifyPropertyChanged( () => this.FormattedDescription );
 				NotifyPropertyChanged( () => this.HasFormattedDescription );
@@ -423,14 +423,14 @@ namespace BriraRa.Forms.ViewModels
 				}
 			else if( propertyName == "AnagDestKey" )
 				{
-				this.AnagDest = new BriraRa.Repositories.AnagDestRepository( ( App.Current as App ).One ).Read( this.AnagDestKey );
+				this.AnagDest = new BriraRa.Repositories.AnagDestRepository( App.Current.One ).Read( this.AnagDestKey );
 				NotifyPropertyChanged( () => this.FormattedDescription );
 				NotifyPropertyChanged( () => this.HasFormattedDescription );
 				NotifyPropertyChanged( () => this.IsResetAnagDestKeyVisible );
 				}
 			else if( propertyName == "ArticoloKey" )
 				{
-				this.Articolo = new BriraRa.Repositories.ArticoliRepository( ( App.Current as App ).One ).Read( this.ArticoloKey );
+				this.Articolo = new BriraRa.Repositories.ArticoliRepository( App.Current.One ).Read( this.ArticoloKey );
 				UpdateFormattedDes();
 				NotifyPropertyChanged( () => IsResetArticoloKeyVisible );
 				NotifyPropertyChanged( () => this.DesArt );

@@ -96,7 +96,7 @@ namespace BriraRa.Forms.ViewModels
 					}
 					else
 					{
-						DocRig.Qta = ArticoloUm.ConvertToUm2(DocRig.Key.Az, DocRig.CodArt, DocRig.CodUm, DocRig.CodUmMag, articolo.DailySales, DocRig.Qta, (int)Application.Current.Options.NrDecQta);
+						DocRig.Qta = ArticoloUm.ConvertToUm2(DocRig.Key.Az, DocRig.CodArt, DocRig.CodUm, DocRig.CodUmMag, articolo.DailySales, DocRig.Qta, Application.Current.Options.NrDecQta);
 						DocRig.QtaMag = articolo.DailySales;
 					}
 				}

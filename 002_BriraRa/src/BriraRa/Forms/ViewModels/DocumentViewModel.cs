@@ -87,7 +87,7 @@ namespace BriraRa.Forms.ViewModels
         /// <summary>
         /// The materials of a closed service call can no longer be changed.
         /// </summary>
-        public bool ChiamataReadOnly => Chiamata != null && (int)Chiamata.Stato == (int)StatiChiamata.Chiusa;
+        public bool ChiamataReadOnly => Chiamata != null && Chiamata.Stato == (int)StatiChiamata.Chiusa;
 
         public bool IsDocumentModifiable { get; private set; }
 

@@ -33,7 +33,7 @@ namespace BriraRa.Forms.ViewModels
 			if( listino == null )
 				throw new ArgumentNullException( "listino" );
 			this.listino = listino;
-			tbListino = new BriraRa.Repositories.TbListiniRepository( ( App.Current as BriraRa.Forms.App ).One ).Read( new TbListinoKey( listino.Key.Az, listino.Key.Cod ) );
+			tbListino = new BriraRa.Repositories.TbListiniRepository( App.Current.One ).Read( new TbListinoKey( listino.Key.Az, listino.Key.Cod ) );
 			}
 
 		#endregion

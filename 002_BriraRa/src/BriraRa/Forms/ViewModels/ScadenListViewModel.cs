@@ -259,7 +259,7 @@ namespace BriraRa.Forms.ViewModels
                     {
                         // In edit mode the amount to pay starts at the summary's remaining total,
                         // and the paid total counts only this session's collections.
-                        TotScad = TotRes = (scadenSummary as ScadenSummaryViewModel).TotRes;
+                        TotScad = TotRes = scadenSummary.TotRes;
                         TotPag = 0;
                         RegistraToolbarText = "Annulla";
                         RegistraToolbarIcon = "CancelBack.png";
@@ -1022,12 +1022,12 @@ namespace BriraRa.Forms.ViewModels
 
         private void SetDefaultValues()
         {
-            IsDeadlineNotEmpty = (scadenSummary as ScadenSummaryViewModel).Scadens?.Count > 0;
-            IsDdtSospNotEmpty = (scadenSummary as ScadenSummaryViewModel).DdtSosps?.Count > 0;
+            IsDeadlineNotEmpty = scadenSummary.Scadens?.Count > 0;
+            IsDdtSospNotEmpty = scadenSummary.DdtSosps?.Count > 0;
             IsEmpty = isDeadlineNotEmpty == false && isDdtSospNotEmpty == false;
-            TotRes = (scadenSummary as ScadenSummaryViewModel).TotRes;
-            TotScad = (scadenSummary as ScadenSummaryViewModel).TotEspos;
-            TotPag = (scadenSummary as ScadenSummaryViewModel).TotPag;
+            TotRes = scadenSummary.TotRes;
+            TotScad = scadenSummary.TotEspos;
+            TotPag = scadenSummary.TotPag;
 
             // Loads the customer's credit limit; with no customer it is 0.
             if (anag != null)

@@ -31,7 +31,7 @@ namespace BriraRa.Forms.Views
             // value there.
             notSelectColor = (Color)Application.Current.Resources["WindowBackground"];
 
-            if ((string)Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == "UWP")
             {
                 this.imageAdd.Source = "Assets\\Images\\Plus.png";
                 this.imageGesLotti.Source = "Assets\\Images\\BadgeLotti.png";

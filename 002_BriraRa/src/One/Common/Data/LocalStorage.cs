@@ -485,7 +485,7 @@ namespace One.Common.Data
             using (var cmd = cn.CreateCommand())
             {
                 cmd.CommandText = commandText;
-                return ExecuteReader((IDbCommand)cmd, forEachRow, beginRead, endRead);
+                return ExecuteReader(cmd, forEachRow, beginRead, endRead);
             }
         }
 
@@ -500,7 +500,7 @@ namespace One.Common.Data
                     // exception from running it is reported as false, but a failure in
                     // OpenConnection above is thrown.
                     cmd.CommandText = string.Format("SELECT * FROM {0} WHERE 1=0", tableName);
-                    ExecuteReader((IDbCommand)cmd, r => { });
+                    ExecuteReader(cmd, r => { });
                 }
                 return true;
             }
@@ -536,7 +536,7 @@ namespace One.Common.Data
             using (var command = CreateCommand())
             {
                 command.CommandText = sql;
-                return ExecuteNonQuery((IDbCommand)command);
+                return ExecuteNonQuery(command);
             }
         }
         /// <summary>

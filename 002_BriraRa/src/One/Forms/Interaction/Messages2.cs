@@ -123,7 +123,7 @@ namespace One.Forms.Interaction
 				if (!closing)
 				{
 					closing = true;
-					var result = ((string)entryInput.Text).ChangeType<T>();
+					var result = entryInput.Text.ChangeType<T>();
 					// The modal is popped before onOk runs, so the callback sees the calling page
 					// as current.
 					await OneApp.Current.CurrentPage.Navigation.PopModalAsync();
@@ -137,7 +137,7 @@ namespace One.Forms.Interaction
 				if (entryInput.Text.Length > 0 && !closing)
 				{
 					closing = true;
-					var result = ((string)entryInput.Text).ChangeType<T>();
+					var result = entryInput.Text.ChangeType<T>();
 					await OneApp.Current.CurrentPage.Navigation.PopModalAsync();
 					onOk?.Invoke(result);
 				}

@@ -33,7 +33,7 @@ namespace LorleTec.Sync.Common.Commands
                     // The subscription join is a left join, so a subscription without a state row
                     // still returns a row, with a null sync id in column 0.
                     string sqlCommand = string.Format("select ss.UltSyncDataId, s.DataScad from SysSyncSub s left join SysSyncSubState ss on s.PartId = ss.PartId and ss.Tabella = {2} where s.PubId = {0} and s.PartId = {1}",
-                        Conversions.ToSql((int)session.Az), Conversions.ToSql(session.SubscriberPartId), Conversions.ToSql(sqlSyncTable));
+                        Conversions.ToSql(session.Az), Conversions.ToSql(session.SubscriberPartId), Conversions.ToSql(sqlSyncTable));
 
                     using (var cmd = session.CreateCommand(sqlCommand))
                     {

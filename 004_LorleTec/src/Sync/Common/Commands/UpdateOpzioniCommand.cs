@@ -53,7 +53,7 @@ namespace LorleTec.Sync.Common.Commands
                 int num = 0;
 
                 // tentativo di update del record
-                var sql = $"UPDATE Opzioni SET Val = {Conversions.ToSql(this.KeyValue)} WHERE Azienda = {Conversions.ToSql((int)session.Az)} AND Fam = {Conversions.ToSql(this.Fam)} AND Nome = {Conversions.ToSql(this.Nome)}";
+                var sql = $"UPDATE Opzioni SET Val = {Conversions.ToSql(this.KeyValue)} WHERE Azienda = {Conversions.ToSql(session.Az)} AND Fam = {Conversions.ToSql(this.Fam)} AND Nome = {Conversions.ToSql(this.Nome)}";
 
                 using (var cmd = session.CreateCommand(sql))
                 {

@@ -25,7 +25,7 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
         {
             // An enum is mapped through its underlying integer type.
             if (type.IsEnum) { type = Enum.GetUnderlyingType(type); }
-            if (Nullable.GetUnderlyingType(type) != (Type)null) { type = Nullable.GetUnderlyingType(type); }
+            if (Nullable.GetUnderlyingType(type) != null) { type = Nullable.GetUnderlyingType(type); }
 
             if (!StorageTypeExtensions.NetTypeToStorageTypeMap.TryGetValue(type, out var storageType))
             {
