@@ -22,8 +22,7 @@ namespace LorleTec.Foundations.Data
                 throw new NotSupportedException($"Provider non supportato {dataSource.Provider}");
             }
 
-            var conn = (DbConnection)Activator.CreateInstance(connType, dataSource.GetConnectionString());
-            return conn;
+            return (DbConnection)Activator.CreateInstance(connType, dataSource.GetConnectionString());
         }
     }
 }

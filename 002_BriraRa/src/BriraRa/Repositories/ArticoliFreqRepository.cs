@@ -52,9 +52,7 @@ namespace BriraRa.Repositories
 				Conversions.ToSql(anagKey.Cod),
 				Conversions.ToSql(codArt));
 
-			var articoliFreq = this.GetAll(command)?.FirstOrDefault();
-
-			return articoliFreq;
+			return this.GetAll(command)?.FirstOrDefault();
 		}
 
 		public ArticoloFreq Get(AnagKey anagKey, string codArt, string codDest)
@@ -66,9 +64,7 @@ namespace BriraRa.Repositories
 				Conversions.ToSql(codArt),
                 Conversions.ToSql(codDest));
 
-			var articoliFreq = this.GetAll(command)?.FirstOrDefault();
-
-			return articoliFreq;
+			return this.GetAll(command)?.FirstOrDefault();
 		}
 
 		public IEnumerable<ArticoloFreq> GetFreqs(Anag anag, string codArt)
@@ -79,8 +75,7 @@ namespace BriraRa.Repositories
 				Conversions.ToSql(anag.Key.Cod),
 				Conversions.ToSql(codArt));
 
-			var articoliFreq = this.GetAll(command);
-			return articoliFreq;
+			return this.GetAll(command);
 		}
 
 		/// <summary>

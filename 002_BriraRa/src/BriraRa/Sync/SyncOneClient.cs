@@ -185,8 +185,7 @@ namespace BriraRa.Sync {
 			var parameters = $"<parameters><credential>{syncOptions.Credentials}</credential><az>{syncOptions.Azienda}</az><pubid>{syncOptions.PubbId}</pubid>" +
 				$"<partid>{syncOptions.PartId}</partid><codage>{syncOptions.CodAge}</codage><client-agent>{Uri.EscapeDataString(syncOptions.ClientAgent)}</client-agent>" +
 				$"<subscriberpartid>{syncOptions.SubscriberPartId}</subscriberpartid></parameters>";
-			var action = "query-sync-queue";
-			var actionResponse = SendTextAction(client, action, parameters, 60000, 5);
+			var actionResponse = SendTextAction(client, "query-sync-queue", parameters, 60000, 5);
 			QuerySyncQueueResponse response = new QuerySyncQueueResponse();
 			// A missing or non-numeric count leaves Count at its default rather than failing.
 			if (int.TryParse(XmlInnerTextSimple(actionResponse.Data, "count"), out int count))

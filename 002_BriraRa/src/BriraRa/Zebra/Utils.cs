@@ -91,8 +91,7 @@ namespace BriraRa.Zebra
                     ms.WriteByte(0x0D);
                     ms.WriteByte(0x0A);
 
-                    var r = ms.ToArray();
-                    return r;
+                    return ms.ToArray();
                 }
             });
         }

@@ -54,8 +54,7 @@ namespace One.Core.Data
 
         protected virtual TEntity CreateEntityInstance()
         {
-            var ret = (TEntity)Activator.CreateInstance(this.GetEntityType(), true);
-            return ret;
+            return (TEntity)Activator.CreateInstance(this.GetEntityType(), true);
         }
 
         public IEnumerable<TEntity> Query(Filter filter)

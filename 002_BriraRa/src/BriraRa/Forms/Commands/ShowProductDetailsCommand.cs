@@ -32,8 +32,7 @@ namespace BriraRa.Forms.Commands
             var tsc = new TaskCompletionSource<bool>();
             try
             {
-                var vm = parameter;
-                ProductPageViewModel productViewModel = new ProductPageViewModel(navigation, vm.Articolo.Key);
+                ProductPageViewModel productViewModel = new ProductPageViewModel(navigation, parameter.Articolo.Key);
                 page = new ProductPage(productViewModel);
                 Application.Current.InvokeOnMainThread(async () =>
                 {

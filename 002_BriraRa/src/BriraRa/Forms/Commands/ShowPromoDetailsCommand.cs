@@ -40,8 +40,7 @@ namespace BriraRa.Forms.Commands
                 var tsc = new TaskCompletionSource<object>();
                 try
                 {
-                    ArticoloViewModel vm = parameter;
-                    viewModel = CreatePageViewModel(vm);
+                    viewModel = CreatePageViewModel(parameter);
                     Application.Current.InvokeOnMainThread(async () =>
                     {
                         try

@@ -21,8 +21,7 @@ namespace BriraRa.Forms.ViewModels
             {
                 // The stored integer is cast to the enum. A value without a member prints as the
                 // number itself.
-                string stato = ((BriraRa.Constants.StatiChiamata)Chiamata.Stato).ToString();
-                return stato;
+                return ((BriraRa.Constants.StatiChiamata)Chiamata.Stato).ToString();
             }
         }
 

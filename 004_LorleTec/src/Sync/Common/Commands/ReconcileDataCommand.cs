@@ -128,8 +128,7 @@ namespace LorleTec.Sync.Common.Commands
                     ReconcileRowContext context = new ReconcileRowContext();
                     // The column list is computed once per data select and shared by every row's
                     // context. It excludes Guid and VerRec, which the commands bind separately.
-                    var c = dataSelect.PublishedColumns.FilterGuidAndVerRec().ToArray();
-                    context.Columns = c;
+                    context.Columns = dataSelect.PublishedColumns.FilterGuidAndVerRec().ToArray();
                     foreach (Row row in dataSelect.DataTable.Rows)
                     {
                         resolveAttempt = 0;
