@@ -70,8 +70,8 @@ namespace BriraRa.Forms.ViewModels {
     }
 
     public bool CanDelete {
-      // Also true when nothing is selected, since a null status is not 2.
-      get { return SelectedItem?.Chiamata?.Stato != 2; }
+      // Also true when nothing is selected, since a null status is not Chiusa.
+      get { return SelectedItem?.Chiamata?.Stato != (byte)BriraRa.Constants.StatiChiamata.Chiusa; }
     }
 
     #endregion

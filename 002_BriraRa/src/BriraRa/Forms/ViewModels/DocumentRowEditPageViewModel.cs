@@ -1385,9 +1385,9 @@ namespace BriraRa.Forms.ViewModels
 			{
 				errorString = string.Format("Descrizione articolo obbligatoria.", Application.Current.Title);
 			}
-			else if (docRig.DesArt.Length > 255)
+			else if (docRig.DesArt.Length > DocRig.DesMaxLength)
 			{
-				errorString = string.Format("La lunghezza della descrizione articolo può essere al massimo di {0} caratteri.", 255);
+				errorString = string.Format("La lunghezza della descrizione articolo può essere al massimo di {0} caratteri.", DocRig.DesMaxLength);
 			}
 			else if (docRig.QtaMag <= 0)
 			{
