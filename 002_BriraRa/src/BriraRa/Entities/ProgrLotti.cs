@@ -82,12 +82,12 @@ namespace BriraRa.Entities
 
         public override bool Equals(object obj)
         {
-            ProgrLotto pia = obj as ProgrLotto;
-            if (pia == null)
+            ProgrLotto other = obj as ProgrLotto;
+            if (other == null)
             {
                 return false;
             }
-            return this.Key.Equals(pia.Key);
+            return this.Key.Equals(other.Key);
         }
 
         public override int GetHashCode()
