@@ -54,8 +54,7 @@ namespace One.Core.Data
 
         protected virtual TEntity CreateEntityInstance()
         {
-            var ret = (TEntity)Activator.CreateInstance(this.GetEntityType(), true);
-            return ret;
+            return (TEntity)Activator.CreateInstance(this.GetEntityType(), true);
         }
 
         public IEnumerable<TEntity> Query(Filter filter)
@@ -495,7 +494,7 @@ namespace One.Core.Data
 
                 // Returns the number of affected rows; 0 means no row matched, and no exception is
                 // raised for it.
-                return (int)ret;
+                return ret;
             }
             catch (Exception ex)
             {
@@ -533,7 +532,7 @@ namespace One.Core.Data
                 if (TransactionScope.Current == null)
                     entity.DeleteCompleted(this.storage);
 
-                return (int)ret;
+                return ret;
             }
             catch (Exception ex)
             {
