@@ -1,6 +1,6 @@
 // Replacement for the company's sync server (not in the tree). It speaks the app's framing ('VOMa' header, the
 // XML actions, UTF-16LE replies), keeps the company's data in a SQLite database made with the project's own
-// table definitions (005) and filled from seed.sql, builds the download files with the project's own sync
+// table definitions (LorleTec.Sync.One) and filled from seed.sql, builds the download files with the project's own sync
 // commands (the same chain the device uses to pack its upload) and loads the uploads into its database.
 // The catalogue's images come from its folder catalogue/, the report templates from resources/.
 // It stands in for the licence server too, which always refuses: sync-open answers licensed false.
@@ -37,7 +37,7 @@ namespace SyncServer
 {
     public class Server : MessageNetwork, IDisposable
     {
-        /// <summary>The schema version of the publication (005).</summary>
+        /// <summary>The schema version of the publication (LorleTec.Sync.One).</summary>
         public static readonly int SchemaVer = new LorleTec.Sync.One.PublicationMetadata().SchemaVer;
 
         readonly string folder;
@@ -105,7 +105,7 @@ namespace SyncServer
             return session;
         }
 
-        /// <summary>The company's tables as the device has them (005's DDL), its sync tables, and the seed.</summary>
+        /// <summary>The company's tables as the device has them (the DDL of LorleTec.Sync.One), its sync tables, and the seed.</summary>
         void CreateDatabase()
         {
             using (var session = NewSession("setup", null))
@@ -323,7 +323,7 @@ namespace SyncServer
                     to = Convert.ToInt64(Scalar(session, "SELECT coalesce(max(Id), 0) FROM SysSyncData"));
                     session.Subscribed = !isInit;
                     session.ForceInit = isInit;
-                    // On an init the device makes the tables of this publication's schema (from 005's definitions).
+                    // On an init the device makes the tables of this publication's schema (from LorleTec.Sync.One's definitions).
                     if (isInit)
                         session.SubscriberSchemaVer = SchemaVer;
                     var resolver = session.PublicationNamesResolver;
