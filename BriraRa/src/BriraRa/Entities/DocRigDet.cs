@@ -1,192 +1,113 @@
-using One.Common.Entities;
-using One.Core.Data;
-using System;
+using LorleTec.Core.Data;
+using BriraRa;
+using BriraRa.Entities;
 
 namespace BriraRa.Entities
 {
     /// <summary>
-    /// Detail line key: company, document type, year, series, number, line and sub-line. Tipo and
-    /// Serie compare case-insensitively.
+    /// Sub-detail of a document line. Editing Qta or QtaMag recomputes the other unit and the
+    /// QtaAnag figures from the parent line's article.
     /// </summary>
-    public class DocRigDetKey
+    public class DocRigDet : DocRigDetEntity
     {
-        public DocRigDetKey()
+        public DocRigDet()
         {
+            parent = null;
+            propQta = false;
         }
 
-        public DocRigDetKey(short az, string tipo, short anno, string serie, int nr, int riga, int subRiga)
+        private DocRig parent;
+        public DocRig Parent
         {
-            this.Az = az;
-            this.Tipo = tipo;
-            this.Anno = anno;
-            this.Serie = serie;
-            this.Nr = nr;
-            this.Riga = riga;
-            this.SubRiga = subRiga;
+            get { return parent; }
+            set { parent = value; }
         }
 
-        [KeyProperty(IsCompanyField = true)]
-        public Int16 Az { get; set; }
-        [KeyProperty]
-        public string Tipo { get; set; }
-        [KeyProperty]
-        public Int16 Anno { get; set; }
-        [KeyProperty]
-        public string Serie { get; set; }
-        [KeyProperty]
-        public Int32 Nr { get; set; }
-        [KeyProperty]
-        public Int32 Riga { get; set; }
-        [KeyProperty]
-        public Int32 SubRiga { get; set; }
-
-        public override bool Equals(object obj)
-        {
-            DocRigDetKey key = obj as DocRigDetKey;
-            if (key == null)
-            {
-                return false;
-            }
-            return this.SubRiga == key.SubRiga && this.Riga == key.Riga && this.Nr == key.Nr && this.Anno == key.Anno && this.Az == key.Az && string.Compare(this.Tipo, key.Tipo, true) == 0 && string.Compare(this.Serie, key.Serie, true) == 0;
-        }
-
-        public override int GetHashCode()
-        {
-            return string.Format("{0}.{1}.{2}.{3}.{4}.{5}.{6}", SubRiga, Riga, Nr, Serie == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Serie), Anno, Tipo == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Tipo), Az).GetHashCode();
-        }
-    }
-
-    /// <summary>
-    /// Lot, serial and unit/quantity detail of a document line, with quantities in document,
-    /// warehouse and item units.
-    /// </summary>
-    [ModelInfo("DocRigDet")]
-    public class DocRigDetEntity : OneEntity, IOriginalValues<DocRigDetEntity>
-    {
-        private DocRigDetEntity originalValue;
-        protected DocRigDetKey key;
-        private decimal qta;
-        private decimal qtaMag;
-        private decimal qtaAnag;
+        private bool propQta;
 
         /// <summary>
-        /// The snapshot is created on first access and, unlike Attiv, is never bound to storage.
+        /// The parent must be set before quantities change outside initialization, because the
+        /// conversions read parent.CodArt and parent.Documento.
         /// </summary>
-        public virtual DocRigDetEntity OriginalValue
+        public DocRigDet(DocRig parent, DocRigDetKey key, bool propQta = false) : base(key)
+        {
+            this.parent = parent;
+            this.propQta = propQta;
+        }
+
+        public override decimal Qta
         {
             get
             {
-                if (originalValue == null)
+                return base.Qta;
+            }
+            set
+            {
+                // The equality check stops the mutual Qta/QtaMag updates from looping, and
+                // unchanged values trigger no conversion.
+                if (value != this.Qta)
                 {
-                    originalValue = new DocRigDetEntity();
+                    base.Qta = value;
+                    if (!this.Initializing)
+                    {
+                        // Writes to base.QtaMag so this class's QtaMag setter is bypassed and does
+                        // not convert back into Qta. A missing decimal setting passes -1 to the
+                        // converter.
+                        base.QtaMag = ArticoloUm.ConvertToUm1(Key.Az, parent.CodArt, this.CodUmMag, this.CodUm,
+                                                            Qta, QtaMag, Parent?.Documento?.Options?.DefaultQtyNrDec ?? -1);
+                        ConvertQtaToAnag();
+                    }
                 }
-                return originalValue;
             }
         }
 
-        public DocRigDetEntity()
-            : this(new DocRigDetKey())
+        public override decimal QtaMag
         {
-
-        }
-
-        private string codMatr = "";
-        private string codLotto = "";
-        private string codUm = "";
-        private string codUmMag = "";
-        private string codUmAnag = "";
-        private string codAlt = "";
-
-        public DocRigDetEntity(DocRigDetKey key)
-        {
-            this.key = key;
-
-        }
-
-        [CompositeKeyProperty]
-        public virtual DocRigDetKey Key
-        {
-            get { return key; }
-            protected set { key = value; }
-        }
-
-        [DataProperty]
-        public virtual string CodLotto
-        {
-            get { return codLotto; }
-            set { this.SetAndNotifyIfChanged(ref codLotto, value); }
-        }
-        [DataProperty]
-        public virtual string CodMatr
-        {
-            get { return codMatr; }
-            set { this.SetAndNotifyIfChanged(ref codMatr, value); }
-        }
-        [DataProperty]
-        public virtual string CodUm
-        {
-            get { return codUm; }
-            set { this.SetAndNotifyIfChanged(ref codUm, value); }
-        }
-        [DataProperty]
-        public virtual decimal Qta
-        {
-            get { return qta; }
-            set { this.SetAndNotifyIfChanged(ref qta, value); }
-        }
-        [DataProperty]
-        public virtual string CodUmMag
-        {
-            get { return codUmMag; }
-            set { this.SetAndNotifyIfChanged(ref codUmMag, value); }
-        }
-        [DataProperty]
-        public virtual decimal QtaMag
-        {
-            get { return qtaMag; }
-            set { this.SetAndNotifyIfChanged(ref qtaMag, value); }
-        }
-        [DataProperty]
-        public virtual string CodUmAnag
-        {
-            get { return codUmAnag; }
-            set { this.SetAndNotifyIfChanged(ref codUmAnag, value); }
-        }
-        [DataProperty]
-        public virtual decimal QtaAnag
-        {
-            get { return qtaAnag; }
-            set { this.SetAndNotifyIfChanged(ref qtaAnag, value); }
-        }
-        [DataProperty]
-        public virtual string CodAlt
-        {
-            get { return codAlt; }
-            set { this.SetAndNotifyIfChanged(ref codAlt, value); }
+            get
+            {
+                return base.QtaMag;
+            }
+            set
+            {
+                if (value != this.QtaMag)
+                {
+                    base.QtaMag = value;
+                    if (!this.Initializing)
+                    {
+                        // Only when CalcFormulaInv is 0 is Qta derived back from QtaMag; otherwise
+                        // Qta keeps its value and only the QtaAnag figures follow.
+                        if (Application.Current.Options.CalcFormulaInv == 0)
+                            base.Qta = ArticoloUm.ConvertToUm2(Key.Az, parent.CodArt, this.CodUm, this.CodUmMag,
+                                                                QtaMag, Qta, Parent?.Documento?.Options?.DefaultQtyNrDec ?? -1);
+                        ConvertQtaToAnag();
+                    }
+                }
+            }
         }
 
         /// <summary>
-        /// Changes the key in place. Hash code and equality follow the key, so an entity already
-        /// stored in a hashed collection must be taken out before this call and put back after it.
+        /// Sets CodUmAnag and QtaAnag. When the Anag TipoUm is not 0 and the conversion succeeds,
+        /// they come from QtaMag; otherwise they copy CodUm and Qta.
         /// </summary>
-        public void ChangeDocNr(int newDocNr)
+        private void ConvertQtaToAnag()
         {
-            key.Nr = newDocNr;
-        }
-
-        public override int GetHashCode()
-        {
-            return this.key.GetHashCode();
-        }
-
-        public override bool Equals(object obj)
-        {
-            DocRigDetEntity e = obj as DocRigDetEntity;
-            if (e == null)
+            string codUmAnag;
+            decimal qtaAnag;
+            codUmAnag = "";
+            qtaAnag = 0m;
+            // parent.Documento.Anag is dereferenced here without null checks, unlike the decimal
+            // option read on the next line.
+            if (parent.Documento.Anag.TipoUm != 0
+                && ArticoloUm.ConvertToUmAnag(Key.Az, parent.CodArt, parent.Documento.Anag.TipoUm, this.QtaMag, Parent?.Documento?.Options?.DefaultQtyNrDec ?? -1, out codUmAnag, out qtaAnag))
             {
-                return false;
+                this.CodUmAnag = codUmAnag;
+                this.QtaAnag = qtaAnag;
             }
-            return this.key.Equals(e.Key);
+            else
+            {
+                this.CodUmAnag = this.CodUm;
+                this.QtaAnag = this.Qta;
+            }
         }
     }
 }
