@@ -133,9 +133,6 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
-        public static Uri FromParts(string scheme, string ssp, string fragment) =>
-            new Uri(scheme + ":" + System.Uri.EscapeDataString(ssp ?? "") + (fragment != null ? "#" + System.Uri.EscapeDataString(fragment) : ""));
-
         internal static Uri ForFile(string text, string filePath) => new Uri(text, filePath);
 
         public override string ToString() => text;

@@ -252,7 +252,7 @@ namespace BriraRa.Entities
 		/// order. A bare name like "Cod" is matched as ".Cod", so "Anag.Cod" matches and "XCod"
 		/// does not.
 		/// </summary>
-		public StatVistaDefDim HasDims(params string[] fieldNames)
+		public StatVistaDefDim FindDim(params string[] fieldNames)
 		{
 			foreach (var defDim in this.DefDims)
 			{
@@ -297,7 +297,7 @@ namespace BriraRa.Entities
 			this.DesFieldName = "Des" + fieldName.Substring(3);
 			this.OrderByFieldName = "Des" + fieldName.Substring(3);
 
-			// An empty definition gives empty strings, never null, so Meta checks such as HasDims
+			// An empty definition gives empty strings, never null, so Meta checks such as FindDim
 			// stay safe.
 			if (string.IsNullOrEmpty(defDim))
 			{

@@ -178,10 +178,10 @@ namespace BriraRa.Forms
 
             try
             {
-                var paraOp = sender as Button;
+                var button = sender as Button;
                 // The sender is the row's Button, its Parent is the Grid, and the Grid's Parent is
                 // the ViewCell in the XAML template. Changing that nesting breaks this cast.
-                var vmodel = (ProfileConnectionViewModel)((ViewCell)paraOp.Parent.Parent).BindingContext;
+                var vmodel = (ProfileConnectionViewModel)((ViewCell)button.Parent.Parent).BindingContext;
                 ProfileConnection connection = vmodel.ProfileConnection;
 
                 BriraRa.Constants.SyncOption connectionType = BriraRa.Constants.SyncOption.Normale;

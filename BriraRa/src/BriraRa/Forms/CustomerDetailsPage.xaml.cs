@@ -59,8 +59,8 @@ namespace BriraRa.Forms {
 
             Children.Add(new ScadenSummaryPage(anag));
 
-            var statityViewModel = new StatisticPage() { BindingContext = customer.StatisticPageViewModel };
-            Children.Add(statityViewModel);
+            var statisticPage = new StatisticPage() { BindingContext = customer.StatisticPageViewModel };
+            Children.Add(statisticPage);
             // Stays null when calls can't be edited, and it is still passed to the new-document
             // command in that case.
             ChiamataBrowserPageViewModel chiamateViewModel = null;

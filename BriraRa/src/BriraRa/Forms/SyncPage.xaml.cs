@@ -84,7 +84,7 @@ namespace BriraRa.Forms
                             syncOptions.SyncStatistics = SyncFilesMode.ForceInit;
                             // Catalogue files are force-initialised only against a demo server or
                             // a URL that is not classed as Remote. A remote initialize skips them.
-                            if (connection.IsDemoServer || Network.IsLocalUrl(connection.Url) != One.Common.Constants.ConnectionTypes.Remote)
+                            if (connection.IsDemoServer || Network.GetConnectionType(connection.Url) != One.Common.Constants.ConnectionTypes.Remote)
                             {
                                 syncOptions.SyncFiles = SyncFilesMode.ForceInit;
                             }

@@ -137,10 +137,10 @@ namespace BriraRa.Repositories
 
             // A null anag falls back to an empty type and code 0 for the price search only; the
             // discount lookup below dereferences anag directly.
-            string isCodLis = GetPrz(codLis, articolo.Key.Cod, codUmPrz, anag?.Key?.Tipo ?? "", anag?.Key?.Cod ?? 0,
+            string przStrategy = GetPrz(codLis, articolo.Key.Cod, codUmPrz, anag?.Key?.Tipo ?? "", anag?.Key?.Cod ?? 0,
                                             data, qta, articolo.CodGMerc, articolo.CodSGMerc, anag?.CodClsSco ?? "", articolo.CodClsSco, ref prz, out netto, out codPromo);
 
-            listino.Exists = !string.IsNullOrEmpty(isCodLis);
+            listino.Exists = !string.IsNullOrEmpty(przStrategy);
             listino.Prz = prz;
             listino.Netto = netto;
             listino.CodPromo = codPromo;
@@ -163,15 +163,15 @@ namespace BriraRa.Repositories
                             // With strategy "2" the code is mapped to an empty constraint, so
                             // discounts are not tied to it; "9" is mapped to "2".
                             case "1":      // Codice Listino
-                                if (isCodLis == "9")  // su 9 funziona come 2
+                                if (przStrategy == "9")  // su 9 funziona come 2
                                     vincoloSconto = "2";
-                                else if (isCodLis != "2")
-                                    vincoloSconto = isCodLis;
+                                else if (przStrategy != "2")
+                                    vincoloSconto = przStrategy;
                                 else
                                     vincoloSconto = "";
                                 break;
                             case "2":     // Tipo Ricerca
-                                vincoloSconto = isCodLis;
+                                vincoloSconto = przStrategy;
                                 break;
                             default:
                                 vincoloSconto = "";   // nessun vincolo

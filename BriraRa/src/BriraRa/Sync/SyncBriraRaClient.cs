@@ -749,13 +749,13 @@ namespace BriraRa.Sync
                 sessionInfo.EndTime = DateTime.Now;
                 OnSyncTerminated(new SyncTerminatedEventArgs(sessionInfo));
             }
-            catch (System.IO.IOException so)
+            catch (System.IO.IOException ioEx)
             {
                 // Only IO errors caused by a socket are turned into a retry warning. Other IO
                 // errors propagate unchanged.
-                if (so.InnerException is SocketException)
+                if (ioEx.InnerException is SocketException)
                 {
-                    throw new WarningException("Connessione con il server persa. Riprovare.", so);
+                    throw new WarningException("Connessione con il server persa. Riprovare.", ioEx);
                 }
                 else
                 {

@@ -6,7 +6,7 @@ namespace One.Common
 {
     public class Network
     {
-        public static Constants.ConnectionTypes IsLocalUrl(string url)
+        public static Constants.ConnectionTypes GetConnectionType(string url)
         {
             // Drops any port after the first colon; an IPv6 literal would be cut at its first
             // colon too.

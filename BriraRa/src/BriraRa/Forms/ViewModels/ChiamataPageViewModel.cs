@@ -78,24 +78,24 @@ namespace BriraRa.Forms.ViewModels
             opt.UserMandatoryFields.AddRange(App.Current.Options.DocCampiObbligatori.Split(',', StringSplitOptions.RemoveEmptyEntries));
             opt.DefaultQtyNrDec = Application.Current.QtyNumberOfDecimals;            
 
-            Documento product = null;
+            Documento doc = null;
             // A linked document that exists is loaded by its key; otherwise a new one is prepared
             // with the next key for the current fiscal year and the call's customer, and it is
             // stored only on save if it has rows.
             if (Chiamata.Doc?.Exists ?? false)
             {
                 opt.DocKey = Chiamata.Doc.Key;
-                product = new DocumentiRepository(Application.Current.One).Read(Chiamata.Doc.Key);
+                doc = new DocumentiRepository(Application.Current.One).Read(Chiamata.Doc.Key);
             }
             else
             {
                 opt.DocKey = BriraRa.Entities.DocTesKey.Next(Application.Current.One.CodAz, Application.Current.AnnoFiscaleCorrente, Application.Current.Options.ChiamataDocTipo);
                 opt.AnagKey = Chiamata.Anag?.Key;
-                product = Documento.New(opt);
+                doc = Documento.New(opt);
             }
 
-            var product_vm = new DocumentViewModel(navigation, product, Chiamata);
-            ProductListPageViewModel = new ProductListPageViewModel(navigation, product_vm);
+            var docViewModel = new DocumentViewModel(navigation, doc, Chiamata);
+            ProductListPageViewModel = new ProductListPageViewModel(navigation, docViewModel);
             ProductListPageViewModel.DocumentViewModel.Doc.PropertyChanged += Doc_PropertyChanged;
             
             // The customer can be changed only while the document is not locked; this is kept up

@@ -271,13 +271,13 @@ namespace BriraRa.Forms.ViewModels
             if (e.PropertyName == nameof(SelectedReport) && SelectedReport != null)
             {
                 // Each filter is enabled only if the view has a dimension under either of the two
-                // names given; HasDims returns null when neither is present.
-                this.ReportOptions.CanFilterAnag = SelectedReport.StatVista.HasDims("Anag.Cod", "AnaCod") != null;
-                this.ReportOptions.CanFilterAnagDest = SelectedReport.StatVista.HasDims("AnagDest.Cod", "CodDest") != null;
-                this.ReportOptions.CanFilterTbRaggr1 = SelectedReport.StatVista.HasDims("TbRaggr1.Cod", "CodRagr1") != null;
-                this.ReportOptions.CanFilterTbRaggr2 = SelectedReport.StatVista.HasDims("TbRaggr2.Cod", "CodRagr2") != null;
-                this.ReportOptions.CanFilterTbRaggr3 = SelectedReport.StatVista.HasDims("TbRaggr3.Cod", "CodRagr3") != null;
-                this.ReportOptions.CanFilterDate = SelectedReport.StatVista.HasDims("DocTes.Data", "Data") != null;
+                // names given; FindDim returns null when neither is present.
+                this.ReportOptions.CanFilterAnag = SelectedReport.StatVista.FindDim("Anag.Cod", "AnaCod") != null;
+                this.ReportOptions.CanFilterAnagDest = SelectedReport.StatVista.FindDim("AnagDest.Cod", "CodDest") != null;
+                this.ReportOptions.CanFilterTbRaggr1 = SelectedReport.StatVista.FindDim("TbRaggr1.Cod", "CodRagr1") != null;
+                this.ReportOptions.CanFilterTbRaggr2 = SelectedReport.StatVista.FindDim("TbRaggr2.Cod", "CodRagr2") != null;
+                this.ReportOptions.CanFilterTbRaggr3 = SelectedReport.StatVista.FindDim("TbRaggr3.Cod", "CodRagr3") != null;
+                this.ReportOptions.CanFilterDate = SelectedReport.StatVista.FindDim("DocTes.Data", "Data") != null;
             }
         }
         #endregion

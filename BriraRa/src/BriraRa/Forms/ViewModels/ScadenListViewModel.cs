@@ -871,9 +871,9 @@ namespace BriraRa.Forms.ViewModels
                 String groupName = "Ddt sospesi da incassare";
                 g = new ScadenGroup(groupName);
 
-                foreach (DocTes scaden in ddtSosps)
+                foreach (DocTes ddtSosp in ddtSosps)
                 {
-                    ScadenViewModel scadenVM = new ScadenViewModel(scaden, IncassoCommand, RemoveIncassoCommand, scadenPagsToDelete, ListIsInEditMode);
+                    ScadenViewModel scadenVM = new ScadenViewModel(ddtSosp, IncassoCommand, RemoveIncassoCommand, scadenPagsToDelete, ListIsInEditMode);
                     g.Add(scadenVM);
                 }
                 if (g.Count > 0)

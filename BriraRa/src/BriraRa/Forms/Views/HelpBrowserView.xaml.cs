@@ -38,19 +38,19 @@ namespace BriraRa.Forms.Views
             foreach (var item in viewModel.StickyTopics)
             {
                 // CommandParameter only carries the topic to Button_Clicked; no Command is bound.
-                var artefact = new Xamarin.Forms.Button() { Text = item.Title, CommandParameter = item };
-                artefact.HorizontalOptions = LayoutOptions.Start;
+                var topicButton = new Xamarin.Forms.Button() { Text = item.Title, CommandParameter = item };
+                topicButton.HorizontalOptions = LayoutOptions.Start;
                 // These colours are read once, so unlike the DynamicResource bindings in the XAML
                 // they do not follow later resource changes.
-                artefact.TextColor = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["TextColorBright"];
-                artefact.BackgroundColor = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["ColorSuccess"];
-                artefact.CornerRadius = 12;
+                topicButton.TextColor = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["TextColorBright"];
+                topicButton.BackgroundColor = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["ColorSuccess"];
+                topicButton.CornerRadius = 12;
 
-                artefact.Clicked += Button_Clicked;
+                topicButton.Clicked += Button_Clicked;
 
                 // Inserting at a rising index keeps the buttons in StickyTopics order and ahead of
                 // the spacer, which pushes the feedback button to the right edge.
-                this.layoutActions.Children.Insert(insertPosition, artefact);
+                this.layoutActions.Children.Insert(insertPosition, topicButton);
 
                 insertPosition++;
             }

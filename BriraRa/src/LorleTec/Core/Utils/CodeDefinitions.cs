@@ -401,7 +401,7 @@ namespace LorleTec.Core.Utils
 
 				string segment;
 				string supp;
-				bool goOut = false;
+				bool parsed = false;
 
 				for (int i = 0; i <= GS1_128Segments.GetUpperBound(0); i++)
 				{
@@ -412,7 +412,7 @@ namespace LorleTec.Core.Utils
 					{
 						switch (GS128Id)
 						{
-							// goOut stays false, so a barcode carrying AI 00 is rejected.
+							// parsed stays false, so a barcode carrying AI 00 is rejected.
 							case "00":
 								break;
 							case "01":
@@ -420,7 +420,7 @@ namespace LorleTec.Core.Utils
 								if (code.Length >= 16)
 								{
 									segment = code.Substring(2, 14);
-									goOut = ParseBarcodeGTIN14(segment, out CodArt, out supp);
+									parsed = ParseBarcodeGTIN14(segment, out CodArt, out supp);
 								}
 								break;
 							case "10":
@@ -429,37 +429,37 @@ namespace LorleTec.Core.Utils
 								// field.
 								maxLength = GetSegmentLength(code, 2, maxLength);
 								Lotto = code.Substring(2, maxLength);
-								goOut = true;
+								parsed = true;
 								break;
 							case "11":
 								// Dates are six digits, YYMMDD, after the identifier.
 								if (code.Length >= 8)
 								{
-									goOut = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataProd);
+									parsed = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataProd);
 								}
 								break;
 							case "12":
 								if (code.Length >= 8)
 								{
-									goOut = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataCons);
+									parsed = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataCons);
 								}
 								break;
 							case "13":
 								if (code.Length >= 8)
 								{
-									goOut = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataConfez);
+									parsed = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataConfez);
 								}
 								break;
 							case "15":
 								if (code.Length >= 8)
 								{
-									goOut = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataVendCons);
+									parsed = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataVendCons);
 								}
 								break;
 							case "17":
 								if (code.Length >= 8)
 								{
-									goOut = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataScad);
+									parsed = ParseBarcodeGS1_128Date(code.Substring(2, 6), out DataScad);
 								}
 								break;
 							case "30":
@@ -467,7 +467,7 @@ namespace LorleTec.Core.Utils
 								{
 									maxLength = GetSegmentLength(code, 2, maxLength);
 									Colli = Conversions.ToInt(code.Substring(2, maxLength));
-									goOut = true;
+									parsed = true;
 								}
 								break;
 							default:
@@ -475,7 +475,7 @@ namespace LorleTec.Core.Utils
 								// exactly the rest of the barcode. Their data is not stored.
 								if (code.Length == 2 + maxLength)
 								{
-									goOut = true;
+									parsed = true;
 								}
 								break;
 						}
@@ -492,7 +492,7 @@ namespace LorleTec.Core.Utils
 						code = code.Substring(len);
 						if (code.Length == 3 + maxLength)
 						{
-							goOut = true;
+							parsed = true;
 						}
 						break;
 					}
@@ -515,7 +515,7 @@ namespace LorleTec.Core.Utils
 							}
 							int len = Math.Min(4 + maxLength, code.Length);
 							code = code.Substring(len);
-							goOut = true;
+							parsed = true;
 							break;
 						}
 						else
@@ -527,14 +527,14 @@ namespace LorleTec.Core.Utils
 								code = code.Substring(len);
 								if (code.Length == 4 + maxLength)
 								{
-									goOut = true;
+									parsed = true;
 								}
 								break;
 							}
 						}
 					}
 				}
-				return goOut;
+				return parsed;
 			}
 			catch (Exception err)
 			{
@@ -618,7 +618,7 @@ namespace LorleTec.Core.Utils
 		private bool ParseBarcodeGS1_128Date(string yymmdd, out DateTime date)
 		{
 			int year, month, day;
-			bool goOut = false;
+			bool parsed = false;
 			try
 			{
 				year = int.Parse(yymmdd.Substring(0, 2));
@@ -635,7 +635,7 @@ namespace LorleTec.Core.Utils
 				if (month > 0 && month <= 12 && day > 0 && day <= 31)
 				{
 					date = new DateTime(year, month, day);
-					goOut = true;
+					parsed = true;
 				}
 				else
 				{
@@ -646,7 +646,7 @@ namespace LorleTec.Core.Utils
 			{
 				date = System.DateTime.MinValue;
 			}
-			return goOut;
+			return parsed;
 		}
 		/// <summary>
 		/// Removes every control character, including FNC1 and scanner CR/LF. Null or empty input

@@ -77,7 +77,6 @@ namespace LorleTec.Reports.Droid
       Java.IO.File pFile = new Java.IO.File(filepath);
       pFile.SetReadable(true, false);
 
-      Uri ls = Uri.FromParts("content", filepath, null);
       // The authority must match a FileProvider declared in the manifest as the package name plus
       // ".fileprovider", or this throws.
       Uri pUri = FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", pFile);

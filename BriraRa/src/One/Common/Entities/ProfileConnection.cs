@@ -196,7 +196,7 @@ namespace One.Common.Entities
         {
             connectionCheckState = CheckState.InProgress;
 
-            // Network.IsLocalUrl runs off the UI thread. Any exception maps to Unknown, and the
+            // Network.GetConnectionType runs off the UI thread. Any exception maps to Unknown, and the
             // state still ends as Done, so there is no retry.
             Task.Factory.StartNew(() =>
                 {
@@ -204,7 +204,7 @@ namespace One.Common.Entities
 
                     try
                     {
-                        check = Network.IsLocalUrl(Url);
+                        check = Network.GetConnectionType(Url);
                     }
                     catch
                     {

@@ -410,7 +410,7 @@ namespace One.Common.SyncActions
         private int ImportTable(MessageClient client, string fileName, Action<Row, int, int> action, Action<DataTable> processSchema)
         {
             int rowIndex    = 0;
-            DateTime fwait  = DateTime.Now;
+            DateTime nextKeepAlive  = DateTime.Now;
 
             OnUpdateStatus("aggiornamento database locale");
 
@@ -441,9 +441,9 @@ namespace One.Common.SyncActions
                     }
 
                     // Keep alive
-                    if (DateTime.Now > fwait)
+                    if (DateTime.Now > nextKeepAlive)
                     {
-                        fwait = DateTime.Now.AddMinutes(5);
+                        nextKeepAlive = DateTime.Now.AddMinutes(5);
                         try
                         {
                             KeepAlive(client, string.Format("IMP: {0}", rowIndex));
