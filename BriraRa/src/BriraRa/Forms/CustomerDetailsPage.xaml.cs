@@ -19,7 +19,7 @@ namespace BriraRa.Forms {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomerDetailsPage : TabbedPage {
         private Action<object> crmRefresh;
-        private bool crmSubscribed;
+        private bool hasAppeared;
 
         private CustomerDetailsPage() {
             InitializeComponent();
@@ -43,8 +43,6 @@ namespace BriraRa.Forms {
                 {
                     await UpdateView(viewModel, anag.Lead.Key);
                 };
-                MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, crmRefresh);
-                crmSubscribed = true;
                 // Loads the CRM events on the first appearance instead of in the constructor, so
                 // an awaited load never runs during construction.
                 this.OnFirstAppearing(async (sender) => {
@@ -95,19 +93,18 @@ namespace BriraRa.Forms {
 
         protected override void OnAppearing() {
             base.OnAppearing();
-            if (crmRefresh != null && !crmSubscribed) {
+            if (crmRefresh != null) {
                 MessagingCenter.Subscribe<object>(this, DataChangedMessage.AttivDataChangedMessage, crmRefresh);
-                crmSubscribed = true;
-                crmRefresh(this);
+                // Changes made while the page was hidden are picked up when it shows again.
+                if (hasAppeared)
+                    crmRefresh(this);
             }
+            hasAppeared = true;
         }
 
         protected override void OnDisappearing() {
             base.OnDisappearing();
-            if (crmSubscribed) {
-                MessagingCenter.Unsubscribe<object>(this, DataChangedMessage.AttivDataChangedMessage);
-                crmSubscribed = false;
-            }
+            MessagingCenter.Unsubscribe<object>(this, DataChangedMessage.AttivDataChangedMessage);
         }
 
         /// <summary>
