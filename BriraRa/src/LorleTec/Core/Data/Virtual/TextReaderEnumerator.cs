@@ -41,54 +41,22 @@ namespace LorleTec.Core.Data.Virtual
 			// Controllo che il file sia nel corretto formato, dopo il controllo dello Schema deve essere un file
 			// corrotto per aver cancellato la riga vuota
 
+			// Reset seeks back to this offset, discards the reader's buffer and skips the header again,
+			// since BaseStream.Position counts what StreamReader has buffered.
+			this.dataPosition = this.reader.BaseStream.Position;
+			SkipHeader();
+		}
+
+		private void SkipHeader()
+		{
 			string line;
-			StringBuilder header = new StringBuilder();
-			long startPosition = this.reader.BaseStream.Position;
 			// Skips the header up to and including the first empty line; the data start right
 			// after it.
 			do
 			{
-				line = ReadHeaderLine(this.reader, header);
+				line = this.reader.ReadLine();
 			}
 			while (line != null && line != "");
-
-			// The data start is computed from the characters of the header actually consumed,
-			// since BaseStream.Position counts what StreamReader has buffered; Reset seeks to this value.
-			this.dataPosition = startPosition + GetPreambleLength(this.reader.BaseStream, startPosition, this.reader.CurrentEncoding) + this.reader.CurrentEncoding.GetByteCount(header.ToString());
-			this.reader.BaseStream.Seek(this.dataPosition, SeekOrigin.Begin);
-			this.reader.DiscardBufferedData();
-		}
-
-		private static string ReadHeaderLine(StreamReader reader, StringBuilder consumed)
-		{
-			StringBuilder line = new StringBuilder();
-			int ch;
-			while ((ch = reader.Read()) != -1)
-			{
-				consumed.Append((char)ch);
-				if (ch == '\n')
-					return line.ToString();
-				if (ch == '\r')
-				{
-					if (reader.Peek() == '\n')
-						consumed.Append((char)reader.Read());
-					return line.ToString();
-				}
-				line.Append((char)ch);
-			}
-			return line.Length == 0 ? null : line.ToString();
-		}
-
-		private static int GetPreambleLength(Stream stream, long start, Encoding encoding)
-		{
-			byte[] preamble = encoding.GetPreamble();
-			byte[] buffer = new byte[preamble.Length];
-			stream.Seek(start, SeekOrigin.Begin);
-			int read = stream.Read(buffer, 0, buffer.Length);
-			for (int i = 0; i < preamble.Length; i++)
-				if (i >= read || buffer[i] != preamble[i])
-					return 0;
-			return preamble.Length;
 		}
 
 		// Records must be separated by new lines
@@ -201,11 +169,12 @@ namespace LorleTec.Core.Data.Virtual
 			if (disposed)
 				throw new ObjectDisposedException(typeof(TextReaderEnumerator).Name);
 
-			// The reader's internal buffer is cleared, so reading continues from the seeked data.
+			// The reader's internal buffer is cleared, so reading starts again after the header.
 			rowCount = 0;
 			this.reader.BaseStream.Seek(dataPosition, SeekOrigin.Begin);
 			this.reader.BaseStream.Position = dataPosition;
 			this.reader.DiscardBufferedData();
+			SkipHeader();
 			currentRow = null;
 		}
 
