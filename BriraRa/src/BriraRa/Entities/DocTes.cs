@@ -33,8 +33,6 @@ namespace BriraRa.Entities
         private bool hasUnlimitedFido = true;
         private string codGCons = "";
         bool isDirty;
-        int idTurno;
-        int cicloXE;
         private HasManyRelation<ScadenPag> scadenPagsRelation;
         protected decimal percMar;
         protected bool propDefQta = true;
