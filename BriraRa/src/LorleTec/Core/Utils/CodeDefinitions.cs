@@ -382,6 +382,9 @@ namespace LorleTec.Core.Utils
 		{
 			try
 			{
+				// An FNC1 that ends the previous variable-length field, or opens the scan, is
+				// consumed here.
+				code = code.TrimStart((char)GS1_128_FNC1);
 				if (code.Length <= 2)
 				{
 					return false;
@@ -486,14 +489,15 @@ namespace LorleTec.Core.Utils
 					}
 					if (GS128Id.Length == 3 && GS128Id == c3)
 					{
-						// Three-digit identifiers are skipped by their maximum length, storing
+						// Three-digit identifiers are accepted only when they fill exactly the
+						// rest of the barcode, and are skipped by their maximum length, storing
 						// nothing.
-						int len = Math.Min(3 + maxLength, code.Length);
-						code = code.Substring(len);
 						if (code.Length == 3 + maxLength)
 						{
 							parsed = true;
 						}
+						int len = Math.Min(3 + maxLength, code.Length);
+						code = code.Substring(len);
 						break;
 					}
 					if (GS128Id.Length == 4)
@@ -523,12 +527,12 @@ namespace LorleTec.Core.Utils
 							// Fully numeric four-digit identifiers such as 7001 or 8005.
 							if (GS128Id == c4)
 							{
-								int len = Math.Min(4 + maxLength, code.Length);
-								code = code.Substring(len);
 								if (code.Length == 4 + maxLength)
 								{
 									parsed = true;
 								}
+								int len = Math.Min(4 + maxLength, code.Length);
+								code = code.Substring(len);
 								break;
 							}
 						}
