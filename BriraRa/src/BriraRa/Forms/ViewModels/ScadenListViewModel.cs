@@ -548,10 +548,9 @@ namespace BriraRa.Forms.ViewModels
                             decimal deltaPag = Math.Abs(DeadlineGroups[i][j].Imp.GetValueOrDefault()) - Math.Abs(DeadlineGroups[i][j].LastEditedImpPag);
                             if (deltaPag >= 0)
                             {
-                                // If pending payments already exceed the open part, the negative
-                                // difference becomes positive through Math.Abs and is still
-                                // collected.
-                                decimal pagCurrent = Math.Abs(Math.Min(pagDaRipatire, deltaPag - totPag));
+                                // If pending payments already exceed the open part, the row gets
+                                // nothing more.
+                                decimal pagCurrent = Math.Max(0, Math.Min(pagDaRipatire, deltaPag - totPag));
                                 if (pagCurrent != 0)
                                 {
                                     // The payment takes the sign of the row amount; since credits
@@ -621,7 +620,7 @@ namespace BriraRa.Forms.ViewModels
                                 .Distinct().ToList();
                             List<DocTesKey> docToRefreshKeylist =
                                 scadenPagsToDelete.Where(x => x.ScaNum == 0 && x.DocRifNr != 0).Select(x => new DocTesKey(x.Key.Az, x.DocRifTipo, x.DocRifAnno, x.DocRifSerie, x.DocRifNr))
-                                .Union(editedScadenPags.Where(x => x.ScaNum != 0 && x.DocRifNr != 0).Select(x => new DocTesKey(x.Key.Az, x.DocRifTipo, x.DocRifAnno, x.DocRifSerie, x.DocRifNr)))
+                                .Union(editedScadenPags.Where(x => x.ScaNum == 0 && x.DocRifNr != 0).Select(x => new DocTesKey(x.Key.Az, x.DocRifTipo, x.DocRifAnno, x.DocRifSerie, x.DocRifNr)))
                                 .Distinct().ToList();
 
                             // Elimina i pagamenti dal db
@@ -725,7 +724,13 @@ namespace BriraRa.Forms.ViewModels
                                 if (scadenVM.Scaden != null)
                                     scadenVM.Scaden = refreshScadenRepository.Read(scadenVM.Scaden.Key);
                                 else if (scadenVM.Doc != null)
-                                    scadenVM.Doc = docTesRepository.Read(scadenVM.Doc.Key);
+                                {
+                                    // The amount to pay is worked out as the summary does for the
+                                    // notes it lists.
+                                    var doc = docTesRepository.Read(scadenVM.Doc.Key);
+                                    doc.TotDocDaPag = doc.Totale - doc.TotOmag;
+                                    scadenVM.Doc = doc;
+                                }
                             }
 
                             await scadenSummary.Read();
@@ -839,7 +844,7 @@ namespace BriraRa.Forms.ViewModels
                         (s) => (filterType == ScadenType.SoloIns && s.Ins == true) ||
                         (filterType == ScadenType.SoloRDScad && s.Tipo == (short)TipoScaden.RD && s.DataScad < DateTime.Now.Date) ||
                         (filterType == ScadenType.SoloDaRiscuotere && ((s.Tipo == (short)TipoScaden.RD && s.DataScad < DateTime.Now.Date) || (s.Tipo != (short)TipoScaden.RD && s.Ins == true))) ||
-                        (filterType == ScadenType.SoloScad && ((s.Tipo != (short)TipoScaden.RD && s.Ins == false) || (s.Tipo == (short)TipoScaden.RD && s.DataScad >= DateTime.Now))) ||
+                        (filterType == ScadenType.SoloScad && ((s.Tipo != (short)TipoScaden.RD && s.Ins == false) || (s.Tipo == (short)TipoScaden.RD && s.DataScad >= DateTime.Now.Date))) ||
                         filterType == ScadenType.Tutte).OrderBy(x => x.DataScad))
                 {
                     ScadenGroup g;
