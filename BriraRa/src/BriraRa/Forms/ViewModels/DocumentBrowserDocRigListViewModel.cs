@@ -141,19 +141,19 @@ namespace BriraRa.Forms.ViewModels
 
                 collection.Add(viewModel);
 
-                totImp += viewModel.TotImp;
-                totPag += viewModel.TotCol1;
+                // The totals add up each line's own amounts, as its cells show them.
+                totImp += viewModel.Imp;
+                totPag += viewModel.ImpEvas;
 
-                // In non-fulfillable mode the third total sums TotImp instead of TotCol3.
                 if (filterViewModel.IsDocEvadibile)
                 {
-                    totSenzaEvas += viewModel.TotCol2;
-                    totaleEvas += viewModel.TotCol3;
+                    totSenzaEvas += viewModel.ImpNonEvas;
+                    totaleEvas += viewModel.Imp;
                 }
                 else
                 {
-                    totSenzaEvas += viewModel.TotCol2;
-                    totaleEvas += viewModel.TotImp;
+                    totSenzaEvas += viewModel.ImpNonEvas;
+                    totaleEvas += viewModel.Imp;
                 }
 
                 if (!docRig.IsPromoHeader)
