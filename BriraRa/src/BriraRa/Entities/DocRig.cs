@@ -1548,10 +1548,9 @@ namespace BriraRa.Entities
                 // provvigioni, es 0,01 euro = +10% prov per 1
                 imp = imp * 100 / AvoidDevideByZero(100 - docScoComm);
                 // The percentage commission is worked on the amount before discounts. Each
-                // discount is undone from the final Imp in reverse order. For example, Imp 81 with
-                // Sco1 10 and Sco2 10 goes back to 90 and then to 100, and Prov1 5 then gives
-                // 5.00.
-                imp = imp * 100 / AvoidDevideByZero(100 - docSco2);
+                // discount that Imp holds is undone from the final Imp in reverse order; the
+                // header's Sco2 is not in Imp. For example, Imp 81 with Sco1 10 and Sco2 10 goes
+                // back to 90 and then to 100, and Prov1 5 then gives 5.00.
                 imp = imp * 100 / AvoidDevideByZero(100 - docSco1);
                 imp = imp * 100 / AvoidDevideByZero(100 - rigSco6);
                 imp = imp * 100 / AvoidDevideByZero(100 - rigSco5);
