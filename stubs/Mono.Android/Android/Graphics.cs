@@ -93,6 +93,7 @@ namespace Android.Graphics
         public enum Style
         {
             Fill = 0,
+            Stroke = 1,
         }
 
         public sealed class FontMetricsInt : Java.Lang.Object

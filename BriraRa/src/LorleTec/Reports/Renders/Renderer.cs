@@ -108,6 +108,8 @@ namespace LorleTec.Reports.Renders
                                                    Color = ToNativeColor(color),
                                                    StrokeWidth = 1
                                                };
+            // A rectangle field draws its border only, so what stands inside stays readable.
+            paint.SetStyle(Android.Graphics.Paint.Style.Stroke);
             canvas.DrawRect(ToNativeRectangle(rect), paint);
         }
 
