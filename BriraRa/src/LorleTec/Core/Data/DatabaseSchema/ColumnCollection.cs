@@ -91,11 +91,16 @@ namespace LorleTec.Core.Data.DatabaseSchema
         }
 
         /// <summary>
-        /// Positions of later items are not shifted, so after a removal GetColumnIndex can return
-        /// stale values or repeat a position.
+        /// Positions of later items are shifted down, so GetColumnIndex never repeats a position.
         /// </summary>
         public bool Remove(T item)
         {
+            int index;
+            if (this.columnIndexes.TryGetValue(item.Name, out index))
+            {
+                foreach (var name in new List<string>(this.columnIndexes.Keys))
+                    if (this.columnIndexes[name] > index) { this.columnIndexes[name]--; }
+            }
             this.columnIndexes.Remove(item.Name);
             return this.columns.Remove(item.Name);
         }

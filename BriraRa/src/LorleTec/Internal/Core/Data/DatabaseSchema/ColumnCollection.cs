@@ -63,7 +63,7 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
         public void Add(T item)
         {
             // The position is the count before the insert, so indexes follow the order of
-            // addition. Remove does not shift the later indexes, and adding a duplicate name
+            // addition. Remove shifts the later indexes down, and adding a duplicate name
             // throws.
             this.columnIndexes.Add(item.Name, this.columns.Count);
             this.columns.Add(item.Name, item);
@@ -116,6 +116,12 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 
         public bool Remove(T item)
         {
+            int index;
+            if (this.columnIndexes.TryGetValue(item.Name, out index))
+            {
+                foreach (var name in new List<string>(this.columnIndexes.Keys))
+                    if (this.columnIndexes[name] > index) { this.columnIndexes[name]--; }
+            }
             this.columnIndexes.Remove(item.Name);
             return this.columns.Remove(item.Name);
         }
