@@ -21,19 +21,18 @@ namespace LorleTec.Core.Data.DatabaseSchema
         }
 
         /// <summary>
-        /// An enum is reduced to its underlying type first, for example an int-based enum maps to
-        /// Int32. A nullable enum is unwrapped but still stays an enum type, so it is not in the
-        /// map and throws.
+        /// A nullable type is unwrapped first, then an enum is reduced to its underlying type, for
+        /// example an int-based enum, nullable or not, maps to Int32.
         /// </summary>
         public static StorageType FromNetType(Type type)
         { 
-            if (type.IsEnum)
-            {
-                type = type.GetEnumUnderlyingType();
-            }
             if (Nullable.GetUnderlyingType(type) != null)
             {
                 type = Nullable.GetUnderlyingType(type);
+            }
+            if (type.IsEnum)
+            {
+                type = type.GetEnumUnderlyingType();
             }
             StorageType result;
 

@@ -23,9 +23,9 @@ namespace LorleTec.Internal.Core.Data.DatabaseSchema
 
         public static StorageType FromNetType(Type type)
         {
-            // An enum is mapped through its underlying integer type.
-            if (type.IsEnum) { type = Enum.GetUnderlyingType(type); }
+            // A nullable type is unwrapped first; an enum is mapped through its underlying integer type.
             if (Nullable.GetUnderlyingType(type) != null) { type = Nullable.GetUnderlyingType(type); }
+            if (type.IsEnum) { type = Enum.GetUnderlyingType(type); }
 
             if (!StorageTypeExtensions.NetTypeToStorageTypeMap.TryGetValue(type, out var storageType))
             {
