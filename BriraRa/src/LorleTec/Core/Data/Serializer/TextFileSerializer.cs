@@ -239,7 +239,7 @@ namespace LorleTec.Core.Data.Serializer
 				else if (col.StorageType == StorageType.DateTime)
 				{
 
-					buffer.Append(Convert.ToDateTime(value).ToString(System.Globalization.DateTimeFormatInfo.InvariantInfo));
+					buffer.Append(Convert.ToDateTime(value).ToString("MM/dd/yyyy HH:mm:ss.FFFFFFF", System.Globalization.DateTimeFormatInfo.InvariantInfo));
 				}
 				else if (col.StorageType == StorageType.Guid)
 				{
