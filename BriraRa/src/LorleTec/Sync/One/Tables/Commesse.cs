@@ -49,10 +49,10 @@ namespace LorleTec.Sync.One.Tables
 		}
 		
 		/// <summary>
-		/// No dependency is declared, even though both queries join Anag and use its filter.
+		/// Depends on Anag, since both queries join Anag and use its filter.
 		/// </summary>
 		public Commesse(SyncSessionBase session, TableFilesGroup parentGroup)
-: base(session, parentGroup, "Commesse")
+: base(session, parentGroup, "Commesse", new string[] { "Anag" })
 		{
 		}
 		
