@@ -208,6 +208,7 @@ namespace BriraRa.Forms
                 VerticalOptions = LayoutOptions.Fill
             };
             entryQta.SetDynamicResource(Xamarin.Forms.Entry.FontSizeProperty, "SmallTextSize");
+            entryQta.SetBinding(Xamarin.Forms.Entry.TextProperty, "Qta");
             layoutQtaUm.Children.Add(entryQta);
             layoutQtaUm.Children.Add(CreateQtaButton("-", OnButtonRemoveClicked));
             layoutQtaUm.Children.Add(CreateQtaButton("+", OnButtonAddClicked));
@@ -236,6 +237,7 @@ namespace BriraRa.Forms
                 VerticalOptions = LayoutOptions.Fill
             };
             entryMagQta.SetDynamicResource(Xamarin.Forms.Entry.FontSizeProperty, "SmallTextSize");
+            entryMagQta.SetBinding(Xamarin.Forms.Entry.TextProperty, "QtaMag");
             layoutQtaMag.Children.Add(entryMagQta);
             layoutQtaMag.Children.Add(CreateQtaButton("-", OnButtonMagRemoveClicked));
             layoutQtaMag.Children.Add(CreateQtaButton("+", OnButtonMagAddClicked));
@@ -408,10 +410,9 @@ namespace BriraRa.Forms
             else
                 buttonDone.Focus();
 
-            // The step is applied only while below the limit; a limit of zero or less means no
-            // limit. The check is on the old value, so with max 10 and increment 4, 8 becomes 12
-            // and can pass the limit.
-            if ((qta < VM.UMQtaMax) || (VM.UMQtaMax <= 0))
+            // The step is applied only while the new value stays within the limit; a limit of zero
+            // or less means no limit. With max 10 and increment 4, 8 stays 8.
+            if ((qta + VM.UMQtaIncr <= VM.UMQtaMax) || (VM.UMQtaMax <= 0))
             {
                 var newqta = qta + VM.UMQtaIncr;
                 VM.Qta = newqta.ToString();
@@ -433,7 +434,7 @@ namespace BriraRa.Forms
 
             // Same rule as the sale unit, but against the stock-unit limit and still using the
             // sale-unit increment.
-            if ((qta < VM.UMQtaMagMax) || (VM.UMQtaMagMax <= 0))
+            if ((qta + VM.UMQtaIncr <= VM.UMQtaMagMax) || (VM.UMQtaMagMax <= 0))
             {
                 var newqta = qta + VM.UMQtaIncr;
                 VM.QtaMag = newqta.ToString();
@@ -447,9 +448,9 @@ namespace BriraRa.Forms
 
             var qta = VM.Qta.ToInt();
 
-            // Minus only runs above 1, but it subtracts the increment, so with 2 and an increment
-            // of 5 the result is -3.
-            if (qta > 1)
+            // Minus subtracts the increment only while the result stays at least 1, so with 2
+            // and an increment of 5 the quantity stays 2.
+            if (qta - VM.UMQtaIncr >= 1)
             {
                 var newqta = qta - VM.UMQtaIncr;
                 VM.Qta = newqta.ToString();
@@ -463,7 +464,7 @@ namespace BriraRa.Forms
 
             var qta = VM.QtaMag.ToInt();
 
-            if (qta > 1)
+            if (qta - VM.UMQtaIncr >= 1)
             {
                 var newqta = qta - VM.UMQtaIncr;
                 VM.QtaMag = newqta.ToString();
