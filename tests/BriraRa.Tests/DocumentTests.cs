@@ -135,6 +135,15 @@ public class DocumentTests : DemoAppTests
             Assert.True(read.Totale > read.TotImp && read.TotImp > 0);
             Assert.Equal(document.Doc.Totale, read.Totale);
 
+            // The commission on a row is worked out on its amount before the discounts that the amount holds;
+            // the header's second discount is not one of them.
+            var offer = NewDocument("OC", new AnagKey(1, "C", 1));
+            offer.Doc.Sco2 = 10;
+            var commissioned = Row(offer, "CAFFE1", 2);
+            commissioned.Prov1 = 5;
+            commissioned.Sco2 = 10;
+            Assert.Equal(Math.Round(commissioned.Prz * 2 * 5 / 100, 2), commissioned.TotProv1);
+
             // With deliveries on Mondays only, an order dated on a Tuesday is delivered on the next Monday.
             var giorniCons = app.Options.GiorniCons;
             app.Options.GiorniCons = "1";
@@ -318,6 +327,8 @@ public class DocumentTests : DemoAppTests
         DroidDevice.OnMain(() => browser.DocumentList.SelectedItem = order);
         await browser.DocumentPreviewViewModel.Read();
         Assert.Equal(new[] { "ACQ05", "BISC01" }, browser.DocumentPreviewViewModel.Items.Select(item => ((DocumentBrowserDocRigItemViewModel)item).DocRig.CodArt));
+        // The preview's total is that of its lines.
+        Assert.Equal(browser.DocumentPreviewViewModel.Items.Sum(item => ((DocumentBrowserDocRigItemViewModel)item).Imp), browser.DocumentPreviewViewModel.TotCol3);
     }
 
     [Fact]

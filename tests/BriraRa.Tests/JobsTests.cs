@@ -138,6 +138,17 @@ public class CatalogueJobsTests : DemoAppTests
         DroidDevice.OnMain(() => catalogue.ReadAllArticoliByBarcodeText("8009999999999")).Wait();
         Assert.True(catalogue.IsEmpty);
         Assert.Equal("Nessun articolo visualizzato", catalogue.IsEmptyText);
+
+        // A GS1-128 barcode that ends with a three- or a four-digit identifier is read whole.
+        foreach (var code in new[] { "0108001234567890" + "242123456", "0108001234567890" + "8005000150" })
+        {
+            DroidDevice.OnMain(() => catalogue.ReadAllArticoliByBarcodeText(code)).Wait();
+            Assert.Equal(code, LorleTec.Core.Utils.Barcode.Codes.Barcode);
+        }
+        // Unescaped, an FNC1 that opens the scan or ends the lot is passed over.
+        const char fnc1 = (char)29;
+        Assert.True(LorleTec.Core.Utils.Barcode.Codes.ParseBarcodeUnescaped(fnc1 + "0108001234567890" + "10L2411" + fnc1 + "17261231", "C", 1, "OC", "EAN128", false));
+        Assert.Equal(("L2411", new DateTime(2026, 12, 31)), (LorleTec.Core.Utils.Barcode.Codes.Lotto, LorleTec.Core.Utils.Barcode.Codes.DataScad));
     }
 
     [Fact]
@@ -220,6 +231,20 @@ public class CustomerCareJobsTests : DemoAppTests
         DroidDevice.OnMain(() => list.ChiusoToolbarCommand.Execute(null));
         JobsApp.Eventually(() => new ScadenPagRepository(app.One).GetAll(due.Scaden).Any(item => item.ImpPag == 100m));
 
+        // Edited again, the saved payment taken back and the whole amount collected: spreading more adds nothing to it.
+        JobsApp.Eventually(() => !list.ListIsInEditMode);
+        DroidDevice.OnMain(() => list.RegistraToolbarCommand.Execute(null));
+        DroidDevice.OnMain(() => due.RemoveIncassoCommand.Execute(due));
+        JobsApp.Eventually(() => due.EditedImpPag == 0m);
+        DroidDevice.OnMain(() => due.IncassoCommand.Execute(due));
+        collection = (PagRowPopupControllerViewModel)Popup<BriraRa.Forms.Views.PagRowPopupController>().BindingContext;
+        DroidDevice.OnMain(() => collection.DoneCommand.Execute(null));
+        JobsApp.Eventually(() => due.EditedImpPag == due.Imp);
+        DroidDevice.OnMain(() => list.RipartisciIncassoCommand.Execute(50m));
+        Assert.Equal(due.Imp, due.EditedImpPag);
+        DroidDevice.OnMain(() => list.RegistraToolbarCommand.Execute(null));
+        JobsApp.Dialog("Si");
+
         // Payments not tied to an instalment reduce the open amount of their own company only.
         var documents = new DocTesRepository(app.One);
         var open = documents.GetTotImportoDocumenti("C", 2, "");
@@ -228,6 +253,27 @@ public class CustomerCareJobsTests : DemoAppTests
             app.One.ExecuteNonQuery("INSERT INTO ScadenPag (Az, Anno, CodAge, Nr, Riga, Guid, AnaTipo, AnaCod, CodDest, ImpPag, ScaNum, ScaRata) VALUES (1, 2025, '1', 901, 1, lower(hex(randomblob(16))), 'C', 2, '', 20, 0, 0), (2, 2025, '1', 901, 1, lower(hex(randomblob(16))), 'C', 2, '', 50, 0, 0)");
             Assert.Equal(open - 20, documents.GetTotImportoDocumenti("C", 2, ""));
         }
+
+        // Another customer's RD instalment due today is among the open ones, and a payment collected and saved on
+        // its suspended delivery note shows on the note.
+        var anag2 = new AnagRepository(app.One).Read(new AnagKey(1, "C", 2));
+        var summary2 = DroidDevice.OnMain(() => new BriraRa.ViewModels.ScadenSummaryViewModel(anag2));
+        DroidDevice.OnMain(() => summary2.Read()).Wait();
+        var today = summary2.Scadens.Single(item => item.DataScad > DateTime.Today);
+        today.DataScad = DateTime.Today;
+        var dues = DroidDevice.OnMain(() => new ScadenListViewModel(navigation, ScadenType.SoloScad, summary2, anag2, null));
+        Assert.Contains(dues.DeadlineGroups.SelectMany(group => group), item => item.Scaden == today);
+
+        var notes = DroidDevice.OnMain(() => new ScadenListViewModel(navigation, ScadenType.SoloDdtSosp, summary2, anag2, null));
+        DroidDevice.OnMain(() => notes.RegistraToolbarCommand.Execute(null));
+        var note = Assert.Single(notes.DeadlineGroups.SelectMany(group => group));
+        DroidDevice.OnMain(() => note.IncassoCommand.Execute(note));
+        collection = (PagRowPopupControllerViewModel)Popup<BriraRa.Forms.Views.PagRowPopupController>().BindingContext;
+        DroidDevice.OnMain(() => { collection.Pag = "30"; collection.DoneCommand.Execute(null); });
+        JobsApp.Eventually(() => note.EditedImpPag == 30m);
+        DroidDevice.OnMain(() => notes.ChiusoToolbarCommand.Execute(null));
+        JobsApp.Eventually(() => note.Doc.ScadenPags.Any(item => item.ImpPag == 30m));
+        Assert.Equal(note.Doc.Totale - note.Doc.TotOmag, note.Imp);
     }
 
     [Fact]

@@ -75,6 +75,22 @@ public class ReportTests
         Assert.DoesNotContain("Art14", pages[0]);
         Assert.DoesNotContain("Gruppo A", pages.Single(p => p.Contains("Gruppo B")));
         Assert.Contains($"Pagina {pages.Length}", pages.Last());
+
+        // A rectangle drawn on the page image changes only its border, not the area inside it.
+        SkiaSharp.SKBitmap FirstPage(params XElement[] fields)
+        {
+            var doc = XDocument.Load(Template("report.xml"));
+            doc.Descendants("field").Single(field => (string)field.Attribute("type") == "picture").ReplaceWith(fields);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            doc.Save(file);
+            var png = new LorleTec.Reports.Droid.PngPrintEngineDroid(new Report(file), new DataSetStorage(ds, "DocRig")).Print(new PrintOptions { Copie = 1 }).GetOutputFiles(0)[0];
+            File.Delete(file);
+            return SkiaSharp.SKBitmap.Decode(png);
+        }
+        using var plain = FirstPage();
+        using var boxed = FirstPage(XElement.Parse("<field type=\"rectangle\" name=\"riquadro\"><width value=\"1\"/><color value=\"FF000000\"/><location x=\"40\" y=\"1\" width=\"50\" height=\"6\"/></field>"));
+        int changed = Enumerable.Range(0, plain.Width * plain.Height).Count(i => plain.GetPixel(i % plain.Width, i / plain.Width) != boxed.GetPixel(i % plain.Width, i / plain.Width));
+        Assert.InRange(changed, 1, 2 * (50 + 6) * 8 * 2);
     }
 
     [Fact]

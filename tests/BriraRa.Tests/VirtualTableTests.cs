@@ -1,5 +1,6 @@
 using System.Data;
 using System.Text;
+using LorleTec.Internal.Core.Data.DatabaseSchema;
 using LorleTec.Internal.Core.Data.Serializer;
 using LorleTec.Internal.Core.Data.Virtual;
 using LorleTec.Internal.Core.Extensions;
@@ -19,7 +20,7 @@ public class VirtualTableTests
         t.Columns.Add("Guid", typeof(Guid));
         t.Columns.Add("Esente", typeof(bool));
         t.Columns.Add("Logo", typeof(byte[]));
-        t.Rows.Add((short)1, "22", 22.5m, new DateTime(2026, 12, 31, 10, 0, 0), Guid.Parse("0f8fad5b-d9cb-469f-a165-70867728950e"), false, new byte[] { 1, 2, 255 });
+        t.Rows.Add((short)1, "22", 22.5m, new DateTime(2026, 12, 31, 10, 0, 0, 250), Guid.Parse("0f8fad5b-d9cb-469f-a165-70867728950e"), false, new byte[] { 1, 2, 255 });
         t.Rows.Add((short)1, "N \"8\", art.", 0m, DateTime.MinValue, Guid.Empty, true, DBNull.Value);
         return t;
     }
@@ -53,5 +54,14 @@ public class VirtualTableTests
 
         File.WriteAllText(path, File.ReadAllText(path).TrimEnd('\n'));   // a last record with no newline after it
         Assert.Equal(2, new VirtualDataTable(new TextReaderDataProvider(path)).Rows.ToList().Count);
+
+        // A column removed from a schema leaves every later column a position of its own.
+        var columns = read.Schema.Columns;
+        columns.Remove(columns["Cod"]);
+        columns.Add(new Column("Note"));
+        Assert.Equal(columns.Count, columns.Select(column => columns.GetColumnIndex(column.Name)).Distinct().Count());
+
+        // A nullable enum is stored as its underlying type.
+        Assert.Equal(StorageType.Int8, StorageTypeFactory.FromNetType(typeof(BriraRa.Constants.TipoScaden?)));
     }
 }
