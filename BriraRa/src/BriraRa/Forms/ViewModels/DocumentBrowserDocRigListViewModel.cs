@@ -144,17 +144,8 @@ namespace BriraRa.Forms.ViewModels
                 // The totals add up each line's own amounts, as its cells show them.
                 totImp += viewModel.Imp;
                 totPag += viewModel.ImpEvas;
-
-                if (filterViewModel.IsDocEvadibile)
-                {
-                    totSenzaEvas += viewModel.ImpNonEvas;
-                    totaleEvas += viewModel.Imp;
-                }
-                else
-                {
-                    totSenzaEvas += viewModel.ImpNonEvas;
-                    totaleEvas += viewModel.Imp;
-                }
+                totSenzaEvas += viewModel.ImpNonEvas;
+                totaleEvas += viewModel.Imp;
 
                 if (!docRig.IsPromoHeader)
                     index++;
